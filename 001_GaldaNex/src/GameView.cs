@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty base type for window views.
+/// </summary>
+public class GameView
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An empty type with no members.
+/// </summary>
+public class IVE_LightMap
+{
+}
