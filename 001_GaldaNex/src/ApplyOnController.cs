@@ -2,7 +2,7 @@ using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static GaldaNex;
+using GaldaNex;
 
 /// <summary>
 /// Binds an ApplyOn panel's controls to events; values loaded through Initialize are set without

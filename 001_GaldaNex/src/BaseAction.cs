@@ -2,7 +2,7 @@ using System.Collections;
 using System.Windows.Forms;
 using UnityEngine;
 using UnityEngine.UI;
-using static GaldaNex;
+using GaldaNex;
 
 public class BaseAction : MonoBehaviour
 {

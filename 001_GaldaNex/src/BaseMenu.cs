@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine.Events;
-using static GaldaNex;
+using GaldaNex;
 /// <summary>
 /// Static builder for the main menu bar: a tree of voices mirrored into
 /// UIManager.MenuBarController, where every click is routed back through one handler that finds the

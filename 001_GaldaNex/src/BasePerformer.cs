@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using static GaldaNex;
+using GaldaNex;
 using static PerformerPlay;
 
 /// <summary>

@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using GaldaNex;
 using BelneTec;   // vecchio chart
-using IVE_MainChart;   // nuovo chart
+using static IVE_MainChart;   // nuovo chart
 
 public class ChartAddAction : BaseAction
 {

@@ -20,7 +20,7 @@ using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Color = UnityEngine.Color;
 using UnityEngine.UI;
-using IVE_MainChart;
+using static IVE_MainChart;
 using Cursor = UnityEngine.Cursor;
 using Image = UnityEngine.UI.Image;
 using System.Linq.Expressions;

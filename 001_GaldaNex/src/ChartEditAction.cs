@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Networking;
 using UnityEngine.UIElements;
-using static BelneTec;
+using BelneTec;
 
 /// <summary>
 /// Edits the current chart on a working copy (EditedCluster) and keeps a snapshot (OriginalCluster)

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Collections;
 using UnityEngine;
-using IVE_MainChart;
+using static IVE_MainChart;
 using TMPro;
 using BelneTec;
 using SFB;

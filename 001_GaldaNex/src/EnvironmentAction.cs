@@ -10,7 +10,7 @@ using UnityEngine.UIElements;
 using System.Xml.Linq;
 using Cursor = UnityEngine.Cursor;
 using CursorLockMode = UnityEngine.CursorLockMode;
-using static GaldaNex;
+using GaldaNex;
 
 public class EnvironmentAction : MonoBehaviour
 {

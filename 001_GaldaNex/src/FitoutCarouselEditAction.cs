@@ -6,9 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
-using static BelneTec;
+using BelneTec;
 using static IVE_CrestInit;
-using static GaldaNex;
+using GaldaNex;
 
 public class FitoutCarouselEditAction : BaseAction
 {	

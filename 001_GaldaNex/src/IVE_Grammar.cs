@@ -3,7 +3,7 @@ using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Windows.Speech;
-using static GaldaNex;
+using GaldaNex;
 
 public class IVE_Grammar : VoiceRecognition
 {

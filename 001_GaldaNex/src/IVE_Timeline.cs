@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections;
 using UnityEngine;
-using Engine;
+using static Engine;
 using UnityEngine.Video;
 using UnityEngine.UI;
 using System.Reflection;

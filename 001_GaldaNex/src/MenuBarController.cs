@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.UIElements;
-using static GaldaNex;
+using GaldaNex;
 
 /// <summary>
 /// Structure of the toolbar.<br></br>

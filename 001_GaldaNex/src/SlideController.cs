@@ -1,6 +1,6 @@
 using Cysharp.Threading.Tasks;
 using GaldaNex;
-using IVE_Sliding;
+using static IVE_Sliding;
 using System;
 using System.Collections.Generic;
 using System.IO;

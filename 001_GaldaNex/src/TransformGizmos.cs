@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using IVE_Main;
+using static IVE_Main;
 using GaldaNex;
 using InfiniteWheel;
 

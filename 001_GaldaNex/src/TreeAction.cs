@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static IVE_Main;
-using static GaldaNex;
+using GaldaNex;
 
 public class TreeAction : MonoBehaviour
 {

@@ -1,4 +1,4 @@
-using Constants;
+using static Constants;
 using Cysharp.Threading.Tasks;
 using System;
 using System.Threading;

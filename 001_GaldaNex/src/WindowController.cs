@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 
-using Constants = CHEETAH.UIToolkit.Constants;
 
 /// <summary>
 /// Needs a UIDocument on the same object, since Awake reads its root element and every other member
@@ -90,7 +89,7 @@ public class WindowController : MonoBehaviour
         _windowTitle = root.Q<Label>("WindowTitle");
         // Only these two window types get the base window layout, the configured size and the
         // title; any other type binds to the colour selector element and keeps its UXML size.
-        if (windowType == Constants.WindowType.CLASSIC|| windowType == Constants.WindowType.TIMELINE)
+        if (windowType == Constants.WindowType.NORMAL || windowType == Constants.WindowType.TIMELINE)
         {
             EntireWindow = root.Q<VisualElement>("UXML_BaseWindow");
             _window.style.width = WindowSize.x;

@@ -52,7 +52,7 @@ namespace GaldaNex
         {
             if (!System.IO.File.Exists(path))
             {
-                var tryPath = InteractiveVideoEditor.IVE_Main.IVE_Loader.GetPath(path);
+                var tryPath = IVE_Main.IVE_Loader.GetPath(path);
                 if (!System.IO.File.Exists(tryPath))
                 {
                     Debug.LogError("Non trovo il file:" + System.Environment.NewLine + path + System.Environment.NewLine + "della traccia " + trackId + " della Timeline " + timelineId);
@@ -63,7 +63,7 @@ namespace GaldaNex
             }
             ImagePath = path;
 
-            Texture2D tmpImage = InteractiveVideoEditor.IVE_Main.IVE_Loader.LoadImage(path);
+            Texture2D tmpImage = IVE_Main.IVE_Loader.LoadImage(path);
             // Hides the loaded texture and keeps it out of saved scenes.
             tmpImage.hideFlags = HideFlags.HideAndDontSave;
 
@@ -113,7 +113,7 @@ namespace GaldaNex
             {
                 // The image is saved as a path relative to IVE_Main, not as the absolute path held
                 // in ImagePath.
-                elements.Add(new XAttribute("image", InteractiveVideoEditor.IVE_Main.RelativePath(ImagePath)));
+                elements.Add(new XAttribute("image", IVE_Main.RelativePath(ImagePath)));
                 elements.Add(new XAttribute("centerImage", CenterImageOnBackground));
                 elements.Add(new XAttribute("sizeType", ImageSizeType));
                 elements.Add(new XAttribute("imageDimension", ImageDimension));

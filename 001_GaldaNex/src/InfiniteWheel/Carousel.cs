@@ -1,5 +1,4 @@
 using UnityEngine;
-using InteractiveVideoEditor;
 using System;
 using GaldaNex;
 using System.Collections.Generic;

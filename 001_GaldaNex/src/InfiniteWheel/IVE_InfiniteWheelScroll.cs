@@ -9,7 +9,7 @@ namespace InfiniteWheel
     /// <Summary>
     /// The infinity scroll class using the mouse scrolling to rotate items.
     /// </Summary>
-    public class BRIBETRA_InfiniteWheelScroll : InfiniteWheelMouseScroll
+    public class IVE_InfiniteWheelScroll : InfiniteWheelMouseScroll
     {
         public bool MouseInteraction = true;
         private bool   lastMouseInteraction = true;
@@ -415,10 +415,10 @@ namespace InfiniteWheel
             if( Detached == false ) return null;
             if( DetachedItem == null ) return null;
 
-            // The detached item must carry a BRIBETRA_Animation component.
-            var anim = DetachedItem.gameObject.GetComponent<BRIBETRA_Animation>();
+            // The detached item must carry a IVE_Animation component.
+            var anim = DetachedItem.gameObject.GetComponent<IVE_Animation>();
 
-            anim.fbStatus = BRIBETRA_Animation.ForeBack.Background;
+            anim.fbStatus = IVE_Animation.ForeBack.Background;
 
             if( setPoint == true )
                 anim.Set( 0 );

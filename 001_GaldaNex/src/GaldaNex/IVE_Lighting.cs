@@ -10,7 +10,7 @@ namespace GaldaNex
     /// SetLight runs.
     /// </summary>
     [Serializable]
-    public class BRIBETRA_Light
+    public class IVE_Light
     {
         public string Name
         {
@@ -166,14 +166,14 @@ namespace GaldaNex
         float spotAngle = 30;
         public GameObject go;
 
-        public BRIBETRA_Light() { }
+        public IVE_Light() { }
 
         /// <summary>
         /// Fields are read first so the new GameObject takes the stored name. SetLight then applies
         /// everything to the Light component that was just added. The fields are assigned directly,
         /// because the property setters would touch "go" before it exists.
         /// </summary>
-        public BRIBETRA_Light(XElement xe, Transform parent)
+        public IVE_Light(XElement xe, Transform parent)
         {
             SetFromElement(xe);
             go = new GameObject(name);
@@ -336,7 +336,7 @@ namespace GaldaNex
         /// The GameObject reference is shared, not duplicated. Both instances then drive the same
         /// scene light.
         /// </summary>
-        public void CopyFrom(BRIBETRA_Light other)
+        public void CopyFrom(IVE_Light other)
         {
             name = other.name;
             active = other.active;
@@ -359,7 +359,7 @@ namespace GaldaNex
         /// </summary>
         public override bool Equals(object obj)
         {
-            BRIBETRA_Light other = obj as BRIBETRA_Light;
+            IVE_Light other = obj as IVE_Light;
             if (other == null) return false;
 
             if (name != other.name ||
@@ -388,18 +388,18 @@ namespace GaldaNex
     /// and the Light itself is looked up in the scene.
     /// </summary>
     [Serializable]
-    public class BRIBETRA_ImportedLight
+    public class IVE_ImportedLight
     {
         public string path;
         public bool active;
 
         public string Name { get { return System.IO.Path.GetFileName(path); } }
         public Light light;
-        public BRIBETRA_LightIcon icon;
+        public IVE_LightIcon icon;
 
-        public BRIBETRA_ImportedLight() { }
+        public IVE_ImportedLight() { }
 
-        public BRIBETRA_ImportedLight(string path, bool active)
+        public IVE_ImportedLight(string path, bool active)
         {
             this.path = path;
             this.active = active;
@@ -423,7 +423,7 @@ namespace GaldaNex
             iconGO.name = Name;
             iconGO.transform.SetParent(folder.transform);
             iconGO.transform.position = light.transform.position;
-            icon = iconGO.GetComponent<BRIBETRA_LightIcon>();
+            icon = iconGO.GetComponent<IVE_LightIcon>();
             icon.Text($"{Name} - Type:{light.type}");
             Update();
             EnableIcon(false);
@@ -456,7 +456,7 @@ namespace GaldaNex
         /// <summary>
         /// Missing attributes leave "path" null and "active" false.
         /// </summary>
-        public BRIBETRA_ImportedLight(XElement element)
+        public IVE_ImportedLight(XElement element)
         {
             if (element == null) return;
 
@@ -477,7 +477,7 @@ namespace GaldaNex
             return element;
         }
 
-        public void CopyFrom(BRIBETRA_ImportedLight other)
+        public void CopyFrom(IVE_ImportedLight other)
         {
             path = other.path;
             active = other.active;
@@ -487,7 +487,7 @@ namespace GaldaNex
 
         public override bool Equals(object obj)
         {
-            BRIBETRA_ImportedLight other = obj as BRIBETRA_ImportedLight;
+            IVE_ImportedLight other = obj as IVE_ImportedLight;
             if (other == null) return false;
 
             if (path != other.path || active != other.active) return false;
@@ -522,7 +522,7 @@ namespace GaldaNex
             // positions.
             OceanRenderer.gameObject.SetActive(Active);
             if (!Active) return;
-            foreach (var ch in BRIBETRA_Main.manager.GetCurrentScene().object3dList)
+            foreach (var ch in IVE_Main.manager.GetCurrentScene().object3dList)
             {
                 foreach (var rb in ch.go.GetComponentsInChildren<Rigidbody>())
                 {
