@@ -2,14 +2,22 @@ using System;
 
 namespace IVEStart
 {
-    // The start: does the host's part of a Unity run (see README).
+    // The start: does the host's part of a Unity run in one of three modes (see README).
     public static class Program
     {
         public static int Main(string[] args)
         {
             var mode = args.Length > 0 ? args[0] : "player";
-            Console.Error.WriteLine($"IVE start: mode '{mode}' is not available yet in this build.");
-            return 2;
+            StandIn.Host.Mode = mode;
+            switch (mode)
+            {
+                case "player": return PlayerStart.Run(Console.In);
+                case "editor": return EditorStart.Run(Console.In);
+                case "licence-admin": return LicenceAdminStart.Run(Console.In);
+                default:
+                    Console.Error.WriteLine("usage: Start.exe [player|editor|licence-admin] < commands");
+                    return 2;
+            }
         }
     }
 }
