@@ -1,0 +1,128 @@
+// The UI commands (dump, click, dblclick, set) on the shown UI Toolkit documents: not part of Unity's
+// API. Each enabled UIDocument with a root is shown, front-most last (sorting order); an element is
+// shown when it and all its ancestors have display not None and visibility not Hidden.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace UnityEngine.UIElements
+{
+    /// <summary>A field whose value a command can read and set as text.</summary>
+    interface ITextValue
+    {
+        string ValueText { get; }
+        bool SetFromText(string text);
+    }
+
+    public abstract partial class BaseField<TValueType> : ITextValue
+    {
+        string ITextValue.ValueText => ValueText;
+        bool ITextValue.SetFromText(string text) => SetFromText(text);
+    }
+
+    sealed class DocumentSurface : StandIn.ISurface
+    {
+        public IEnumerable<string> Dump(string name)
+        {
+            UIDocument.BuildCollections();
+            var lines = new List<string>();
+            if (name == null)
+            {
+                foreach (var document in UIDocument.Shown())
+                {
+                    bool hidden = !document.Root.IsShownSelf;
+                    lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : ""));
+                    if (!hidden)
+                        foreach (var child in document.Root.hierarchy.Children())
+                            Write(child, 1, lines);
+                }
+                return lines;
+            }
+            var element = Find(name, false);
+            if (element != null) Write(element, 0, lines);
+            return lines;
+        }
+
+        public bool Click(string name, int count)
+        {
+            UIDocument.BuildCollections();
+            var element = Find(name, true);
+            if (element == null) return false;
+            var bound = element.worldBound;
+            var position = new Vector3(bound.center.x, bound.center.y, 0);
+            var local = new Vector3(bound.width / 2, bound.height / 2, 0);
+            for (int clicks = 1; clicks <= count; clicks++)
+            {
+                element.SendEvent(new PointerDownEvent { clickCount = clicks, position = position, localPosition = local });
+                element.SendEvent(new MouseDownEvent { clickCount = clicks, mousePosition = position, localMousePosition = local });
+                element.SendEvent(new PointerUpEvent { clickCount = clicks, position = position, localPosition = local });
+                element.SendEvent(new MouseUpEvent { clickCount = clicks, mousePosition = position, localMousePosition = local });
+                element.SendEvent(new ClickEvent { clickCount = clicks, position = position, localPosition = local });
+            }
+            return true;
+        }
+
+        public bool Set(string name, string value)
+        {
+            UIDocument.BuildCollections();
+            var element = Find(name, true, e => e is ITextValue || e is BaseVerticalCollectionView);
+            if (element == null) return false;
+            bool done = element is ITextValue field ? field.SetFromText(value) : ((BaseVerticalCollectionView)element).SelectByText(value);
+            if (!done) StandIn.Host.Error($"'{value}' is not a value of {element.GetType().Name} '{name}'");
+            return true;
+        }
+
+        /// <summary>The shown element of that name, front-most document first; enabled too when <paramref name="enabled"/>.</summary>
+        static VisualElement Find(string name, bool enabled, System.Func<VisualElement, bool> kind = null)
+        {
+            var documents = UIDocument.Shown();
+            for (int i = documents.Count - 1; i >= 0; i--)
+            {
+                var found = documents[i].Root.Query<VisualElement>(name).ToList()
+                    .FirstOrDefault(e => !e.isInternal && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>One line an element (type, #name, text or value, markers), then its shown children one step in.</summary>
+        static void Write(VisualElement e, int depth, List<string> lines)
+        {
+            if (e.isInternal) return;
+            if (e.isContentContainer)
+            {
+                if (e.IsShownSelf)
+                    foreach (var child in e.hierarchy.Children())
+                        Write(child, depth, lines);
+                return;
+            }
+            var line = new System.Text.StringBuilder(new string(' ', depth * 2)).Append(e.GetType().Name);
+            if (!string.IsNullOrEmpty(e.name)) line.Append(" #").Append(e.name);
+            var text = Text(e);
+            if (!string.IsNullOrEmpty(text)) line.Append(" \"").Append(text).Append('"');
+            if (e is ITextValue field) line.Append(" = ").Append(field.ValueText);
+            else if (e is ProgressBar bar) line.Append(" = ").Append(bar.value.ToString(CultureInfo.InvariantCulture));
+            if (e is DropdownField dropdown) line.Append(" [").Append(string.Join("|", dropdown.choices)).Append(']');
+            bool hidden = !e.IsShownSelf;
+            if (hidden) line.Append(" [hidden]");
+            if (!e.enabledSelf) line.Append(" [disabled]");
+            lines.Add(line.ToString());
+            if (hidden) return;
+            foreach (var child in e.hierarchy.Children()) Write(child, depth + 1, lines);
+        }
+
+        static string Text(VisualElement e)
+        {
+            switch (e)
+            {
+                case TextElement t: return t.text;
+                case Toggle toggle: return string.IsNullOrEmpty(toggle.label) ? toggle.text : toggle.label;
+                case Foldout foldout: return foldout.text;
+                case ITextValue _: return e.GetType().GetProperty("label").GetValue(e) as string;
+                case ProgressBar bar: return bar.title;
+                case GroupBox group: return group.text;
+                default: return null;
+            }
+        }
+    }
+}
