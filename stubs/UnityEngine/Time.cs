@@ -1,0 +1,49 @@
+// Stand-in for UnityEngine.Time: game time advanced by StandIn.Player a fixed step a frame (deterministic;
+// realtimeSinceStartup follows the same clock).
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static float m_time, m_deltaTime, m_unscaled, m_unscaledDelta, m_fixedTime;
+        static int m_frameCount;
+        static bool inFixed;
+
+        public static float time => inFixed ? m_fixedTime : m_time;
+        public static double timeAsDouble => time;
+        public static float deltaTime => inFixed ? fixedDeltaTime : m_deltaTime;
+        public static float smoothDeltaTime => m_deltaTime;
+        public static float unscaledTime => m_unscaled;
+        public static float unscaledDeltaTime => m_unscaledDelta;
+        public static float fixedTime => m_fixedTime;
+        public static float fixedUnscaledTime => m_fixedTime;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float timeScale { get; set; } = 1;
+        public static int frameCount => m_frameCount;
+        public static float realtimeSinceStartup => m_unscaled;
+        public static double realtimeSinceStartupAsDouble => m_unscaled;
+        public static float timeSinceLevelLoad => m_time;
+        public static int captureFramerate { get; set; }
+        public static bool inFixedTimeStep => inFixed;
+
+        internal static void BeginFrame(float step)
+        {
+            m_frameCount++;
+            m_unscaledDelta = step;
+            m_unscaled += step;
+            m_deltaTime = step * timeScale;
+            m_time += m_deltaTime;
+        }
+
+        internal static bool NextFixedStep()
+        {
+            if (fixedDeltaTime <= 0 || m_fixedTime + fixedDeltaTime > m_time + 1e-5f) return false;
+            m_fixedTime += fixedDeltaTime;
+            inFixed = true;
+            return true;
+        }
+
+        internal static void EndFixedStep() => inFixed = false;
+    }
+}
