@@ -202,15 +202,24 @@ namespace UnityEngine.UIElements
         public TValueType lowValue
         {
             get => low;
-            set { low = value; SetValueWithoutNotify(rawValue); }
+            set
+            {
+                low = value;
+                this.value = rawValue;
+            }
         }
 
         public TValueType highValue
         {
             get => high;
-            set { high = value; SetValueWithoutNotify(rawValue); }
+            set
+            {
+                high = value;
+                this.value = rawValue;
+            }
         }
 
+        /// <summary>The value clamped to the range; a change of range clamps the value again, with its change event.</summary>
         internal override TValueType Coerce(TValueType v)
         {
             TValueType min = low.CompareTo(high) <= 0 ? low : high, max = low.CompareTo(high) <= 0 ? high : low;

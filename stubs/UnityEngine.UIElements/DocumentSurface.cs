@@ -103,6 +103,7 @@ namespace UnityEngine.UIElements
             if (e is ITextValue field) line.Append(" = ").Append(field.ValueText);
             else if (e is ProgressBar bar) line.Append(" = ").Append(bar.value.ToString(CultureInfo.InvariantCulture));
             if (e is DropdownField dropdown) line.Append(" [").Append(string.Join("|", dropdown.choices)).Append(']');
+            if (e is RadioButtonGroup radio) line.Append(" [").Append(string.Join("|", radio.choices)).Append(']');
             bool hidden = !e.IsShownSelf;
             if (hidden) line.Append(" [hidden]");
             if (!e.enabledSelf) line.Append(" [disabled]");

@@ -29,6 +29,7 @@ namespace UnityEngine.UIElements
         public StyleEnum<FlexDirection> flexDirection { get => Get<StyleEnum<FlexDirection>>(); set => Set(value); }
         public StyleEnum<Justify> justifyContent { get => Get<StyleEnum<Justify>>(); set => Set(value); }
         public StyleEnum<Align> alignItems { get => Get<StyleEnum<Align>>(); set => Set(value); }
+        public StyleEnum<Align> alignContent { get => Get<StyleEnum<Align>>(); set => Set(value); }
         public StyleEnum<Align> alignSelf { get => Get<StyleEnum<Align>>(); set => Set(value); }
         public StyleEnum<WhiteSpace> whiteSpace { get => Get<StyleEnum<WhiteSpace>>(); set => Set(value); }
         public StyleEnum<TextAnchor> unityTextAlign { get => Get<StyleEnum<TextAnchor>>(); set => Set(value); }
@@ -43,6 +44,9 @@ namespace UnityEngine.UIElements
         public StyleLength top { get => Get<StyleLength>(); set => Set(value); }
         public StyleLength paddingLeft { get => Get<StyleLength>(); set => Set(value); }
         public StyleLength paddingRight { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingTop { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingBottom { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength marginBottom { get => Get<StyleLength>(); set => Set(value); }
         public StyleLength fontSize { get => Get<StyleLength>(); set => Set(value); }
         public StyleLength letterSpacing { get => Get<StyleLength>(); set => Set(value); }
         public StyleLength wordSpacing { get => Get<StyleLength>(); set => Set(value); }

@@ -219,7 +219,8 @@ namespace UnityEngine.UIElements
         /// <summary>The attributes the views use: name, class, style, text, label, value, choices, ranges, tooltip, picking mode, enabled.</summary>
         static void Apply(VisualElement e, XElement x)
         {
-            foreach (var a in x.Attributes())
+            // The value goes last, once the range and choices it depends on are set.
+            foreach (var a in x.Attributes().OrderBy(a => a.Name.LocalName == "value" || a.Name.LocalName == "index"))
             {
                 var v = a.Value;
                 switch (a.Name.LocalName)
