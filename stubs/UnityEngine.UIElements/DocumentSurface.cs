@@ -1,6 +1,7 @@
 // The UI commands (dump, click, dblclick, set) on the shown UI Toolkit documents: not part of Unity's
 // API. Each enabled UIDocument with a root is shown, front-most last (sorting order); an element is
-// shown when it and all its ancestors have display not None and visibility not Hidden.
+// shown when it and all its ancestors have display not None and visibility not Hidden. A click names
+// an element, or else the text it shows (list rows have no names).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -46,7 +47,7 @@ namespace UnityEngine.UIElements
         public bool Click(string name, int count)
         {
             UIDocument.BuildCollections();
-            var element = Find(name, true);
+            var element = Find(name, true) ?? FindByText(name);
             if (element == null) return false;
             var bound = element.worldBound;
             var position = new Vector3(bound.center.x, bound.center.y, 0);
@@ -79,10 +80,31 @@ namespace UnityEngine.UIElements
             for (int i = documents.Count - 1; i >= 0; i--)
             {
                 var found = documents[i].Root.Query<VisualElement>(name).ToList()
-                    .FirstOrDefault(e => !e.isInternal && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
+                    .FirstOrDefault(e => !Inner(e) && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
                 if (found != null) return found;
             }
             return null;
+        }
+
+        /// <summary>When no element has that name: the shown, enabled text element showing that text (a list row, ...).</summary>
+        static VisualElement FindByText(string text)
+        {
+            var documents = UIDocument.Shown();
+            for (int i = documents.Count - 1; i >= 0; i--)
+            {
+                var found = documents[i].Root.Query<TextElement>().ToList()
+                    .FirstOrDefault(e => e.text == text && !Inner(e) && e.IsShown && e.enabledInHierarchy);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>Part of a control's inside (its label, its text input).</summary>
+        static bool Inner(VisualElement e)
+        {
+            for (; e != null; e = e.parent)
+                if (e.isInternal) return true;
+            return false;
         }
 
         /// <summary>One line an element (type, #name, text or value, markers), then its shown children one step in.</summary>
