@@ -28,38 +28,14 @@ namespace UnityEngine.UIElements
         public Label(string text) { this.text = text ?? ""; }
     }
 
-    /// <summary>Runs a button's action on a click (stand-in of the Clickable manipulator).</summary>
-    public class Clickable
-    {
-        public Clickable(Action handler) { if (handler != null) clicked += handler; }
-
-        public event Action clicked;
-
-        internal void Invoke() => clicked?.Invoke();
-    }
-
+    /// <summary>A click runs <see cref="clicked"/>.</summary>
     public class Button : TextElement
     {
-        Clickable clickableHolder = new Clickable(null);
-
-        public Button() { }
-        public Button(Action clickEvent) { clickable = new Clickable(clickEvent); }
-
-        public Clickable clickable
-        {
-            get => clickableHolder;
-            set => clickableHolder = value ?? new Clickable(null);
-        }
-
-        public event Action clicked
-        {
-            add => clickableHolder.clicked += value;
-            remove => clickableHolder.clicked -= value;
-        }
+        public event Action clicked;
 
         internal override void ExecuteDefaultAction(EventBase evt)
         {
-            if (evt is ClickEvent && enabledInHierarchy) clickableHolder.Invoke();
+            if (evt is ClickEvent && enabledInHierarchy) clicked?.Invoke();
         }
     }
 

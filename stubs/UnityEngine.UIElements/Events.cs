@@ -128,8 +128,18 @@ namespace UnityEngine.UIElements
             {
                 if (evt.isImmediatePropagationStopped) return;
                 if (r.Type != evt.GetType() || r.Phase != phase || !registrations.Contains(r)) continue;
-                if (r.HasArgs) r.Callback.DynamicInvoke(evt, r.Args);
-                else r.Callback.DynamicInvoke(evt);
+                try
+                {
+                    if (r.HasArgs) r.Callback.DynamicInvoke(evt, r.Args);
+                    else r.Callback.DynamicInvoke(evt);
+                }
+                catch (System.Reflection.TargetInvocationException e) when (e.InnerException != null)
+                {
+                    // Application.Quit ends the run; any other exception is logged and the dispatch goes on, as in Unity.
+                    if (e.InnerException is StandIn.QuitException)
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    Debug.LogException(e.InnerException);
+                }
             }
         }
 
@@ -168,11 +178,17 @@ namespace UnityEngine.UIElements
                 }
                 evt.propagationPhase = PropagationPhase.DefaultAction;
                 evt.currentTarget = target;
-                if (!evt.isDefaultPrevented) target.ExecuteDefaultAction(evt);
-            }
-            catch (System.Reflection.TargetInvocationException e) when (e.InnerException != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                if (!evt.isDefaultPrevented)
+                {
+                    try
+                    {
+                        target.ExecuteDefaultAction(evt);
+                    }
+                    catch (Exception e) when (!(e is StandIn.QuitException))
+                    {
+                        Debug.LogException(e);
+                    }
+                }
             }
             finally
             {
