@@ -21,33 +21,54 @@ namespace UnityEngine.UIElements
         bool ITextValue.SetFromText(string text) => SetFromText(text);
     }
 
+    /// <summary>The shown UI Toolkit documents as a surface of the UI commands.</summary>
     sealed class DocumentSurface : StandIn.ISurface
     {
-        public IEnumerable<string> Dump(string name)
+        static List<VisualElement> Roots()
         {
             UIDocument.BuildCollections();
+            return UIDocument.Shown().Select(d => d.Root).ToList();
+        }
+
+        public IEnumerable<string> Dump(string name)
+        {
+            if (name != null) return UiCommands.Dump(Roots(), name);
             var lines = new List<string>();
-            if (name == null)
+            foreach (var document in UIDocument.Shown())
             {
-                foreach (var document in UIDocument.Shown())
-                {
-                    bool hidden = !document.Root.IsShownSelf;
-                    lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : ""));
-                    if (!hidden)
-                        foreach (var child in document.Root.hierarchy.Children())
-                            Write(child, 1, lines);
-                }
-                return lines;
+                bool hidden = !document.Root.IsShownSelf;
+                lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : ""));
+                if (!hidden)
+                    foreach (var child in document.Root.hierarchy.Children())
+                        UiCommands.Write(child, 1, lines);
             }
-            var element = Find(name, false);
+            return lines;
+        }
+
+        public bool Click(string name, int count) => UiCommands.Click(Roots(), name, count);
+
+        public bool Set(string name, string value) => UiCommands.Set(Roots(), name, value);
+    }
+
+    /// <summary>
+    /// dump, click and set on element trees given back to front (the last is the front-most): the work of
+    /// a surface showing UI Toolkit elements (documents here; editor windows may use it too).
+    /// </summary>
+    static class UiCommands
+    {
+        /// <summary>The subtree of the shown element of that name.</summary>
+        public static List<string> Dump(IList<VisualElement> roots, string name)
+        {
+            var lines = new List<string>();
+            var element = Find(roots, name, false);
             if (element != null) Write(element, 0, lines);
             return lines;
         }
 
-        public bool Click(string name, int count)
+        /// <summary>Pointer and mouse down and up and a ClickEvent (count times, clickCount 1..count) on the shown, enabled element.</summary>
+        public static bool Click(IList<VisualElement> roots, string name, int count)
         {
-            UIDocument.BuildCollections();
-            var element = Find(name, true) ?? FindByText(name);
+            var element = Find(roots, name, true) ?? FindByText(roots, name);
             if (element == null) return false;
             var bound = element.worldBound;
             var position = new Vector3(bound.center.x, bound.center.y, 0);
@@ -63,23 +84,22 @@ namespace UnityEngine.UIElements
             return true;
         }
 
-        public bool Set(string name, string value)
+        /// <summary>The value of the shown, enabled field (or the selected row of a list) from text, with its change event.</summary>
+        public static bool Set(IList<VisualElement> roots, string name, string value)
         {
-            UIDocument.BuildCollections();
-            var element = Find(name, true, e => e is ITextValue || e is BaseVerticalCollectionView);
+            var element = Find(roots, name, true, e => e is ITextValue || e is BaseVerticalCollectionView);
             if (element == null) return false;
             bool done = element is ITextValue field ? field.SetFromText(value) : ((BaseVerticalCollectionView)element).SelectByText(value);
             if (!done) StandIn.Host.Error($"'{value}' is not a value of {element.GetType().Name} '{name}'");
             return true;
         }
 
-        /// <summary>The shown element of that name, front-most document first; enabled too when <paramref name="enabled"/>.</summary>
-        static VisualElement Find(string name, bool enabled, System.Func<VisualElement, bool> kind = null)
+        /// <summary>The shown element of that name, front-most root first; enabled too when <paramref name="enabled"/>.</summary>
+        static VisualElement Find(IList<VisualElement> roots, string name, bool enabled, System.Func<VisualElement, bool> kind = null)
         {
-            var documents = UIDocument.Shown();
-            for (int i = documents.Count - 1; i >= 0; i--)
+            for (int i = roots.Count - 1; i >= 0; i--)
             {
-                var found = documents[i].Root.Query<VisualElement>(name).ToList()
+                var found = roots[i].Query<VisualElement>(name).ToList()
                     .FirstOrDefault(e => !Inner(e) && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
                 if (found != null) return found;
             }
@@ -87,12 +107,11 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>When no element has that name: the shown, enabled text element showing that text (a list row, ...).</summary>
-        static VisualElement FindByText(string text)
+        static VisualElement FindByText(IList<VisualElement> roots, string text)
         {
-            var documents = UIDocument.Shown();
-            for (int i = documents.Count - 1; i >= 0; i--)
+            for (int i = roots.Count - 1; i >= 0; i--)
             {
-                var found = documents[i].Root.Query<TextElement>().ToList()
+                var found = roots[i].Query<TextElement>().ToList()
                     .FirstOrDefault(e => e.text == text && !Inner(e) && e.IsShown && e.enabledInHierarchy);
                 if (found != null) return found;
             }
@@ -108,7 +127,7 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>One line an element (type, #name, text or value, markers), then its shown children one step in.</summary>
-        static void Write(VisualElement e, int depth, List<string> lines)
+        public static void Write(VisualElement e, int depth, List<string> lines)
         {
             if (e.isInternal) return;
             if (e.isContentContainer)
