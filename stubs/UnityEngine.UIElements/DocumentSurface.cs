@@ -36,7 +36,7 @@ namespace UnityEngine.UIElements
             var lines = new List<string>();
             foreach (var document in UIDocument.Shown())
             {
-                bool hidden = !document.Root.IsShownSelf;
+                bool hidden = !document.Root.IsShown;
                 lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : ""));
                 if (!hidden)
                     foreach (var child in document.Root.hierarchy.Children())

@@ -12,18 +12,21 @@ namespace UnityEngine.UIElements
         VisualElement Pick(Vector2 point);
     }
 
-    /// <summary>The panel of one UIDocument: its root element, focus and scale.</summary>
+    /// <summary>
+    /// The panel of one PanelSettings: its root holds the roots of the documents that use those settings,
+    /// back to front by the documents' sorting order.
+    /// </summary>
     sealed class Panel : IPanel
     {
-        public Panel(VisualElement root, UIDocument document)
+        public Panel(PanelSettings settings)
         {
-            visualTree = root;
-            Document = document;
-            root.ownPanel = this;
+            Settings = settings;
+            visualTree = new VisualElement { name = (settings != null ? settings.name : "") + "-panel-root" };
+            visualTree.ownPanel = this;
         }
 
         public VisualElement visualTree { get; }
-        public UIDocument Document { get; }
+        public PanelSettings Settings { get; }
         public VisualElement focusedElement;
 
         /// <summary>The front-most shown element under <paramref name="point"/> that takes the pointer.</summary>
@@ -47,7 +50,7 @@ namespace UnityEngine.UIElements
         /// <summary>Screen pixels to panel units: divided by the document's panel scale.</summary>
         public static Vector2 ScreenToPanel(IPanel panel, Vector2 screenPosition)
         {
-            var settings = (panel as Panel)?.Document?.panelSettings;
+            var settings = (panel as Panel)?.Settings;
             float scale = settings == null || settings.scale <= 0 ? 1 : settings.scale;
             return screenPosition / scale;
         }

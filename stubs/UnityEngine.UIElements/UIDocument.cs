@@ -1,5 +1,6 @@
 // Stand-in for UIDocument (a MonoBehaviour showing a UXML view: its root is built from visualTreeAsset
-// while the component is enabled and dropped when it is disabled), PanelSettings and PanelRaycaster.
+// while the component is enabled and dropped when it is disabled; documents with the same PanelSettings
+// share a panel whose root holds their roots by sorting order), PanelSettings and PanelRaycaster.
 // Each frame the shown documents are laid out (GeometryChangedEvent where a box changed).
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,8 @@ namespace UnityEngine.UIElements
     public class UIDocument : MonoBehaviour
     {
         static readonly List<UIDocument> enabledDocuments = new List<UIDocument>();
+        static readonly Dictionary<PanelSettings, Panel> panels = new Dictionary<PanelSettings, Panel>();
+        static Panel defaultPanel;
 
         [SerializeField] VisualTreeAsset sourceAsset;
         [SerializeField] PanelSettings m_PanelSettings;
@@ -51,19 +54,29 @@ namespace UnityEngine.UIElements
             }
         }
 
+        /// <summary>The settings whose panel shows this document (documents with the same settings share a panel).</summary>
         public PanelSettings panelSettings
         {
             get => m_PanelSettings;
-            set => m_PanelSettings = value;
+            set
+            {
+                m_PanelSettings = value;
+                if (root != null) Attach();
+            }
         }
 
+        /// <summary>The place among the documents of the same panel: a higher order is drawn above.</summary>
         public float sortingOrder
         {
             get => m_SortingOrder;
-            set => m_SortingOrder = value;
+            set
+            {
+                m_SortingOrder = value;
+                if (root != null) Attach();
+            }
         }
 
-        /// <summary>The root of the view; built on first use while the component is enabled, null while it is disabled.</summary>
+        /// <summary>The root of the view, a child of its panel's root; built on first use while the component is enabled, null while it is disabled.</summary>
         public VisualElement rootVisualElement
         {
             get
@@ -81,20 +94,35 @@ namespace UnityEngine.UIElements
         void OnDisable()
         {
             enabledDocuments.Remove(this);
-            if (root != null) root.ownPanel = null;
+            root?.RemoveFromHierarchy();
             root = null;
         }
 
         void Build()
         {
-            if (root != null) root.ownPanel = null;
-            root = new TemplateContainer(sourceAsset != null ? sourceAsset.name : null) { name = gameObject.name + "-container" };
+            root?.RemoveFromHierarchy();
+            root = new TemplateContainer(sourceAsset != null ? sourceAsset.name : null) { name = gameObject.name + "-container", pickingMode = PickingMode.Ignore };
             root.style.width = Length.Percent(100);
             root.style.height = Length.Percent(100);
-            new Panel(root, this);
             sourceAsset?.CloneTree(root);
             if (!enabledDocuments.Contains(this)) enabledDocuments.Add(this);
+            Attach();
         }
+
+        /// <summary>Puts the root in its panel, after the documents of a lower or equal sorting order.</summary>
+        void Attach()
+        {
+            Panel panel;
+            if (m_PanelSettings == null) panel = defaultPanel ?? (defaultPanel = new Panel(null));
+            else if (!panels.TryGetValue(m_PanelSettings, out panel)) panels[m_PanelSettings] = panel = new Panel(m_PanelSettings);
+            root.RemoveFromHierarchy();
+            var siblings = panel.visualTree.hierarchy;
+            int index = 0;
+            while (index < siblings.childCount && DocumentOf(siblings[index])?.sortingOrder <= m_SortingOrder) index++;
+            siblings.Insert(index, root);
+        }
+
+        static UIDocument DocumentOf(VisualElement r) => enabledDocuments.FirstOrDefault(d => d.root == r);
 
         /// <summary>The enabled documents with a root, back to front (panel sorting order, then document sorting order).</summary>
         internal static List<UIDocument> Shown()
@@ -117,6 +145,7 @@ namespace UnityEngine.UIElements
                     view.BuildIfNeeded();
         }
 
+        /// <summary>Each document's root covers its panel (the reference resolution, or the screen).</summary>
         static void LayoutAll()
         {
             BuildCollections();

@@ -107,6 +107,8 @@ namespace UnityEngine.UIElements
             return container;
         }
 
+        public TemplateContainer CloneTree() => Instantiate();
+
         /// <summary>Adds the elements of this file under <paramref name="target"/>.</summary>
         public void CloneTree(VisualElement target)
         {
