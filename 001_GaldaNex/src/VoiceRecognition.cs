@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Windows.Speech;
 using Environment = System.Environment;
 using Process = System.Diagnostics.Process;

@@ -168,6 +168,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public bool isPartOfStaticBatch => false;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
@@ -401,7 +402,8 @@ namespace UnityEngine
         public void WakeUp() { }
     }
 
-    public enum AnimationPlayMode { Stop, Queue, Mix }
+    /// <summary>Unity's Stop, Queue, Mix; FORWARD, STOP and RESET are the names the program's animation calls use.</summary>
+    public enum AnimationPlayMode { Stop, Queue, Mix, FORWARD, STOP, RESET }
 
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 

@@ -264,6 +264,9 @@ namespace UnityEngine
             this[1, 0] * v.x + this[1, 1] * v.y + this[1, 2] * v.z,
             this[2, 0] * v.x + this[2, 1] * v.y + this[2, 2] * v.z);
 
+        public Vector3 GetPosition() => new Vector3(this[0, 3], this[1, 3], this[2, 3]);
+        public Quaternion rotation => Quaternion.LookRotation(GetColumn(2), GetColumn(1));
+        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
         public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
         public Vector4 GetRow(int i) => new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
 
