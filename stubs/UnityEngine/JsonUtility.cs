@@ -17,14 +17,18 @@ namespace UnityEngine
             {
                 var list = new List<MemberInfo>();
                 for (var t = objectType; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
+                {
+                    var own = new List<MemberInfo>();
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (f.IsNotSerialized || f.IsInitOnly) continue;
                         if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                         if (typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                         if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                        list.Insert(0, f);
+                        own.Add(f);
                     }
+                    list.InsertRange(0, own.OrderBy(f => f.MetadataToken));
+                }
                 return list;
             }
 

@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.Time: game time advanced by StandIn.Player a fixed step a frame (deterministic;
-// realtimeSinceStartup follows the same clock).
+// realtimeSinceStartup follows the same clock, plus the wall time spent inside a frame).
+using System;
+using System.Diagnostics;
+
 namespace UnityEngine
 {
     public static class Time
@@ -21,8 +24,25 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1;
         public static int frameCount => m_frameCount;
-        public static float realtimeSinceStartup => m_unscaled;
-        public static double realtimeSinceStartupAsDouble => m_unscaled;
+        /// <summary>Wall-clock time within a frame on top of a clock that advances at least a frame step a frame
+        /// (so waits in real time end, and a run of frames is not slowed by them).</summary>
+        public static float realtimeSinceStartup
+        {
+            get
+            {
+                lock (clock)
+                {
+                    var t = Math.Max(lastReal, realBase + (float)clock.Elapsed.TotalSeconds);
+                    lastReal = t;
+                    return t;
+                }
+            }
+        }
+
+        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
+
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static float realBase, lastReal;
         public static float timeSinceLevelLoad => m_time;
         public static int captureFramerate { get; set; }
         public static bool inFixedTimeStep => inFixed;
@@ -32,6 +52,11 @@ namespace UnityEngine
             m_frameCount++;
             m_unscaledDelta = step;
             m_unscaled += step;
+            lock (clock)
+            {
+                realBase = Math.Max(realBase + step, lastReal);
+                clock.Restart();
+            }
             m_deltaTime = step * timeScale;
             m_time += m_deltaTime;
         }
