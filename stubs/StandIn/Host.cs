@@ -49,6 +49,9 @@ namespace StandIn
         /// <summary>The mode the start runs in: player, editor or licence-admin.</summary>
         public static string Mode { get; set; } = "player";
 
+        /// <summary>True while a command runs.</summary>
+        public static bool Executing { get; private set; }
+
         /// <summary>Set when a command failed; the start returns a non-zero code.</summary>
         public static bool HadError { get; set; }
 
@@ -149,7 +152,20 @@ namespace StandIn
             }
             try
             {
-                handler(words.Skip(1).ToArray());
+                Executing = true;
+                try
+                {
+                    handler(words.Skip(1).ToArray());
+                }
+                finally
+                {
+                    Executing = false;
+                }
+                Player.QuitIfRequested();
+            }
+            catch (QuitException)
+            {
+                return false;
             }
             catch (TargetInvocationException e) when (e.InnerException is QuitException)
             {

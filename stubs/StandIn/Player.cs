@@ -419,7 +419,14 @@ namespace StandIn
                 RunInvokes();
                 Resume(Phase.Update);
                 Each("LateUpdate");
-                Host.RaiseAfterFrame();
+                try
+                {
+                    Host.RaiseAfterFrame();
+                }
+                catch (Exception e) when (!(e is QuitException))
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
                 foreach (var e in Input.TakeEvents().Concat(new[] { new UnityEngine.Event { type = UnityEngine.EventType.Repaint } }))
                 {
                     UnityEngine.Event.current = e;
@@ -444,16 +451,29 @@ namespace StandIn
         }
 
         /// <summary>Application.Quit: asks the wantsToQuit handlers, then quitting, OnApplicationQuit, the scene's
-        /// OnDisable/OnDestroy, and ends the run with a QuitException. Inside a frame it waits for the frame's end.</summary>
+        /// OnDisable/OnDestroy, and ends the run with a QuitException. Asked inside a frame or a command, it
+        /// happens at the end of that frame or command.</summary>
+        public static void RequestQuit()
+        {
+            if (inFrame || Host.Executing) quitRequested = true;
+            else Quit();
+        }
+
+        /// <summary>Quits now (see RequestQuit): throws QuitException unless a wantsToQuit handler refuses.</summary>
         public static void Quit()
         {
-            if (inFrame) { quitRequested = true; return; }
             quitRequested = false;
             if (!Application.AskWantsToQuit()) return;
             Application.RaiseQuitting();
             Each("OnApplicationQuit", false);
             foreach (var r in Roots.ToArray()) DestroyNow(r.gameObject);
             throw new QuitException();
+        }
+
+        /// <summary>Runs a quit asked during the command that just ran (Host calls it after each command).</summary>
+        internal static void QuitIfRequested()
+        {
+            if (quitRequested && !inFrame) Quit();
         }
 
         [Command("frames")]
@@ -465,6 +485,6 @@ namespace StandIn
         }
 
         [Command("quit")]
-        static void QuitCommand(string[] args) => Application.Quit();
+        static void QuitCommand(string[] args) => Quit();
     }
 }

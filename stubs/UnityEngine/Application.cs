@@ -115,8 +115,8 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        public static void Quit() => Player.Quit();
-        public static void Quit(int exitCode) => Player.Quit();
+        public static void Quit() => Player.RequestQuit();
+        public static void Quit(int exitCode) => Player.RequestQuit();
 
         public static void OpenURL(string url) => Host.Print("OpenURL: " + url);
 
