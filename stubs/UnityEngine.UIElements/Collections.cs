@@ -37,18 +37,9 @@ namespace UnityEngine.UIElements
         }
 
         public SelectionType selectionType { get; set; } = SelectionType.Single;
-        public float fixedItemHeight { get; set; } = 22;
 
         public event Action<IEnumerable<object>> selectionChanged;
         public event Action<IEnumerable<object>> itemsChosen;
-
-        public int selectedIndex
-        {
-            get => selected;
-            set => SetSelection(value);
-        }
-
-        public object selectedItem => selected >= 0 && selected < ItemCount ? ItemAt(selected) : null;
 
         internal abstract int ItemCount { get; }
         internal abstract object ItemAt(int index);
@@ -74,7 +65,7 @@ namespace UnityEngine.UIElements
             if (!built) Rebuild();
         }
 
-        public void SetSelection(int index)
+        internal void SetSelection(int index)
         {
             if (selectionType == SelectionType.None || index == selected) return;
             selected = index >= 0 && index < ItemCount ? index : -1;
@@ -111,7 +102,6 @@ namespace UnityEngine.UIElements
         public ListView(IList itemsSource, float itemHeight = -1, Func<VisualElement> makeItem = null, Action<VisualElement, int> bindItem = null)
         {
             this.itemsSource = itemsSource;
-            fixedItemHeight = itemHeight;
             this.makeItem = makeItem;
             this.bindItem = bindItem;
         }

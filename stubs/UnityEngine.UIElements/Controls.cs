@@ -1,5 +1,5 @@
 // Stand-in for the UnityEngine.UIElements controls the program uses: TextElement, Label, Button,
-// the value fields (BaseField<T>: TextField, IntegerField, FloatField, Toggle, Slider, SliderInt,
+// the value fields (BaseField<T>: TextField, FloatField, Toggle, Slider, SliderInt,
 // MinMaxSlider, DropdownField, RadioButtonGroup), Foldout, ScrollView, ProgressBar, GroupBox, Image and
 // TemplateContainer. Values, change events, clicks; nothing is drawn.
 using System;
@@ -51,7 +51,7 @@ namespace UnityEngine.UIElements
             if (string.IsNullOrEmpty(label)) labelElement.style.display = DisplayStyle.None;
         }
 
-        public Label labelElement { get; }
+        internal Label labelElement { get; }
 
         public string label
         {
@@ -133,12 +133,6 @@ namespace UnityEngine.UIElements
         public TextField(string label) : base(label) { rawValue = ""; }
 
         internal override string Coerce(string v) => v ?? "";
-    }
-
-    public class IntegerField : TextInputBaseField<int>
-    {
-        public IntegerField() : this(null) { }
-        public IntegerField(string label) : base(label) { SetValueWithoutNotify(0); }
     }
 
     public class FloatField : TextInputBaseField<float>
@@ -364,8 +358,6 @@ namespace UnityEngine.UIElements
 
     public class ProgressBar : VisualElement
     {
-        public float lowValue { get; set; }
-        public float highValue { get; set; } = 100;
         public float value { get; set; }
         public string title { get; set; } = "";
     }
@@ -383,9 +375,5 @@ namespace UnityEngine.UIElements
     /// <summary>The root of an instantiated UXML file or template.</summary>
     public class TemplateContainer : VisualElement
     {
-        public TemplateContainer() { }
-        public TemplateContainer(string templateId) { this.templateId = templateId; }
-
-        public string templateId { get; }
     }
 }

@@ -254,13 +254,12 @@ namespace UnityEngine.UIElements
     {
         public TextCore.Text.FontAsset fontAsset { get; set; }
 
-        public static FontDefinition FromSDFFont(TextCore.Text.FontAsset f) => new FontDefinition { fontAsset = f };
     }
 
     public struct StyleFontDefinition
     {
         public StyleFontDefinition(FontDefinition v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleFontDefinition(TextCore.Text.FontAsset f) : this(FontDefinition.FromSDFFont(f)) { }
+        public StyleFontDefinition(TextCore.Text.FontAsset f) : this(new FontDefinition { fontAsset = f }) { }
         public StyleFontDefinition(StyleKeyword keyword) { value = default; this.keyword = keyword; }
 
         public FontDefinition value { get; set; }

@@ -7,13 +7,6 @@ using System.Linq;
 
 namespace UnityEngine.UIElements
 {
-    public enum PanelScaleMode
-    {
-        ConstantPixelSize = 0,
-        ConstantPhysicalSize = 1,
-        ScaleWithScreenSize = 2
-    }
-
     public class PanelSettings : ScriptableObject
     {
         public Vector2Int referenceResolution { get; set; } = new Vector2Int(1920, 1080);
@@ -101,7 +94,7 @@ namespace UnityEngine.UIElements
         void Build()
         {
             root?.RemoveFromHierarchy();
-            root = new TemplateContainer(sourceAsset != null ? sourceAsset.name : null) { name = gameObject.name + "-container", pickingMode = PickingMode.Ignore };
+            root = new TemplateContainer { name = gameObject.name + "-container", pickingMode = PickingMode.Ignore };
             root.style.width = Length.Percent(100);
             root.style.height = Length.Percent(100);
             sourceAsset?.CloneTree(root);

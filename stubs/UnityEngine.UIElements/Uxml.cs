@@ -102,7 +102,7 @@ namespace UnityEngine.UIElements
 
         public TemplateContainer Instantiate()
         {
-            var container = new TemplateContainer(name);
+            var container = new TemplateContainer();
             CloneTree(container);
             return container;
         }
@@ -149,7 +149,7 @@ namespace UnityEngine.UIElements
                 var alias = x.Attribute("template")?.Value ?? "";
                 if (!templates.TryGetValue(alias, out var template))
                     throw new InvalidDataException($"{path}: no Template named '{alias}'");
-                var container = new TemplateContainer(alias);
+                var container = new TemplateContainer();
                 template.CloneTree(container);
                 element = container;
             }
@@ -218,7 +218,7 @@ namespace UnityEngine.UIElements
             return type;
         }
 
-        /// <summary>The attributes the views use: name, class, style, text, label, value, choices, ranges, tooltip, picking mode, enabled.</summary>
+        /// <summary>The attributes the views use: name, class, style, text, label, title, value, index, choices, ranges, read-only, tooltip, picking mode, enabled.</summary>
         static void Apply(VisualElement e, XElement x)
         {
             // The value goes last, once the range and choices it depends on are set.
@@ -234,7 +234,6 @@ namespace UnityEngine.UIElements
                     case "style": e.style.Parse(v); break;
                     case "tooltip": e.tooltip = v; break;
                     case "picking-mode": e.pickingMode = v == "Ignore" ? PickingMode.Ignore : PickingMode.Position; break;
-                    case "focusable": e.focusable = v == "true"; break;
                     case "enabled": e.SetEnabled(v != "false"); break;
                     case "text":
                         if (e is TextElement t) t.text = v;

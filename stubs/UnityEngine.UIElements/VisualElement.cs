@@ -50,7 +50,6 @@ namespace UnityEngine.UIElements
         public string tooltip { get; set; } = "";
         public object userData { get; set; }
         public PickingMode pickingMode { get; set; }
-        public bool focusable { get; set; }
         public bool enabledSelf { get; private set; } = true;
         public bool enabledInHierarchy => enabledSelf && (hierarchyParent == null || hierarchyParent.enabledInHierarchy);
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
@@ -74,8 +73,6 @@ namespace UnityEngine.UIElements
         public void RemoveFromClassList(string className) { classes.Remove(className); }
 
         public bool ClassListContains(string cls) => classes.Contains(cls);
-
-        public IEnumerable<string> GetClasses() => classes;
 
         // ---- tree ----
 
