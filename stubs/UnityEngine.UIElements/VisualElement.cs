@@ -77,7 +77,7 @@ namespace UnityEngine.UIElements
         // ---- tree ----
 
         /// <summary>The children as laid out, including an element's own inner parts.</summary>
-        public struct Hierarchy
+        public struct Hierarchy : IEquatable<Hierarchy>
         {
             readonly VisualElement owner;
 
@@ -116,6 +116,13 @@ namespace UnityEngine.UIElements
             public int IndexOf(VisualElement element) => owner.children.IndexOf(element);
             public VisualElement ElementAt(int index) => owner.children[index];
             public IEnumerable<VisualElement> Children() => owner.children.ToArray();
+
+            /// <summary>Two hierarchies are equal when they belong to the same element.</summary>
+            public bool Equals(Hierarchy other) => owner == other.owner;
+            public override bool Equals(object obj) => obj is Hierarchy h && Equals(h);
+            public override int GetHashCode() => owner == null ? 0 : owner.GetHashCode();
+            public static bool operator ==(Hierarchy a, Hierarchy b) => a.Equals(b);
+            public static bool operator !=(Hierarchy a, Hierarchy b) => !a.Equals(b);
         }
 
         public Hierarchy hierarchy => new Hierarchy(this);
