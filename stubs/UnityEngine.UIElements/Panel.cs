@@ -18,11 +18,16 @@ namespace UnityEngine.UIElements
     /// </summary>
     sealed class Panel : IPanel
     {
-        public Panel(PanelSettings settings)
+        public Panel(PanelSettings settings) : this(new VisualElement { name = (settings != null ? settings.name : "") + "-panel-root" }, settings) { }
+
+        /// <summary>A panel on a given root (an editor window's), with the settings of <paramref name="document"/> if any.</summary>
+        public Panel(VisualElement root, UIDocument document) : this(root, document != null ? document.panelSettings : null) { }
+
+        Panel(VisualElement root, PanelSettings settings)
         {
             Settings = settings;
-            visualTree = new VisualElement { name = (settings != null ? settings.name : "") + "-panel-root" };
-            visualTree.ownPanel = this;
+            visualTree = root;
+            root.ownPanel = this;
         }
 
         public VisualElement visualTree { get; }

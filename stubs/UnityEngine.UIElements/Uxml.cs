@@ -211,10 +211,10 @@ namespace UnityEngine.UIElements
                 })
                 .Where(t => t.Name == tag.LocalName && typeof(VisualElement).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .ToList();
-            type = candidates.FirstOrDefault(t => t.Namespace == tag.NamespaceName)
+            type = candidates.FirstOrDefault(t => (t.Namespace ?? "") == tag.NamespaceName)
                 ?? candidates.FirstOrDefault(t => t.Namespace == "UnityEngine.UIElements")
                 ?? candidates.FirstOrDefault();
-            types[key] = type;
+            if (type != null) types[key] = type;
             return type;
         }
 
