@@ -257,7 +257,7 @@ namespace UnityEngine.UIElements
         {
             if (style.display == DisplayStyle.None)
             {
-                layout = new Rect(x, y, 0, 0);
+                layout = new Rect(0, 0, 0, 0);
                 return Vector2.zero;
             }
             float width = Resolve(style.width, availableWidth, float.NaN);
