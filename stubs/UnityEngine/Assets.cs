@@ -124,12 +124,16 @@ namespace UnityEngine
                 {
                     Resize(bmp.Width, bmp.Height);
                     var px = Pixels;
+                    var rect = new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height);
+                    var bits = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    var row = new byte[bmp.Width * 4];
                     for (int y = 0; y < bmp.Height; y++)
+                    {
+                        System.Runtime.InteropServices.Marshal.Copy(bits.Scan0 + y * bits.Stride, row, 0, row.Length);
                         for (int x = 0; x < bmp.Width; x++)
-                        {
-                            var c = bmp.GetPixel(x, y);
-                            px[(bmp.Height - 1 - y) * bmp.Width + x] = new Color32(c.R, c.G, c.B, c.A);
-                        }
+                            px[(bmp.Height - 1 - y) * bmp.Width + x] = new Color32(row[x * 4 + 2], row[x * 4 + 1], row[x * 4], row[x * 4 + 3]);
+                    }
+                    bmp.UnlockBits(bits);
                 }
                 return true;
             }
