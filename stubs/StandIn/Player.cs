@@ -476,6 +476,31 @@ namespace StandIn
             if (quitRequested && !inFrame) Quit();
         }
 
+        /// <summary>Empties the scene (no OnDisable/OnDestroy calls) and sets time, input and the application's
+        /// events back to their start, for a new run in the same process (tests).</summary>
+        public static void Reset()
+        {
+            foreach (var g in sceneObjects.ToArray())
+            {
+                foreach (var c in g.components) c.destroyed = true;
+                g.destroyed = true;
+            }
+            sceneObjects.Clear();
+            Roots.Clear();
+            behaviours.Clear();
+            coroutines.Clear();
+            invocations.Clear();
+            pendingDestroy.Clear();
+            quitRequested = false;
+            inFrame = false;
+            UnityEngine.Time.Reset();
+            Input.Reset();
+            Application.ResetEvents();
+            Host.HadError = false;
+            Host.Answers.Clear();
+            Host.Files.Clear();
+        }
+
         [Command("frames")]
         static void Frames(string[] args)
         {

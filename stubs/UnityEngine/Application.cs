@@ -86,6 +86,15 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action<bool> focusChanged;
 
+        internal static void ResetEvents()
+        {
+            wantsToQuit = null;
+            quitting = null;
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            focusChanged = null;
+        }
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);

@@ -94,7 +94,8 @@ namespace UnityEngine
         {
             key = KeyCode.None;
             if (string.IsNullOrEmpty(name)) return false;
-            if (Enum.TryParse(name, true, out key)) return true;
+            if (name.Length == 1 && char.IsDigit(name[0])) { key = KeyCode.Alpha0 + (name[0] - '0'); return true; }
+            if (!char.IsDigit(name[0]) && Enum.TryParse(name, true, out key)) return true;
             switch (name.ToLowerInvariant())
             {
                 case "enter": key = KeyCode.Return; return true;
@@ -108,7 +109,6 @@ namespace UnityEngine
                 case "left shift": key = KeyCode.LeftShift; return true;
                 case "right shift": key = KeyCode.RightShift; return true;
             }
-            if (name.Length == 1 && char.IsDigit(name[0])) { key = KeyCode.Alpha0 + (name[0] - '0'); return true; }
             return false;
         }
 
@@ -170,6 +170,14 @@ namespace UnityEngine
             var r = events.ToList();
             events.Clear();
             return r;
+        }
+
+        internal static void Reset()
+        {
+            ResetInputAxes();
+            queued.Clear();
+            events.Clear();
+            mouse = lastMouse = queuedMouse = Vector3.zero;
         }
 
         internal static void EndFrame()

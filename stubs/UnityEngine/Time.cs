@@ -47,6 +47,14 @@ namespace UnityEngine
         public static int captureFramerate { get; set; }
         public static bool inFixedTimeStep => inFixed;
 
+        internal static void Reset()
+        {
+            m_time = m_deltaTime = m_unscaled = m_unscaledDelta = m_fixedTime = 0;
+            m_frameCount = 0;
+            timeScale = 1;
+            fixedDeltaTime = 0.02f;
+        }
+
         internal static void BeginFrame(float step)
         {
             m_frameCount++;
