@@ -10,6 +10,7 @@ using UnityEngine.UIElements;
 using System.Xml.Linq;
 using Cursor = UnityEngine.Cursor;
 using CursorLockMode = UnityEngine.CursorLockMode;
+using Application = UnityEngine.Application;
 using GaldaNex;
 
 public class EnvironmentAction : MonoBehaviour

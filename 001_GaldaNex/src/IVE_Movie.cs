@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.Video;

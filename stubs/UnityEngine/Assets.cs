@@ -98,6 +98,15 @@ namespace UnityEngine
         }
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, Pixels.Length); i++) Pixels[i] = colors[i]; }
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
+
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel) =>
+            SetPixels32(x, y, blockWidth, blockHeight, colors);
+
         public byte[] GetRawTextureData() => Pixels.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
 
         public void LoadRawTextureData(byte[] data)
