@@ -96,7 +96,15 @@ namespace StandIn
 
         static Object CopyAsset(Object original)
         {
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+            var type = original.GetType();
+            var copyCtor = type.GetConstructor(new[] { type });
+            if (copyCtor != null)
+            {
+                var c = (Object)copyCtor.Invoke(new object[] { original });
+                c.name = original.name + "(Clone)";
+                return c;
+            }
+            var copy = (Object)Activator.CreateInstance(type, true);
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
             CopyFields(original, copy, map);
             copy.name = original.name + "(Clone)";

@@ -179,6 +179,19 @@ namespace UnityEngine
         public int rendererPriority { get; set; }
         public uint renderingLayerMask { get; set; } = 1;
 
+        [NonSerialized] HashSet<Material> own = new HashSet<Material>();
+
+        HashSet<Material> Own => own ??= new HashSet<Material>();
+
+        Material Instance(int i)
+        {
+            var m = m_materials[i];
+            if (m == null || Own.Contains(m)) return m;
+            var copy = new Material(m) { name = m.name + " (Instance)" };
+            Own.Add(copy);
+            return m_materials[i] = copy;
+        }
+
         public Material sharedMaterial
         {
             get => m_materials.Count > 0 ? m_materials[0] : null;
@@ -189,18 +202,36 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The renderer's own copy of its first material (made on first use, as Unity does).</summary>
         public Material material
         {
             get
             {
-                if (m_materials.Count == 0) m_materials.Add(new Material((Shader)null) { name = "Default-Material (Instance)" });
-                return m_materials[0];
+                if (m_materials.Count == 0) m_materials.Add(new Material((Shader)null) { name = "Default-Material" });
+                return Instance(0);
             }
-            set => sharedMaterial = value;
+            set
+            {
+                sharedMaterial = value;
+                if (value != null) Own.Add(value);
+            }
         }
 
         public Material[] sharedMaterials { get => m_materials.ToArray(); set => m_materials = (value ?? new Material[0]).ToList(); }
-        public Material[] materials { get => m_materials.ToArray(); set => m_materials = (value ?? new Material[0]).ToList(); }
+
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < m_materials.Count; i++) Instance(i);
+                return m_materials.ToArray();
+            }
+            set
+            {
+                m_materials = (value ?? new Material[0]).ToList();
+                Own.UnionWith(m_materials.Where(m => m != null));
+            }
+        }
 
         public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
         public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
