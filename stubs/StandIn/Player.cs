@@ -1,6 +1,18 @@
 // The stand-in's frame loop and object lifecycle (what the Unity player does between the scripts): the scene's
-// objects, Awake/OnEnable/Start/Update/LateUpdate/FixedUpdate/OnGUI/OnDisable/OnDestroy, coroutines, Invoke,
-// delayed Destroy, Application.Quit, and the `frames` and `quit` commands. Not part of Unity's API.
+// objects, Awake/OnEnable/Start/Update/LateUpdate/FixedUpdate/OnGUI/OnDisable/OnDestroy, OnMouseDown/Up, coroutines,
+// Invoke, delayed Destroy, Application.Quit, and the `frames` and `quit` commands. Not part of Unity's API.
+//
+// For the start and the other stand-ins:
+//   - objects: `new GameObject(name)` is in the scene; AddComponent on an active object calls Awake and OnEnable at
+//     once, Start comes at the next frame; Resources.Load of a prefab gives an asset (outside the scene), Instantiate
+//     a live copy. Camera.main is the enabled Camera tagged "MainCamera".
+//   - Player.Frame() / Player.RunFrames(n): one or n frames (FrameStep seconds of game time each, 0.02 by default;
+//     Time.fixedDeltaTime 0.02, so one FixedUpdate a frame). Host.AfterFrame is raised after LateUpdate.
+//   - Player.Call(target, method, args): calls a script method as the player does (exceptions logged).
+//   - Player.RequestQuit() (Application.Quit) / Player.Quit(); Player.Reset() empties the scene for a new run.
+//   - Player.CreatingAsset: while true, new GameObjects are assets (prefab building).
+//   - Input.Queue(key, press) / Input.QueueTap(key): input for the next frame, as the key/keydown/keyup/mouse
+//     commands give it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -409,6 +421,7 @@ namespace StandIn
                         b.started = true;
                         Message(b, "Start");
                     }
+                MouseMessages();
                 while (UnityEngine.Time.NextFixedStep())
                 {
                     Each("FixedUpdate");
@@ -443,6 +456,36 @@ namespace StandIn
                 inFrame = false;
             }
             if (quitRequested) Quit();
+        }
+
+        static GameObject mouseTarget;
+
+        /// <summary>OnMouseDown/OnMouseDrag/OnMouseUp/OnMouseUpAsButton to the scripts of the object whose collider
+        /// is under the pointer (a ray from the main camera), as Unity sends them for the left button.</summary>
+        static void MouseMessages()
+        {
+            var cam = Camera.main;
+            GameObject Hit() =>
+                cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit) ? hit.collider.gameObject : null;
+            void Send(GameObject g, string message)
+            {
+                if (!Object.IsAlive(g) || !g.activeInHierarchy) return;
+                foreach (var b in g.components.OfType<MonoBehaviour>().ToArray())
+                    if (Running(b)) Message(b, message);
+            }
+            if (Input.GetMouseButtonDown(0))
+            {
+                mouseTarget = Hit();
+                Send(mouseTarget, "OnMouseDown");
+            }
+            else if (Input.GetMouseButton(0)) Send(mouseTarget, "OnMouseDrag");
+            if (Input.GetMouseButtonUp(0) && mouseTarget != null)
+            {
+                var target = mouseTarget;
+                mouseTarget = null;
+                Send(target, "OnMouseUp");
+                if (Hit() == target) Send(target, "OnMouseUpAsButton");
+            }
         }
 
         public static void RunFrames(int n)
@@ -493,6 +536,7 @@ namespace StandIn
             pendingDestroy.Clear();
             quitRequested = false;
             inFrame = false;
+            mouseTarget = null;
             UnityEngine.Time.Reset();
             Input.Reset();
             Application.ResetEvents();
