@@ -1,0 +1,14 @@
+// Stand-in for uGUI's layout groups: their spacing as data; nothing is laid out.
+namespace UnityEngine.UI
+{
+    public abstract class LayoutGroup : MonoBehaviour { }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+}

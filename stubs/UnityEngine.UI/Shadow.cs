@@ -1,0 +1,10 @@
+// Stand-in for uGUI's Shadow mesh effect: its colour and offset as data.
+namespace UnityEngine.UI
+{
+    public class Shadow : MonoBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+    }
+}
