@@ -1,8 +1,11 @@
 // Stand-in for uGUI's (com.unity.ugui) Graphic and MaskableGraphic: the base of the drawn UI
 // components, holding colour and material as data; nothing is drawn.
+using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : MonoBehaviour
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
     {
         static Graphic() => UguiSurface.Register();
 

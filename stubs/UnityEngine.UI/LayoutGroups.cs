@@ -1,7 +1,9 @@
 // Stand-in for uGUI's layout groups: their spacing as data; nothing is laid out.
+using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
-    public abstract class LayoutGroup : MonoBehaviour { }
+    public abstract class LayoutGroup : UIBehaviour { }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : MonoBehaviour
+    public class Selectable : UIBehaviour
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
