@@ -15,7 +15,7 @@ namespace UnityEngine.Rendering.PostProcessing
         }
 
         public Transform volumeTrigger;
-        public int volumeLayer = -1;
+        public LayerMask volumeLayer = -1;
         public bool stopNaNPropagation = true;
         public bool finalBlitToCameraTarget = false;
         public Antialiasing antialiasingMode = Antialiasing.None;
