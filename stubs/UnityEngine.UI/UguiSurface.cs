@@ -18,7 +18,7 @@ namespace UnityEngine.UI
         }
 
         static IEnumerable<T> Shown<T>() where T : Selectable =>
-            Object.FindObjectsOfType<T>().Where(c => c != null && c.isActiveAndEnabled && c.gameObject.activeInHierarchy);
+            Object.FindObjectsOfType<T>().Where(c => c != null && c.isActiveAndEnabled);
 
         static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
@@ -29,23 +29,26 @@ namespace UnityEngine.UI
             return false;
         }
 
+        /// <summary>One line a shown control, in hierarchy order: type, #name, "text", = value, [choices], [disabled].</summary>
         public IEnumerable<string> Dump(string name)
         {
             var lines = new List<(string path, string line)>();
-            void Add(Component c, string type, string value, bool interactable) =>
-                lines.Add((PathOf(c.transform), $"{type} {c.name} \"{value}\"{(interactable ? "" : " (disabled)")}"));
+            void Add(Component c, string text, string value, bool interactable, string choices = null) =>
+                lines.Add((PathOf(c.transform), $"{c.GetType().Name} #{c.name}"
+                    + (text != null ? $" \"{text}\"" : "") + (value != null ? " = " + value : "")
+                    + (choices != null ? $" [{choices}]" : "") + (interactable ? "" : " [disabled]")));
 
             foreach (var b in Shown<Button>())
-                Add(b, "Button", b.GetComponentInChildren<Text>()?.text ?? "", b.interactable);
+                Add(b, b.GetComponentInChildren<Text>()?.text ?? "", null, b.interactable);
             foreach (var t in Shown<Toggle>())
-                Add(t, "Toggle", t.isOn ? "true" : "false", t.interactable);
+                Add(t, null, t.isOn ? "true" : "false", t.interactable);
             foreach (var d in Shown<Dropdown>())
-                Add(d, "Dropdown", d.options.Count > d.value ? d.options[d.value].text : "", d.interactable);
+                Add(d, null, d.options.Count > d.value ? d.options[d.value].text : "", d.interactable, string.Join("|", d.options.Select(o => o.text)));
             foreach (var f in Shown<InputField>())
-                Add(f, "InputField", f.text, f.interactable);
-            foreach (var t in Object.FindObjectsOfType<Text>().Where(t => t != null && t.isActiveAndEnabled && t.gameObject.activeInHierarchy))
+                Add(f, null, f.text, f.interactable);
+            foreach (var t in Object.FindObjectsOfType<Text>().Where(t => t != null && t.isActiveAndEnabled))
                 if (t.GetComponentInParent<Selectable>() == null)
-                    lines.Add((PathOf(t.transform), $"Text {t.name} \"{t.text}\""));
+                    Add(t, t.text, null, true);
 
             return lines.Where(l => name == null || ("/" + l.path + "/").Contains("/" + name + "/"))
                 .OrderBy(l => l.path, StringComparer.Ordinal).Select(l => l.line).ToList();

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Windows.Speech (the Windows speech engine): GrammarRecognizer reads its
 // SRGS grammar file; the run's `say PHRASE [KEY=VALUE ...]` command stands for what was heard and
 // raises OnPhraseRecognized on every running recognizer, with those semantic meanings. A phrase whose
-// words are all in the grammar is heard with High confidence, any other is Rejected.
+// words are all in the grammar is heard with High confidence, any other with Low (dropped by a
+// recognizer whose minimum confidence is higher).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,7 +85,7 @@ namespace UnityEngine.Windows.Speech
         internal override ConfidenceLevel Hear(string phrase)
         {
             var heard = Words(phrase).ToArray();
-            return heard.Length > 0 && heard.All(words.Contains) ? ConfidenceLevel.High : ConfidenceLevel.Rejected;
+            return heard.Length > 0 && heard.All(words.Contains) ? ConfidenceLevel.High : ConfidenceLevel.Low;
         }
 
         static IEnumerable<string> Words(string text) => text.Split(new[] { ' ', '\t', '\r', '\n', ',', '.', '?', '!' }, StringSplitOptions.RemoveEmptyEntries);
