@@ -12,6 +12,9 @@ namespace UnityEngine.Rendering.PostProcessing
         public bool loop;
         public Vector2 range;
 
+        /// <summary>For the serializer, which makes the object before it fills its fields.</summary>
+        Spline() { }
+
         public Spline(AnimationCurve curve, float zeroValue, bool loop, Vector2 range)
         {
             this.curve = curve;
