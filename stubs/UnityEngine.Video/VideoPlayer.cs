@@ -50,6 +50,7 @@ namespace UnityEngine.Video
         readonly Dictionary<ushort, bool> directAudioMute = new Dictionary<ushort, bool>();
 
         static readonly List<VideoPlayer> players = new List<VideoPlayer>();
+        static bool ticking;
 
         public string url
         {
@@ -134,8 +135,11 @@ namespace UnityEngine.Video
 
         static void Track(VideoPlayer player)
         {
-            if (players.Count == 0)
+            if (!ticking)
+            {
+                ticking = true;
                 Host.AfterFrame += Tick;
+            }
             if (!players.Contains(player))
                 players.Add(player);
         }
