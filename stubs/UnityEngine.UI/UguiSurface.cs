@@ -22,13 +22,6 @@ namespace UnityEngine.UI
 
         static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-        static bool Under(Component c, string name)
-        {
-            for (var t = c.transform; t != null; t = t.parent)
-                if (t.name == name) return true;
-            return false;
-        }
-
         /// <summary>One line a shown control, in hierarchy order: type, #name, "text", = value, [choices], [disabled].</summary>
         public IEnumerable<string> Dump(string name)
         {
