@@ -1,0 +1,91 @@
+// Stand-in for UnityEditor.EditorWindow: a window of the editor with its UI Toolkit root. Opening
+// one (GetWindow, Show) calls its OnEnable and CreateGUI at once; the editor host calls OnGUI once a
+// frame; Close calls OnDisable and OnDestroy. The open windows are listed for the UI commands
+// (StandIn.EditorHost).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+namespace UnityEditor
+{
+    public class EditorWindow : ScriptableObject
+    {
+        /// <summary>The shown windows, in the order they were opened.</summary>
+        internal static readonly List<EditorWindow> Open = new List<EditorWindow>();
+
+        VisualElement root;
+        bool enabled;
+
+        public GUIContent titleContent { get; set; }
+
+        public Vector2 minSize { get; set; }
+
+        public VisualElement rootVisualElement => root ??= new VisualElement();
+
+        /// <summary>The open window of that type, or a new one, shown.</summary>
+        public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(null);
+
+        public static T GetWindow<T>(string title) where T : EditorWindow
+        {
+            var window = Open.OfType<T>().FirstOrDefault();
+            if (window == null)
+            {
+                window = CreateInstance<T>();
+                window.titleContent = new GUIContent(title ?? typeof(T).Name);
+                window.Show();
+            }
+            else if (title != null)
+            {
+                window.titleContent = new GUIContent(title);
+            }
+            return window;
+        }
+
+        public void Show()
+        {
+            if (Open.Contains(this)) return;
+            titleContent ??= new GUIContent(GetType().Name);
+            if (!enabled)
+            {
+                enabled = true;
+                Call("OnEnable");
+            }
+            Open.Add(this);
+            StandIn.Host.Print($"window opened: {GetType().Name}");
+            Call("CreateGUI");
+        }
+
+        public void Close()
+        {
+            if (!Open.Remove(this)) return;
+            StandIn.Host.Print($"window closed: {titleContent?.text ?? GetType().Name}");
+            Call("OnDisable");
+            Call("OnDestroy");
+        }
+
+        /// <summary>Calls the window's own message method of that name (any access), when it has one.</summary>
+        internal void Call(string message)
+        {
+            for (var type = GetType(); type != null && type != typeof(EditorWindow); type = type.BaseType)
+            {
+                var method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (method != null)
+                {
+                    try
+                    {
+                        method.Invoke(this, null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    }
+                    return;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in for UnityEditor.Selection: the editor's selected objects, set by the program or by the
+// run's `select NAME...` command (a GameObject found by name or path; no name clears it).
+using System.Linq;
+using StandIn;
+using UnityEngine;
+
+namespace UnityEditor
+{
+    public static class Selection
+    {
+        static GameObject[] selected = new GameObject[0];
+
+        public static GameObject activeGameObject
+        {
+            get => selected.FirstOrDefault(go => go != null);
+            set => selected = value == null ? new GameObject[0] : new[] { value };
+        }
+
+        public static GameObject[] gameObjects => selected.Where(go => go != null).ToArray();
+
+        public static Transform[] transforms => gameObjects.Select(go => go.transform).ToArray();
+
+        [Command("select")]
+        static void Select(string[] args)
+        {
+            var found = args.Select(name => (name, go: GameObject.Find(name))).ToArray();
+            foreach (var missing in found.Where(f => f.go == null))
+                Host.Error($"select: no GameObject '{missing.name}'");
+            selected = found.Where(f => f.go != null).Select(f => f.go).ToArray();
+            Host.Print("selected: " + string.Join(", ", selected.Select(go => go.name)));
+        }
+    }
+}
