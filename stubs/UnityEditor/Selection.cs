@@ -1,5 +1,6 @@
 // Stand-in for UnityEditor.Selection: the editor's selected objects, set by the program or by the
-// run's `select NAME...` command (a GameObject found by name or path; no name clears it).
+// run's `select NAME...` command (a scene GameObject found by name or path, or a prefab asset by
+// its "Assets/....prefab" path; no name clears it).
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -23,7 +24,9 @@ namespace UnityEditor
         [Command("select")]
         static void Select(string[] args)
         {
-            var found = args.Select(name => (name, go: GameObject.Find(name))).ToArray();
+            var found = args.Select(name => (name, go: name.StartsWith("Assets/")
+                ? AssetDatabase.LoadAssetAtPath<GameObject>(name)
+                : GameObject.Find(name))).ToArray();
             foreach (var missing in found.Where(f => f.go == null))
                 Host.Error($"select: no GameObject '{missing.name}'");
             selected = found.Where(f => f.go != null).Select(f => f.go).ToArray();
