@@ -1,6 +1,6 @@
-// Stand-in for UnityEditor.AssetDatabase: the project's assets are the files under the Assets
-// folder, Application.dataPath (002_PelneRix/Assets in the editor start); an asset path
-// "Assets/a/b.x" is the file <dataPath>/a/b.x. A GUID is the MD5 of the asset path.
+// Stand-in for UnityEditor.AssetDatabase: the project's assets are the files under its Assets
+// folder, 002_PelneRix/Assets in the repository; an asset path "Assets/a/b.x" is the file
+// <Assets folder>/a/b.x. A GUID is the MD5 of the asset path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,14 +19,12 @@ namespace UnityEditor
         static readonly Dictionary<string, string> guids = new Dictionary<string, string>();
         static readonly ConditionalWeakTable<Object, string> assetPaths = new ConditionalWeakTable<Object, string>();
 
-        /// <summary>The file or folder of an asset path on disk ("Assets/..." under Application.dataPath).</summary>
-        internal static string DiskPath(string assetPath)
-        {
-            var path = assetPath.Replace('\\', '/').TrimEnd('/');
-            if (path == "Assets") return Application.dataPath;
-            if (path.StartsWith("Assets/")) return Path.Combine(Application.dataPath, path.Substring(7));
-            return Path.Combine(Path.GetDirectoryName(Application.dataPath), path);
-        }
+        /// <summary>The project's Assets folder on disk.</summary>
+        internal static string AssetsFolder { get; set; } = Path.Combine(Application.RepoRoot, "002_PelneRix", "Assets");
+
+        /// <summary>The file or folder of an asset path on disk (relative to the project, the Assets folder's parent).</summary>
+        internal static string DiskPath(string assetPath) =>
+            Path.Combine(Path.GetDirectoryName(AssetsFolder), assetPath.Replace('\\', '/').TrimEnd('/'));
 
         /// <summary>Remembers the asset path an object was loaded from or saved to.</summary>
         internal static void Register(Object asset, string assetPath)
@@ -88,7 +86,7 @@ namespace UnityEditor
             var words = (filter ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             var types = words.Where(w => w.StartsWith("t:", StringComparison.OrdinalIgnoreCase)).Select(w => w.Substring(2).ToLowerInvariant()).ToList();
             var names = words.Where(w => !w.StartsWith("t:", StringComparison.OrdinalIgnoreCase)).ToList();
-            var root = Application.dataPath;
+            var root = AssetsFolder;
             if (!Directory.Exists(root)) return new string[0];
             return Directory.EnumerateFileSystemEntries(root, "*", SearchOption.AllDirectories)
                 .Where(f => !f.EndsWith(".meta"))

@@ -8,7 +8,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
+using System.Text;
 using UnityEditor;
+using UnityEngine.UIElements;
 
 namespace StandIn
 {
@@ -84,22 +86,107 @@ namespace StandIn
             }
         }
 
-        /// <summary>The open editor windows: each is dumped under its title, and its root answers click and set.</summary>
+        /// <summary>
+        /// The open editor windows' UI Toolkit roots, read as the UIDocument surface reads documents:
+        /// each window is dumped under its title, the last opened is the front-most for click and set.
+        /// </summary>
         sealed class WindowSurface : ISurface
         {
             public IEnumerable<string> Dump(string name)
             {
-                foreach (var window in EditorWindow.Open.ToArray())
+                var lines = new List<string>();
+                if (name == null)
                 {
-                    if (name == null)
-                        yield return $"EditorWindow \"{window.titleContent?.text}\"";
-                    // TODO: the UI Toolkit tree of window.rootVisualElement through the ui helper.
+                    foreach (var window in EditorWindow.Open.ToArray())
+                    {
+                        lines.Add($"EditorWindow \"{window.titleContent?.text}\"");
+                        foreach (var child in window.rootVisualElement.hierarchy.Children())
+                            Write(child, 1, lines);
+                    }
                 }
+                else
+                {
+                    var element = Find(name, false, null);
+                    if (element != null) Write(element, 0, lines);
+                }
+                return lines;
             }
 
-            public bool Click(string name, int count) => false;
+            public bool Click(string name, int count)
+            {
+                var element = Find(name, true, null);
+                if (element == null) return false;
+                for (int clicks = 1; clicks <= count; clicks++)
+                {
+                    element.SendEvent(new PointerDownEvent { clickCount = clicks });
+                    element.SendEvent(new MouseDownEvent { clickCount = clicks });
+                    element.SendEvent(new PointerUpEvent { clickCount = clicks });
+                    element.SendEvent(new MouseUpEvent { clickCount = clicks });
+                    element.SendEvent(new ClickEvent { clickCount = clicks });
+                }
+                return true;
+            }
 
-            public bool Set(string name, string value) => false;
+            public bool Set(string name, string value)
+            {
+                var element = Find(name, true, e => e is ITextValue || e is BaseVerticalCollectionView);
+                if (element == null) return false;
+                bool done = element is ITextValue field ? field.SetFromText(value) : ((BaseVerticalCollectionView)element).SelectByText(value);
+                if (!done) Host.Error($"'{value}' is not a value of {element.GetType().Name} '{name}'");
+                return true;
+            }
+
+            /// <summary>The shown element of that name, front-most window first; enabled too when <paramref name="enabled"/>.</summary>
+            static VisualElement Find(string name, bool enabled, Func<VisualElement, bool> kind)
+            {
+                foreach (var window in EditorWindow.Open.AsEnumerable().Reverse().ToArray())
+                {
+                    foreach (var view in window.rootVisualElement.Query<BaseVerticalCollectionView>().ToList())
+                        view.BuildIfNeeded();
+                    var found = window.rootVisualElement.Query<VisualElement>().ToList()
+                        .FirstOrDefault(e => e.name == name
+                            && !e.isInternal && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
+                    if (found != null) return found;
+                }
+                return null;
+            }
+
+            /// <summary>One line an element (type, #name, text or value, markers), then its shown children one step in.</summary>
+            static void Write(VisualElement e, int depth, List<string> lines)
+            {
+                if (e.isInternal) return;
+                if (e.isContentContainer)
+                {
+                    if (e.IsShownSelf)
+                        foreach (var child in e.hierarchy.Children())
+                            Write(child, depth, lines);
+                    return;
+                }
+                var line = new StringBuilder(new string(' ', depth * 2)).Append(e.GetType().Name);
+                if (!string.IsNullOrEmpty(e.name)) line.Append(" #").Append(e.name);
+                var text = Text(e);
+                if (!string.IsNullOrEmpty(text)) line.Append(" \"").Append(text).Append('"');
+                if (e is ITextValue field) line.Append(" = ").Append(field.ValueText);
+                if (e is DropdownField dropdown) line.Append(" [").Append(string.Join("|", dropdown.choices)).Append(']');
+                bool hidden = !e.IsShownSelf;
+                if (hidden) line.Append(" [hidden]");
+                if (!e.enabledSelf) line.Append(" [disabled]");
+                lines.Add(line.ToString());
+                if (hidden) return;
+                foreach (var child in e.hierarchy.Children()) Write(child, depth + 1, lines);
+            }
+
+            static string Text(VisualElement e)
+            {
+                switch (e)
+                {
+                    case TextElement t: return t.text;
+                    case Toggle toggle: return string.IsNullOrEmpty(toggle.label) ? toggle.text : toggle.label;
+                    case Foldout foldout: return foldout.text;
+                    case ITextValue _: return e.GetType().GetProperty("label")?.GetValue(e) as string;
+                    default: return null;
+                }
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for UnityEditor.EditorWindow: a window of the editor with its UI Toolkit root. Opening
-// one (GetWindow, Show) calls its OnEnable and CreateGUI at once; the editor host calls OnGUI once a
-// frame; Close calls OnDisable and OnDestroy. The open windows are listed for the UI commands
-// (StandIn.EditorHost).
+// Stand-in for UnityEditor.EditorWindow: a window of the editor with its UI Toolkit root. Made by
+// CreateInstance (Awake, OnEnable); showing it (GetWindow, Show) calls its CreateGUI at once; the
+// editor host calls OnGUI once a frame; Close destroys it (OnDisable, OnDestroy). The open windows
+// are listed for the UI commands (StandIn.EditorHost).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,13 +18,24 @@ namespace UnityEditor
         internal static readonly List<EditorWindow> Open = new List<EditorWindow>();
 
         VisualElement root;
-        bool enabled;
 
         public GUIContent titleContent { get; set; }
 
         public Vector2 minSize { get; set; }
 
-        public VisualElement rootVisualElement => root ??= new VisualElement();
+        /// <summary>The window's UI Toolkit root, on a panel of its own.</summary>
+        public VisualElement rootVisualElement
+        {
+            get
+            {
+                if (root == null)
+                {
+                    root = new VisualElement();
+                    new Panel(root, null);
+                }
+                return root;
+            }
+        }
 
         /// <summary>The open window of that type, or a new one, shown.</summary>
         public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(null);
@@ -49,11 +60,6 @@ namespace UnityEditor
         {
             if (Open.Contains(this)) return;
             titleContent ??= new GUIContent(GetType().Name);
-            if (!enabled)
-            {
-                enabled = true;
-                Call("OnEnable");
-            }
             Open.Add(this);
             StandIn.Host.Print($"window opened: {GetType().Name}");
             Call("CreateGUI");
@@ -63,8 +69,7 @@ namespace UnityEditor
         {
             if (!Open.Remove(this)) return;
             StandIn.Host.Print($"window closed: {titleContent?.text ?? GetType().Name}");
-            Call("OnDisable");
-            Call("OnDestroy");
+            DestroyImmediate(this);
         }
 
         /// <summary>Calls the window's own message method of that name (any access), when it has one.</summary>
