@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -72,7 +71,8 @@ namespace UnityEditor
             DestroyImmediate(this);
         }
 
-        /// <summary>Calls the window's own message method of that name (any access), when it has one.</summary>
+        /// <summary>Calls the window's own message method of that name (any access) as the player calls
+        /// script messages: an exception is logged and the editor goes on.</summary>
         internal void Call(string message)
         {
             for (var type = GetType(); type != null && type != typeof(EditorWindow); type = type.BaseType)
@@ -80,14 +80,7 @@ namespace UnityEditor
                 var method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (method != null)
                 {
-                    try
-                    {
-                        method.Invoke(this, null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    }
+                    StandIn.Player.Call(this, method, null);
                     return;
                 }
             }
