@@ -49,9 +49,11 @@ namespace UnityEditor
         public static string GetAssetPath(Object asset) =>
             asset != null && assetPaths.TryGetValue(asset, out var path) ? path : "";
 
-        /// <summary>Makes the folder parentFolder/newFolderName; its GUID, or empty when the parent does not exist.</summary>
+        /// <summary>Makes the folder parentFolder/newFolderName; its GUID, or empty when the parent does not exist
+        /// (the Assets folder always does: a project has one).</summary>
         public static string CreateFolder(string parentFolder, string newFolderName)
         {
+            Directory.CreateDirectory(AssetsFolder);
             if (!Directory.Exists(DiskPath(parentFolder))) return "";
             var path = parentFolder.TrimEnd('/') + "/" + newFolderName;
             Directory.CreateDirectory(DiskPath(path));
