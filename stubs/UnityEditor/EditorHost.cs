@@ -88,7 +88,8 @@ namespace StandIn
 
         /// <summary>
         /// The open editor windows' UI Toolkit roots, read as the UIDocument surface reads documents:
-        /// each window is dumped under its title, the last opened is the front-most for click and set.
+        /// each window is dumped under its title, the last opened is the front-most for click and set; a click
+        /// names an element, or else the text it shows.
         /// </summary>
         sealed class WindowSurface : ISurface
         {
@@ -114,7 +115,7 @@ namespace StandIn
 
             public bool Click(string name, int count)
             {
-                var element = Find(name, true, null);
+                var element = Find(name, true, null) ?? FindByText(name);
                 if (element == null) return false;
                 for (int clicks = 1; clicks <= count; clicks++)
                 {
@@ -137,18 +138,31 @@ namespace StandIn
             }
 
             /// <summary>The shown element of that name, front-most window first; enabled too when <paramref name="enabled"/>.</summary>
-            static VisualElement Find(string name, bool enabled, Func<VisualElement, bool> kind)
+            static VisualElement Find(string name, bool enabled, Func<VisualElement, bool> kind) =>
+                Shown<VisualElement>(e => e.name == name && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
+
+            /// <summary>When no element has that name: the shown, enabled text element showing that text (a list row, ...).</summary>
+            static VisualElement FindByText(string text) =>
+                Shown<TextElement>(e => e.text == text && e.enabledInHierarchy);
+
+            static T Shown<T>(Func<T, bool> match) where T : VisualElement
             {
                 foreach (var window in EditorWindow.Open.AsEnumerable().Reverse().ToArray())
                 {
                     foreach (var view in window.rootVisualElement.Query<BaseVerticalCollectionView>().ToList())
                         view.BuildIfNeeded();
-                    var found = window.rootVisualElement.Query<VisualElement>().ToList()
-                        .FirstOrDefault(e => e.name == name
-                            && !e.isInternal && e.IsShown && (!enabled || e.enabledInHierarchy) && (kind == null || kind(e)));
+                    var found = window.rootVisualElement.Query<T>().ToList().FirstOrDefault(e => !Inner(e) && e.IsShown && match(e));
                     if (found != null) return found;
                 }
                 return null;
+            }
+
+            /// <summary>Part of a control's inside (its label, its text input).</summary>
+            static bool Inner(VisualElement e)
+            {
+                for (; e != null; e = e.parent)
+                    if (e.isInternal) return true;
+                return false;
             }
 
             /// <summary>One line an element (type, #name, text or value, markers), then its shown children one step in.</summary>
