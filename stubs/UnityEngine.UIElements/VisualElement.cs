@@ -50,7 +50,6 @@ namespace UnityEngine.UIElements
         public string tooltip { get; set; } = "";
         public object userData { get; set; }
         public PickingMode pickingMode { get; set; }
-        public bool focusable { get; set; }
         public bool enabledSelf { get; private set; } = true;
         public bool enabledInHierarchy => enabledSelf && (hierarchyParent == null || hierarchyParent.enabledInHierarchy);
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
@@ -75,12 +74,10 @@ namespace UnityEngine.UIElements
 
         public bool ClassListContains(string cls) => classes.Contains(cls);
 
-        public IEnumerable<string> GetClasses() => classes;
-
         // ---- tree ----
 
         /// <summary>The children as laid out, including an element's own inner parts.</summary>
-        public struct Hierarchy
+        public struct Hierarchy : IEquatable<Hierarchy>
         {
             readonly VisualElement owner;
 
@@ -119,6 +116,13 @@ namespace UnityEngine.UIElements
             public int IndexOf(VisualElement element) => owner.children.IndexOf(element);
             public VisualElement ElementAt(int index) => owner.children[index];
             public IEnumerable<VisualElement> Children() => owner.children.ToArray();
+
+            /// <summary>Two hierarchies are equal when they belong to the same element.</summary>
+            public bool Equals(Hierarchy other) => owner == other.owner;
+            public override bool Equals(object obj) => obj is Hierarchy h && Equals(h);
+            public override int GetHashCode() => owner == null ? 0 : owner.GetHashCode();
+            public static bool operator ==(Hierarchy a, Hierarchy b) => a.Equals(b);
+            public static bool operator !=(Hierarchy a, Hierarchy b) => !a.Equals(b);
         }
 
         public Hierarchy hierarchy => new Hierarchy(this);
