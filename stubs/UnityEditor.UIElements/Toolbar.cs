@@ -1,5 +1,6 @@
 // Stand-in for UnityEditor.UIElements' toolbar controls: Toolbar (a row holding the others),
-// ToolbarMenu (a text with a drop arrow) and ToolbarSearchField (a text field whose value is the
+// ToolbarMenu (a text with a drop arrow; a click opens its menu, whose actions the editor window
+// surface then shows and clicks by name) and ToolbarSearchField (a text field whose value is the
 // search text, with its ChangeEvent).
 using UnityEngine.UIElements;
 
@@ -19,10 +20,20 @@ namespace UnityEditor.UIElements
             Add(new VisualElement { name = "unity-arrow", isInternal = true });
         }
 
+        /// <summary>The toolbar menu whose menu is open, until the next click.</summary>
+        internal static ToolbarMenu Opened;
+
+        public DropdownMenu menu { get; } = new DropdownMenu();
+
         public override string text
         {
             get => textElement.text;
             set => textElement.text = value ?? "";
+        }
+
+        internal override void ExecuteDefaultAction(EventBase evt)
+        {
+            if (evt is ClickEvent && enabledInHierarchy) Opened = this;
         }
     }
 

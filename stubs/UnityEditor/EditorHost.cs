@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using UnityEditor;
+using UnityEditor.UIElements;
 using UnityEngine.UIElements;
 
 namespace StandIn
@@ -17,17 +18,28 @@ namespace StandIn
     public static class EditorHost
     {
         static Assembly program;
+        static bool hooked;
 
-        /// <summary>Starts the editor over the program assembly: load-time constructors, frame hook, window surface.</summary>
+        /// <summary>
+        /// Starts the editor over the program assembly: no window open, nothing selected, the frame hook and
+        /// the window surface, the load-time constructors (a static constructor runs once a process).
+        /// </summary>
         public static void Start(Assembly programAssembly)
         {
             program = programAssembly;
-            Host.AfterFrame += () =>
+            EditorWindow.Open.Clear();
+            ToolbarMenu.Opened = null;
+            Selection.activeGameObject = null;
+            if (!hooked)
             {
-                foreach (var window in EditorWindow.Open.ToArray())
-                    window.Call("OnGUI");
-            };
-            Host.Surfaces.Add(new WindowSurface());
+                hooked = true;
+                Host.AfterFrame += () =>
+                {
+                    foreach (var window in EditorWindow.Open.ToArray())
+                        window.Call("OnGUI");
+                };
+                Host.Surfaces.Add(new WindowSurface());
+            }
             foreach (var type in Types().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);
         }
@@ -89,7 +101,7 @@ namespace StandIn
         /// <summary>
         /// The open editor windows' UI Toolkit roots, read as the UIDocument surface reads documents:
         /// each window is dumped under its title, the last opened is the front-most for click and set; a click
-        /// names an element, or else the text it shows.
+        /// names an element, or else the text it shows; after a click on a toolbar menu, an action of its open menu.
         /// </summary>
         sealed class WindowSurface : ISurface
         {
@@ -100,6 +112,7 @@ namespace StandIn
                 {
                     foreach (var window in EditorWindow.Open.ToArray())
                     {
+                        Build(window);
                         lines.Add($"EditorWindow \"{window.titleContent?.text}\"");
                         foreach (var child in window.rootVisualElement.hierarchy.Children())
                             Write(child, 1, lines);
@@ -115,6 +128,15 @@ namespace StandIn
 
             public bool Click(string name, int count)
             {
+                var menu = ToolbarMenu.Opened;
+                ToolbarMenu.Opened = null;
+                var action = menu?.menu.MenuItems().OfType<DropdownMenuAction>()
+                    .FirstOrDefault(a => a.name == name && (a.status & DropdownMenuAction.Status.Hidden) == 0);
+                if (action != null)
+                {
+                    action.Execute();
+                    return true;
+                }
                 var element = Find(name, true, null) ?? FindByText(name);
                 if (element == null) return false;
                 for (int clicks = 1; clicks <= count; clicks++)
@@ -149,12 +171,28 @@ namespace StandIn
             {
                 foreach (var window in EditorWindow.Open.AsEnumerable().Reverse().ToArray())
                 {
-                    foreach (var view in window.rootVisualElement.Query<BaseVerticalCollectionView>().ToList())
-                        view.BuildIfNeeded();
+                    Build(window);
                     var found = window.rootVisualElement.Query<T>().ToList().FirstOrDefault(e => !Inner(e) && e.IsShown && match(e));
                     if (found != null) return found;
                 }
                 return null;
+            }
+
+            /// <summary>Makes the rows of the window's collection views that were never built, as its first layout
+            /// does: an exception of the program's cell callbacks is logged, as the editor logs it.</summary>
+            static void Build(EditorWindow window)
+            {
+                foreach (var view in window.rootVisualElement.Query<BaseVerticalCollectionView>().ToList())
+                {
+                    try
+                    {
+                        view.BuildIfNeeded();
+                    }
+                    catch (Exception e)
+                    {
+                        UnityEngine.Debug.LogException(e);
+                    }
+                }
             }
 
             /// <summary>Part of a control's inside (its label, its text input).</summary>
@@ -187,6 +225,11 @@ namespace StandIn
                 if (!e.enabledSelf) line.Append(" [disabled]");
                 lines.Add(line.ToString());
                 if (hidden) return;
+                if (e == ToolbarMenu.Opened)
+                    foreach (var action in ToolbarMenu.Opened.menu.MenuItems().OfType<DropdownMenuAction>())
+                        if ((action.status & DropdownMenuAction.Status.Hidden) == 0)
+                            lines.Add(new string(' ', depth * 2 + 2) + $"DropdownMenuAction \"{action.name}\""
+                                + ((action.status & DropdownMenuAction.Status.Disabled) != 0 ? " [disabled]" : ""));
                 foreach (var child in e.hierarchy.Children()) Write(child, depth + 1, lines);
             }
 

@@ -29,8 +29,8 @@ namespace UnityEditor
             {
                 if (root == null)
                 {
-                    root = new VisualElement();
-                    new Panel(root, null);
+                    root = new Panel(null).visualTree;
+                    root.name = "rootVisualContainer";
                 }
                 return root;
             }
