@@ -60,7 +60,7 @@ namespace UnityEditor
             if (Open.Contains(this)) return;
             titleContent ??= new GUIContent(GetType().Name);
             Open.Add(this);
-            StandIn.Host.Print($"window opened: {GetType().Name}");
+            StandIn.Host.Print($"window opened: {titleContent.text}");
             Call("CreateGUI");
         }
 
