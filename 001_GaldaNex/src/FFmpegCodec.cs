@@ -181,7 +181,7 @@ public class FFmpegCodec : MonoBehaviour
     /// </summary>
     IEnumerator FindVideoEncoders()
     {
-        WindowsMessageBox.Wait("Ricerca video encoders in corso ...", "", WindowsMessageBox.buttonTypes.OK);
+        WindowsMessageBox.Wait("Ricerca video encoders in corso ...", "");
         try
         {
             string[] parsed = FFmpeg.Process("-hide_banner -encoders", false, null, null, false, false, true, false);

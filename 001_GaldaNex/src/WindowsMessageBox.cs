@@ -102,7 +102,7 @@ public static class WindowsMessageBox
 	private static string ProcessPath
 	{
 		get {
-			return Path.Combine(Application.streamingAssetsPath, "WaitWindow", "WaitWindow.exe");
+			return Path.Combine(UnityEngine.Application.streamingAssetsPath, "WaitWindow", "WaitWindow.exe");
 		}
 	}
 	static Process waitWindow;
