@@ -168,6 +168,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public bool isPartOfStaticBatch => false;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
@@ -177,6 +178,19 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
         public int rendererPriority { get; set; }
         public uint renderingLayerMask { get; set; } = 1;
+
+        [NonSerialized] HashSet<Material> own = new HashSet<Material>();
+
+        HashSet<Material> Own => own ??= new HashSet<Material>();
+
+        Material Instance(int i)
+        {
+            var m = m_materials[i];
+            if (m == null || Own.Contains(m)) return m;
+            var copy = new Material(m) { name = m.name + " (Instance)" };
+            Own.Add(copy);
+            return m_materials[i] = copy;
+        }
 
         public Material sharedMaterial
         {
@@ -188,18 +202,36 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The renderer's own copy of its first material (made on first use, as Unity does).</summary>
         public Material material
         {
             get
             {
-                if (m_materials.Count == 0) m_materials.Add(new Material((Shader)null) { name = "Default-Material (Instance)" });
-                return m_materials[0];
+                if (m_materials.Count == 0) m_materials.Add(new Material((Shader)null) { name = "Default-Material" });
+                return Instance(0);
             }
-            set => sharedMaterial = value;
+            set
+            {
+                sharedMaterial = value;
+                if (value != null) Own.Add(value);
+            }
         }
 
         public Material[] sharedMaterials { get => m_materials.ToArray(); set => m_materials = (value ?? new Material[0]).ToList(); }
-        public Material[] materials { get => m_materials.ToArray(); set => m_materials = (value ?? new Material[0]).ToList(); }
+
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < m_materials.Count; i++) Instance(i);
+                return m_materials.ToArray();
+            }
+            set
+            {
+                m_materials = (value ?? new Material[0]).ToList();
+                Own.UnionWith(m_materials.Where(m => m != null));
+            }
+        }
 
         public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
         public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
@@ -401,7 +433,8 @@ namespace UnityEngine
         public void WakeUp() { }
     }
 
-    public enum AnimationPlayMode { Stop, Queue, Mix }
+    /// <summary>Unity's Stop, Queue, Mix; FORWARD, STOP and RESET are the names the program's animation calls use.</summary>
+    public enum AnimationPlayMode { Stop, Queue, Mix, FORWARD, STOP, RESET }
 
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
