@@ -25,13 +25,12 @@ namespace Cysharp.Threading.Tasks
             => new UniTask(PlayerLoop.Delay(millisecondsDelay / 1000f, ignoreTimeScale, cancellationToken));
 
         /// <summary>Runs the function on the thread pool; with configureAwait the caller resumes on the main thread.</summary>
-        public static UniTask RunOnThreadPool(Func<UniTask> function, bool configureAwait = true, CancellationToken cancellationToken = default)
-            => Run(function, configureAwait, cancellationToken);
+        public static UniTask RunOnThreadPool(Func<UniTask> function, bool configureAwait = true)
+            => Run(function, configureAwait);
 
-        static async UniTask Run(Func<UniTask> function, bool configureAwait, CancellationToken cancellationToken)
+        static async UniTask Run(Func<UniTask> function, bool configureAwait)
         {
             await SwitchToThreadPool();
-            cancellationToken.ThrowIfCancellationRequested();
             try
             {
                 await function();
@@ -42,8 +41,7 @@ namespace Cysharp.Threading.Tasks
             }
         }
 
-        public static SwitchToMainThreadAwaitable SwitchToMainThread(CancellationToken cancellationToken = default)
-            => new SwitchToMainThreadAwaitable(cancellationToken);
+        public static SwitchToMainThreadAwaitable SwitchToMainThread() => new SwitchToMainThreadAwaitable();
 
         public static SwitchToThreadPoolAwaitable SwitchToThreadPool() => new SwitchToThreadPoolAwaitable();
 
@@ -60,21 +58,13 @@ namespace Cysharp.Threading.Tasks
 
     public readonly struct SwitchToMainThreadAwaitable
     {
-        readonly CancellationToken cancellationToken;
-
-        public SwitchToMainThreadAwaitable(CancellationToken cancellationToken) { this.cancellationToken = cancellationToken; }
-
-        public Awaiter GetAwaiter() => new Awaiter(cancellationToken);
+        public Awaiter GetAwaiter() => new Awaiter();
 
         public readonly struct Awaiter : INotifyCompletion
         {
-            readonly CancellationToken cancellationToken;
-
-            public Awaiter(CancellationToken cancellationToken) { this.cancellationToken = cancellationToken; }
-
             public bool IsCompleted => PlayerLoop.IsMainThread;
 
-            public void GetResult() => cancellationToken.ThrowIfCancellationRequested();
+            public void GetResult() { }
 
             public void OnCompleted(Action continuation) => PlayerLoop.Post(continuation);
         }
