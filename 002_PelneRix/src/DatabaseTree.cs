@@ -260,6 +260,7 @@ namespace PelneRix
                             // change, while Escape only removes the field and shows the label
                             // again.
                             Settings.Config.CurrentDatabase.GetDbContent(group.Name, item.Name).ChangeId(field.value);
+                            item.Name = field.value;
                         }
 
                         field.parent.Remove(field);

@@ -1,7 +1,8 @@
 // Not part of Unity's API: the editor's part of the stand-in host. It runs the [InitializeOnLoad]
 // static constructors of the program, answers `menu PATH` with the program's [MenuItem] of that
-// path (its validate method first), calls OnGUI of the open editor windows once a frame, and shows
-// their UI Toolkit roots to the UI commands (click, set, dump).
+// path (its validate method first), calls OnGUI of the open editor windows once a frame, sends the
+// keys of the frame to the focused element of the front window, and shows their UI Toolkit roots to
+// the UI commands (click, set, dump).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,11 +38,21 @@ namespace StandIn
                 {
                     foreach (var window in EditorWindow.Open.ToArray())
                         window.Call("OnGUI");
+                    SendKeys();
                 };
                 Host.Surfaces.Add(new WindowSurface());
             }
             foreach (var type in Types().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+        }
+
+        /// <summary>The keys pressed in the frame go to the focused element of the front-most window as KeyDownEvents.</summary>
+        static void SendKeys()
+        {
+            var focused = (EditorWindow.Open.LastOrDefault()?.rootVisualElement.panel as Panel)?.focusedElement;
+            if (focused == null) return;
+            foreach (var key in Enum.GetValues(typeof(UnityEngine.KeyCode)).Cast<UnityEngine.KeyCode>().Distinct())
+                if (UnityEngine.Input.GetKeyDown(key)) focused.SendEvent(new KeyDownEvent { keyCode = key });
         }
 
         static IEnumerable<Type> Types()
@@ -152,7 +163,9 @@ namespace StandIn
 
             public bool Set(string name, string value)
             {
-                var element = Find(name, true, e => e is ITextValue || e is BaseVerticalCollectionView);
+                // A field without a name is named by the value it shows (an edit field the program adds).
+                var element = Find(name, true, e => e is ITextValue || e is BaseVerticalCollectionView)
+                    ?? Shown<VisualElement>(e => e is ITextValue f && f.ValueText == name && e.enabledInHierarchy);
                 if (element == null) return false;
                 bool done = element is ITextValue field ? field.SetFromText(value) : ((BaseVerticalCollectionView)element).SelectByText(value);
                 if (!done) Host.Error($"'{value}' is not a value of {element.GetType().Name} '{name}'");

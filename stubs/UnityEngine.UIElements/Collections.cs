@@ -244,9 +244,14 @@ namespace UnityEngine.UIElements
             row.style.flexDirection = FlexDirection.Row;
             foreach (var column in columns)
             {
+                // Each cell sits in a container of its column inside the row, and is bound there; a cell
+                // without a name of its own takes its column's, so the UI commands can name it.
                 var cell = column.makeCell != null ? column.makeCell() : new Label();
+                if (string.IsNullOrEmpty(cell.name)) cell.name = column.name;
+                var container = new VisualElement();
+                container.Add(cell);
+                row.Add(container);
                 column.bindCell?.Invoke(cell, index);
-                row.Add(cell);
             }
             return row;
         }
