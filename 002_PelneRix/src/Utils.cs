@@ -44,6 +44,13 @@ namespace PelneRix
                 return;
             }
 
+            if (Selection.gameObjects.Length == 0)
+            {
+                EditorUtility.DisplayDialog("Warning!", type == Define.BundleGroupScene ?
+                    "Select the root GameObjects of the scene to create Scene bundles" :
+                    "Select the prefab assets to create Object bundles", "OK");
+                return;
+            }
             var objects = new List<GameObject>();
             foreach (GameObject go in Selection.gameObjects)
             {
@@ -59,9 +66,6 @@ namespace PelneRix
             }
             if (objects.Count == 0)
             {
-                EditorUtility.DisplayDialog("Warning!", type == Define.BundleGroupScene ?
-                    "Select the root GameObjects of the scene to create Scene bundles" :
-                    "Select the prefab assets to create Object bundles", "OK");
                 return;
             }
 

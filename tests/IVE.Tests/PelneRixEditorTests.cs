@@ -1,0 +1,238 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using Xunit;
+
+namespace IVE.Tests
+{
+    /// <summary>
+    /// The PelneRix editor tool (menu LORLELOR_DB) driven through the start's editor mode, one process a run,
+    /// on a project folder of its own: the tool's UXML views, a database folder with bundles in the new layout
+    /// (Scene/Hall, Props/Lamp) and in the old one (Object/Chair, Object/Stool loose in the group folder).
+    /// </summary>
+    public sealed class PelneRixEditorTests : IDisposable
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "pelnerix-" + Guid.NewGuid().ToString("N"));
+        readonly string db;
+
+        public PelneRixEditorTests()
+        {
+            db = Path.Combine(root, "db");
+            var repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(repo, "002_PelneRix"))) repo = Path.GetDirectoryName(repo);
+            var uxml = Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR Bundles DB", "UXML");
+            Directory.CreateDirectory(uxml);
+            foreach (var f in Directory.GetFiles(Path.Combine(repo, "002_PelneRix", "Assets", "LORLELOR Bundles DB", "UXML")))
+                File.Copy(f, Path.Combine(uxml, Path.GetFileName(f)));
+            Bundle("Scene/Hall/Hall", "Scene", "<GameObject name=\"Hall\"><GameObject name=\"Floor\"/><GameObject name=\"Spot\" position=\"2,3,0\"/></GameObject>");
+            Bundle("Props/Lamp/Lamp", "Object", "<GameObject name=\"Lamp\" position=\"0,1,0\"/>");
+            Bundle("Object/Chair", "Object", "<GameObject name=\"Chair\"/>");
+            Bundle("Object/Stool", "Object", "<GameObject name=\"Stool\"/>");
+        }
+
+        public void Dispose() => Directory.Delete(root, true);
+
+        /// <summary>A bundle: the stand-in's AssetBundle file (a zip of the prefab), its manifest and its xml.</summary>
+        void Bundle(string path, string type, string prefab)
+        {
+            var file = Path.Combine(db, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+            using (var w = new StreamWriter(zip.CreateEntry(Path.GetFileName(file) + ".prefab").Open()))
+                w.Write(prefab);
+            File.WriteAllText(file + ".manifest", "ManifestFileVersion: 0");
+            File.WriteAllText(file + ".xml", $"<{type} id=\"{Path.GetFileName(file)}\" type=\"{type}\" description=\"\"/>");
+        }
+
+        string Run(string commands)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Start.exe") + "\" editor")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                WorkingDirectory = root,
+            };
+            psi.EnvironmentVariables["IVE_ROOT"] = root;
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.Write(commands.Replace("{db}", db));
+                p.StandardInput.Close();
+                var output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output.Replace("\r\n", "\n");
+            }
+        }
+
+        string Settings => File.ReadAllText(Path.Combine(root, "persistent", "Settings.json"));
+
+        /// <summary>Database setup with the old layout converted, then the tree with every bundle listed.</summary>
+        const string Setup = "menu LORLELOR_DB/Database/Setup\nfile {db}\nclick browse_button\nanswer yes\nanswer yes\nclick add_button\n"
+            + "menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\n";
+
+        /// <summary>Ticks the bundle's box in the tree through the search filter.</summary>
+        static string Tick(params string[] names)
+        {
+            var s = "";
+            foreach (var n in names) s += $"set search_filter {n}\nset selected true\n";
+            return s + "set search_filter\n";
+        }
+
+        [Fact]
+        public void K01_SettingsLoadedAtStartDropMissingDatabases()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "persistent"));
+            File.WriteAllText(Path.Combine(root, "persistent", "Settings.json"),
+                "{\"SelectedDatabase\":\"/gone\",\"Databases\":[{\"Path\":\"/gone\"},{\"Path\":\"" + db + "\"}]}");
+            var output = Run("menu LORLELOR_DB/Database/Tree View\ndump Databases\n");
+            Assert.Contains($"DropdownField #Databases \"Database\" = {db} [{db}]", output);
+            Assert.DoesNotContain("/gone", Settings);
+            Assert.Contains("\"Name\":\"Hall\"", Settings);
+            Assert.Contains("\"Name\":\"Lamp\"", Settings);
+        }
+
+        [Fact]
+        public void K02_DatabaseSetupAddsConvertsAndRemoves()
+        {
+            var output = Run(Setup + "click add_button\nclick " + db + "\nanswer yes\nclick remove_button\n");
+            Assert.Contains("  is an old version.", output);
+            Assert.True(File.Exists(Path.Combine(db, "Object", "Chair", "Chair")));
+            Assert.True(File.Exists(Path.Combine(db, "Object", "Stool", "Stool.xml")));
+            Assert.Contains("  An element named " + db + " already exists in the list", output);
+            Assert.Contains("  Are you sure you want to remove the following elements?\n  " + db, output);
+            Assert.Contains("\"Databases\":[]", Settings);
+        }
+
+        [Fact]
+        public void K03_TreeViewFiltersRenamesDescribesSavesAndResets()
+        {
+            var output = Run(Setup + Tick("Chair") + "set search_filter chair\nset description Oak chair\nset search_filter\n"
+                + "dblclick Lamp\nset Lamp Lantern\nkey Return\nframes 1\nclick save_button\n"
+                + "set search_filter hall\nset description Lost\nset search_filter\nclick reset_button\n"
+                + Tick("Chair") + "set selected_filter true\ndump tree\n");
+            Assert.Contains("Oak chair", File.ReadAllText(Path.Combine(db, "Object", "Chair", "Chair.xml")));
+            Assert.True(File.Exists(Path.Combine(db, "Props", "Lantern", "Lantern.xml")));
+            Assert.Contains("\"Name\":\"Lantern\"", Settings);
+            // Reset reloads the saved settings: the unsaved description is gone, the saved one stays.
+            Assert.DoesNotContain("Lost", output);
+            Assert.Contains("TextField #description = Oak chair", output);
+            // With "selected only", the unticked bundles are hidden.
+            Assert.DoesNotContain("Label #name \"Lantern\"", output);
+        }
+
+        [Fact]
+        public void K04_LoadSelectedBundlesIntoTheScene()
+        {
+            File.WriteAllText(Path.Combine(db, "Props", "Lamp", "Lamp"), "not a bundle");
+            var output = Run(Setup + Tick("Hall", "Lamp", "Chair") + "click bundles_menu\nclick Load Selected\nselect Hall Chair\n");
+            Assert.Contains("  Loaded (Object, Chair)\n  Error loading (Props, Lamp)\n  Loaded (Scene, Hall)", output);
+            Assert.Contains("selected: Hall, Chair", output);
+        }
+
+        [Fact]
+        public void K05_DeleteSelectedBundles()
+        {
+            var output = Run(Setup + "click bundles_menu\nclick Delete Selected\n" + Tick("Hall", "Chair")
+                + "answer yes\nclick bundles_menu\nclick Delete Selected\n");
+            Assert.Contains("  No bundles selected!", output);
+            Assert.Contains("  (Object, Chair)\n  (Scene, Hall)", output);
+            Assert.False(Directory.Exists(Path.Combine(db, "Scene", "Hall")));
+            Assert.False(Directory.Exists(Path.Combine(db, "Object", "Chair")));
+            Assert.True(Directory.Exists(Path.Combine(db, "Object", "Stool")));
+        }
+
+        [Fact]
+        public void K06_MoveSelectedBundlesToAnotherGroup()
+        {
+            var output = Run(Setup + "click bundles_menu\nclick Move Selected to Group\n" + Tick("Chair", "Lamp")
+                + "click bundles_menu\nclick Move Selected to Group\nclick Apply\nclick Scene\nclick Apply\n");
+            Assert.Contains("  No selected item to move!", output);
+            Assert.Contains("  Choose the group to move the selected items to!", output);
+            Assert.Contains("  Object\\Chair\n  Props\\Lamp\n  Moved to Scene group in database", output);
+            Assert.True(File.Exists(Path.Combine(db, "Scene", "Chair", "Chair")));
+            Assert.True(File.Exists(Path.Combine(db, "Scene", "Lamp", "Lamp.xml")));
+            Assert.False(Directory.Exists(Path.Combine(db, "Props", "Lamp")));
+        }
+
+        [Fact]
+        public void K07_ManageBundleGroups()
+        {
+            var output = Run(Setup + "click group_button\nset add_text Lights\nclick add_button\nset add_text scene\nclick add_button\n"
+                + "click Props\nanswer yes\nclick remove_button\ndump tree\n");
+            Assert.Contains("  An element named scene already exists in the list", output);
+            Assert.True(Directory.Exists(Path.Combine(db, "Lights")));
+            Assert.False(Directory.Exists(Path.Combine(db, "Props")));
+            Assert.Contains("\"Name\":\"Lights\"", Settings);
+            Assert.Contains("Label #name \"Lights\"", output);
+        }
+
+        [Fact]
+        public void K08_CreateSceneAndObjectBundles()
+        {
+            var assets = Path.Combine(root, "002_PelneRix", "Assets", "Props");
+            Directory.CreateDirectory(assets);
+            File.WriteAllText(Path.Combine(assets, "Vase.prefab"), "<GameObject name=\"Vase\"/>");
+            File.WriteAllText(Path.Combine(assets, "Cup.prefab"), "<GameObject name=\"Cup\"/>");
+            var output = Run(Setup + "menu LORLELOR_DB/Create Bundle/Object\nselect Assets/Props/Vase.prefab Assets/Props/Cup.prefab\n"
+                + "menu LORLELOR_DB/Create Bundle/Object\nclick view_menu\nclick Expand All\n" + Tick("Hall") + "click bundles_menu\nclick Load Selected\n"
+                + "select Floor\nmenu LORLELOR_DB/Create Bundle/Scene\nselect Hall\nanswer yes\nmenu LORLELOR_DB/Create Bundle/Scene\n"
+                + "menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\ndump tree\n");
+            Assert.Contains("menu: 'LORLELOR_DB/Create Bundle/Object' is disabled", output);
+            Assert.Contains("  Object\\Vase\n  Object\\Cup\n  Created in database", output);
+            Assert.Contains("  It is not a root GameObject of the scene.", output);
+            Assert.Contains("  Scene\\Hall\n  Created in database", output);
+            foreach (var f in new[] { "Object/Vase/Vase", "Object/Cup/Cup.manifest", "Object/Cup/Cup.xml", "Scene/Hall/Hall",
+                "Scene/Hall/RenderingLighting/RenderingLightingScene.json", "Scene/Hall/RenderingLighting/RenderingLightingEnvironment.json" })
+                Assert.True(File.Exists(Path.Combine(db, f)), f);
+            Assert.Contains("<Object id=\"Vase\" type=\"Object\"", File.ReadAllText(Path.Combine(db, "Object", "Vase", "Vase.xml")));
+            Assert.Contains("Label #name \"Vase\"", output);
+            // The new bundle loads back as the object it was made from.
+            output = Run("menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\n" + Tick("Vase") + "click bundles_menu\nclick Load Selected\n");
+            Assert.Contains("  Loaded (Object, Vase)", output);
+        }
+
+        [Fact]
+        public void K09_RefreshAllBundlesForgetsLoadedObjects()
+        {
+            var output = Run(Setup + Tick("Hall") + "click bundles_menu\nclick Load Selected\nselect Hall\nmenu LORLELOR_DB/CreatePrefab\n"
+                + "menu LORLELOR_DB/Refresh all Bundles\nmenu LORLELOR_DB/CreatePrefab\nclick Confirm\n");
+            Assert.Contains("  because it is an instance created by a Load Bundle operation", output);
+            Assert.Contains("window closed: Create Prefab", output);
+            Assert.Contains("  Created Assets/LORLELOR_Prefab/Hall.prefab", output);
+        }
+
+        [Fact]
+        public void K10_CreatePrefabsWithPivotAndCollider()
+        {
+            var output = Run("menu LORLELOR_DB/CreatePrefab\n" + Setup + Tick("Hall", "Lamp") + "click bundles_menu\nclick Load Selected\n"
+                + "menu LORLELOR_DB/Refresh all Bundles\nselect Hall Lamp\nmenu LORLELOR_DB/CreatePrefab\nset Pivot true\nset Collider Box\nclick Confirm\n");
+            Assert.Contains("menu: 'LORLELOR_DB/CreatePrefab' is disabled", output);
+            Assert.Contains("  Created Assets/LORLELOR_Prefab/Hall.prefab\n  Created Assets/LORLELOR_Prefab/Lamp.prefab", output);
+            var hall = File.ReadAllText(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Hall.prefab"));
+            // Pivot at the centre of the bounds (0,0,0)-(2,3,0), and a box collider around them.
+            Assert.Contains("position=\"-1,-1.5,0\"", hall);
+            Assert.Contains("<field name=\"size\">2,3,0</field>", hall);
+            Assert.True(File.Exists(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Lamp.prefab")));
+        }
+
+        [Fact]
+        public void ToolsWithoutDatabaseSetupWarn()
+        {
+            var output = Run("menu LORLELOR_DB/Database/Tree View\nmenu LORLELOR_DB/Create Bundle/Scene\n");
+            Assert.Contains("  To view the structure of a database, you must have previously performed the datatabase setup", output);
+            Assert.Contains("  To create a bundle, you must have previously performed the database setup", output);
+        }
+
+        [Fact]
+        public void ValidationListsOnlyCompleteBundleFoldersAndRefusedConversionKeepsOldLayout()
+        {
+            File.Delete(Path.Combine(db, "Props", "Lamp", "Lamp.manifest"));
+            Run("menu LORLELOR_DB/Database/Setup\nfile {db}\nclick browse_button\nanswer yes\nanswer no\nclick add_button\n");
+            Assert.DoesNotContain("\"Lamp\"", Settings);
+            Assert.DoesNotContain("\"Chair\"", Settings);
+            Assert.Contains("\"Name\":\"Hall\"", Settings);
+            Assert.True(File.Exists(Path.Combine(db, "Object", "Chair.xml")));
+        }
+    }
+}
