@@ -27,6 +27,7 @@ namespace StandIn
         public static void Start(Assembly programAssembly)
         {
             program = programAssembly;
+            UnityEngine.Application.dataPath = AssetDatabase.AssetsFolder;
             EditorWindow.Open.Clear();
             ToolbarMenu.Opened = null;
             Selection.activeGameObject = null;

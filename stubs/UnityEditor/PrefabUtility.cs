@@ -182,9 +182,7 @@ namespace UnityEditor
         {
             var file = AssetDatabase.DiskPath(assetPath);
             if (!File.Exists(file)) return null;
-            // The core's reader of the prefab form (private in UnityEngine.Resources).
-            var read = typeof(Resources).GetMethod("LoadPrefab", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(string) }, null);
-            var root = read?.Invoke(null, new object[] { file }) as GameObject;
+            var root = Resources.LoadPrefab(file);
             if (root != null)
             {
                 assetRoots.Remove(root);

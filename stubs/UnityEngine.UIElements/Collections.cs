@@ -244,9 +244,12 @@ namespace UnityEngine.UIElements
             row.style.flexDirection = FlexDirection.Row;
             foreach (var column in columns)
             {
+                // Each cell sits in a container of its column inside the row, and is bound once placed there.
                 var cell = column.makeCell != null ? column.makeCell() : new Label();
+                var container = new VisualElement();
+                container.Add(cell);
+                row.Add(container);
                 column.bindCell?.Invoke(cell, index);
-                row.Add(cell);
             }
             return row;
         }

@@ -48,7 +48,14 @@ namespace UnityEngine
             set => root = value;
         }
 
-        public static string dataPath => Path.Combine(System.Environment.CurrentDirectory, "IVE_Data");
+        /// <summary>The player's data folder; the editor host points it at the project's Assets folder.</summary>
+        public static string dataPath
+        {
+            get => dataPathOverride ?? Path.Combine(System.Environment.CurrentDirectory, "IVE_Data");
+            internal set => dataPathOverride = value;
+        }
+
+        static string dataPathOverride;
 
         public static string persistentDataPath
         {
