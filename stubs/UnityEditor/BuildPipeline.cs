@@ -1,5 +1,5 @@
-// Stand-in for UnityEditor.BuildPipeline (asset bundles only), AssetBundleBuild, BuildAssetBundleOptions,
-// BuildTarget and EditorUserBuildSettings. A bundle is written as a zip of its asset files (which
+// Stand-in for UnityEditor.BuildPipeline (asset bundles only), BuildAssetBundleOptions, BuildTarget and
+// EditorUserBuildSettings. A bundle is written as a zip of its asset files (which
 // UnityEngine.AssetBundle reads back) beside a text manifest naming them; the output folder gets a manifest
 // bundle of its own name, as Unity writes it.
 using System;
@@ -10,12 +10,6 @@ using UnityEngine;
 
 namespace UnityEditor
 {
-    public struct AssetBundleBuild
-    {
-        public string assetBundleName;
-        public string[] assetNames;
-    }
-
     [Flags]
     public enum BuildAssetBundleOptions { None = 0 }
 

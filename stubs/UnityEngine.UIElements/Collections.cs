@@ -244,8 +244,8 @@ namespace UnityEngine.UIElements
             row.style.flexDirection = FlexDirection.Row;
             foreach (var column in columns)
             {
-                // Each cell sits in a container of its column inside the row, and is bound there; a cell
-                // without a name of its own takes its column's, so the UI commands can name it.
+                // Each cell sits in a container of its column inside the row, and is bound once placed there;
+                // a cell without a name of its own takes its column's, so the UI commands can name it.
                 var cell = column.makeCell != null ? column.makeCell() : new Label();
                 if (string.IsNullOrEmpty(cell.name)) cell.name = column.name;
                 var container = new VisualElement();

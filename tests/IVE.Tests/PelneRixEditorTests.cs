@@ -186,6 +186,7 @@ namespace IVE.Tests
                 "Scene/Hall/RenderingLighting/RenderingLightingScene.json", "Scene/Hall/RenderingLighting/RenderingLightingEnvironment.json" })
                 Assert.True(File.Exists(Path.Combine(db, f)), f);
             Assert.Contains("<Object id=\"Vase\" type=\"Object\"", File.ReadAllText(Path.Combine(db, "Object", "Vase", "Vase.xml")));
+            Assert.False(Directory.Exists(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Temp")));
             Assert.Contains("Label #name \"Vase\"", output);
             // The new bundle loads back as the object it was made from.
             output = Run("menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\n" + Tick("Vase") + "click bundles_menu\nclick Load Selected\n");
