@@ -1,6 +1,7 @@
 // Stand-in for AutoFlip of the "Book Page Curl Pro" asset (global namespace): flips the papers of its
 // book as data. A flip lasts PageFlipTime; at its end CurrentPaper moves one paper (right to left: +1,
-// left to right: -1). StartFlipping flips paper after paper with TimeBetweenPages between them.
+// left to right: -1). StartFlipping flips paper after paper with TimeBetweenPages between them;
+// FlipToPage flips until the page shows.
 using UnityEngine;
 
 public class AutoFlip : MonoBehaviour
@@ -16,6 +17,7 @@ public class AutoFlip : MonoBehaviour
     public bool IsFlipping { get; private set; }
 
     bool sequence;
+    int target = -1;
     float wait;
 
     /// <summary>Splits duration over the papers: one flip each, TimeBetweenPages between two flips.</summary>
@@ -61,10 +63,23 @@ public class AutoFlip : MonoBehaviour
         sequence = IsFlipping;
     }
 
+    /// <summary>Flips paper after paper until the page of that index (0-based, two a paper) shows.</summary>
+    public void FlipToPage(int page)
+    {
+        if (ControledBook == null)
+            return;
+        int paper = Mathf.Clamp((page + 1) / 2, 0, ControledBook.papers.Count);
+        if (paper == ControledBook.CurrentPaper)
+            return;
+        Begin(paper > ControledBook.CurrentPaper ? BookUtility.FlipMode.RightToLeft : BookUtility.FlipMode.LeftToRight, 0f);
+        target = paper;
+    }
+
     public void StopFlipping()
     {
         IsFlipping = false;
         sequence = false;
+        target = -1;
         FlipProgress = 0f;
         wait = 0f;
     }
@@ -107,7 +122,7 @@ public class AutoFlip : MonoBehaviour
         if (FlipProgress < 1f)
             return;
         Turn();
-        IsFlipping = sequence && CanFlip(Mode);
+        IsFlipping = (sequence || (target >= 0 && ControledBook.CurrentPaper != target)) && CanFlip(Mode);
         wait = IsFlipping ? TimeBetweenPages : 0f;
     }
 }
