@@ -3,7 +3,6 @@
 // holds them and keys nothing.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Video;
 
 public class DeckardChromaKey : MonoBehaviour
 {
@@ -18,6 +17,6 @@ public class DeckardChromaKey : MonoBehaviour
     public Material chromaMat;
     public List<Material> filterPasses = new List<Material>();
     public Transform projectionPlane;
-    public VideoPlayer inputVideo;
+    public Behaviour inputVideo;
     public Texture rtTextureInput;
 }
