@@ -10,7 +10,7 @@ namespace BezierSolution
     {
         const int LengthSteps = 50;
 
-        readonly List<BezierPoint> points = new List<BezierPoint>();
+        List<BezierPoint> points = new List<BezierPoint>();
         Vector3[] built;
         bool builtLoop;
         SplineAutoConstructMode builtMode;
