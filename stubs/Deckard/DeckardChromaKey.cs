@@ -3,6 +3,7 @@
 // holds them and keys nothing.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Video;
 
 public class DeckardChromaKey : MonoBehaviour
 {
@@ -17,6 +18,6 @@ public class DeckardChromaKey : MonoBehaviour
     public Material chromaMat;
     public List<Material> filterPasses = new List<Material>();
     public Transform projectionPlane;
-    public Behaviour inputVideo;
+    public VideoPlayer inputVideo;
     public Texture rtTextureInput;
 }
