@@ -59,7 +59,7 @@ namespace RenderHeads.Media.AVProLiveCamera
             if (Device == null)
                 return;
             Device.FlipX = _flipX;
-            Device.Start(_modeSelection == SelectModeBy.Index ? _desiredModeIndex : 0);
+            Device.Start(_modeSelection == SelectModeBy.Index ? _desiredModeIndex : 0, -1);
             OutputTexture = new RenderTexture(Device.CurrentWidth, Device.CurrentHeight, 0);
         }
     }

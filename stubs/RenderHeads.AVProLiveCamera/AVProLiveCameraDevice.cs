@@ -39,6 +39,7 @@ namespace RenderHeads.Media.AVProLiveCamera
         public int NumModes => modes.Count;
         public bool IsRunning { get; private set; }
         public bool FlipX { get; set; }
+        public bool Deinterlace { get; set; }
         public int CurrentWidth => current?.Width ?? 0;
         public int CurrentHeight => current?.Height ?? 0;
         public float CurrentFrameRate => current?.FPS ?? 0f;
@@ -49,13 +50,20 @@ namespace RenderHeads.Media.AVProLiveCamera
             return index >= 0 && index < modes.Count ? modes[index] : null;
         }
 
-        public bool Start(int modeIndex)
+        /// <summary>Runs the device in that mode (-1: the mode it had); the video input is not used here.</summary>
+        public bool Start(int modeIndex, int videoInputIndex = -1)
         {
             if (modes.Count == 0)
                 return false;
-            current = modes[System.Math.Max(0, System.Math.Min(modeIndex, modes.Count - 1))];
+            if (modeIndex >= 0)
+                current = modes[System.Math.Min(modeIndex, modes.Count - 1)];
             IsRunning = true;
             return true;
+        }
+
+        public void Stop()
+        {
+            IsRunning = false;
         }
 
         public void Close()
