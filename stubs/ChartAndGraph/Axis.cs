@@ -5,6 +5,7 @@ using UnityEngine;
 namespace ChartAndGraph
 {
     /// <summary>How the main or sub divisions of an axis are spaced and labelled.</summary>
+    [System.Serializable]
     public class ChartDivisionInfo
     {
         public enum DivisionMessure

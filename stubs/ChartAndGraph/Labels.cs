@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace ChartAndGraph
 {
+    [System.Serializable]
     public class TextFormatting
     {
         public string Prefix = "";

@@ -5,6 +5,7 @@ using UnityEngine;
 namespace ChartAndGraph
 {
     /// <summary>A size measured along the chart's breadth (x) and depth (z).</summary>
+    [System.Serializable]
     public class ChartOrientedSize
     {
         public float Breadth;
@@ -27,6 +28,7 @@ namespace ChartAndGraph
     }
 
     /// <summary>A float that is either worked out by the chart (Automatic) or given (Value).</summary>
+    [System.Serializable]
     public class AutoFloat
     {
         public bool Automatic;
@@ -40,6 +42,7 @@ namespace ChartAndGraph
     }
 
     /// <summary>Texture tiling of a line material: off, or one tile every TileFactor units.</summary>
+    [System.Serializable]
     public struct MaterialTiling
     {
         public bool EnableTiling;
@@ -52,6 +55,7 @@ namespace ChartAndGraph
         }
     }
 
+    [System.Serializable]
     public struct DoubleVector2
     {
         public double x;
@@ -70,6 +74,7 @@ namespace ChartAndGraph
     }
 
     /// <summary>The material a category is drawn with.</summary>
+    [System.Serializable]
     public class ChartDynamicMaterial
     {
         public Material Normal;

@@ -42,6 +42,7 @@ namespace ChartAndGraph
     }
 
     /// <summary>What a bar object shows.</summary>
+    [System.Serializable]
     public class BarObject
     {
         public string Category;

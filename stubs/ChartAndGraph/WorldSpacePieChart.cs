@@ -62,6 +62,7 @@ namespace ChartAndGraph
     }
 
     /// <summary>What a pie slice shows.</summary>
+    [System.Serializable]
     public class PieObject
     {
         public float StartAngle;
