@@ -1,6 +1,6 @@
 // Stand-in for InfiniteWheel.InfiniteWheelController of the InfiniteWheel asset: its items sit on the
 // curve of premadeWheelConfig, one step (1 / items.Count of a turn) apart. offset moves toward
-// offset_destination at speed steps a second; the item at offset (Count - index) steps is selected.
+// offset_destination, one step every SecondsPerStep; the item at offset (Count - index) steps is selected.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,7 +13,7 @@ namespace InfiniteWheel
         public float offset;
         public float offset_destination;
         public int currentIndex;
-        public float speed = 4f;
+        public float SecondsPerStep = 0.25f;
         public bool EvaluateCollider = true;
 
         public float StepSpace()
@@ -62,7 +62,8 @@ namespace InfiniteWheel
         {
             if (offset == offset_destination)
                 return;
-            offset = Mathf.MoveTowards(offset, offset_destination, speed * StepSpace() * Time.deltaTime);
+            float rate = SecondsPerStep > 0 ? StepSpace() / SecondsPerStep : float.MaxValue;
+            offset = Mathf.MoveTowards(offset, offset_destination, rate * Time.deltaTime);
             MoveByScroller(offset == offset_destination);
         }
     }

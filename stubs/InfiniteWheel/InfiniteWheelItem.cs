@@ -1,5 +1,5 @@
 // Stand-in for InfiniteWheel.InfiniteWheelItem of the InfiniteWheel asset, as the program extends it:
-// an item of the wheel, its collider object and the program's item it shows (itemIve, a GaldaNex.Item,
+// an item of the wheel, its body and collider objects and the program's item it shows (itemIve, a GaldaNex.Item,
 // which this assembly cannot name, hence dynamic).
 using System;
 using UnityEngine;
@@ -8,6 +8,7 @@ namespace InfiniteWheel
 {
     public class InfiniteWheelItem : MonoBehaviour
     {
+        public GameObject itemBody;
         public Component itemCollider;
         public dynamic itemIve;
 

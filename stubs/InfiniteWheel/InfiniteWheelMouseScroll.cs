@@ -19,13 +19,13 @@ namespace InfiniteWheel
             set => controller = value;
         }
 
-        public bool MoveLeft(int itensToMove)
+        public bool MoveLeft(int itensToMove = 1)
         {
             wheelController.offset_destination -= itensToMove * wheelController.StepSpace();
             return wheelController.offset_destination != wheelController.offset;
         }
 
-        public bool MoveRight(int itensToMove)
+        public bool MoveRight(int itensToMove = 1)
         {
             wheelController.offset_destination += itensToMove * wheelController.StepSpace();
             return wheelController.offset_destination != wheelController.offset;
