@@ -7,10 +7,5 @@ namespace BezierSolution
     public class BezierLineRenderer : MonoBehaviour
     {
         public BezierSpline spline { get; set; }
-
-        public void SetSpline(BezierSpline value)
-        {
-            spline = value;
-        }
     }
 }

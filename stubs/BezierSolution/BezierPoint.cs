@@ -17,12 +17,6 @@ namespace BezierSolution
             set => transform.position = value;
         }
 
-        public Vector3 localPosition
-        {
-            get => transform.localPosition;
-            set => transform.localPosition = value;
-        }
-
         public Quaternion rotation
         {
             get => transform.rotation;

@@ -9,7 +9,6 @@ public class AutoFlip : MonoBehaviour
     public BookPro ControledBook;
     public float PageFlipTime = 1f;
     public float TimeBetweenPages = 1f;
-    public float DelayBeforeStarting;
 
     /// <summary>How far the running or posed flip is (0..1); 0 when no page is turning.</summary>
     public float FlipProgress { get; private set; }
@@ -55,7 +54,7 @@ public class AutoFlip : MonoBehaviour
     public void StartFlipping(BookUtility.FlipMode mode, float duration, float startTime, float timeBetweenPages, float waitingTime)
     {
         SetBookFlipTime(duration, timeBetweenPages);
-        sequence = true;
+        target = -1;
         Mode = mode;
         wait = Mathf.Max(0f, waitingTime);
         FlipProgress = Mathf.Clamp01(startTime);

@@ -128,11 +128,6 @@ namespace ChartAndGraph
             RaiseDataChanged();
         }
 
-        public void AddPointToCategory(string category, DateTime x, double y)
-        {
-            AddPointToCategory(category, ChartDateUtility.DateToValue(x), y);
-        }
-
         public void ClearAndMakeBezierCurve(string category)
         {
             ClearCategory(category);
@@ -190,11 +185,6 @@ namespace ChartAndGraph
         public int GetPointCount(string category)
         {
             return Category(category).Points.Count();
-        }
-
-        public DoubleVector2 GetPoint(string category, int index)
-        {
-            return Category(category).Points.ElementAt(index);
         }
 
         /// <summary>The shown range: the one set, or the span of the enabled categories' points when automatic.</summary>

@@ -14,8 +14,6 @@ namespace ChartAndGraph
             public ChartDynamicMaterial Materials;
             public double Value;
             public float RadiusScale = 1f;
-            public float DepthScale = 1f;
-            public float DepthOffset;
 
             public CategoryData Clone()
             {
@@ -42,11 +40,6 @@ namespace ChartAndGraph
         {
             Category(category).Value = value;
             RaiseDataChanged();
-        }
-
-        public double GetValue(string category)
-        {
-            return Category(category).Value;
         }
 
         public double TotalValue => CategoryNames.Sum(c => System.Math.Max(0, Category(c).Value));
