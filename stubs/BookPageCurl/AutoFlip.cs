@@ -65,6 +65,7 @@ public class AutoFlip : MonoBehaviour
     /// <summary>Flips paper after paper until the page of that index (0-based, two a paper) shows.</summary>
     public void FlipToPage(int page)
     {
+        StopFlipping();
         if (ControledBook == null)
             return;
         int paper = Mathf.Clamp((page + 1) / 2, 0, ControledBook.papers.Count);
