@@ -186,10 +186,10 @@ public class FitoutCarouselEditController : UIBaseController<GaldaNex.Carousel>
             AmplitudV3 = MainContainer.Q<VisualElement>("amplitud_v3");
             AmplitudV3Controller = new VectorController(VectorController.VectorType.Vector3,
                                                          AmplitudV3,
-                                                         resetButton: false,
-                                                         scaleButton: false,
-                                                         resetSlider: false,
-                                                         inifiniteSlider: false);
+                                                         useCoordinateButton: false,
+                                                         useReset: false,
+                                                         clampMinAndMaxToByPass: false,
+                                                         useDefaultContainer: false);
             // The editors forward their own events outward, so subscribers attach to this class
             // rather than to the VectorController instances.
             AmplitudV3Controller.OnVectorChanged += (vector) =>
@@ -201,10 +201,10 @@ public class FitoutCarouselEditController : UIBaseController<GaldaNex.Carousel>
             PositionV3 = MainContainer.Q<VisualElement>("place-position_v3");
             positionV3Controller = new VectorController(VectorController.VectorType.Vector3,
                                                         PositionV3,
-                                                        resetButton: true,
-                                                        scaleButton: false,
-                                                        resetSlider: false,
-                                                        inifiniteSlider: false);
+                                                        useCoordinateButton: true,
+                                                        useReset: false,
+                                                        clampMinAndMaxToByPass: false,
+                                                        useDefaultContainer: false);
             positionV3Controller.OnVectorChanged += (vector) =>
             {
                 OnPositionChanged?.Invoke(vector);
@@ -216,10 +216,10 @@ public class FitoutCarouselEditController : UIBaseController<GaldaNex.Carousel>
             RotationV3 = MainContainer.Q<VisualElement>("place-rotation_v3");
             rotationV3Controller = new VectorController(VectorController.VectorType.Vector3,
                                                         RotationV3,
-                                                        resetButton: false,
-                                                        scaleButton: false,
-                                                        resetSlider: true,
-                                                        inifiniteSlider: false);
+                                                        useCoordinateButton: false,
+                                                        useReset: false,
+                                                        clampMinAndMaxToByPass: true,
+                                                        useDefaultContainer: false);
             rotationV3Controller.OnVectorChanged += (vector) =>
             {
                 OnRotationChanged?.Invoke(vector);
@@ -229,10 +229,10 @@ public class FitoutCarouselEditController : UIBaseController<GaldaNex.Carousel>
             ScaleV3 = MainContainer.Q<VisualElement>("place-scale_v3");
             scaleV3Controller = new VectorController(VectorController.VectorType.Vector3,
                                                      ScaleV3,
-                                                     resetButton: false,
-                                                     scaleButton: true,
-                                                     resetSlider: false,
-                                                     inifiniteSlider: true);
+                                                     useCoordinateButton: false,
+                                                     useReset: true,
+                                                     clampMinAndMaxToByPass: false,
+                                                     useDefaultContainer: true);
             scaleV3Controller.OnVectorChanged += (vector) =>
             {
                 OnScaleChanged?.Invoke(vector);

@@ -113,7 +113,7 @@ public class FitoutPerformerController : UIBaseController<GaldaNex.PerformerSett
         PerformerWindow.Init(WPerformerContainer);
 
         PositionV3 = document.rootVisualElement.Q<VisualElement>("positionV3");
-        positionV3Controller = new VectorController(VectorController.VectorType.Vector3, PositionV3, showGC: true, scroll: false);
+        positionV3Controller = new VectorController(VectorController.VectorType.Vector3, PositionV3, useCoordinateButton: true, useDefaultContainer: false);
         positionV3Controller.OnVectorChanged += (Vector3 vector) =>
         {
             OnPositionChanged?.Invoke(vector);

@@ -1,0 +1,112 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+
+/// <summary>
+/// Base of every window controller: a component beside the window's UIDocument and
+/// WindowController, registered by UIManager under <see cref="Name"/>. <typeparamref name="T"/> is
+/// the data that UIManager.ShowAndInitializeWindow hands to <see cref="Initialize(T)"/>.
+/// </summary>
+public abstract class UIBaseController<T> : MonoBehaviour, IController
+{
+    public abstract string Name { get; }
+    public abstract UIDocument Document { get; }
+    public abstract WindowController WindowController { get; }
+
+    /// <summary>
+    /// The area of the document that counts as the window: pressing it brings the window on top.
+    /// A subclass may set it before calling base.Start; otherwise the whole window is used.
+    /// </summary>
+    protected VisualElement mouseOverSpace;
+
+    /// <summary>
+    /// True while the window is not shown.
+    /// </summary>
+    public bool IsWindowHide => !IsOpen();
+
+    /// <summary>
+    /// Fills the window with the data before it is shown.
+    /// </summary>
+    public abstract void Initialize(T data);
+
+    /// <summary>
+    /// Subclasses look their elements up first and then call this.
+    /// </summary>
+    protected void Start()
+    {
+        if (mouseOverSpace == null)
+        {
+            mouseOverSpace = WindowController ? WindowController.EntireWindow : Document.rootVisualElement;
+        }
+
+        // Only open windows are reordered by UIManager, so pressing a hidden area does nothing.
+        mouseOverSpace?.RegisterCallback<PointerDownEvent>(OnPointerDownOnWindow);
+    }
+
+    void OnPointerDownOnWindow(PointerDownEvent evt)
+    {
+        UIManager.BringOnTop<IController>(this);
+    }
+
+    /// <summary>
+    /// Drops what the window holds of the last data; subclasses clear their events and call this.
+    /// </summary>
+    public virtual void Dispose()
+    {
+    }
+
+    /// <summary>
+    /// True while one of the window's infinite sliders is running; windows with sliders override it.
+    /// </summary>
+    protected virtual bool InfiniteSlider()
+    {
+        return false;
+    }
+
+    /// <summary>
+    /// Without a WindowController the whole document is shown.
+    /// </summary>
+    protected virtual void Show()
+    {
+        if (WindowController)
+        {
+            WindowController.Show();
+        }
+        else
+        {
+            Document.rootVisualElement.style.display = DisplayStyle.Flex;
+        }
+    }
+
+    protected virtual void Hide()
+    {
+        if (WindowController)
+        {
+            WindowController.Hide();
+        }
+        else
+        {
+            Document.rootVisualElement.style.display = DisplayStyle.None;
+        }
+    }
+
+    public bool IsOpen()
+    {
+        if (WindowController)
+        {
+            return WindowController.IsOpen();
+        }
+
+        return Document.rootVisualElement.style.display != DisplayStyle.None;
+    }
+
+    public void SetSort(int level)
+    {
+        Document.sortingOrder = level;
+    }
+
+    void IController.Show() => Show();
+
+    void IController.Hide() => Hide();
+
+    bool IController.InfiniteSlider() => InfiniteSlider();
+}
