@@ -48,7 +48,7 @@ public class AudioMeterData
             Volume.SetValueWithoutNotify(newValue);
             Data.Loudness.Volume = newValue;
             AudioSource.volume = newValue;
-            if(Data.Type == GaldaNex.ContainerType.IveMovie)
+            if(Data.Type == GaldaNex.LoudnessType.MOVIE)
             {
                 Data.IveMovie.SetVolume(newValue);
             }
@@ -74,7 +74,7 @@ public class AudioMeterData
             Debug.LogWarning("AudioSource not found on " + ownerT.name);
             return;
         }
-        if (Data.Type == GaldaNex.ContainerType.IveMovie)
+        if (Data.Type == GaldaNex.LoudnessType.MOVIE)
         {
             IveMovieAudioSource = Data.IveMovie.gameObject.GetComponent<AudioSource>();
         }
@@ -128,7 +128,7 @@ public class AudioMeterData
     public void SetAudioMixer(AudioMixerGroup mixer)
     {
         AudioSource.outputAudioMixerGroup = mixer;
-        if (Data.Type == GaldaNex.ContainerType.IveMovie)
+        if (Data.Type == GaldaNex.LoudnessType.MOVIE)
         {
             IveMovieAudioSource.outputAudioMixerGroup = mixer;
         }

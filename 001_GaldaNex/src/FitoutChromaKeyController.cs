@@ -355,7 +355,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
         RightSlider.SetValueWithoutNotify(data.Crop.Right);
 
         UpdateChromaKeyType();
-        if (data.Id.Type == ChromaKeyType.Base)
+        if (data.Id.Type == ChromaKeyType.BASE)
         {
             DChromaSider.SetValueWithoutNotify(data.BaseSettings.dChroma);
             DChromaTSlider.SetValueWithoutNotify(data.BaseSettings.dChromaT);
@@ -429,7 +429,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
         value.Crop.Left = LeftSlider.value;
         value.Crop.Right = RightSlider.value;
 
-        if (value.Id.Type == ChromaKeyType.Base)
+        if (value.Id.Type == ChromaKeyType.BASE)
         {
             value.BaseSettings.dChroma = DChromaSider.value;
             value.BaseSettings.dChromaT = DChromaTSlider.value;
@@ -512,7 +512,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
     {
         if (Enum.TryParse(ChromaKeyTypeDrop.value, out ChromaKeyType typeval))
         {
-            if (typeval == ChromaKeyType.Base)
+            if (typeval == ChromaKeyType.BASE)
             {
                 BaseContainer.style.display = DisplayStyle.Flex;
                 AdvancedContainer.style.display = DisplayStyle.None;

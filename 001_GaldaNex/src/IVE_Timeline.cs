@@ -2023,7 +2023,7 @@ public class IVE_Timeline : MonoBehaviour
             {
                 if (track.Events.Count > 0)
                 {
-                    yield return StartCoroutine(Engine.MovieUtils.Instance.WaitForSetTime(track.IVE_Movie.MoviePlayer, track.Events[0].Movie.movieStartTime));
+                    yield return StartCoroutine(MovieUtils.Instance.WaitForSetTime(track.IVE_Movie.MoviePlayer, track.Events[0].Movie.movieStartTime));
                 }
             }
             else if (track.Type == GaldaNex.TrackType.Performer)

@@ -25,7 +25,7 @@ namespace GaldaNex
         public Vector3 lookAtPoint = Vector3.zero;
 
         public SplineMode splineMode = SplineMode.ONCE;
-        public SplineSpeed speed;
+        public SplineSpeedMode speed;
         public bool closed;
         public int laps = 1;
 

@@ -1,0 +1,8 @@
+namespace BelneTec
+{
+    public enum SettingsMode
+    {
+        DEFAULT,
+        CUSTOM
+    }
+}

@@ -1,0 +1,10 @@
+namespace GaldaNex
+{
+    public enum EventPlayingState
+    {
+        WaitingForCreation,
+        WaitingForPlay,
+        Playing,
+        Played
+    }
+}

@@ -1,0 +1,14 @@
+namespace GaldaNex
+{
+    public enum ItemType
+    {
+        NONE,
+        BOOK,
+        MOVIE,
+        IMAGE,
+        DATABASE,
+        VIDEO,
+        NDI,
+        URL
+    }
+}

@@ -1,0 +1,9 @@
+namespace GaldaNex
+{
+    public enum LoudnessType
+    {
+        AUDIO,
+        MOVIE,
+        PERFORMER
+    }
+}

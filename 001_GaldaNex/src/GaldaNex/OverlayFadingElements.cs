@@ -1,0 +1,9 @@
+namespace GaldaNex
+{
+    public enum OverlayFadingElements
+    {
+        All,
+        TextOnly,
+        BackgroundOnly
+    }
+}

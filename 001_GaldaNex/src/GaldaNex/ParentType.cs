@@ -1,0 +1,8 @@
+namespace GaldaNex
+{
+    public enum ParentType
+    {
+        OBJECT3D,
+        CAROUSEL
+    }
+}

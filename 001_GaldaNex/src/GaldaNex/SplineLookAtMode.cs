@@ -1,0 +1,10 @@
+namespace GaldaNex
+{
+    public enum SplineLookAtMode
+    {
+        None,
+        FixedPoint,
+        Spline,
+        Object
+    }
+}

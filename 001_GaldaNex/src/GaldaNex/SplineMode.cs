@@ -1,0 +1,11 @@
+namespace GaldaNex
+{
+    public enum SplineMode
+    {
+        ONCE,
+        LOOP,
+        PINGPONG,
+        FORWARD,
+        MANY
+    }
+}

@@ -1,0 +1,8 @@
+namespace GaldaNex
+{
+    public enum SplinePath
+    {
+        Free,
+        Circle
+    }
+}

@@ -1,0 +1,8 @@
+namespace GaldaNex
+{
+    public enum SplineSpeedMode
+    {
+        TIME,
+        SPEED
+    }
+}

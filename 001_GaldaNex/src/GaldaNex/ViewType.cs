@@ -1,0 +1,9 @@
+namespace GaldaNex
+{
+    public enum ViewType
+    {
+        NONE,
+        VIEW,
+        CAROUSEL
+    }
+}

@@ -1,0 +1,5 @@
+public enum GestureAction
+{
+    CarouselLeft,
+    CarouselRight
+}
