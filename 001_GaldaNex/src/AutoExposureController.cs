@@ -59,7 +59,7 @@ public class AutoExposureController : UIBaseController<AutoExposure>
             AutoExposure.minLuminance.value = EngineAutoExposure.minLuminance.value = value.x;
             AutoExposure.maxLuminance.value = EngineAutoExposure.maxLuminance.value = value.y;
         };
-        KeyValue = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("KeyValue"), defaultValue: 1f, value_magnification: 10, value_precision: 2);
+        KeyValue = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("KeyValue"), maxDelta: 10, accuracy: 2);
         KeyValue.OnInfiniteSliderValueChanged += value =>
         {
             // Negative values are refused. The slider is pushed back to 0 and the profile keeps
@@ -88,7 +88,7 @@ public class AutoExposureController : UIBaseController<AutoExposure>
             Enum.TryParse(evt.newValue, out AutoExposure.eyeAdaptation.value);
             EngineAutoExposure.eyeAdaptation.value = AutoExposure.eyeAdaptation.value;
         });
-        SpeedUp = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("SpeedUp"), defaultValue: 1f, value_magnification: 10, value_precision: 2);
+        SpeedUp = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("SpeedUp"), maxDelta: 10, accuracy: 2);
         SpeedUp.OnInfiniteSliderValueChanged += value =>
         {
             if (value < 0f)
@@ -98,7 +98,7 @@ public class AutoExposureController : UIBaseController<AutoExposure>
             }
             AutoExposure.speedUp.value = EngineAutoExposure.speedUp.value = value;
         };
-        SpeedDown = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("SpeedDown"), defaultValue: 1f, value_magnification: 10, value_precision: 2);
+        SpeedDown = new InfiniteSliderController(document.rootVisualElement.Q<VisualElement>("SpeedDown"), maxDelta: 10, accuracy: 2);
         SpeedDown.OnInfiniteSliderValueChanged += value =>
         {
             if (value < 0f)

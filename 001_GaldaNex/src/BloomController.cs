@@ -55,7 +55,7 @@ public class BloomController : UIBaseController<(Bloom bloom, OtherProfileSettin
         });
 
         VisualElement intensity = document.rootVisualElement.Q<VisualElement>("Intensity");
-        Intensity = new InfiniteSliderController(intensity, defaultValue: 1f, value_magnification: 10, value_precision: 2);
+        Intensity = new InfiniteSliderController(intensity, maxDelta: 10, accuracy: 2);
         Intensity.OnInfiniteSliderValueChanged += value =>
         {
             // Values below zero snap the slider to 0 without updating the profile.
@@ -67,7 +67,7 @@ public class BloomController : UIBaseController<(Bloom bloom, OtherProfileSettin
             Bloom.intensity.value = EngineBloom.intensity.value = value;
         };
         VisualElement threshold = document.rootVisualElement.Q<VisualElement>("Threshold");
-        Threshold = new InfiniteSliderController(threshold, defaultValue: 1f, value_magnification: 10, value_precision: 1);
+        Threshold = new InfiniteSliderController(threshold, maxDelta: 10, accuracy: 1);
         Threshold.OnInfiniteSliderValueChanged += value =>
         {
             if (value < 0)
@@ -83,7 +83,7 @@ public class BloomController : UIBaseController<(Bloom bloom, OtherProfileSettin
             Bloom.softKnee.value = EngineBloom.softKnee.value = evt.newValue;
         });
         VisualElement clamp = document.rootVisualElement.Q<VisualElement>("Clamp");
-        Clamp = new InfiniteSliderController(clamp, defaultValue: 100f, value_magnification: 10, value_precision: 0);
+        Clamp = new InfiniteSliderController(clamp, maxDelta: 10, accuracy: 0);
         // Unlike the other infinite sliders, clamp has no check for negatives, so any value
         // reaches both profiles.
         Clamp.OnInfiniteSliderValueChanged += value =>
@@ -131,7 +131,7 @@ public class BloomController : UIBaseController<(Bloom bloom, OtherProfileSettin
             }
         });
         VisualElement dirtinessIntensity = document.rootVisualElement.Q<VisualElement>("DirtinessIntensity");
-        DirtinessIntensity = new InfiniteSliderController(dirtinessIntensity, defaultValue: 1f, value_magnification: 10, value_precision: 1);
+        DirtinessIntensity = new InfiniteSliderController(dirtinessIntensity, maxDelta: 10, accuracy: 1);
         DirtinessIntensity.OnInfiniteSliderValueChanged += value =>
         {
             if (value < 0)

@@ -14,7 +14,9 @@ public abstract class UIBaseController<T> : MonoBehaviour, IController
 
     /// <summary>
     /// The area of the document that counts as the window: pressing it brings the window on top.
-    /// A subclass may set it before calling base.Start; otherwise the whole window is used.
+    /// A subclass may set it before calling base.Start; otherwise it is the window of the
+    /// WindowController. A document without either (the dark background) is never raised this way,
+    /// so a press on it cannot cover the dialog above it.
     /// </summary>
     protected VisualElement mouseOverSpace;
 
@@ -33,9 +35,9 @@ public abstract class UIBaseController<T> : MonoBehaviour, IController
     /// </summary>
     protected void Start()
     {
-        if (mouseOverSpace == null)
+        if (mouseOverSpace == null && WindowController)
         {
-            mouseOverSpace = WindowController ? WindowController.EntireWindow : Document.rootVisualElement;
+            mouseOverSpace = WindowController.EntireWindow;
         }
 
         // Only open windows are reordered by UIManager, so pressing a hidden area does nothing.
