@@ -440,7 +440,7 @@ namespace GaldaNex
                 scene.Clear();
                 if (scene.Go != null)
                 {
-                    UnityEngine.Object.Destroy(scene.Go);
+                    UnityEngine.Object.DestroyImmediate(scene.Go);
                 }
             }
             Scenes.Clear();
@@ -589,7 +589,7 @@ namespace GaldaNex
             scene.Clear();
             if (scene.Go != null)
             {
-                UnityEngine.Object.Destroy(scene.Go);
+                UnityEngine.Object.DestroyImmediate(scene.Go);
             }
             Scenes.RemoveAt(index);
             GetSceneElement(id)?.Remove();
