@@ -6,6 +6,7 @@ using UnityEngine;
 using GaldaNex;
 using BelneTec;   // vecchio chart
 using static IVE_MainChart;   // nuovo chart
+using Environment = System.Environment;
 
 public class ChartAddAction : BaseAction
 {

@@ -6,6 +6,7 @@ using BelneTec;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using Environment = System.Environment;
 
 public class ChartDataManager : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Windows.Speech;
 using GaldaNex;
+using Environment = System.Environment;
 
 public class IVE_Grammar : VoiceRecognition
 {

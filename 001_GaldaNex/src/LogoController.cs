@@ -3,6 +3,7 @@ using System.IO;
 using GaldaNex;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Image = UnityEngine.UIElements.Image;
 using static GaldaNex.MiscellaneousAction;
 
 /// <summary>

@@ -362,7 +362,7 @@ public class TransformGizmos : MonoBehaviour
                 item.gameObject.layer = LayerMask.NameToLayer(layerName);
             }
         }
-        Carousel carousel = manager.GetCurrentCarousel();
+        GaldaNex.Carousel carousel = manager.GetCurrentCarousel();
         if (carousel is not null)
         {
             IVE_InfiniteWheelScroll wheelScroll = carousel.WheelCarousel.Scroll;

@@ -73,7 +73,7 @@ namespace InfiniteWheel
 
         void Error(string msg)
         {
-            error += msg + Environment.NewLine;
+            error += msg + System.Environment.NewLine;
         }
 
         public void Activate()
