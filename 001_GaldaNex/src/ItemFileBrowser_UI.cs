@@ -27,9 +27,10 @@ public class ItemFileBrowser_UI : BaseFileBrowser_UI
         GaldaNex.ItemType.NDI.ToString()
     };
 
-    public DropdownField TypeDrop { get; private set; }
-    public TextField IdField { get; private set; }
-    public TextField DescriptionField { get; private set; }
+    private readonly DropdownField TypeDrop;
+    private readonly TextField IdField;
+    private readonly TextField DescriptionField;
+
     public DropdownField VideoInputDrop { get; private set; }
     public DropdownField NdiSourceDrop { get; private set; }
     public Button ActionButton { get; private set; }

@@ -26,7 +26,7 @@ public class UI_ColorSelector : VisualElement
     public event Action<Color> CancelColorEvent;
     #endregion
 
-    public Color CurrentColor => new Color(RedSlider.value, GreenSlider.value, BlueSlider.value, AlphaSlider.value);
+    Color CurrentColor => new Color(RedSlider.value, GreenSlider.value, BlueSlider.value, AlphaSlider.value);
 
     public UI_ColorSelector()
     {
