@@ -65,17 +65,15 @@ public abstract class UIBaseController<T> : MonoBehaviour, IController
     }
 
     /// <summary>
-    /// Without a WindowController the whole document is shown.
+    /// Shows the window. A document without a WindowController (the toolbar, the dark background)
+    /// is no window: the base does nothing for it, it never counts as open, and so closing every
+    /// window leaves it alone; such controllers show and hide their document themselves.
     /// </summary>
     protected virtual void Show()
     {
         if (WindowController)
         {
             WindowController.Show();
-        }
-        else
-        {
-            Document.rootVisualElement.style.display = DisplayStyle.Flex;
         }
     }
 
@@ -84,10 +82,6 @@ public abstract class UIBaseController<T> : MonoBehaviour, IController
         if (WindowController)
         {
             WindowController.Hide();
-        }
-        else
-        {
-            Document.rootVisualElement.style.display = DisplayStyle.None;
         }
     }
 
@@ -98,7 +92,7 @@ public abstract class UIBaseController<T> : MonoBehaviour, IController
             return WindowController.IsOpen();
         }
 
-        return Document.rootVisualElement.style.display != DisplayStyle.None;
+        return false;
     }
 
     public void SetSort(int level)
