@@ -419,7 +419,14 @@ namespace StandIn
                 RunInvokes();
                 Resume(Phase.Update);
                 Each("LateUpdate");
-                Host.RaiseAfterFrame();
+                try
+                {
+                    Host.RaiseAfterFrame();
+                }
+                catch (Exception e) when (!(e is QuitException))
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
                 foreach (var e in Input.TakeEvents().Concat(new[] { new UnityEngine.Event { type = UnityEngine.EventType.Repaint } }))
                 {
                     UnityEngine.Event.current = e;
@@ -444,16 +451,54 @@ namespace StandIn
         }
 
         /// <summary>Application.Quit: asks the wantsToQuit handlers, then quitting, OnApplicationQuit, the scene's
-        /// OnDisable/OnDestroy, and ends the run with a QuitException. Inside a frame it waits for the frame's end.</summary>
+        /// OnDisable/OnDestroy, and ends the run with a QuitException. Asked inside a frame or a command, it
+        /// happens at the end of that frame or command.</summary>
+        public static void RequestQuit()
+        {
+            if (inFrame || Host.Executing) quitRequested = true;
+            else Quit();
+        }
+
+        /// <summary>Quits now (see RequestQuit): throws QuitException unless a wantsToQuit handler refuses.</summary>
         public static void Quit()
         {
-            if (inFrame) { quitRequested = true; return; }
             quitRequested = false;
             if (!Application.AskWantsToQuit()) return;
             Application.RaiseQuitting();
             Each("OnApplicationQuit", false);
             foreach (var r in Roots.ToArray()) DestroyNow(r.gameObject);
             throw new QuitException();
+        }
+
+        /// <summary>Runs a quit asked during the command that just ran (Host calls it after each command).</summary>
+        internal static void QuitIfRequested()
+        {
+            if (quitRequested && !inFrame) Quit();
+        }
+
+        /// <summary>Empties the scene (no OnDisable/OnDestroy calls) and sets time, input and the application's
+        /// events back to their start, for a new run in the same process (tests).</summary>
+        public static void Reset()
+        {
+            foreach (var g in sceneObjects.ToArray())
+            {
+                foreach (var c in g.components) c.destroyed = true;
+                g.destroyed = true;
+            }
+            sceneObjects.Clear();
+            Roots.Clear();
+            behaviours.Clear();
+            coroutines.Clear();
+            invocations.Clear();
+            pendingDestroy.Clear();
+            quitRequested = false;
+            inFrame = false;
+            UnityEngine.Time.Reset();
+            Input.Reset();
+            Application.ResetEvents();
+            Host.HadError = false;
+            Host.Answers.Clear();
+            Host.Files.Clear();
         }
 
         [Command("frames")]
@@ -465,6 +510,6 @@ namespace StandIn
         }
 
         [Command("quit")]
-        static void QuitCommand(string[] args) => Application.Quit();
+        static void QuitCommand(string[] args) => Quit();
     }
 }

@@ -86,6 +86,15 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action<bool> focusChanged;
 
+        internal static void ResetEvents()
+        {
+            wantsToQuit = null;
+            quitting = null;
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            focusChanged = null;
+        }
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
@@ -115,8 +124,8 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        public static void Quit() => Player.Quit();
-        public static void Quit(int exitCode) => Player.Quit();
+        public static void Quit() => Player.RequestQuit();
+        public static void Quit(int exitCode) => Player.RequestQuit();
 
         public static void OpenURL(string url) => Host.Print("OpenURL: " + url);
 
