@@ -1,5 +1,5 @@
 // Stand-in for the UnityEngine.UIElements controls the program uses: TextElement, Label, Button,
-// the value fields (BaseField<T>: TextField, IntegerField, FloatField, Toggle, Slider, SliderInt,
+// the value fields (BaseField<T>: TextField, FloatField, Toggle, Slider, SliderInt,
 // MinMaxSlider, DropdownField, RadioButtonGroup), Foldout, ScrollView, ProgressBar, GroupBox, Image and
 // TemplateContainer. Values, change events, clicks; nothing is drawn.
 using System;
@@ -28,38 +28,14 @@ namespace UnityEngine.UIElements
         public Label(string text) { this.text = text ?? ""; }
     }
 
-    /// <summary>Runs a button's action on a click (stand-in of the Clickable manipulator).</summary>
-    public class Clickable
-    {
-        public Clickable(Action handler) { if (handler != null) clicked += handler; }
-
-        public event Action clicked;
-
-        internal void Invoke() => clicked?.Invoke();
-    }
-
+    /// <summary>A click runs <see cref="clicked"/>.</summary>
     public class Button : TextElement
     {
-        Clickable clickableHolder = new Clickable(null);
-
-        public Button() { }
-        public Button(Action clickEvent) { clickable = new Clickable(clickEvent); }
-
-        public Clickable clickable
-        {
-            get => clickableHolder;
-            set => clickableHolder = value ?? new Clickable(null);
-        }
-
-        public event Action clicked
-        {
-            add => clickableHolder.clicked += value;
-            remove => clickableHolder.clicked -= value;
-        }
+        public event Action clicked;
 
         internal override void ExecuteDefaultAction(EventBase evt)
         {
-            if (evt is ClickEvent && enabledInHierarchy) clickableHolder.Invoke();
+            if (evt is ClickEvent && enabledInHierarchy) clicked?.Invoke();
         }
     }
 
@@ -75,7 +51,7 @@ namespace UnityEngine.UIElements
             if (string.IsNullOrEmpty(label)) labelElement.style.display = DisplayStyle.None;
         }
 
-        public Label labelElement { get; }
+        internal Label labelElement { get; }
 
         public string label
         {
@@ -159,12 +135,6 @@ namespace UnityEngine.UIElements
         internal override string Coerce(string v) => v ?? "";
     }
 
-    public class IntegerField : TextInputBaseField<int>
-    {
-        public IntegerField() : this(null) { }
-        public IntegerField(string label) : base(label) { SetValueWithoutNotify(0); }
-    }
-
     public class FloatField : TextInputBaseField<float>
     {
         public FloatField() : this(null) { }
@@ -202,15 +172,24 @@ namespace UnityEngine.UIElements
         public TValueType lowValue
         {
             get => low;
-            set { low = value; SetValueWithoutNotify(rawValue); }
+            set
+            {
+                low = value;
+                this.value = rawValue;
+            }
         }
 
         public TValueType highValue
         {
             get => high;
-            set { high = value; SetValueWithoutNotify(rawValue); }
+            set
+            {
+                high = value;
+                this.value = rawValue;
+            }
         }
 
+        /// <summary>The value clamped to the range; a change of range clamps the value again, with its change event.</summary>
         internal override TValueType Coerce(TValueType v)
         {
             TValueType min = low.CompareTo(high) <= 0 ? low : high, max = low.CompareTo(high) <= 0 ? high : low;
@@ -379,8 +358,6 @@ namespace UnityEngine.UIElements
 
     public class ProgressBar : VisualElement
     {
-        public float lowValue { get; set; }
-        public float highValue { get; set; } = 100;
         public float value { get; set; }
         public string title { get; set; } = "";
     }
@@ -398,9 +375,5 @@ namespace UnityEngine.UIElements
     /// <summary>The root of an instantiated UXML file or template.</summary>
     public class TemplateContainer : VisualElement
     {
-        public TemplateContainer() { }
-        public TemplateContainer(string templateId) { this.templateId = templateId; }
-
-        public string templateId { get; }
     }
 }
