@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using UnityEngine;
+using GaldaNex;
 
 public class IVE_Main : MonoBehaviour
 {
