@@ -29,7 +29,22 @@ namespace GaldaNex
         public GameObject objectToApply;
         public GameObject objectToApplyRoot;
         public Renderer ObjectRenderer;
-        public Material CurrentObjectMaterial { get; protected set; }
+        /// <summary>
+        /// The material now at materialIndex of the object: the copy showing the texture while it
+        /// is applied, the object's own material otherwise.
+        /// </summary>
+        public Material CurrentObjectMaterial
+        {
+            get
+            {
+                if (!ObjectRenderer)
+                {
+                    return null;
+                }
+                var materials = ObjectRenderer.sharedMaterials;
+                return materialIndex >= 0 && materialIndex < materials.Length ? materials[materialIndex] : null;
+            }
+        }
         public bool IsApplied { get; protected set; }
         public int NumMaterials => ObjectRenderer ? ObjectRenderer.sharedMaterials.Length : 0;
 
@@ -102,11 +117,10 @@ namespace GaldaNex
             {
                 originalMaterial = materials[materialIndex];
             }
-            CurrentObjectMaterial = originalMaterial ? new Material(originalMaterial) : new Material(Shader.Find("Standard"));
-            UpdateProperties();
-            materials[materialIndex] = CurrentObjectMaterial;
+            materials[materialIndex] = originalMaterial ? new Material(originalMaterial) : new Material(Shader.Find("Standard"));
             ObjectRenderer.sharedMaterials = materials;
             IsApplied = true;
+            UpdateProperties();
         }
 
         /// <summary>
@@ -124,12 +138,12 @@ namespace GaldaNex
                 }
             }
             IsApplied = false;
-            CurrentObjectMaterial = null;
         }
 
         protected void UpdateProperties()
         {
-            if (CurrentObjectMaterial == null)
+            var material = CurrentObjectMaterial;
+            if (!IsApplied || material == null)
             {
                 return;
             }
@@ -138,17 +152,17 @@ namespace GaldaNex
                 var shader = IVE_ApplyOn.Instance.FindShader(shaderName);
                 if (shader != null)
                 {
-                    CurrentObjectMaterial.shader = shader;
+                    material.shader = shader;
                 }
                 if (shaderName == IVE_ApplyOn.StandardFade)
                 {
-                    ShaderUtils.ChangeRenderMode(CurrentObjectMaterial, ShaderUtils.IveBlendMode.Ghost);
+                    ShaderUtils.ChangeRenderMode(material, ShaderUtils.IveBlendMode.Ghost);
                 }
             }
-            CurrentObjectMaterial.mainTexture = ApplyTexture;
-            CurrentObjectMaterial.mainTextureScale = new Vector2(flipHorizontal ? -tile.x : tile.x, flipVertical ? -tile.y : tile.y);
-            CurrentObjectMaterial.mainTextureOffset = offset;
-            CurrentObjectMaterial.color = materialColor;
+            material.mainTexture = ApplyTexture;
+            material.mainTextureScale = new Vector2(flipHorizontal ? -tile.x : tile.x, flipVertical ? -tile.y : tile.y);
+            material.mainTextureOffset = offset;
+            material.color = materialColor;
         }
 
         public void UpdateMaterialIndex(int value)
