@@ -468,10 +468,10 @@ public class ChartPointsAction:BaseAction {
     /// </summary>
     IEnumerator Reload() {
         reloading = true;
-        ChartData chartData = ChartDataManager.GetChartData();
+        ChartData chartData = IVE_MainChart.ChartDataManager.GetChartData();
         string content = chartData.CurrentContent.Label;
-        yield return StartCoroutine(ChartDataManager.Init());
-        ChartDataManager.FadeObjectsImmediate(content);
+        yield return StartCoroutine(IVE_MainChart.ChartDataManager.Init());
+        IVE_MainChart.ChartDataManager.FadeObjectsImmediate(content);
         SetCluster(true);
         OriginalPoint.CopyFrom(EditedPoint);
         reloading = false;
@@ -516,7 +516,7 @@ public class ChartPointsAction:BaseAction {
         infoStand.Offset = EditedPoint.Offset;
         EditedCluster.UpdatePosition();
         
-        ChartDataManager.InstantPlay();
+        IVE_MainChart.ChartDataManager.InstantPlay();
     }
 
     /// <summary>

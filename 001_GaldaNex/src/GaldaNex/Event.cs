@@ -220,7 +220,7 @@ namespace GaldaNex
                     // For a stand chart, stand parameters replace the component, field and value
                     // attributes.
                     BelneTec.Cluster cluster = GetCluster();
-                    if (cluster != null && cluster.Type == BelneTec.ChartType.Stand)
+                    if (cluster != null && cluster.Type == BelneTec.ClusterType.InfoStand)
                         e.Add(StandParameters.GetElement());
                     else
                     {
@@ -417,7 +417,7 @@ namespace GaldaNex
         {
             var cluster = GetCluster();
             if (cluster == null) return;
-            if (cluster.Type != BelneTec.ChartType.Stand
+            if (cluster.Type != BelneTec.ClusterType.InfoStand
                 || Type != EventType.ChartAnimation)
                 return;
 
@@ -449,7 +449,7 @@ namespace GaldaNex
         {
             var cluster = GetCluster();
             if (cluster == null) return;
-            if (cluster.Type != BelneTec.ChartType.Stand)
+            if (cluster.Type != BelneTec.ClusterType.InfoStand)
                 return;
 
             //actualizar la animación

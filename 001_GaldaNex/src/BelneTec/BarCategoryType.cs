@@ -1,0 +1,12 @@
+namespace BelneTec
+{
+    /// <summary>
+    /// Bar shape of a bar chart.
+    /// </summary>
+    public enum BarCategoryType
+    {
+        SMOOTH,
+        HARD,
+        CIRCLE
+    }
+}
