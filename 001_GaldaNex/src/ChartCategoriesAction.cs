@@ -404,7 +404,7 @@ public class ChartCategoriesAction : BaseAction
 
         controller.OnItemAlignmentDrop += delegate (string value)
         {
-            EditedCluster.ItemLabel.Alignment = (ChartLabelAlignment)Enum.Parse(typeof(ChartLabelAlignment), value, true);
+            EditedCluster.ItemLabel.Alignment = (ChartAndGraph.ChartLabelAlignment)Enum.Parse(typeof(ChartAndGraph.ChartLabelAlignment), value, true);
         };
 
         controller.OnItemSeparationSlider += delegate (float value)
@@ -579,13 +579,13 @@ public class ChartCategoriesAction : BaseAction
                 switch (OriginalCluster.Type)
                 {
                     case BelneTec.DataSetType.Graph:
-                        GraphManager.SetFromCluster(OriginalCluster);
+                        GraphManager.SetFromCluster(OriginalCluster, false);
                         break;
                     case BelneTec.DataSetType.Bar:
-                        BarManager.SetFromCluster(OriginalCluster);
+                        BarManager.SetFromCluster(OriginalCluster, false);
                         break;
                     case BelneTec.DataSetType.Pie:
-                        PieManager.SetFromCluster(OriginalCluster);
+                        PieManager.SetFromCluster(OriginalCluster, false);
                         break;
                     default:
                         break;

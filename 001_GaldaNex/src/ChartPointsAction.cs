@@ -108,7 +108,7 @@ public class ChartPointsAction:BaseAction {
             return;
         }
         
-        UIManager.ShowWindow<ChartPointsController>(moveToMousePosition:10, moveToScreenCenter:50);
+        UIManager.ShowWindow<ChartPointsController>(10, 50);
     }
 
     protected override void Reset() {

@@ -48,6 +48,15 @@ namespace BelneTec
         }
 
         /// <summary>
+        /// True for the operators that keep the bound itself (a range's upper day included).
+        /// </summary>
+        public bool FilterContainsEqual()
+        {
+            return filterOperator == FilterOperator.EQUAL || filterOperator == FilterOperator.GREATER_EQUAL
+                || filterOperator == FilterOperator.LESS_EQUAL || filterOperator == FilterOperator.BETWEEN__EQUAL;
+        }
+
+        /// <summary>
         /// The material is shared with the copy.
         /// </summary>
         public Category DeepCopy()
