@@ -29,7 +29,7 @@ namespace BelneTec
         {
             // Replaces the full newline sequence first, then each of its characters alone, so
             // stray CR or LF also become spaces.
-            Name = name.Replace(Environment.NewLine, " ").Replace(Environment.NewLine[0], ' ').Replace(Environment.NewLine[1], ' ');
+            Name = name.Replace(Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' ');
         }
 
         public void CopyFrom(DataSet other)

@@ -342,8 +342,9 @@ namespace BelneTec
             foreach (string name in MiniExcel.GetSheetNames(file))
             {
                 var rows = new List<KeyValuePair<string, string>>();
-                foreach (IDictionary<string, object> row in MiniExcel.Query(file, true, name))
+                foreach (object line in (IEnumerable<object>)MiniExcel.Query(file, true, name))
                 {
+                    var row = (IDictionary<string, object>)line;
                     row.TryGetValue(FieldColumn, out object field);
                     row.TryGetValue(ValueColumn, out object value);
                     string path = Convert.ToString(field, CultureInfo.InvariantCulture);
