@@ -17,7 +17,7 @@ namespace BelneTec
         public SubType SubType = new SubType();
         public Vector3 Offset = Vector3.zero;
         public bool LookAtCamera;
-        public bool AutoUpdate = true;
+        public bool AutoUpdate;
 
         /// <summary>
         /// The text the score is read from by SetValue.
