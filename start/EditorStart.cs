@@ -1,15 +1,18 @@
-using System;
 using System.IO;
+using System.Reflection;
 
 namespace IVEStart
 {
-    // The start's editor mode.
+    // The start's editor mode: the Unity Editor host of 002_PelneRix (its Assets folder is
+    // 002_PelneRix/Assets). The [InitializeOnLoad] constructors run, then the commands of the run
+    // (menu PATH, select NAME, frames N, the UI commands) drive the editor.
     public static class EditorStart
     {
         public static int Run(TextReader commands)
         {
-            Console.Error.WriteLine("IVE start: the editor mode is not available yet in this build.");
-            return 2;
+            StandIn.EditorHost.Start(Assembly.Load("IVE"));
+            StandIn.Host.Run(commands);
+            return StandIn.Host.HadError ? 1 : 0;
         }
     }
 }
