@@ -1,22 +1,230 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace IVEStart
 {
-    // The start's player mode: sets up the scene's objects, then runs the commands through the stand-in's frame loop.
+    // The start's player mode. Unity would load the scene; it is not written, so this builds in code the
+    // objects that IVE_Main, UIManager, ActionManager, LogoController and the controllers look up, with the
+    // serialized values they read, then runs the commands through the stand-in's frame loop: IVE_Main starts
+    // as in Unity (Engine.Start("IVE_PLAYER"), the environment file named by the setting IveSceneManager).
+    // Components are found by type name; one whose class is not in the build yet is left out (noted on stderr).
     public static class PlayerStart
     {
+        // GameObject path (a {a,b} part gives one object each), then its components.
+        static readonly (string path, string components)[] Scene =
+        {
+            ("Main Camera", "Camera AudioListener"),
+            ("Main", "IVE_Main BookUtils IVE_Loader IVE_Gesture IVE_Grammar PerformerTools"),
+            ("Main/Stats", "UpdateStats ForceRenderRate"),
+            ("Main/ActionManager", "ActionManager MenuBarAction EnvironmentAction TreeAction BookAction FitoutSceneEditAction "
+                + "FitoutSceneItemAction FitoutViewEditAction FitoutCarouselEditAction FitoutCarouselItemAction FitoutPerformerAction "
+                + "ChartAddAction ChartEditAction ChartPointsAction ChartCategoriesAction ChartOptionsAction TimeLineAction "
+                + "SplineAction SplineOptionAction EnvironmentOptionsAction ChromaKeyAction MiscellaneousAction"),
+            ("Main/Axes", "TransformGizmos"),
+            ("Main/Axes/{Origin,X,Y,Z,Arrow-X,Arrow-Y,Arrow-Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
+            ("Main/Axes/{Scale_1,Scale_2}", "ScalingState"),
+            ("Main/Axes/{Scale_1,Scale_2}/{Scale_X,Scale_Y,Scale_Z,Scale_Overall}", ""),
+            ("Main/Axes/{Rotate_1,Rotate_2}", "RotationState"),
+            ("Managers", "IVE_Timeline IVE_Log IVE_SkyBox IVE_Sliding IVE_ApplyOn IVE_MainChart ChartDataManager"),
+            ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils"),
+            ("TextController", "SimpleHelveticaController"),
+            ("TextController/SimpleHelvetica", "SimpleHelvetica"),
+            ("Environment", "AudioSource"),
+            ("Environment/SeaSimulation", "OceanRenderer ShapeFFT"),
+            ("Environment/SplineObjects/Sphere", "MeshRenderer BezierPointInteraction"),
+            ("Environment/SplineObjects/SplineCamera", "Camera"),
+            ("Environment/SplineObjects/FilmCamera", ""),
+            ("Environment/SplineObjects/BezierLines/{Red,Yellow}", "LineRenderer BezierLineRenderer"),
+            ("Performer", "PerformerPlay VideoPlayer AudioSource"),
+            ("Performer/{LIVECAMERA,MOVIE}", "MeshRenderer"),
+            ("Performer/{LIVECAMERA,MOVIE}/MSKController", "ChromaKey_Alpha_General Blur_General MaskAlpha_Expert FilterHSBC"),
+            ("Performer/IMAGE", "MeshRenderer"),
+            ("Performer/DeckardChromaKey", "DeckardChromaKey"),
+            ("AVProComponent", "AVProLiveCamera AVProLiveCameraManager"),
+            ("EventSystem", "EventSystem"),
+            ("EventSystem/{UiPanelSettings,LogoPanelSettings}", "PanelRaycaster"),
+            ("UIManager", "UIManager"),
+        };
+
+        // The views of 001_GaldaNex/UI that are no window of their own: UIManager's template container, a
+        // VisualTreeAsset of TimelineDialogController, and the overlay of the player's control window
+        // (PlayerAction, not in this scene).
+        static readonly string[] NotDocuments = { "Templates", "FileBrowser", "PlayerOverlay" };
+
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+        static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
+        static readonly SortedSet<string> missing = new SortedSet<string>();
+
         public static int Run(TextReader commands)
         {
             Application.productName = "IVE_PLAYER";
-            // Until the full player scene (issue 10): an object moved by the program's Tween, in FixedUpdate.
-            var mover = new GameObject("Mover");
-            Tween.ValueTo(mover, Vector3.zero, new Vector3(0, 0, 10), 0.1f,
-                v => mover.transform.position = v,
-                () => Debug.Log("Mover arrived at " + mover.transform.position));
+            types.Clear();
+            objects.Clear();
+            missing.Clear();
+            var program = Assembly.Load("IVE");
+            var controller = program.GetType("IController");
+            foreach (var assembly in new[] { program, typeof(GameObject).Assembly })
+                foreach (var t in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType))
+                    types.TryAdd(t.Name, t);
+
+            foreach (var (path, components) in Scene)
+                foreach (var p in Expand(path))
+                    Add(Object(p), components);
+
+            var ui = Panel("UiPanelSettings");
+            var logo = Panel("LogoPanelSettings");
+            var uiDir = Path.Combine(Application.RepoRoot, "001_GaldaNex", "UI");
+            foreach (var file in Directory.GetFiles(uiDir, "*.uxml").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                var name = Path.GetFileNameWithoutExtension(file);
+                var type = Type(name + "Controller") ?? Type(name);
+                if (NotDocuments.Contains(name))
+                    continue;
+                if (type == null)
+                {
+                    missing.Add(File.Exists(Path.Combine(Application.RepoRoot, "001_GaldaNex", "src", name + ".cs")) ? name : name + "Controller");
+                    continue;
+                }
+                var go = Object("UIManager/" + name);
+                Document(go, name, name == "Logo" ? logo : ui);
+                // A window controller gets its window: the base window (closed at start, with its drag, resize,
+                // collapse and close parts), or the colour selector.
+                var view = File.ReadAllText(file);
+                if (controller != null && controller.IsAssignableFrom(type) && (view.Contains("\"UXML_BaseWindow\"") || view.Contains("\"UI_ColorSelector\"")))
+                {
+                    var window = go.AddComponent(Type("WindowController"));
+                    foreach (var flag in new[] { "draggableController", "resizerController", "collapseButtonController", "closeButtonController" })
+                        SetField(window, flag, true);
+                    SetField(window, "windowType", view.Contains("\"UI_ColorSelector\"") ? Constants.WindowType.COLOR
+                        : name == "Timeline" ? Constants.WindowType.TIMELINE : Constants.WindowType.NORMAL);
+                }
+                Add(go, type.Name);
+            }
+            Document(Object("UIManager/Templates"), "Templates", ui).enabled = false;
+            if (Add(Object("UIManager/Overlay"), "OverlayController"))
+                Document(objects["UIManager/Overlay"], null, Panel("OverlayPanelSettings"));
+
+            // Serialized references: each component's empty fields of a component type get the one on its object
+            // or below it; the values the scene sets besides.
+            foreach (var go in objects.Values)
+                foreach (var c in go.GetComponents<Component>().Where(c => c.GetType().Assembly != typeof(GameObject).Assembly))
+                    Wire(c);
+            Set("UIManager", "UIManager", "panelSettings", ui);
+            Set("UIManager", "UIManager", "menuBarController", Find("UIManager/MenuBar", "MenuBarController"));
+            Set("UIManager", "UIManager", "timelineController", Find("UIManager/Timeline", "TimelineController"));
+            Set("UIManager", "UIManager", "templateContainerDocument", objects["UIManager/Templates"].GetComponent<UIDocument>());
+            Set("UIManager/MenuBar", "MenuBarController", "showStatusLabel", true);
+            Set("UIManager/MenuBar", "MenuBarController", "BaseMenuButtonsInspector", new Constants.Element[0]);
+            Set("UIManager/MenuBar", "MenuBarController", "SubElements_Inspector", new Constants.Element[0]);
+            Set("UIManager/TimelineDialog", "TimelineDialogController", "fileBrowser", VisualTreeAsset.FromFile(Path.Combine(uiDir, "FileBrowser.uxml")));
+            Set("Recording", "RecordingManager", "panelSettings", ui);
+            objects["Main Camera"].tag = "MainCamera";
+
+            if (missing.Count > 0)
+                Console.Error.WriteLine("IVE start: not in the build yet, left out of the scene: " + string.Join(" ", missing));
+
+            // As a scene loads: every object in place, then Awake and OnEnable, then Start at the first frame.
+            foreach (var root in objects.Values.Where(g => g.transform.parent == null).ToList())
+                root.SetActive(true);
             StandIn.Host.Run(commands);
             return StandIn.Host.HadError ? 1 : 0;
         }
+
+        // "A/{b,c}/D" -> "A/b/D", "A/c/D".
+        static IEnumerable<string> Expand(string path)
+        {
+            var open = path.IndexOf('{');
+            if (open < 0)
+                return new[] { path };
+            var close = path.IndexOf('}', open);
+            return path.Substring(open + 1, close - open - 1).Split(',')
+                .SelectMany(part => Expand(path.Substring(0, open) + part + path.Substring(close + 1)));
+        }
+
+        // The object at the path, made (inactive at the root, so nothing wakes before the scene is complete).
+        static GameObject Object(string path)
+        {
+            if (objects.TryGetValue(path, out var go))
+                return go;
+            var slash = path.LastIndexOf('/');
+            go = new GameObject(path.Substring(slash + 1));
+            if (slash < 0)
+                go.SetActive(false);
+            else
+                go.transform.SetParent(Object(path.Substring(0, slash)).transform, false);
+            return objects[path] = go;
+        }
+
+        static Type Type(string name) => types.TryGetValue(name, out var t) ? t : null;
+
+        // Adds the components found; true if all were.
+        static bool Add(GameObject go, string components)
+        {
+            var all = true;
+            foreach (var name in components.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var type = Type(name);
+                if (type == null)
+                {
+                    missing.Add(name);
+                    all = false;
+                }
+                else if (go.GetComponent(type) == null)
+                    go.AddComponent(type);
+            }
+            return all;
+        }
+
+        static PanelSettings Panel(string name)
+        {
+            var panel = ScriptableObject.CreateInstance<PanelSettings>();
+            panel.name = name;
+            return panel;
+        }
+
+        static UIDocument Document(GameObject go, string view, PanelSettings panel)
+        {
+            var document = go.AddComponent<UIDocument>();
+            if (view != null)
+                document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(Application.RepoRoot, "001_GaldaNex", "UI", view + ".uxml"));
+            document.panelSettings = panel;
+            return document;
+        }
+
+        static Component Find(string path, string type) =>
+            objects.TryGetValue(path, out var go) && Type(type) != null ? go.GetComponent(Type(type)) : null;
+
+        static void Wire(Component c)
+        {
+            foreach (var f in Fields(c.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null))
+            {
+                var value = c.GetComponent(f.FieldType) ?? c.GetComponentInChildren(f.FieldType, true);
+                if (value != null)
+                    f.SetValue(c, value);
+            }
+        }
+
+        static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+                        yield return f;
+        }
+
+        static void Set(string path, string type, string field, object value)
+        {
+            var c = Find(path, type);
+            if (c != null && value != null)
+                SetField(c, field, value);
+        }
+
+        static void SetField(Component c, string field, object value) =>
+            Fields(c.GetType()).First(f => f.Name == field).SetValue(c, value);
     }
 }

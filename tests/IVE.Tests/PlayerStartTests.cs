@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The player start (J01) as the README runs it: Start.exe player under mono, in a working folder that
+    // holds the settings file IVE_PLAYER.xml naming the environment file, with the commands on its input.
+    public class PlayerStartTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-start-" + Guid.NewGuid().ToString("N"));
+
+        public PlayerStartTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // The shipped settings with the setting IveSceneManager naming the environment file.
+        void Settings(string environment)
+        {
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = environment;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+        }
+
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        // The first line under the last dump of the document: its window, "[hidden]" while closed.
+        static string Window(string output, string document)
+        {
+            var lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            var at = lines.FindLastIndex(l => l.StartsWith("UIDocument " + document));
+            Assert.True(at >= 0, $"no document {document} in{System.Environment.NewLine}{output}");
+            return lines[at] + System.Environment.NewLine + (at + 1 < lines.Count ? lines[at + 1] : "");
+        }
+
+        [Fact]
+        public void StartLoadsTheEnvironmentOfTheSettingsAndTheMenuOpensTheWindows()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines")),
+                new XElement("scene", new XAttribute("id", "Esterno"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Piazza"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            Settings(file);
+
+            var output = Start("frames 30\ndump\nclick Tools\nclick Environment Tree\nframes 2\ndump\nclick setup-scene-btn\nframes 2\ndump\n");
+
+            Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
+            Assert.Contains($"\"Editing Environment -> {file}\"", output);
+            Assert.DoesNotContain("[hidden]", Window(output, "MenuBar"));
+            foreach (var menu in new[] { "Environment", "Set Up", "Book", "Chart", "Tools", "Settings", "Help" })
+                Assert.Contains($"\"{menu}\"", output);
+            // Tools/Environment Tree: the tree of the scenes built from the file.
+            Assert.DoesNotContain("[hidden]", Window(output, "TreeWindow"));
+            Assert.Contains("\"Studio\"", output);
+            Assert.Contains("\"Esterno\"", output);
+            // The toolbar's scene button: the scene edit window.
+            Assert.DoesNotContain("[hidden]", Window(output, "FitoutEditScene"));
+        }
+
+        [Fact]
+        public void StartSaysWhenTheEnvironmentFileIsMissing()
+        {
+            var file = Path.Combine(folder, "Missing.xml");
+            Settings(file);
+
+            var output = Start("frames 30\n");
+
+            Assert.Contains("Non trovo il file", output);
+            Assert.Contains(file, output);
+            Assert.False(Directory.Exists(Path.Combine(folder, "Missing_Config")));
+        }
+    }
+}
