@@ -15,11 +15,11 @@ namespace IVEStart
     // Components are found by type name; one whose class is not in the build yet is left out (noted on stderr).
     public static class PlayerStart
     {
-        // GameObject path (a {a,b} part gives one object each), then its components.
+        // GameObject path (a {a,b} part gives one object each), then its components (a|b: the first in the build).
         static readonly (string path, string components)[] Scene =
         {
             ("Main Camera", "Camera AudioListener"),
-            ("Main", "IVE_Main BookUtils IVE_Loader IVE_Gesture IVE_Grammar PerformerTools"),
+            ("Main", "IVE_MainChart|IVE_Main ChartDataManager BookUtils IVE_Loader IVE_Gesture IVE_Grammar PerformerTools"),
             ("Main/Stats", "UpdateStats ForceRenderRate"),
             ("Main/ActionManager", "ActionManager MenuBarAction EnvironmentAction TreeAction BookAction FitoutSceneEditAction "
                 + "FitoutSceneItemAction FitoutViewEditAction FitoutCarouselEditAction FitoutCarouselItemAction FitoutPerformerAction "
@@ -30,7 +30,7 @@ namespace IVEStart
             ("Main/Axes/{Scale_1,Scale_2}", "ScalingState"),
             ("Main/Axes/{Scale_1,Scale_2}/{Scale_X,Scale_Y,Scale_Z,Scale_Overall}", ""),
             ("Main/Axes/{Rotate_1,Rotate_2}", "RotationState"),
-            ("Managers", "IVE_Timeline IVE_Log IVE_SkyBox IVE_Sliding IVE_ApplyOn IVE_MainChart ChartDataManager"),
+            ("Managers", "IVE_Timeline IVE_Log IVE_SkyBox IVE_Sliding IVE_ApplyOn"),
             ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils"),
             ("TextController", "SimpleHelveticaController"),
             ("TextController/SimpleHelvetica", "SimpleHelvetica"),
@@ -132,6 +132,9 @@ namespace IVEStart
 
             if (missing.Count > 0)
                 Console.Error.WriteLine("IVE start: not in the build yet, left out of the scene: " + string.Join(" ", missing));
+            var noView = types.Values.Where(t => controller != null && controller.IsAssignableFrom(t) && objects.Values.All(g => g.GetComponent(t) == null));
+            if (noView.Any())
+                Console.Error.WriteLine("IVE start: window controllers without a view in 001_GaldaNex/UI: " + string.Join(" ", noView.Select(t => t.Name).OrderBy(n => n)));
 
             // As a scene loads: every object in place, then Awake and OnEnable, then Start at the first frame.
             foreach (var root in objects.Values.Where(g => g.transform.parent == null).ToList())
@@ -173,7 +176,7 @@ namespace IVEStart
             var all = true;
             foreach (var name in components.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var type = Type(name);
+                var type = name.Split('|').Select(Type).FirstOrDefault(t => t != null);
                 if (type == null)
                 {
                     missing.Add(name);
