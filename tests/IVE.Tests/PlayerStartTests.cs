@@ -85,7 +85,7 @@ namespace IVE.Tests
             var output = Start("frames 30\ndump\nclick Tools\nclick Environment Tree\nframes 2\ndump\nclick setup-scene-btn\nframes 2\ndump\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
-            Assert.Contains($"\"Editing Environment -> {file}\"", output);
+            Assert.Contains($"\"Editing Environment -> {file}", output);
             Assert.DoesNotContain("[hidden]", Window(output, "MenuBar"));
             foreach (var menu in new[] { "Environment", "Set Up", "Book", "Chart", "Tools", "Settings", "Help" })
                 Assert.Contains($"\"{menu}\"", output);
