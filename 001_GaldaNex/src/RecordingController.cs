@@ -126,7 +126,7 @@ public class RecordingController : UIBaseController<bool>
         {
             if (Enum.TryParse<RecordingManager.FrameRateMode>(evt.newValue, out var result))
             {
-                framerate.style.display = result == RecordingManager.FrameRateMode.FIXED ? DisplayStyle.Flex : DisplayStyle.None;
+                framerate.style.display = result == RecordingManager.FrameRateMode.FREE ? DisplayStyle.Flex : DisplayStyle.None;
             }
         });
 
@@ -140,7 +140,7 @@ public class RecordingController : UIBaseController<bool>
         {
             if (Enum.TryParse<RecordingManager.SizeMode>(evt.newValue, out var result))
             {
-                width.style.display = height.style.display = result == RecordingManager.SizeMode.RESIZABLE ? DisplayStyle.Flex : DisplayStyle.None;
+                width.style.display = height.style.display = result == RecordingManager.SizeMode.FREE ? DisplayStyle.Flex : DisplayStyle.None;
             }
         });
 

@@ -267,7 +267,7 @@ public class RecordingManager : MonoBehaviour
 
         // Each recorder clears Stopping when it is done, so this waits for that; Recording stays
         // true until then.
-        yield return new WaitUntil(() => Stopping);
+        yield return new WaitUntil(() => !Stopping);
 
         Recording = false;
         PowerScreensaver.Instance.On();
