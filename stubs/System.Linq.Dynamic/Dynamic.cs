@@ -1,7 +1,17 @@
-// Stand-in for the System.Linq.Dynamic library: the program names the namespace in `using` lines only
-// (BelneTec/CsvColumn.cs, RecordingManager.cs) and calls none of its types, so only the namespace is
-// declared (a namespace exists in an assembly through a type it holds).
+// Stand-in for the System.Linq.Dynamic library: the program names the namespace in `using` lines
+// (BelneTec/CsvColumn.cs, RecordingManager.cs); RecordingManager.OpenMovie calls Count() on the
+// picker's string[] through it, with no System.Linq in scope: a count of the sequence's items.
+using System.Collections;
+
 namespace System.Linq.Dynamic
 {
-    static class NamespaceMarker { }
+    public static class DynamicEnumerable
+    {
+        public static int Count(this IEnumerable source)
+        {
+            int count = 0;
+            foreach (var item in source) count++;
+            return count;
+        }
+    }
 }
