@@ -32,15 +32,11 @@ namespace IVE.Tests
             previousOut = Host.Out;
             Host.Out = output;
             Player.Reset();
-            Screen.SetResolution(64, 48, false);
-            BuildScene();
-            RunUntil(() => FFmpegCodec.Started && RecordingManager.Instance.CurrentSettings.captureMode == RecordingManager.CaptureMode.FfmpegCapture);
         }
 
         public void Dispose()
         {
             Player.Reset();
-            Screen.SetResolution(1920, 1080, false);
             Host.Out = previousOut;
             System.Environment.CurrentDirectory = previousDirectory;
             Directory.Delete(folder, true);
@@ -49,17 +45,15 @@ namespace IVE.Tests
         static void Serialize(object component, string field, object value) =>
             component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 
-        static string View(string name)
+        static string RepoRoot()
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "001_GaldaNex", "UI", name);
-                if (File.Exists(path))
-                    return path;
-            }
-            throw new FileNotFoundException(name);
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
         }
 
+        // The recording objects of the scene, started: FFmpegCodec has probed ffmpeg's encoders.
         static void BuildScene()
         {
             var panel = ScriptableObject.CreateInstance<PanelSettings>();
@@ -71,7 +65,7 @@ namespace IVE.Tests
             window.transform.SetParent(ui.transform);
             var document = window.AddComponent<UIDocument>();
             document.panelSettings = panel;
-            document.visualTreeAsset = VisualTreeAsset.FromFile(View("Recording.uxml"));
+            document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(RepoRoot(), "001_GaldaNex", "UI", "Recording.uxml"));
             var windowController = window.AddComponent<WindowController>();
             Serialize(windowController, "closeButtonController", true);
             var controller = window.AddComponent<RecordingController>();
@@ -95,6 +89,8 @@ namespace IVE.Tests
             manager.cursorTexture = new Texture2D(16, 16);
             Serialize(manager, "panelSettings", panel);
             main.SetActive(true);
+            RunUntil(() => FFmpegCodec.Started);
+            Player.RunFrames(2);
         }
 
         // Frames until the condition holds; ffmpeg runs beside the frame loop, so real time passes too.
@@ -115,65 +111,81 @@ namespace IVE.Tests
                 Host.Execute(command);
         }
 
-        string Recordings => Path.Combine(folder, "VSLRecordings");
+        // The player start as the README runs it, in the test's folder, on a machine with one microphone.
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono (USB)";
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var text = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return text + error.Result;
+            }
+        }
 
-        // J52: the settings window offers the capture modes and the encoders that ffmpeg has and can use.
+        const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
+
+        // J52: Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
+        // TRACKS_FRAMES is a save mode of ScreenCapture only.
         [Fact]
         public void RecordingSettingsOfferTheModesAndTheEncodersOfFfmpeg()
         {
-            UIManager.ShowWindow<RecordingController>();
-            Run("frames 1", "set showAdvanced true", "frames 1", "dump captureMode", "dump encoder", "set captureMode ScreenCapture", "dump saveMode");
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset showAdvanced true\nframes 1\n" +
+                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n");
 
-            var text = output.ToString();
             Assert.Contains("#captureMode = FfmpegCapture [FfmpegCapture|ScreenCapture|WindowsGameBar]", text);
-            Assert.Matches(@"#encoder = libx26\d \[[^\]]*libx264", text);
-            Assert.Contains("[MERGED|TRACKS|TRACKS_FRAMES]", text);
-            Assert.Equal(RecordingManager.CaptureMode.ScreenCapture, UIManager.GetWindowController<RecordingController>().GetValues().captureMode);
+            Assert.Matches(@"#encoder = libx26\d \[libx265\|libx264\]", text);
+            Assert.Contains("#saveMode = MERGED [MERGED|TRACKS]", text);
+            Assert.Contains("#saveMode = MERGED [MERGED|TRACKS|TRACKS_FRAMES]", text);
         }
 
-        // J54: LeftCtrl+R starts the ScreenCapture recording and stopping it encodes the frames into
-        // VSLRecordings/movie_N/movie_N.mp4; the next recording takes the next number.
+        // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames are encoded into
+        // VSLRecordings/movie_N/movie_N.mp4, N after the highest movie folder there.
         [Fact]
         public void CtrlRRecordsTheScreenCaptureIntoTheNextMovieFolder()
         {
-            Directory.CreateDirectory(Path.Combine(Recordings, "movie_4"));
-            UIManager.ShowWindow<RecordingController>();
-            Run("set captureMode ScreenCapture", "keydown LeftControl", "key R", "keyup LeftControl", "frames 10");
-            RunUntil(() => RecordingManager.Instance.Recording);
-            Run("frames 10");
-            RecordingManager.Instance.StopRecording(RecordingManager.RecordingState.Finished);
-            RunUntil(() => !RecordingManager.Instance.Recording);
+            Directory.CreateDirectory(Path.Combine(folder, "VSLRecordings", "movie_4"));
 
-            var movie = Path.Combine(Recordings, "movie_5", "movie_5.mp4");
-            Assert.True(File.Exists(movie), output.ToString());
-            Assert.False(Directory.Exists(Path.Combine(Recordings, "movie_5", "frames")));
-            Assert.Contains("Registrazione salvata: " + movie, output.ToString());
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
+
+            var movie = Path.Combine(folder, "VSLRecordings", "movie_5", "movie_5.mp4");
+            Assert.True(File.Exists(movie), text);
+            Assert.False(Directory.Exists(Path.Combine(folder, "VSLRecordings", "movie_5", "frames")));
+            Assert.Contains("Registrazione salvata: " + movie, text);
         }
 
         // J54, error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
-        // recording with the message box, and the recording log opens.
+        // recording with a message box and opens the recording log.
         [Fact]
         public void FfmpegCaptureFailsAsFfmpegReportsIt()
         {
-            Run("answer ok", "keydown LeftControl", "key R", "keyup LeftControl");
-            RunUntil(() => RecordingManager.Instance.Recording);
-            RunUntil(() => !RecordingManager.Instance.Recording);
+            var text = Start("frames 30\nanswer ok\n" + CtrlR + "frames 200\n");
 
-            var text = output.ToString();
-            Assert.Contains("MessageBox: Informazione" + System.Environment.NewLine + "Registrazione fallita (vedi errori)", text);
+            Assert.Contains("MessageBox: Informazione\nRegistrazione fallita (vedi errori)", text);
             Assert.Contains("-f gdigrab", File.ReadAllText(Path.Combine(folder, "RecordingLog.txt")));
-            Assert.False(File.Exists(Path.Combine(Recordings, "movie_1", "movie_1.mp4")));
+            Assert.False(File.Exists(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
         }
 
         // J55: F3 shows the window size in a wait box, Esc in an information box.
         [Fact]
         public void F3AndEscShowTheWindowSize()
         {
-            Run("key F1", "key F2", "key F3", "frames 1", "answer ok", "key Escape", "frames 1");
+            var text = Start("frames 30\nkey F1\nkey F2\nkey F3\nframes 1\nanswer ok\nkey Escape\nframes 1\n");
 
-            var text = output.ToString();
-            Assert.Contains("WaitWindow: Attendere..." + System.Environment.NewLine + "64x48", text);
-            Assert.Contains("MessageBox: Informazione" + System.Environment.NewLine + "64x48", text);
+            Assert.Contains("WaitWindow: Attendere...\n1920x1080", text);
+            Assert.Contains("MessageBox: Informazione\n1920x1080", text);
         }
 
         // J56: a movie that Unity cannot play fails validation; on yes it is re-encoded beside it into
@@ -181,6 +193,7 @@ namespace IVE.Tests
         [Fact]
         public void AMovieThatFailsValidationIsReencodedForUnity()
         {
+            BuildScene();
             var movie = Path.Combine(folder, "clip.avi");
             Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{movie}\"");
             var recoded = Path.Combine(folder, "clip_recodedForUnity.mp4");
@@ -207,6 +220,7 @@ namespace IVE.Tests
         [Fact]
         public void OpenMovieOffersTheRecordingsAndACancelOpensNothing()
         {
+            BuildScene();
             Run("file");
             RecordingManager.Instance.OpenMovie();
 
