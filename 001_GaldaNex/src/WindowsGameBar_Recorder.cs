@@ -51,7 +51,7 @@ public class WindowsGameBar_Recorder : MonoBehaviour
         }
         catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException)
         {
-            string message = $"Game Bar non disponibile: {ex.Message}";
+            string message = "Game Bar non disponibile: impossibile inviare Win+Alt+R a Windows.";
             FFmpeg.Log(message, LogType.Error, true, true);
             FFmpeg.OnProcessError?.Invoke(message);
             return false;

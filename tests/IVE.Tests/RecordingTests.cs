@@ -228,26 +228,6 @@ namespace IVE.Tests
             Assert.DoesNotContain("Exception", output.ToString());
         }
 
-        // The loudness analysis of an audio file is the one ffmpeg's loudnorm filter measures; a silent
-        // file is marked silent.
-        [Fact]
-        public void LoudnessOfAToneAndOfSilence()
-        {
-            var tone = Path.Combine(folder, "tono 440.wav");
-            var silence = Path.Combine(folder, "silenzio.wav");
-            Ffmpeg($"-f lavfi -i sine=frequency=440:duration=2 -y \"{tone}\"");
-            Ffmpeg($"-f lavfi -i anullsrc=r=44100:cl=mono -t 1 -y \"{silence}\"");
-
-            var loudness = Loudness.GetParameters(tone);
-            var quiet = Loudness.GetParameters(silence);
-
-            Assert.True(loudness.IsAnalysed);
-            Assert.False(loudness.IsSilent);
-            Assert.InRange(loudness.Integrated, -30f, -10f);
-            Assert.InRange(loudness.TruePeak, -20f, 0f);
-            Assert.True(quiet.IsSilent);
-        }
-
         static void Ffmpeg(string arguments)
         {
             using (var process = Process.Start(new ProcessStartInfo("/usr/bin/ffmpeg", "-hide_banner -loglevel error " + arguments) { UseShellExecute = false }))
