@@ -239,7 +239,7 @@ public class EnvironmentOptionsAction : BaseAction
             {
                 EditedEnvironment.SetFromCamera(camera);
                 EditedEnvironment.CameraPath = currentScene.RelativePath(camera.gameObject);
-                IVE_Main.IVE_Loader.SaveCamera(currentScene, camera, EditedEnvironment.CameraPathViewId());
+                IVE_Main.IVE_Loader.SaveCamera(currentScene, camera, EditedEnvironment.CameraPathViewId(), false);
             }
             else
             {
@@ -764,9 +764,9 @@ public class EnvironmentOptionsAction : BaseAction
             EditedEnvironment.Lights[EditedLightIndex].Color.b, .75f);
         // The gizmo is attached to the real light object while the preview object is moved
         // alongside it.
-        ActionManager.Instance.SetObjectToDrag(EditedEnvironment.Lights[EditedLightIndex].go, lightFix: 1f);
+        ActionManager.Instance.SetObjectToDrag(EditedEnvironment.Lights[EditedLightIndex].go, scaleFactor: 1f);
         ActionManager.Instance.TransformGizmos.ShowScale(false);
-        ActionManager.Instance.TransformGizmos.ShowRotation(true, allAxis: false);
+        ActionManager.Instance.TransformGizmos.ShowRotation(true, true, false);
     }
 
     #endregion

@@ -163,7 +163,14 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
 
     private void Integer(string name, Action<int> changed)
     {
-        root.Q<IntegerField>(name).RegisterValueChangedCallback(evt => changed(evt.newValue));
+        TextField field = root.Q<TextField>(name);
+        field.RegisterValueChangedCallback(evt =>
+        {
+            if (int.TryParse(evt.newValue, out int value))
+                changed(value);
+            else
+                field.SetValueWithoutNotify(evt.previousValue);
+        });
     }
 
     private void Button(string name, Action clicked)
@@ -197,7 +204,7 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
     private void SetToggle(string name, bool value) => root.Q<Toggle>(name).SetValueWithoutNotify(value);
     private void SetSlider(string name, float value) => root.Q<Slider>(name).SetValueWithoutNotify(value);
     private void SetFloat(string name, float value) => root.Q<FloatField>(name).SetValueWithoutNotify(value);
-    private void SetInteger(string name, int value) => root.Q<IntegerField>(name).SetValueWithoutNotify(value);
+    private void SetInteger(string name, int value) => root.Q<TextField>(name).SetValueWithoutNotify(value.ToString());
     private void SetColor(string name, Color value) => root.Q<VisualElement>(name).style.backgroundColor = value;
 
     #endregion
@@ -256,10 +263,10 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
         lightDrop.RegisterValueChangedCallback(evt => SelectLight(lightDrop.index));
 
         Toggle("light-active_toggle", value => OnActivateValueChanged?.Invoke(value, editedLight));
-        root.Q<TextField>("light-name_field").RegisterCallback<FocusOutEvent>(evt =>
+        root.Q<TextField>("light-name_field").RegisterValueChangedCallback(evt =>
         {
             if (editedLight >= 0)
-                OnLightNameChanged?.Invoke(root.Q<TextField>("light-name_field").value, editedLight);
+                OnLightNameChanged?.Invoke(evt.newValue, editedLight);
         });
         Drop("light-type_drop", value => OnLightTypeChanged?.Invoke(value, editedLight));
         ColorBox("light-color", value => OnLightColorChanged?.Invoke(value, editedLight));
