@@ -60,6 +60,8 @@ public class IVE_BookPro : BookPro
     /// </summary>
     public void UpdatePages()
     {
+        if (!pageDragging)
+            HoldTurningPaper(false);
         float half = (EndBottomRight.x - EndBottomLeft.x) / 4f;
         float spine = (EndBottomLeft.x + EndBottomRight.x) / 2f;
         int current = CurrentPaper;
@@ -119,9 +121,31 @@ public class IVE_BookPro : BookPro
         mode = flipMode;
         followPoint = point;
         pageDragging = true;
+        HoldTurningPaper(true);
         if (shadow)
             shadow.gameObject.SetActive(true);
         UpdatePages();
+    }
+
+    /// <summary>
+    /// The paper being turned lies under the clipping plane while it turns (the timeline reads there
+    /// whether a turn is drawing); otherwise every paper lies in the container of the pages.
+    /// </summary>
+    private void HoldTurningPaper(bool hold)
+    {
+        if (!ClippingPlane)
+            return;
+        Transform pages = transform.Find("Pages") ?? transform;
+        int turning = mode == BookUtility.FlipMode.RightToLeft ? CurrentPaper : CurrentPaper - 1;
+        for (int i = 0; i < papers.Count; i++)
+        {
+            Transform parent = hold && i == turning ? ClippingPlane : pages;
+            foreach (GameObject page in new[] { papers[i].Front, papers[i].Back })
+            {
+                if (page && page.transform.parent != parent)
+                    page.transform.SetParent(parent, false);
+            }
+        }
     }
 
     public bool Dragging()
