@@ -11,9 +11,11 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // Recording and media jobs (J52-J57) on the program's recording objects as the scene holds them:
-    // the RecordingWindow under the UIManager, and RecordingManager with its three recorders,
-    // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec, driven by the frame loop.
+    // Recording and media jobs: J52, J54 and J55 through the player start, one run each (a run records
+    // once: later recorder-style switches wait for a window resize that the stand-in window never makes);
+    // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
+    // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
+    // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
     public class RecordingTests : IDisposable
     {
         readonly string folder;
