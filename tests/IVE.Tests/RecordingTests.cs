@@ -1,0 +1,239 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // Recording and media jobs: J52, J54 and J55 through the player start, one run each (a run records
+    // once: later recorder-style switches wait for a window resize that the stand-in window never makes);
+    // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
+    // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
+    // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
+    public class RecordingTests : IDisposable
+    {
+        readonly string folder;
+        readonly string previousDirectory;
+        readonly TextWriter previousOut;
+        readonly StringWriter output = new StringWriter();
+
+        public RecordingTests()
+        {
+            previousDirectory = System.Environment.CurrentDirectory;
+            folder = Path.Combine(Path.GetTempPath(), "ive-recording-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            // VSLRecordings and RecordingLog.txt are written beside the player's data folder.
+            System.Environment.CurrentDirectory = folder;
+            System.Environment.SetEnvironmentVariable("IVE_MICROPHONES", "Microfono (USB)");
+            previousOut = Host.Out;
+            Host.Out = output;
+            Player.Reset();
+        }
+
+        public void Dispose()
+        {
+            Player.Reset();
+            Host.Out = previousOut;
+            System.Environment.CurrentDirectory = previousDirectory;
+            Directory.Delete(folder, true);
+        }
+
+        static void Serialize(object component, string field, object value) =>
+            component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // The recording objects of the scene, started: FFmpegCodec has probed ffmpeg's encoders.
+        static void BuildScene()
+        {
+            var panel = ScriptableObject.CreateInstance<PanelSettings>();
+
+            var ui = new GameObject("UIManager");
+            ui.SetActive(false);
+            Serialize(ui.AddComponent<UIManager>(), "panelSettings", panel);
+            var window = new GameObject("RecordingWindow");
+            window.transform.SetParent(ui.transform);
+            var document = window.AddComponent<UIDocument>();
+            document.panelSettings = panel;
+            document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(RepoRoot(), "001_GaldaNex", "UI", "Recording.uxml"));
+            var windowController = window.AddComponent<WindowController>();
+            Serialize(windowController, "closeButtonController", true);
+            var controller = window.AddComponent<RecordingController>();
+            Serialize(controller, "document", document);
+            Serialize(controller, "windowController", windowController);
+            ui.SetActive(true);
+
+            var stats = new GameObject("Stats");
+            IVE_Main.ForceRenderRate = stats.AddComponent<ForceRenderRate>();
+
+            var main = new GameObject("Recording");
+            main.SetActive(false);
+            main.AddComponent<RecorderUtils>();
+            main.AddComponent<PowerScreensaver>();
+            main.AddComponent<MovieUtils>();
+            main.AddComponent<FFmpegCodec>();
+            var manager = main.AddComponent<RecordingManager>();
+            manager.ScreenCapture_Recorder = main.AddComponent<ScreenCapture_Recorder>();
+            manager.FFmpeg_Recorder = main.AddComponent<FFmpeg_Recorder>();
+            manager.GameBar_Recorder = main.AddComponent<WindowsGameBar_Recorder>();
+            manager.cursorTexture = new Texture2D(16, 16);
+            Serialize(manager, "panelSettings", panel);
+            main.SetActive(true);
+            RunUntil(() => FFmpegCodec.Started);
+            Player.RunFrames(2);
+        }
+
+        // Frames until the condition holds; ffmpeg runs beside the frame loop, so real time passes too.
+        static void RunUntil(Func<bool> done, int seconds = 20)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+                Player.Frame();
+                Thread.Sleep(2);
+            }
+        }
+
+        static void Run(params string[] commands)
+        {
+            foreach (var command in commands)
+                Host.Execute(command);
+        }
+
+        // The player start as the README runs it, in the test's folder, on a machine with one microphone.
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono (USB)";
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var text = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return text + error.Result;
+            }
+        }
+
+        const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
+
+        // J52: Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
+        // TRACKS_FRAMES is a save mode of ScreenCapture only.
+        [Fact]
+        public void RecordingSettingsOfferTheModesAndTheEncodersOfFfmpeg()
+        {
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset showAdvanced true\nframes 1\n" +
+                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n");
+
+            Assert.Contains("#captureMode = FfmpegCapture [FfmpegCapture|ScreenCapture|WindowsGameBar]", text);
+            Assert.Matches(@"#encoder = libx26\d \[libx265\|libx264\]", text);
+            Assert.Contains("#saveMode = MERGED [MERGED|TRACKS]", text);
+            Assert.Contains("#saveMode = MERGED [MERGED|TRACKS|TRACKS_FRAMES]", text);
+        }
+
+        // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames are encoded into
+        // VSLRecordings/movie_N/movie_N.mp4, N after the highest movie folder there.
+        [Fact]
+        public void CtrlRRecordsTheScreenCaptureIntoTheNextMovieFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "VSLRecordings", "movie_4"));
+
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
+
+            var movie = Path.Combine(folder, "VSLRecordings", "movie_5", "movie_5.mp4");
+            Assert.True(File.Exists(movie), text);
+            Assert.False(Directory.Exists(Path.Combine(folder, "VSLRecordings", "movie_5", "frames")));
+            Assert.Contains("Registrazione salvata: " + movie, text);
+        }
+
+        // J54, error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
+        // recording with a message box and opens the recording log.
+        [Fact]
+        public void FfmpegCaptureFailsAsFfmpegReportsIt()
+        {
+            var text = Start("frames 30\nanswer ok\n" + CtrlR + "frames 200\n");
+
+            Assert.Contains("MessageBox: Informazione\nRegistrazione fallita (vedi errori)", text);
+            Assert.Contains("-f gdigrab", File.ReadAllText(Path.Combine(folder, "RecordingLog.txt")));
+            Assert.False(File.Exists(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
+        }
+
+        // J55: F3 shows the window size in a wait box, Esc in an information box.
+        [Fact]
+        public void F3AndEscShowTheWindowSize()
+        {
+            var text = Start("frames 30\nkey F1\nkey F2\nkey F3\nframes 1\nanswer ok\nkey Escape\nframes 1\n");
+
+            Assert.Contains("WaitWindow: Attendere...\n1920x1080", text);
+            Assert.Contains("MessageBox: Informazione\n1920x1080", text);
+        }
+
+        // J56: a movie that Unity cannot play fails validation; on yes it is re-encoded beside it into
+        // _recodedForUnity.mp4, which then passes; a second re-encode only offers the existing file.
+        [Fact]
+        public void AMovieThatFailsValidationIsReencodedForUnity()
+        {
+            BuildScene();
+            var movie = Path.Combine(folder, "clip.avi");
+            Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{movie}\"");
+            var recoded = Path.Combine(folder, "clip_recodedForUnity.mp4");
+            string replaced = null;
+
+            Assert.False(MovieUtils.Instance.Validate(movie));
+            Run("answer yes", "answer yes");
+            if (MovieUtils.Instance.CodifyMsg(movie, "item 3") == System.Windows.Forms.DialogResult.Yes)
+                FFmpeg.MovieRecoding(movie, file => replaced = file);
+            RunUntil(() => replaced != null);
+
+            Assert.Equal(recoded, replaced);
+            Assert.True(MovieUtils.Instance.Validate(recoded));
+            Assert.Contains("(item 3) ha una codifica non adatta a Unity.", output.ToString());
+            Assert.Contains("Creato un file, con la corretta codifica, denominato", output.ToString());
+
+            Run("answer no");
+            FFmpeg.MovieRecoding(movie, file => replaced = null);
+            Assert.Contains("Esiste gia' un file denominato", output.ToString());
+            Assert.Equal(recoded, replaced);
+        }
+
+        // J57: opening a recorded movie: the picker opens in VSLRecordings; a cancel opens nothing.
+        [Fact]
+        public void OpenMovieOffersTheRecordingsAndACancelOpensNothing()
+        {
+            BuildScene();
+            Run("file");
+            RecordingManager.Instance.OpenMovie();
+
+            Assert.Contains("Registrazioni effettuate", output.ToString());
+            Assert.DoesNotContain("Exception", output.ToString());
+        }
+
+        static void Ffmpeg(string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("/usr/bin/ffmpeg", "-hide_banner -loglevel error " + arguments) { UseShellExecute = false }))
+                process.WaitForExit();
+        }
+    }
+}
