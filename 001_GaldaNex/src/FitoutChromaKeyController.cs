@@ -199,7 +199,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
             // The picker opens with the box's current colour. The box is updated and the change
             // reported only from the picker's callback, so the value does not change until the
             // picker returns a colour.
-            OnColorPickerBtn(KeyColor_Box.style.backgroundColor.value, (color) => {
+            UIManager.OnColorPickerBtn(KeyColor_Box.style.backgroundColor.value, (color) => {
                 KeyColor_Box.style.backgroundColor = color;
                 OnValueChanged?.Invoke();
             });
@@ -290,7 +290,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
         BaseColor = AdvancedContainer.Q<VisualElement>("BaseColor");
         BaseColor_Box = BaseColor.Q<VisualElement>("ColorBox");
         BaseColor_Box.RegisterCallback<MouseDownEvent>((evt) => {
-            OnColorPickerBtn(BaseColor_Box.style.backgroundColor.value, (color) => {
+            UIManager.OnColorPickerBtn(BaseColor_Box.style.backgroundColor.value, (color) => {
                 BaseColor_Box.style.backgroundColor = color;
                 OnValueChanged?.Invoke();
             });
@@ -302,7 +302,7 @@ public class FitoutChromaKeyController : UIBaseController<ChromaKey>
         EmissiveColor = AdvancedContainer.Q<VisualElement>("EmissiveColor");
         EmissiveColor_Box = EmissiveColor.Q<VisualElement>("ColorBox");
         EmissiveColor_Box.RegisterCallback<MouseDownEvent>((evt) => {
-            OnColorPickerBtn(EmissiveColor_Box.style.backgroundColor.value, (color) => {
+            UIManager.OnColorPickerBtn(EmissiveColor_Box.style.backgroundColor.value, (color) => {
                 EmissiveColor_Box.style.backgroundColor = color;
                 OnValueChanged?.Invoke();
             });

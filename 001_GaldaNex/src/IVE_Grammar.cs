@@ -270,7 +270,7 @@ public class IVE_Grammar : VoiceRecognition
                 foreach (var s in scene.Splines)
                     if (s.playing)
                         return false;
-                StartCoroutine(IVE_Timeline.Instance.PlaySpline(spline, spline.duration));
+                StartCoroutine(IVE_Timeline.Instance.PlaySpline(spline, spline.duration, 0f));
                 return true;
             }
             if (item != null)
@@ -283,7 +283,7 @@ public class IVE_Grammar : VoiceRecognition
         {
             if (tl != null && tl.playing)
             {
-                IVE_Timeline.Instance.Stop(tl);
+                IVE_Timeline.Instance.Stop(tl, true);
                 return true;
             }
             if (spline != null && spline.playing)
@@ -411,7 +411,7 @@ public class IVE_Grammar : VoiceRecognition
                                     item.FlipRightPage();
                             }
                             else
-                                IVE_Gesture.carousel.MoveLeft();
+                                IVE_Gesture.carousel.MoveLeft(1);
                         }
                         break;
                     default: break;
@@ -432,7 +432,7 @@ public class IVE_Grammar : VoiceRecognition
                                     item.FlipLeftPage();
                             }
                             else
-                                IVE_Gesture.carousel.MoveRight();
+                                IVE_Gesture.carousel.MoveRight(1);
                         }
                         break;
                     default: break;

@@ -900,7 +900,7 @@ public class SplineAction : BaseAction
         original.LookAtSpline = s.spline;
         original.lookAtSpline = s.id;
         original.LookAtObject = VirtualTarget;
-        edited.CreateLookAtSpline(s.spline);
+        edited.CreateLookAtSpline(s.spline, null);
 
         UpdateBezierSplineEdited();
 

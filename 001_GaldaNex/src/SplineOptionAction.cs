@@ -481,7 +481,7 @@ public class SplineOptionAction : MonoBehaviour
         {
             foreach (var item in chartData.Cluster)
             {
-                genericList.Add(new GenericSelectionWindowController.Element(item.Go));
+                genericList.Add(new GenericSelectionWindowController.Element(item.Go, false));
             }
 
             foreach (var item in chartData.Option.Carousels)
@@ -490,7 +490,7 @@ public class SplineOptionAction : MonoBehaviour
                 if (Action.CurrentScene.carouselList.Find(x => x.id == item)
                     is Carousel carousel && carousel != null)
                 {
-                    genericList.Add(new GenericSelectionWindowController.Element(carousel.go));
+                    genericList.Add(new GenericSelectionWindowController.Element(carousel.go, false));
                 }
             }
         }

@@ -69,7 +69,7 @@ public class SplinePathOptionsController : UIBaseController<bool>
             // The picker opens on the colour currently shown in the box, and the box itself is
             // where the chosen colour is stored; Get() and the reset handler read it back from the
             // inline background style.
-            OnColorPickerBtn(SplineColor_Box.style.backgroundColor.value, color =>
+            UIManager.OnColorPickerBtn(SplineColor_Box.style.backgroundColor.value, color =>
             {
                 SplineColor_Box.style.backgroundColor = color;
                 OnSplineColorChanged?.Invoke(color);
@@ -80,7 +80,7 @@ public class SplinePathOptionsController : UIBaseController<bool>
         LookAtSplineColor_Box = LookAtSplineColor.Q<VisualElement>("ColorBox");
         LookAtSplineColor_Box.RegisterCallback<MouseDownEvent>(evt =>
         {
-            OnColorPickerBtn(LookAtSplineColor_Box.style.backgroundColor.value, color =>
+            UIManager.OnColorPickerBtn(LookAtSplineColor_Box.style.backgroundColor.value, color =>
             {
                 LookAtSplineColor_Box.style.backgroundColor = color;
                 OnLookAtSplineColorChanged?.Invoke(color);
@@ -91,7 +91,7 @@ public class SplinePathOptionsController : UIBaseController<bool>
         FixedPointColor_Box = FixedPointColor.Q<VisualElement>("ColorBox");
         FixedPointColor_Box.RegisterCallback<MouseDownEvent>(evt =>
         {
-            OnColorPickerBtn(FixedPointColor_Box.style.backgroundColor.value, color =>
+            UIManager.OnColorPickerBtn(FixedPointColor_Box.style.backgroundColor.value, color =>
             {
                 FixedPointColor_Box.style.backgroundColor = color;
                 OnFixedPointColorChanged?.Invoke(color);

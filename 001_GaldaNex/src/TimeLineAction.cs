@@ -364,7 +364,7 @@ public class TimeLineAction : BaseAction
         panelRay.enabled = true;
         MuteMoviesAudio(false);
         yield return StartCoroutine(StopAndReset());
-        IVE_Timeline.Instance.ResetApplyOn(edited);
+        IVE_Timeline.Instance.ResetApplyOn(edited, true, true);
         ChartData chartData = IVE_MainChart.ChartData;
         if(chartData != null)
             chartData.ResetScore();
@@ -499,7 +499,7 @@ public class TimeLineAction : BaseAction
 
         edited.Init(currentScene);
         editedNewName = edited.id;
-        yield return StartCoroutine(PerformerTools.PreparePerformerMovieCoroutine(edited));
+        yield return StartCoroutine(IVE_Main.PerformerTools.PreparePerformerMovieCoroutine(edited));
 
         if (Resetting)
         {
@@ -856,7 +856,7 @@ public class TimeLineAction : BaseAction
     {
         if (timelineOperation != TimelineOperation.AddTrack)
         {
-            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddTrack{Environment.NewLine}" +
+            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddTrack{System.Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella AddTrackToTimeline");
             return;
         }
@@ -1171,9 +1171,9 @@ public class TimeLineAction : BaseAction
                 {
                     dialogController.ScrollToItemDrop.choices.Clear();
                     GaldaNex.Carousel carousel = currentScene.carouselList.Find(x => x.id == currentTrack.SimpleItemName());
-                    foreach (GaldaNex.Item item in carousel.itemList)
+                    foreach (GaldaNex.Item carouselItem in carousel.itemList)
                     {
-                        dialogController.ScrollToItemDrop.choices.Add(item.id);
+                        dialogController.ScrollToItemDrop.choices.Add(carouselItem.id);
                     }
                     if (dialogController.ScrollToItemDrop.choices.Count > 0)
                     {
@@ -1239,13 +1239,13 @@ public class TimeLineAction : BaseAction
     {
         if (currentEvent.Type != eventType)
         {
-            Debug.LogError($"currentEvent.Type = {currentEvent.Type} diverso da eventType = {eventType}{Environment.NewLine}" +
+            Debug.LogError($"currentEvent.Type = {currentEvent.Type} diverso da eventType = {eventType}{System.Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella DialogController_OnApplyButton");
             return;
         }
         if (timelineOperation != TimelineOperation.AddEvent && timelineOperation != TimelineOperation.EditEvent)
         {
-            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddEvent e EditEvent{Environment.NewLine}" +
+            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddEvent e EditEvent{System.Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella DialogController_OnApplyButton");
             return;
         }
@@ -1491,7 +1491,7 @@ public class TimeLineAction : BaseAction
             if (!ChangeEventShape(eventType, currentEvent.StartTime, currentEvent.Duration))
             {
                 Engine.Message("Non si possono apportare i cambiamenti richiesti in quanto l'evento editato " +
-                   "va a sovrapporsi ad altri eventi della traccia." + Environment.NewLine +
+                   "va a sovrapporsi ad altri eventi della traccia." + System.Environment.NewLine +
                    "Viene ristabilita la situazione con i valori precedenti.");
                 currentEvent.CopyFrom(currentEventBeforeChanges);
             }
@@ -1777,8 +1777,8 @@ public class TimeLineAction : BaseAction
                     MessageController.Data data = new MessageController.Data
                     {
                         Text = $"L'operazione non puo' essere effettuata." +
-                        $"{Environment.NewLine}Vi sono eventi che, per effetto della traslazione," +
-                        $"{Environment.NewLine}avrebbero uno StartTime minore di zero."
+                        $"{System.Environment.NewLine}Vi sono eventi che, per effetto della traslazione," +
+                        $"{System.Environment.NewLine}avrebbero uno StartTime minore di zero."
                     };
                     UIManager.ShowAndInitializeWindow<MessageController, MessageController.Data>(data);
                     return; // exit from function
@@ -1882,8 +1882,8 @@ public class TimeLineAction : BaseAction
     private void OnAddElementOverlap(GaldaNex.TrackType trackType, string item, int eventId, float start, float duration)
     {
         Engine.Message("Non si puo' aggiunger l'evento nella posizione scelta" +
-            $"{Environment.NewLine}Start: {start:F2}; Duration: {duration:F2};" +
-            $"{Environment.NewLine}in quanto va a sovrapporsi ad altri eventi della traccia.");
+            $"{System.Environment.NewLine}Start: {start:F2}; Duration: {duration:F2};" +
+            $"{System.Environment.NewLine}in quanto va a sovrapporsi ad altri eventi della traccia.");
     }
 
     private void OnAddElement(GaldaNex.TrackType trackType, string item, int eventId, float start, float duration)
@@ -1891,7 +1891,7 @@ public class TimeLineAction : BaseAction
         currentTrack = edited.Tracks.Find(x => x.Type == trackType && x.Item == item);
         if (currentTrack == null)
         {
-            Debug.LogError($"Non trovo la traccia di tipo {trackType} per l'item {item}{Environment.NewLine}" +
+            Debug.LogError($"Non trovo la traccia di tipo {trackType} per l'item {item}{System.Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella OnAddElement");
             controller.RemoveElement(trackType, item, eventId);
             return;
@@ -2100,7 +2100,7 @@ public class TimeLineAction : BaseAction
     private IEnumerator LoadAudio(string file)
     {
         CurrentAudioClip = null;
-        CoroutineWithData cd = new CoroutineWithData(this, IVE_Loader.LoadAudio(file));
+        CoroutineWithData cd = new CoroutineWithData(this, IVE_Main.IVE_Loader.LoadAudio(file));
         yield return cd.coroutine;
         if (cd.result == null)
             yield break;
@@ -2461,7 +2461,7 @@ public class TimeLineAction : BaseAction
     private void OnMoviePathSelected()
     {
         if (WindowsMessageBox.Request($"Cambiando il file movie di questo evento si modificheranno gli eventi di tutte le timelines associati all'item MOVIE" +
-            $"{Environment.NewLine}{currentEvent.Track.SimpleItemName()}{Environment.NewLine}Continuare?", "Richiesta") == System.Windows.Forms.DialogResult.Yes)
+            $"{System.Environment.NewLine}{currentEvent.Track.SimpleItemName()}{System.Environment.NewLine}Continuare?", "Richiesta") == System.Windows.Forms.DialogResult.Yes)
         {
             StartCoroutine(OnMoviePathSelected(dialogController.MovieFileBrowser.TextField.text));
         }

@@ -14,6 +14,8 @@ namespace InfiniteWheel
         public float offset_destination;
         public int currentIndex;
         public float speed = 4f;
+        /// <summary>The time of one step: the inverse of speed.</summary>
+        public float SecondsPerStep { get => 1f / speed; set => speed = 1f / value; }
         public bool EvaluateCollider = true;
 
         public float StepSpace()

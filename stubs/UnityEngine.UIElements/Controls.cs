@@ -354,6 +354,9 @@ namespace UnityEngine.UIElements
         public ScrollView() { hierarchy.Add(content); }
 
         public override VisualElement contentContainer => content;
+
+        /// <summary>How far the content is scrolled (held only: nothing is laid out).</summary>
+        public Vector2 scrollOffset { get; set; }
     }
 
     public class ProgressBar : VisualElement
