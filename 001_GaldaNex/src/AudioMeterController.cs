@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UnityEngine.Audio;
-using WSizePopup;
 
 /// <summary>
 /// Audio meter window: measures per-track loudness, hides silent tracks, normalises gains and

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using IVE_PostProcess;
-using UI_Window;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UIElements;

@@ -1,7 +1,6 @@
 using System;
 using IVE_PostProcess;
 using SFB;
-using UI_Window;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UIElements;

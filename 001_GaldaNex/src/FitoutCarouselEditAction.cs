@@ -7,7 +7,6 @@ using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using BelneTec;
-using static IVE_CrestInit;
 using GaldaNex;
 
 public class FitoutCarouselEditAction : BaseAction

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Attributtes;
 using UnityEngine;
 using UnityEngine.UIElements;
 

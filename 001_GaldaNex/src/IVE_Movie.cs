@@ -1,4 +1,3 @@
-using IVE;
 using Klak.Ndi;
 using Rug.Osc;
 using System;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using const_var;
 using System;
 using System.Collections.Generic;
 using System.Linq;

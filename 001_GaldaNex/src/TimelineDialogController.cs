@@ -9,7 +9,6 @@ using UnityEngine.Android;
 using system = System.Threading.Tasks;
 using UnityEngine.Video;
 using UnityEngine.Rendering;
-using BIMCarousel.Book;
 
 public class TimelineDialogController : UIBaseController<(GaldaNex.EventType type, System.Object data)>
 {

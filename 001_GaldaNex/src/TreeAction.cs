@@ -1,4 +1,3 @@
-using Base;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using Graph_N_Chart;
 using UnityEngine;
 
 namespace GaldaNex

@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
-using IVE_Core.Models;
 
 namespace IVE_PostProcess
 {
