@@ -105,7 +105,7 @@ public class BloomController : UIBaseController<(Bloom bloom, OtherProfileSettin
         ColorBox = color.Q<VisualElement>("ColorBox");
         // The picker starts from the profile's current color. Each picked color updates the swatch
         // and both profiles straight away.
-        ColorBox.RegisterCallback<MouseDownEvent>(_ => OnColorPickerBtn(Bloom.color.value, color =>
+        ColorBox.RegisterCallback<MouseDownEvent>(_ => UIManager.OnColorPickerBtn(Bloom.color.value, color =>
         {
             ColorBox.style.backgroundColor = color;
             Bloom.color.value = EngineBloom.color.value = color;

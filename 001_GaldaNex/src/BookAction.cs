@@ -179,7 +179,7 @@ public class BookAction : BaseAction
 
     private void SetTitle()
     {
-        messageString = "Vuoi salvare le modifiche del book " + EditedItem.id + "?";
+        adc = "Vuoi salvare le modifiche del book " + EditedItem.id + "?";
 
         string title = (EditedItem.path.Length > 0) ? "Book " + Path.GetFileNameWithoutExtension(EditedItem.path) : "Book";
         if (Changes())

@@ -315,7 +315,7 @@ public class EnvironmentAction : MonoBehaviour
         var safeCopyIveSceneManager = new GaldaNex.Manager();
         safeCopyIveSceneManager.CopyFrom(IVE_Main.manager);
         var configDir = Path.Combine(tmpDir.FullName, Path.GetFileName(IVE_Main.IveConfigDirectory));
-        IVE_Main.CopyDirectory(IVE_Main.IveConfigDirectory, configDir);
+        IVE_Main.CopyDirectory(IVE_Main.IveConfigDirectory, configDir, true);
         // Rimuovo tutto
         var subdirs = Directory.GetDirectories(configDir);
         foreach (var subdir in subdirs)
@@ -701,7 +701,7 @@ public class EnvironmentAction : MonoBehaviour
                 // Copio tutte le risorse
                 foreach (var dir in myDir.GetDirectories()) // Cartelle di risorse
                 {
-                    IVE_Main.CopyDirectory(dir.FullName, Path.Combine(dbPath, dir.Name));
+                    IVE_Main.CopyDirectory(dir.FullName, Path.Combine(dbPath, dir.Name), true);
                 }
                 foreach (var file in myDir.GetFiles(Path.GetFileNameWithoutExtension(item.path) + ".*")) // File di risorse
                 {

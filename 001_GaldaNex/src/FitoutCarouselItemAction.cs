@@ -77,7 +77,7 @@ public class FitoutCarouselItemAction : BaseAction
 			enabled = false;
 		};
 
-		SavingQuestionMessage = $"Vuoi salvare le modifiche dell'Item {EditedItem?.id}?";
+		adc = $"Vuoi salvare le modifiche dell'Item {EditedItem?.id}?";
 	}
 
 	void OnHideBookWindow()

@@ -308,7 +308,7 @@ public class FitoutSceneItemAction : BaseAction
         {
             if (OriginalItem.movie.Ive_Movie != null)
             {
-                OriginalItem.movie.Ive_Movie.ResetApplyOn();
+                OriginalItem.movie.Ive_Movie.ResetApplyOn(true);
                 OriginalItem.movie.Ive_Movie.Reset();
             }
             else
@@ -817,7 +817,7 @@ public class FitoutSceneItemAction : BaseAction
     private void OpenSelectionOptions()
     {
         selectionWindowController.AssignCallback(SetObjectToPlay);
-        selectionWindowController.InitializeRenderers(currentScene, new List<GaldaNex.ItemType> { GaldaNex.ItemType.MOVIE });
+        selectionWindowController.InitializeRenderers(currentScene, new List<GaldaNex.ItemType> { GaldaNex.ItemType.MOVIE }, false);
         selectionWindowController.WindowController.SetTitleWindow("Select an objet to play on");
         UIManager.ShowBySideWindow<MovieSettingsController, IveSelectionWindowController>();
     }

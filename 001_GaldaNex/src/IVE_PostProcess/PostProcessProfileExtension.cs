@@ -15,7 +15,7 @@ namespace IVE_PostProcess
         /// IVE_Main.IveSceneManager. Returns null when neither location exists, so callers must
         /// handle a missing texture.
         /// </summary>
-        public static Texture GetTextureFrom(string path)
+        public static Texture GetTextureFrom(this string path)
         {
             string newPath = path;
             if (!File.Exists(path))
