@@ -167,6 +167,7 @@ namespace UnityEngine.UIElements
         {
             low = start;
             high = end;
+            hierarchy.Add(new VisualElement { name = "unity-drag-container" });
         }
 
         public TValueType lowValue
@@ -324,6 +325,7 @@ namespace UnityEngine.UIElements
         public Foldout() : base(null)
         {
             rawValue = true;
+            hierarchy.Add(new VisualElement { name = "unity-checkmark" });
             hierarchy.Add(content);
         }
 
