@@ -32,13 +32,19 @@ namespace BelneTec
         private Renderer barRenderer;
         private Renderer image;
         private float score;
+        private string title = "";
         private float height;
 
+        /// <summary>
+        /// Kept by the stand itself, so a stand whose game object is gone still answers to its
+        /// title.
+        /// </summary>
         public string Title
         {
-            get => TitoloText ? TitoloText.text : "";
+            get => title;
             set
             {
+                title = value;
                 if (TitoloText)
                     TitoloText.text = value;
             }
