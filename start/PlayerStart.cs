@@ -92,15 +92,17 @@ namespace IVEStart
                 }
                 var go = Object("UIManager/" + name);
                 Document(go, name, name == "Logo" ? logo : ui);
-                // A window controller gets its window: the base window (closed at start, with its drag, resize,
-                // collapse and close parts), or the colour selector.
+                // A window controller gets its window, closed at start: the base window with its drag, resize,
+                // collapse and close parts, or the colour selector, which is only dragged.
                 var view = File.ReadAllText(file);
-                if (controller != null && controller.IsAssignableFrom(type) && (view.Contains("\"UXML_BaseWindow\"") || view.Contains("\"UI_ColorSelector\"")))
+                var color = view.Contains("\"UI_ColorSelector\"");
+                if (controller != null && controller.IsAssignableFrom(type) && (color || view.Contains("\"UXML_BaseWindow\"")))
                 {
                     var window = go.AddComponent(Type("WindowController"));
-                    foreach (var flag in new[] { "draggableController", "resizerController", "collapseButtonController", "closeButtonController" })
-                        SetField(window, flag, true);
-                    SetField(window, "windowType", view.Contains("\"UI_ColorSelector\"") ? Constants.WindowType.COLOR
+                    SetField(window, "draggableController", true);
+                    foreach (var flag in new[] { "resizerController", "collapseButtonController", "closeButtonController" })
+                        SetField(window, flag, !color);
+                    SetField(window, "windowType", color ? Constants.WindowType.COLOR
                         : name == "Timeline" ? Constants.WindowType.TIMELINE : Constants.WindowType.NORMAL);
                 }
                 Add(go, type.Name);
@@ -232,7 +234,13 @@ namespace IVEStart
                 SetField(c, field, value);
         }
 
-        static void SetField(Component c, string field, object value) =>
-            Fields(c.GetType()).First(f => f.Name == field).SetValue(c, value);
+        static void SetField(Component c, string field, object value)
+        {
+            var f = Fields(c.GetType()).FirstOrDefault(x => x.Name == field);
+            if (f == null)
+                Console.Error.WriteLine($"IVE start: {c.GetType().Name} has no serialized field {field}");
+            else
+                f.SetValue(c, value);
+        }
     }
 }

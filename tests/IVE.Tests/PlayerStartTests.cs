@@ -55,13 +55,13 @@ namespace IVE.Tests
             }
         }
 
-        // The first line under the last dump of the document: its window, "[hidden]" while closed.
+        // The window of the document as `dump NAME-container` printed it last: its first line, "[hidden]" while closed.
         static string Window(string output, string document)
         {
             var lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
-            var at = lines.FindLastIndex(l => l.StartsWith("UIDocument " + document));
-            Assert.True(at >= 0, $"no document {document} in{System.Environment.NewLine}{output}");
-            return lines[at] + System.Environment.NewLine + (at + 1 < lines.Count ? lines[at + 1] : "");
+            var at = lines.FindLastIndex(l => l == $"TemplateContainer #{document}-container");
+            Assert.True(at >= 0 && at + 1 < lines.Count, $"no dump of {document} in{System.Environment.NewLine}{output}");
+            return lines[at + 1];
         }
 
         [Fact]
@@ -82,19 +82,19 @@ namespace IVE.Tests
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
             Settings(file);
 
-            var output = Start("frames 30\ndump\nclick Tools\nclick Environment Tree\nframes 2\ndump\nclick setup-scene-btn\nframes 2\ndump\n");
+            var output = Start("frames 30\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\n"
+                + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
             Assert.Contains($"\"Editing Environment -> {file}", output);
-            Assert.DoesNotContain("[hidden]", Window(output, "MenuBar"));
+            Assert.Equal("  UI_MenuBar #UI_MenuBar", Window(output, "MenuBar"));
             foreach (var menu in new[] { "Environment", "Set Up", "Book", "Chart", "Tools", "Settings", "Help" })
                 Assert.Contains($"\"{menu}\"", output);
-            // Tools/Environment Tree: the tree of the scenes built from the file.
-            Assert.DoesNotContain("[hidden]", Window(output, "TreeWindow"));
-            Assert.Contains("\"Studio\"", output);
-            Assert.Contains("\"Esterno\"", output);
-            // The toolbar's scene button: the scene edit window.
-            Assert.DoesNotContain("[hidden]", Window(output, "FitoutEditScene"));
+            // Help/About from the menu; the toolbar's scene button opens the scene edit window, which lists the
+            // scenes built from the file.
+            Assert.Equal("  VisualElement #UXML_BaseWindow", Window(output, "About"));
+            Assert.Equal("  VisualElement #UXML_BaseWindow", Window(output, "FitoutEditScene"));
+            Assert.Contains("[Studio|Esterno]", output);
         }
 
         [Fact]
