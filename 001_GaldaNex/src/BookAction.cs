@@ -305,7 +305,7 @@ public class BookAction : BaseAction
         }
 
         EditedItem = new GaldaNex.Item();
-        EditedItem.CopyFrom(OriginalItem, false);
+        EditedItem.CopyFrom(OriginalItem);
 
         SetCurrentBook();
 

@@ -83,8 +83,9 @@ public class BookUtils : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Reads the book file into the book: papers, scale and a page per content entry. Pages whose
-	/// image is missing keep their path and show an empty page. False when the file cannot be read.
+	/// Reads the book file into the book: papers, scale and a page per content entry. A page without
+	/// image holds its number ("Pagina 3"), as the book editor names it; a page whose image is missing
+	/// keeps its path and shows an empty page. False when the file cannot be read.
 	/// </summary>
 	public bool LoadBook(string path, IVE_BookPro book, bool fromResources)
 	{
@@ -109,7 +110,8 @@ public class BookUtils : MonoBehaviour
 		book.content = new List<BookUtility.Content>();
 		for (int i = 0; i < numPapers * 2; i++)
 		{
-			BookUtility.Content c = new BookUtility.Content();
+			// Una pagina senza immagine riporta il suo numero, come nell'editor del book
+			BookUtility.Content c = new BookUtility.Content { page = "Pagina " + (i + 1) };
 			string page = i < pageElements.Count ? pageElements[i].Value.Trim() : "";
 			if (page.Length > 0)
 			{
@@ -244,8 +246,8 @@ public class BookUtils : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows on page <paramref name="index"/> (0-based, two a paper) the image of its content, or an
-	/// empty page when it has none or the image is missing.
+	/// Shows on page <paramref name="index"/> (0-based, two a paper) the image of its content; a page
+	/// without image shows its text ("Pagina 3"), a missing image an empty page.
 	/// </summary>
 	public void UpdateTexture(IVE_BookPro book, int index)
 	{
@@ -270,7 +272,12 @@ public class BookUtils : MonoBehaviour
 		}
 		if (image)
 		{
-			image.texture = texture != null ? texture : GetVoidTexture(PageTextureSize.x, PageTextureSize.y);
+			if (texture != null)
+				image.texture = texture;
+			else if (c.empty)
+				image.texture = GetStringTexture(book, c.page);
+			else
+				image.texture = GetVoidTexture(PageTextureSize.x, PageTextureSize.y);
 			SetOverlayTexture(image.gameObject, book);
 		}
 	}
