@@ -266,8 +266,7 @@ public class ChromaKeyAction : BaseAction {
             IVE_Main.manager.GetSceneElement(scene.id);
 
             foreach(GaldaNex.PerformerSettings performer in scene.performers)
-                if(performer.type != GaldaNex.PerformerSettings.PerformerType.Intro
-                    && performer.chromaKeyId.Equals(EditedSettings.Id))
+                if(performer.chromaKeyId.Equals(EditedSettings.Id))
                     elements += performer.name + " di " + scene.id + Environment.NewLine;
             foreach(var timeline in scene.Timelines) {
                 foreach(GaldaNex.Event evt in timeline.OrderedEvents) {
