@@ -165,10 +165,13 @@ public class FitoutViewEditAction : BaseAction
             Engine.Message("La vista " + currentView.id + " e' gia' la vista principale");
             return;
         }
-        IVE_Main.manager.SetAsFirstView(currentScene, currentView.id);
+        string id = currentView.id;
+        IVE_Main.manager.SetAsFirstView(currentScene, id);
         IVE_Main.manager.Save();
+        // The current view is kept by index; it follows the view to its new place.
+        IVE_Main.manager.SetView(id);
         Reset();
-        Engine.Message("La vista " + currentView.id + " e' ora la vista principale");
+        Engine.Message("La vista " + id + " e' ora la vista principale");
     }
 
     private void OnRemoveView()
@@ -184,12 +187,16 @@ public class FitoutViewEditAction : BaseAction
             return;
 
         string id = currentView.id;
+        View removed = currentView;
+        int index = currentScene.viewList.IndexOf(removed);
+        // Another view is shown first; after the removal it is the first one.
+        IVE_Main.manager.SetView(index == 0 ? 1 : 0);
         IVE_Main.manager.GetViewElement(currentScene.id, id)?.Remove();
-        currentScene.viewList.Remove(currentView);
-        if (currentView.Go)
-            Destroy(currentView.Go);
+        currentScene.viewList.Remove(removed);
+        currentScene.currentView = 0;
+        if (removed.Go)
+            Destroy(removed.Go);
         IVE_Main.manager.Save();
-        IVE_Main.manager.SetView(0);
         Reset();
         Engine.Message("Rimossa la vista " + id + " dalla scena " + currentScene.id);
     }
