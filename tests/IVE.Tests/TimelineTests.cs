@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The timeline window's jobs from the player start, as the README runs it.
+    public class TimelineTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-timeline-" + Guid.NewGuid().ToString("N"));
+
+        public TimelineTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // A scene with two views, no timeline and no spline, named by the settings of the working folder.
+        string Environment()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            XElement View(string id, string position) => new XElement("view", new XAttribute("id", id),
+                new XElement("camera", new XAttribute("position", position), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")));
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            return file;
+        }
+
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
+        // shows its two points on the track and the environment file holds the spline with them.
+        [Fact]
+        public void SplineEditorSavesANewSplineWithItsPoints()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n"
+                + "click apply-change-btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\ndump tracks-container\ndump open-drop\n");
+
+            Assert.Contains("Label #Spline-Camera_Free-track-label \"Spline: Camera Free\"", output);
+            Assert.Contains("VisualElement #Spline-Camera_Free-0", output);
+            Assert.Contains("VisualElement #Spline-Camera_Free-1", output);
+            Assert.Contains("DropdownField #open-drop \"Open:\" = Volo", output);
+            var spline = XElement.Load(file).Descendants("spline").Single(x => (string)x.Attribute("id") == "Volo");
+            Assert.Equal("Camera", (string)spline.Attribute("item"));
+            Assert.Equal(2, spline.Descendants("point").Count());
+        }
+    }
+}
