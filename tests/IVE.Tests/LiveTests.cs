@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The live operation jobs from the player start, as the README runs it, with one microphone.
+    public class LiveTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-live-" + Guid.NewGuid().ToString("N"));
+
+        public LiveTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // Two scenes, the first with two views, their voice commands in the folder VoiceCommand.
+        string Environment()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            XElement View(string id) => new XElement("view", new XAttribute("id", id),
+                new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")));
+            XElement Scene(string id, params string[] views) => new XElement("scene", new XAttribute("id", id),
+                new XElement("object3d"), new XElement("Carousels"), new XElement("Views", views.Select(View)),
+                new XElement("Timelines"), new XElement("Splines"));
+            new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
+                Scene("Studio", "Frontale", "Laterale"), Scene("Esterno", "Piazza")).Save(file);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            return file;
+        }
+
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono USB";
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        // The status line of the menu bar (the file, then the scene and view once one is chosen), in the order of
+        // the dumps.
+        static string[] Status(string output, string file) => output.Split('\n')
+            .Select(l => l.Trim().TrimEnd('"'))
+            .Where(l => l.StartsWith($"Label \"Editing Environment -> {file}"))
+            .Select(l => l.Substring(l.IndexOf(file) + file.Length)).ToArray();
+
+        // J61: the scene's Italian grammar, made from ComandiVocali.xml, hears a third scene that does not exist
+        // (nothing changes), the second view, then the next scene.
+        [Fact]
+        public void VoiceCommandsChangeViewAndScene()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\ndump\nsay \"vai alla scena terza\" Inquadra=INQUADRA Vista=SCENA Identificativo=3\nframes 3\ndump\n"
+                + "say \"inquadra la vista seconda\" Inquadra=INQUADRA Vista=VISTA Identificativo=2\nframes 3\ndump\n"
+                + "say \"vai alla scena successiva\" Inquadra=INQUADRA Vista=SCENA Identificativo=SUCCESSIVO\nframes 5\ndump\n");
+
+            Assert.Contains("[Voice] Status: OK", output);
+            Assert.Equal(new[] { "", "", ": scene Studio, view Laterale", ": scene Esterno, view Piazza" },
+                Status(output, file));
+            Assert.True(File.Exists(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "VoiceCommand", "Esterno.xml")));
+        }
+
+        // J62: Tools/Voice Command shows the microphone, the grammar file of the scene and its phrases by rule.
+        [Fact]
+        public void VoiceCommandWindowListsTheMicrophoneTheFileAndThePhrases()
+        {
+            Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Voice Command\"\nframes 3\ndump BodyWindow\n");
+
+            Assert.Contains("Label #microphone-label \"Microfono attivo: Microfono USB\"", output);
+            Assert.Contains($"Label #file-label \"File: {Path.Combine(folder, "VoiceCommand", "Studio.xml")}\"", output);
+            foreach (var text in new[] { "Inquadra", "inquadra", "Vista", "alla scena", "Identificativo", "successiva", "AzioneCarousel", "scorri il carousel", "apri" })
+                Assert.Contains($"Label \"{text}\"", output);
+        }
+    }
+}
