@@ -71,6 +71,19 @@ namespace IVE.Tests
             .Where(l => l.StartsWith($"Label \"Editing Environment -> {file}"))
             .Select(l => l.Substring(l.IndexOf(file) + file.Length)).ToArray();
 
+        // J58: the keys the settings map: V the next view, S the next scene, M hides the menu bar and the toolbar.
+        [Fact]
+        public void SettingsKeysChangeViewSceneAndHideTheMenu()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nkey V\nframes 3\ndump\nkey S\nframes 3\ndump\nkey M\nframes 3\ndump\n");
+
+            Assert.Equal(new[] { ": scene Studio, view Laterale", ": scene Esterno, view Piazza" }, Status(output, file));
+            Assert.Contains("UIDocument MenuBar [hidden]", output);
+            Assert.Contains("UIDocument Toolbar [hidden]", output);
+        }
+
         // J61: the scene's Italian grammar, made from ComandiVocali.xml, hears a third scene that does not exist
         // (nothing changes), the second view, then the next scene.
         [Fact]
