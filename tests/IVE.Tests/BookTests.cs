@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The book jobs (J19-J24) through the player start: Start.exe player under mono in a working folder with
+    // the settings file and an environment file, driven by the Book menu, the book window and the pickers.
+    public class BookTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-book-" + Guid.NewGuid().ToString("N"));
+
+        public BookTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "img"));
+            // Two small images (a 1x1 PNG) for the pages.
+            var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+            File.WriteAllBytes(Path.Combine(folder, "img", "uno.png"), png);
+            File.WriteAllBytes(Path.Combine(folder, "img", "due.png"), png);
+            var file = Path.Combine(folder, "Studio.xml");
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // The commands after the environment has loaded.
+        string Start(params string[] commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write("frames 300\n" + string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(180000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        static string[] Menu(string voice) => new[] { "click Book", "frames 1", "click " + voice, "frames 3" };
+
+        string Book(string name) => Path.Combine(folder, name);
+
+        // A new book of two papers with an image on pages 2 and 3, saved as Album.xml.
+        string[] NewAlbum() => Menu("New")
+            .Concat(new[] { "click add-paper_btn", "frames 2", "click next-paper_btn", "frames 2" })
+            .Concat(new[] { "file " + Book("img/uno.png"), "click add-image-p2_btn", "frames 2" })
+            .Concat(new[] { "file " + Book("img/due.png"), "click add-image-p3_btn", "frames 2" })
+            .Concat(new[] { "file " + Book("Album.xml") }).Concat(Menu("Save as")).ToArray();
+
+        // J19 + J21: the new book's papers and pages are saved, image paths relative to the book file.
+        [Fact]
+        public void NewBookWithTwoPapersAndImagesIsSavedAs()
+        {
+            var output = Start(NewAlbum().Concat(new[] { "dump current-paper_label" }).ToArray());
+
+            var book = XElement.Load(Book("Album.xml"));
+            Assert.Equal("Album", (string)book.Attribute("id"));
+            Assert.Equal("2", (string)book.Attribute("papers"));
+            Assert.Equal(new[] { "", "img/uno.png", "img/due.png", "" }, book.Descendants("page").Select(p => p.Value).ToArray());
+            Assert.Contains("CurrentPaper: 2 of 3", output);
+        }
+
+        // J20: a book file without id is refused with its message; a saved book opens on its first paper.
+        [Fact]
+        public void OpenRefusesABookWithoutIdAndOpensASavedOne()
+        {
+            new XElement("book", new XAttribute("papers", "1"), new XElement("pages")).Save(Book("Senza.xml"));
+            Start(NewAlbum());
+
+            var output = Start(new[] { "file " + Book("Senza.xml") }.Concat(Menu("Open"))
+                .Concat(new[] { "file " + Book("Album.xml") }).Concat(Menu("Open"))
+                .Concat(new[] { "dump bookid_field", "dump current-paper_label" }).ToArray());
+
+            Assert.Contains("Could not find id attribute in book file", output);
+            Assert.Contains("= Album", output);
+            Assert.Contains("CurrentPaper: 1 of 3", output);
+        }
+
+        // J22: Export copies the page images and the book file into a folder named after the book.
+        [Fact]
+        public void ExportWritesTheImagesAndTheBookIntoAFolder()
+        {
+            Directory.CreateDirectory(Book("export"));
+            Start(NewAlbum());
+
+            var output = Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
+                .Concat(new[] { "file " + Book("export") }).Concat(Menu("Export")).ToArray());
+
+            Assert.Contains("Esportato il Book", output);
+            Assert.True(File.Exists(Book("export/Album/uno.png")), output);
+            Assert.True(File.Exists(Book("export/Album/due.png")), output);
+            var book = XElement.Load(Book("export/Album/Album.xml"));
+            Assert.Equal("Album", (string)book.Attribute("id"));
+            Assert.Equal("2", (string)book.Attribute("papers"));
+        }
+
+        // J23: a saved book added to a scene from the book window's dropdown lands in the environment file.
+        [Fact]
+        public void SavedBookIsAddedToTheScene()
+        {
+            Start(NewAlbum());
+
+            Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open")).Concat(new[] { "set add-scene_drop Studio", "frames 10" }).ToArray());
+
+            var item = XElement.Load(Book("Studio.xml")).Descendants("item").Single();
+            Assert.Equal("BOOK", (string)item.Attribute("type"));
+            Assert.Equal("Album", (string)item.Attribute("id"));
+            Assert.Equal("Album.xml", (string)item.Attribute("path"));
+        }
+
+        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file.
+        [Fact]
+        public void CloseAsksToSaveAChangedBook()
+        {
+            Start(NewAlbum());
+
+            var output = Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
+                .Concat(new[] { "click add-paper_btn", "frames 2", "answer no" }).Concat(Menu("Close")).Concat(new[] { "dump" }).ToArray());
+
+            Assert.Contains("Vuoi salvare le modifiche del book Album?", output);
+            Assert.Contains("UIDocument BookNew" + System.Environment.NewLine + "  VisualElement #UXML_BaseWindow [hidden]", output.Replace("\r", ""));
+            Assert.Equal("2", (string)XElement.Load(Book("Album.xml")).Attribute("papers"));
+        }
+    }
+}

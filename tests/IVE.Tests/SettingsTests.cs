@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The settings windows of the Settings menu (J42, J46-J48) through the player start, as BookTests runs it.
+    public class SettingsTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-settings-" + Guid.NewGuid().ToString("N"));
+
+        public SettingsTests()
+        {
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "Studio.xml");
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        // The commands after the environment has loaded.
+        string Start(params string[] commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write("frames 300\n" + string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(180000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
+
+        // J42: the camera's far plane and a new light with its intensity are applied and saved in the scene.
+        [Fact]
+        public void EnvironmentOptionsSaveTheCameraAndANewLight()
+        {
+            Start("click opt-environment-btn", "frames 3", "set far_field 500", "click lights_tab", "frames 1",
+                "click add-light_btn", "frames 2", "set light-intensity_slider 2", "click apply-changes-button", "frames 3");
+
+            var environment = XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("environment").Single();
+            Assert.Equal("500", (string)environment.Element("camera").Attribute("far"));
+            var light = environment.Element("Lights").Element("light");
+            Assert.Equal("Light_01", (string)light.Attribute("name"));
+            Assert.Equal("2.00", (string)light.Attribute("intensity"));
+        }
+
+        // J46: the chosen resolution is applied to the window and shown as the current one.
+        [Fact]
+        public void ResolutionWindowAppliesTheChosenSize()
+        {
+            var output = Start(Settings("Resolution").Concat(new[] { "set resolution_drop 1280x720", "click apply_btn", "frames 1", "dump current-resolution_label" }).ToArray());
+
+            Assert.Contains("Risoluzione attuale 1280x720", output);
+        }
+
+        // J47: the shortcuts window lists the keys, those of the settings file included.
+        [Fact]
+        public void ShortcutsWindowListsTheKeys()
+        {
+            var output = Start(Settings("Shortcuts").Concat(new[] { "dump shortcuts-list" }).ToArray());
+
+            Assert.Contains("\"Tab (tenere premuto)\"", output);
+            Assert.Contains("\"LeftCtrl + R\"", output);
+            Assert.Contains("\"Avvia/ferma la registrazione\"", output);
+        }
+
+        // J48: applied options are kept for the next start of the program and shown again there.
+        [Fact]
+        public void MiscellaneousOptionsAreKeptForTheNextStart()
+        {
+            Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "set vsync_toggle true", "set onCloseReset_toggle true", "click apply-changes-button", "frames 2" }).ToArray());
+
+            var output = Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "dump vsync_toggle", "dump onCloseReset_toggle" }).ToArray());
+
+            var toggles = output.Split('\n').Where(l => l.Contains("#vsync_toggle") || l.Contains("#onCloseReset_toggle")).Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "Toggle #vsync_toggle = True", "Toggle #onCloseReset_toggle = True" }, toggles);
+        }
+    }
+}
