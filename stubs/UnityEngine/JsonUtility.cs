@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.JsonUtility, handed on to Newtonsoft.Json with Unity's rules: the public and
-// [SerializeField] fields (not properties, not [NonSerialized]); Unity objects inside are left out.
+// [SerializeField] fields (not properties, not [NonSerialized]); Unity objects inside are left out; a class
+// without a parameterless constructor is made without running one, as Unity does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +45,9 @@ namespace UnityEngine
             {
                 var c = base.CreateObjectContract(objectType);
                 if (typeof(Object).IsAssignableFrom(objectType) || objectType.GetConstructor(Type.EmptyTypes) == null)
-                    c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+                    c.DefaultCreator = () => objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(objectType, true)
+                        : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(objectType);
                 return c;
             }
         }
