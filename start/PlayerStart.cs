@@ -31,7 +31,7 @@ namespace IVEStart
             ("Main/Axes/{Scale_1,Scale_2}/{Scale_X,Scale_Y,Scale_Z,Scale_Overall}", ""),
             ("Main/Axes/{Rotate_1,Rotate_2}", "RotationState"),
             ("Managers", "IVE_Timeline IVE_Log IVE_SkyBox IVE_Sliding IVE_ApplyOn"),
-            ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils"),
+            ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils MovieUtils"),
             ("TextController", "SimpleHelveticaController"),
             ("TextController/SimpleHelvetica", "SimpleHelvetica"),
             ("Environment", "AudioSource"),

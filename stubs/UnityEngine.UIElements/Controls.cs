@@ -324,6 +324,8 @@ namespace UnityEngine.UIElements
         public Foldout() : base(null)
         {
             rawValue = true;
+            // The arrow of the foldout's toggle, which the program hides on rows without children.
+            hierarchy.Add(new VisualElement { name = "unity-checkmark" });
             hierarchy.Add(content);
         }
 

@@ -106,7 +106,7 @@ namespace UnityEngine.UIElements
             return null;
         }
 
-        /// <summary>When no element has that name: the shown, enabled text element showing that text (a list row, ...).</summary>
+        /// <summary>When no element has that name: the shown, enabled text element showing that text (a list row, ...), or foldout of that text.</summary>
         static VisualElement FindByText(IList<VisualElement> roots, string text)
         {
             for (int i = roots.Count - 1; i >= 0; i--)
@@ -114,6 +114,10 @@ namespace UnityEngine.UIElements
                 var found = roots[i].Query<TextElement>().ToList()
                     .FirstOrDefault(e => e.text == text && !Inner(e) && e.IsShown && e.enabledInHierarchy);
                 if (found != null) return found;
+                // A foldout's text is the label of its toggle (a tree row).
+                var foldout = roots[i].Query<Foldout>().ToList()
+                    .FirstOrDefault(e => e.text == text && !Inner(e) && e.IsShown && e.enabledInHierarchy);
+                if (foldout != null) return foldout;
             }
             return null;
         }
