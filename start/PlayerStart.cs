@@ -26,7 +26,8 @@ namespace IVEStart
                 + "ChartAddAction ChartEditAction ChartPointsAction ChartCategoriesAction ChartOptionsAction TimeLineAction "
                 + "SplineAction SplineOptionAction EnvironmentOptionsAction ChromaKeyAction MiscellaneousAction"),
             ("Main/Axes", "TransformGizmos"),
-            ("Main/Axes/{Origin,X,Y,Z,Arrow-X,Arrow-Y,Arrow-Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
+            ("Main/Axes/{Origin,X,Y,Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
+            ("Main/Axes/{Arrow-X,Arrow-Y,Arrow-Z}", "MeshRenderer BoxCollider GizmosHighlight"),
             ("Main/Axes/{Scale_1,Scale_2}", "ScalingState"),
             ("Main/Axes/{Scale_1,Scale_2}/{Scale_X,Scale_Y,Scale_Z,Scale_Overall}", ""),
             ("Main/Axes/{Rotate_1,Rotate_2}", "RotationState"),
@@ -129,6 +130,13 @@ namespace IVEStart
                 mixer.AddGroup(group);
             Set("Recording", "RecordingManager", "MainMixer", mixer);
             objects["Main Camera"].tag = "MainCamera";
+            // The move handles: the axis tips one unit out, each arrow a thin box from the origin to its tip.
+            foreach (var (axis, direction) in new[] { ("X", Vector3.right), ("Y", Vector3.up), ("Z", Vector3.forward) })
+            {
+                objects["Main/Axes/" + axis].transform.localPosition = direction;
+                objects["Main/Axes/Arrow-" + axis].transform.localPosition = direction / 2;
+                objects["Main/Axes/Arrow-" + axis].transform.localScale = 0.1f * Vector3.one + 0.9f * direction;
+            }
 
             if (missing.Count > 0)
                 Console.Error.WriteLine("IVE start: not in the build yet, left out of the scene: " + string.Join(" ", missing));

@@ -186,7 +186,8 @@ public class FitoutSceneItemAction : BaseAction
 
     public void SetSelectedItem(string item)
     {
-        controller.UpdateSelectedItem(item);
+        // With notify, as in FitoutCarouselItemAction, so the selected item is loaded into the fields.
+        controller.SelectItemDrop.value = item;
         // Selecting from outside opens tab 1 and clears freeze, so the item can be dragged at
         // once.
         controller.tabController.OpenTab(1);

@@ -458,9 +458,9 @@ namespace StandIn
             if (quitRequested) Quit();
         }
 
-        static GameObject mouseTarget;
+        static GameObject mouseTarget, mouseOver;
 
-        /// <summary>OnMouseDown/OnMouseDrag/OnMouseUp/OnMouseUpAsButton to the scripts of the object whose collider
+        /// <summary>OnMouseEnter/OnMouseOver/OnMouseExit and OnMouseDown/OnMouseDrag/OnMouseUp/OnMouseUpAsButton to the scripts of the object whose collider
         /// is under the pointer (a ray from the main camera), as Unity sends them for the left button.</summary>
         static void MouseMessages()
         {
@@ -473,6 +473,15 @@ namespace StandIn
                 foreach (var b in g.components.OfType<MonoBehaviour>().ToArray())
                     if (Running(b)) Message(b, message);
             }
+            // The collider under the pointer: OnMouseEnter when it changes (OnMouseExit to the one left), else OnMouseOver.
+            var over = Hit();
+            if (over != mouseOver)
+            {
+                Send(mouseOver, "OnMouseExit");
+                mouseOver = over;
+                Send(over, "OnMouseEnter");
+            }
+            else Send(over, "OnMouseOver");
             if (Input.GetMouseButtonDown(0))
             {
                 mouseTarget = Hit();
@@ -536,7 +545,7 @@ namespace StandIn
             pendingDestroy.Clear();
             quitRequested = false;
             inFrame = false;
-            mouseTarget = null;
+            mouseTarget = mouseOver = null;
             UnityEngine.Time.Reset();
             Input.Reset();
             Application.ResetEvents();
