@@ -46,6 +46,7 @@ namespace IVEStart
             ("Performer/{LIVECAMERA,MOVIE}/MSKController", "ChromaKey_Alpha_General Blur_General MaskAlpha_Expert FilterHSBC"),
             ("Performer/IMAGE", "MeshRenderer"),
             ("Performer/DeckardChromaKey", "DeckardChromaKey"),
+            ("Performer/DeckardChromaKey/ProjectionPlane", "MeshRenderer"),
             ("AVProComponent", "AVProLiveCamera AVProLiveCameraManager"),
             ("EventSystem", "EventSystem"),
             ("EventSystem/{UiPanelSettings,LogoPanelSettings}", "PanelRaycaster"),
@@ -129,6 +130,7 @@ namespace IVEStart
             foreach (var group in new[] { "Master", "Master/RecordingGroup" }.Concat(Enumerable.Range(-1, 5).Select(b => "Master/RecordingGroup/" + b)))
                 mixer.AddGroup(group);
             Set("Recording", "RecordingManager", "MainMixer", mixer);
+            Set("Performer/DeckardChromaKey", "DeckardChromaKey", "projectionPlane", objects["Performer/DeckardChromaKey/ProjectionPlane"].transform);
             objects["Main Camera"].tag = "MainCamera";
             // The move handles: the axis tips one unit out, each arrow a thin box from the origin to its tip.
             foreach (var (axis, direction) in new[] { ("X", Vector3.right), ("Y", Vector3.up), ("Z", Vector3.forward) })

@@ -87,6 +87,12 @@ public static class Engine
             postProcessVolume.isGlobal = true;
         }
 
+        // The performer's parts (Performer, its players and keys) are found once, when the scene has one.
+        if (GameObject.Find("Performer") != null)
+        {
+            Performer.Init();
+        }
+
         HasStarted = true;
     }
 
