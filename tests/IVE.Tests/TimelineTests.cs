@@ -64,6 +64,26 @@ namespace IVE.Tests
             }
         }
 
+        // J32: Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
+        // second time the window says the track is there), saved: the environment file holds the timeline.
+        [Fact]
+        public void TimelineEditorSavesANewTimelineWithItsTracks()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
+                + "set timeline-name Apertura\nset add-track-drop Performer\nframes 2\nset add-track-drop Performer\nframes 2\n"
+                + "set add-track-drop Slide\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\ndump open-drop\n");
+
+            Assert.Contains("Esiste gia' una traccia del tipo Performer - Track", output);
+            Assert.Contains("Label #Performer-Track-track-label \"Performer: Track\"", output);
+            Assert.Contains("Label #Slide-1-track-label \"Slide: 1\"", output);
+            Assert.Contains("DropdownField #open-drop \"Open:\" = Apertura [Apertura]", output);
+            var timeline = XElement.Load(file).Descendants("timeline").Single();
+            Assert.Equal("Apertura", (string)timeline.Attribute("id"));
+            Assert.Equal(new[] { "Performer Track", "Slide 1" }, timeline.Elements("track").Select(t => $"{t.Attribute("type").Value} {t.Attribute("item").Value}"));
+        }
+
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
         // shows its two points on the track and the environment file holds the spline with them.
         [Fact]
