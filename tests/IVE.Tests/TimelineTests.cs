@@ -24,8 +24,8 @@ namespace IVE.Tests
             throw new DirectoryNotFoundException("001_GaldaNex");
         }
 
-        // A scene with two views, no timeline and no spline, named by the settings of the working folder.
-        string Environment()
+        // A scene with two views and the given timelines, named by the settings of the working folder.
+        string Environment(params XElement[] timelines)
         {
             var file = Path.Combine(folder, "Studio.xml");
             XElement View(string id, string position) => new XElement("view", new XAttribute("id", id),
@@ -35,7 +35,7 @@ namespace IVE.Tests
                 new XElement("scene", new XAttribute("id", "Studio"),
                     new XElement("object3d"), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
-                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+                    new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
             var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
@@ -82,6 +82,31 @@ namespace IVE.Tests
             var timeline = XElement.Load(file).Descendants("timeline").Single();
             Assert.Equal("Apertura", (string)timeline.Attribute("id"));
             Assert.Equal(new[] { "Performer Track", "Slide 1" }, timeline.Elements("track").Select(t => $"{t.Attribute("type").Value} {t.Attribute("item").Value}"));
+        }
+
+        // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
+        // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
+        [Fact]
+        public void TimelinePlaysToItsEndAndRewinds()
+        {
+            Environment(new XElement("timeline", new XAttribute("id", "Apertura"),
+                new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"),
+                    new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
+                        new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0")))),
+                new XElement("timeline", new XAttribute("id", "Chiusura")));
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
+                + "dump tracks-container\nclick play_btn\nframes 30\ndump play-toolbar\nframes 200\ndump play-toolbar\nclick rewind_btn\ndump time-label\n");
+
+            Assert.Contains("Label #Performer-Track-0-label \"Performer IMAGE\"", output);
+            var toolbars = output.Split(new[] { "VisualElement #play-toolbar" }, StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Contains("Button #play_btn \"Play\" [disabled]", toolbars[0]);
+            Assert.Contains("Button #stop_btn \"Stop\"\n", toolbars[0].Replace("\r", ""));
+            Assert.DoesNotContain("Label #time-label \"0.00 s\"", toolbars[0]);
+            Assert.Contains("Button #stop_btn \"Stop\" [disabled]", toolbars[1]);
+            Assert.Contains("Label #time-label \"2.02 s\"", toolbars[1]);
+            var labels = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #time-label")).ToArray();
+            Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
         }
 
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
