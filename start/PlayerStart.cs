@@ -26,12 +26,13 @@ namespace IVEStart
                 + "ChartAddAction ChartEditAction ChartPointsAction ChartCategoriesAction ChartOptionsAction TimeLineAction "
                 + "SplineAction SplineOptionAction EnvironmentOptionsAction ChromaKeyAction MiscellaneousAction"),
             ("Main/Axes", "TransformGizmos"),
-            ("Main/Axes/{Origin,X,Y,Z,Arrow-X,Arrow-Y,Arrow-Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
+            ("Main/Axes/{Origin,X,Y,Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
+            ("Main/Axes/{Arrow-X,Arrow-Y,Arrow-Z}", "MeshRenderer BoxCollider GizmosHighlight"),
             ("Main/Axes/{Scale_1,Scale_2}", "ScalingState"),
             ("Main/Axes/{Scale_1,Scale_2}/{Scale_X,Scale_Y,Scale_Z,Scale_Overall}", ""),
             ("Main/Axes/{Rotate_1,Rotate_2}", "RotationState"),
             ("Managers", "IVE_Timeline IVE_Log IVE_SkyBox IVE_Sliding IVE_ApplyOn"),
-            ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils"),
+            ("Recording", "RecordingManager FFmpeg_Recorder ScreenCapture_Recorder WindowsGameBar_Recorder FFmpegCodec PowerScreensaver RecorderUtils MovieUtils"),
             ("TextController", "SimpleHelveticaController"),
             ("TextController/SimpleHelvetica", "SimpleHelvetica"),
             ("Environment", "AudioSource"),
@@ -45,6 +46,7 @@ namespace IVEStart
             ("Performer/{LIVECAMERA,MOVIE}/MSKController", "ChromaKey_Alpha_General Blur_General MaskAlpha_Expert FilterHSBC"),
             ("Performer/IMAGE", "MeshRenderer"),
             ("Performer/DeckardChromaKey", "DeckardChromaKey"),
+            ("Performer/DeckardChromaKey/ProjectionPlane", "MeshRenderer"),
             ("AVProComponent", "AVProLiveCamera AVProLiveCameraManager"),
             ("EventSystem", "EventSystem"),
             ("EventSystem/{UiPanelSettings,LogoPanelSettings}", "PanelRaycaster"),
@@ -130,7 +132,15 @@ namespace IVEStart
             foreach (var group in new[] { "Master", "Master/RecordingGroup" }.Concat(Enumerable.Range(-1, 5).Select(b => "Master/RecordingGroup/" + b)))
                 mixer.AddGroup(group);
             Set("Recording", "RecordingManager", "MainMixer", mixer);
+            Set("Performer/DeckardChromaKey", "DeckardChromaKey", "projectionPlane", objects["Performer/DeckardChromaKey/ProjectionPlane"].transform);
             objects["Main Camera"].tag = "MainCamera";
+            // The move handles: the axis tips one unit out, each arrow a thin box from the origin to its tip.
+            foreach (var (axis, direction) in new[] { ("X", Vector3.right), ("Y", Vector3.up), ("Z", Vector3.forward) })
+            {
+                objects["Main/Axes/" + axis].transform.localPosition = direction;
+                objects["Main/Axes/Arrow-" + axis].transform.localPosition = direction / 2;
+                objects["Main/Axes/Arrow-" + axis].transform.localScale = 0.1f * Vector3.one + 0.9f * direction;
+            }
 
             if (missing.Count > 0)
                 Console.Error.WriteLine("IVE start: not in the build yet, left out of the scene: " + string.Join(" ", missing));
