@@ -102,6 +102,10 @@ namespace StandIn
         {
             if (b.awoken) return;
             b.awoken = true;
+            // Start and the updates follow the order of Awake: a component added in another's Awake (a window's
+            // parts) comes before the components after that one on its object.
+            behaviours.Remove(b);
+            behaviours.Add(b);
             Message(b, "Awake");
         }
 
