@@ -254,9 +254,14 @@ public class FitoutViewEditAction : BaseAction
         currentView.camera.fov = editedCamera.fov;
         if (editedCarousel != FirstCarousel(currentView))
         {
-            currentView.carousels.Remove(editedCarousel);
-            if (editedCarousel.Length > 0)
+            // "None" leaves the view without carousels; a carousel chosen goes first in its list.
+            if (editedCarousel.Length == 0)
+                currentView.carousels.Clear();
+            else
+            {
+                currentView.carousels.Remove(editedCarousel);
                 currentView.carousels.Insert(0, editedCarousel);
+            }
         }
         currentView.performerIndex = editedPerformer;
 

@@ -82,14 +82,14 @@ namespace IVE.Tests
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
             Settings(file);
 
-            var output = Start("frames 30\ndump\nclick Tools\nclick Environment Tree\nframes 2\ndump\nclick setup-scene-btn\nframes 2\ndump\n");
+            var output = Start("frames 30\ndump\nclick Tools\nclick Environment Tree\nframes 2\nclick Scenes\ndump\nclick setup-scene-btn\nframes 2\ndump\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
             Assert.Contains($"\"Editing Environment -> {file}", output);
             Assert.DoesNotContain("[hidden]", Window(output, "MenuBar"));
             foreach (var menu in new[] { "Environment", "Set Up", "Book", "Chart", "Tools", "Settings", "Help" })
                 Assert.Contains($"\"{menu}\"", output);
-            // Tools/Environment Tree: the tree of the scenes built from the file.
+            // Tools/Environment Tree: the tree of the scenes built from the file (its Scenes row opened).
             Assert.DoesNotContain("[hidden]", Window(output, "TreeWindow"));
             Assert.Contains("\"Studio\"", output);
             Assert.Contains("\"Esterno\"", output);

@@ -1,0 +1,221 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The Set Up jobs J10-J18 through the player start as the README runs it (Start.exe player under mono, one
+    // run a test), on an environment with two views, two scene items (an image and a movie) and a carousel.
+    public class SetUpTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-setup-" + Guid.NewGuid().ToString("N"));
+        readonly string file;
+
+        public SetUpTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Media"));
+            Ffmpeg("-f lavfi -i color=c=red:s=64x36 -frames:v 1 Media/logo.png");
+            Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
+            File.Copy(Path.Combine(folder, "Media", "logo.png"), Path.Combine(folder, "Media", "foto.png"));
+            file = Path.Combine(folder, "Studio.xml");
+            XElement Item(string id, string type, string path, string position) => new XElement("item",
+                new XAttribute("id", id), new XAttribute("type", type), new XAttribute("path", path), new XAttribute("position", position),
+                new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"));
+            XElement View(string id, string position, string rotation, params XElement[] more) => new XElement("view", new XAttribute("id", id),
+                new XElement("camera", new XAttribute("position", position), new XAttribute("rotation", rotation), new XAttribute("fov", "60")),
+                more, new XElement("performer", new XAttribute("index", "-1")));
+            XElement Config(int index) => new XElement("config", new XAttribute("index", index), new XAttribute("startingItem", "0"),
+                new XAttribute("amplitud", "(3.000, 1.000, 3.000)"), new XAttribute("position", "(0.000, 1.000, 5.000)"),
+                new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"));
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d", Item("Logo", "IMAGE", "Media/logo.png", "(0.000, 2.000, 4.000)"), Item("Clip", "MOVIE", "Media/clip.mp4", "(-2.000, 1.000, 3.000)")),
+                    new XElement("Carousels", new XElement("carousel", new XAttribute("id", "Giostra"), new XAttribute("currentConfig", "0"),
+                        Item("Foto", "IMAGE", "Media/foto.png", "(0.000, 0.000, 0.000)"), Config(0), Config(1))),
+                    new XElement("Views",
+                        View("Frontale", "(0.000, 1.600, -8.000)", "(0.000, 0.000, 0.000)", new XElement("carousel", new XAttribute("id", "Giostra"))),
+                        View("Laterale", "(6.000, 1.600, 0.000)", "(0.000, -90.000, 0.000)")),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        void Ffmpeg(string args)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -y " + args) { WorkingDirectory = folder, UseShellExecute = false }))
+                process.WaitForExit();
+        }
+
+        // The start with the commands after the environment has loaded.
+        string Start(string commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write("frames 60\n" + commands.Replace("; ", "\n") + "\n");
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        XElement Scene(string id) => XElement.Load(file).Elements("scene").FirstOrDefault(x => (string)x.Attribute("id") == id);
+
+        static string[] Ids(XElement parent, string name) => parent.Elements(name).Select(x => (string)x.Attribute("id")).ToArray();
+
+        [Fact]
+        public void SceneEditAddsRenamesWithoutIllegalCharactersAndNeverRemovesTheLastScene()
+        {
+            var output = Start("click setup-scene-btn; frames 2; click add-scene_btn; frames 2; set scene-name_field Nuova:scena?; click apply_btn; frames 2; "
+                + "answer yes; set select-scene_btn Studio; click remove-scene_btn; frames 2; click remove-scene_btn; frames 2");
+
+            Assert.Contains("Salvata la scena Nuova_scena_", output);
+            Assert.Contains("Sicuro di voler rimuovere tutta la scena Studio?", output);
+            Assert.Contains("Non posso rimuovere l'unica scena presente nell'ambiente", output);
+            Assert.Equal(new[] { "Nuova_scena_" }, Ids(XElement.Load(file), "scene"));
+            Assert.True(File.Exists(Path.Combine(folder, "VoiceCommand", "Nuova_scena_.xml")), output);
+        }
+
+        [Fact]
+        public void SceneItemAddsAnImageAndAMovieAndSaysWhatIsMissing()
+        {
+            var output = Start("click setup-scene-item-btn; frames 2; click item-action_btn; set item-type_drop NDI; click item-action_btn; "
+                + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; set item-id_field Marchio; click item-action_btn; frames 30; "
+                + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60");
+
+            Assert.Contains("Selezionare un file", output);
+            Assert.Contains("Selezionare una sorgente NDI", output);
+            Assert.Contains("Aggiunto l'oggetto Marchio alla scena Studio", output);
+            Assert.Contains("Aggiunto l'oggetto clip alla scena Studio", output);
+            var items = Scene("Studio").Element("object3d").Elements("item").ToList();
+            Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip" }, items.Select(x => (string)x.Attribute("id")));
+            Assert.Equal(new[] { "IMAGE", "MOVIE" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
+            Assert.Contains("<item>clip</item>", File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
+        }
+
+        [Fact]
+        public void DoubleClickedItemOpensItsEditorThatAppliesDuplicatesAndRemoves()
+        {
+            var output = Start("mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; dump change-id_field; "
+                + "set change-id_field Clip; click apply_btn; frames 2; set change-id_field Marchio; set x_field 1.5; click apply_btn; frames 2; "
+                + "click duplicate-item_btn; frames 3; set select-item_drop Clip; frames 2; answer yes; click remove-item_btn; frames 40");
+
+            Assert.Contains("TextField #change-id_field = Logo", output);
+            Assert.Contains("Un item con id Clip", output);
+            Assert.Contains("Aggiornati i dati dell'item Marchio", output);
+            Assert.Contains("Rimosso l'oggetto Clip", output);
+            var items = Scene("Studio").Element("object3d").Elements("item").ToList();
+            Assert.Equal(new[] { "Marchio", "Marchio^1" }, items.Select(x => (string)x.Attribute("id")));
+            Assert.Equal("(1.500, 2.000, 4.000)", (string)items[0].Attribute("position"));
+        }
+
+        [Fact]
+        public void ViewEditAddsRenamesReframesMakesFirstAndRemovesViews()
+        {
+            var output = Start("click setup-view-btn; frames 2; set view-name_field Laterale; click apply_btn; frames 2; "
+                + "set view-name_field Principale; set carousel_drop None; click apply_btn; frames 2; "
+                + "click next-view_btn; frames 2; answer no; click add-view_btn; frames 2; click first-view_btn; frames 2; click first-view_btn; frames 2; "
+                + "answer yes; set select-view_drop Laterale; click remove-view_btn; frames 2; set select-view_drop Studio_3; dump select-view_drop");
+
+            Assert.Contains("Esiste gia' una vista di nome Laterale", output);
+            Assert.Contains("Salvata la vista Principale", output);
+            Assert.Contains("Vuoi che la vista Studio_3 diventi la vista principale?", output);
+            Assert.Contains("La vista Studio_3 e' ora la vista principale", output);
+            Assert.Contains("La vista Studio_3 e' gia' la vista principale", output);
+            Assert.Contains("Rimossa la vista Laterale dalla scena Studio", output);
+            var views = Scene("Studio").Element("Views");
+            Assert.Equal(new[] { "Studio_3", "Principale" }, Ids(views, "view"));
+            // The renamed view shows no carousel now; the new one shows every carousel of the scene.
+            Assert.Empty(Ids(views.Elements("view").Last(), "carousel"));
+            Assert.Equal(new[] { "Giostra" }, Ids(views.Elements("view").First(), "carousel"));
+            Assert.Contains("<item>Studio_3</item>", File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
+        }
+
+        [Fact]
+        public void ViewEditNeverRemovesTheLastViewNorKeepsAnEmptyName()
+        {
+            var output = Start("click setup-view-btn; frames 2; set view-name_field; click apply_btn; frames 2; "
+                + "answer yes; click remove-view_btn; frames 2; click remove-view_btn; frames 2");
+
+            Assert.Contains("Il nome della vista non puo' essere vuoto", output);
+            Assert.Contains("Non posso rimuovere l'unica vista della scena", output);
+            Assert.Equal(new[] { "Laterale" }, Ids(Scene("Studio").Element("Views"), "view"));
+        }
+
+        [Fact]
+        public void CarouselEditAddsACarouselToEveryViewAndRemovesOnlyWhenConfirmed()
+        {
+            var output = Start("click setup-carousel-btn; frames 2; click addcarousel_btn; frames 2; "
+                + "answer no; click remove-carousel_btn; frames 2; answer yes; click remove-carousel_btn; frames 2");
+
+            Assert.Equal(2, output.Split(new[] { "Vuoi rimuovere il carousel Giostra dalla scena Studio?" }, StringSplitOptions.None).Length - 1);
+            var scene = Scene("Studio");
+            var added = Ids(scene.Element("Carousels"), "carousel").Single();
+            Assert.StartsWith("Carousel_", added);
+            Assert.All(scene.Element("Views").Elements("view"), v => Assert.Equal(new[] { added }, Ids(v, "carousel")));
+        }
+
+        [Fact]
+        public void CarouselItemRefusesAViewWithoutTheCarouselAndAddsItemsWithNewIds()
+        {
+            var output = Start("click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
+                + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
+                + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 60; "
+                + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10");
+
+            Assert.Contains("non e' presente nella Carousel List della vista corrente (Laterale)", output);
+            Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
+            Assert.Contains("Un oggetto con id logo", output);
+            Assert.Equal(new[] { "Foto", "logo" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
+        }
+
+        [Fact]
+        public void GizmoHandlesMoveTheItemUntilTHidesThem()
+        {
+            // The image Logo at (0, 2, 4) seen from (0, 1.6, -8): its centre at pixel (960, 571), the up arrow above it.
+            var output = Start("mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; "
+                + "mouse 960 600; frames 2; keydown Mouse0; frames 1; mouse 960 680; frames 2; keyup Mouse0; frames 2; dump position_v3; "
+                + "key T; frames 2; mouse 960 600; frames 2; keydown Mouse0; frames 1; mouse 960 500; frames 2; keyup Mouse0; frames 2; dump position_v3");
+
+            var dumps = output.Split(new[] { "VisualElement #position_v3" }, StringSplitOptions.None);
+            Assert.Equal(3, dumps.Length);
+            Assert.DoesNotContain("TextField #y_field = 2.000", dumps[1]);
+            Assert.Contains(dumps[1].Split('\n').First(l => l.Contains("#y_field")), dumps[2]);
+        }
+
+        [Fact]
+        public void TreeRowsOpenTheirEditors()
+        {
+            var output = Start("click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Views; dblclick Laterale; frames 2; dump select-view_drop; "
+                + "click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Objects3d; dblclick Clip; frames 2; dump change-id_field");
+
+            Assert.Contains("DropdownField #select-view_drop \"View\" = Laterale [Frontale|Laterale]", output);
+            Assert.Contains("TextField #change-id_field = Clip", output);
+        }
+    }
+}
