@@ -167,6 +167,7 @@ namespace UnityEngine.UIElements
         {
             low = start;
             high = end;
+            hierarchy.Add(new VisualElement { name = "unity-drag-container" });
         }
 
         public TValueType lowValue
@@ -324,7 +325,6 @@ namespace UnityEngine.UIElements
         public Foldout() : base(null)
         {
             rawValue = true;
-            // The arrow of the foldout's toggle, which the program hides on rows without children.
             hierarchy.Add(new VisualElement { name = "unity-checkmark" });
             hierarchy.Add(content);
         }
