@@ -40,10 +40,12 @@ namespace UnityEngine
                 if (root != null) return root;
                 var env = System.Environment.GetEnvironmentVariable("IVE_ROOT");
                 if (!string.IsNullOrEmpty(env)) return root = Path.GetFullPath(env);
-                foreach (var start in new[] { Path.GetDirectoryName(typeof(Application).Assembly.Location), System.Environment.CurrentDirectory })
+                // The assembly's folder, the application's base folder (a test runner's shadow copy lies
+                // elsewhere), then the working folder; none of them found is not kept, so a later call looks again.
+                foreach (var start in new[] { Path.GetDirectoryName(typeof(Application).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, System.Environment.CurrentDirectory })
                     for (var d = start; !string.IsNullOrEmpty(d); d = Path.GetDirectoryName(d))
                         if (Directory.Exists(Path.Combine(d, "001_GaldaNex"))) return root = d;
-                return root = System.Environment.CurrentDirectory;
+                return System.Environment.CurrentDirectory;
             }
             set => root = value;
         }
