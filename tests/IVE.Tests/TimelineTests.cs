@@ -109,6 +109,25 @@ namespace IVE.Tests
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
         }
 
+        // J39: Tools/Chroma Key: applying the Default values stores nothing; changed values, applied on the
+        // Default preset that cannot be overwritten, are added as a new preset in the environment file.
+        [Fact]
+        public void ChromaKeyChangedValuesAreSavedAsANewPreset()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Chroma Key\"\nframes 5\nclick apply_btn\nframes 2\n"
+                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n");
+
+            Assert.Contains("Inutile salvare il Chroma Key BASE Default in quanto ha gli stessi parametri del default", output);
+            Assert.Contains("Il Chroma Key BASE Default non puo' essere sovrascritto.", output);
+            var preset = XElement.Load(file).Elements("ChromaKey").Single();
+            Assert.Equal("BASE", (string)preset.Attribute("Type"));
+            var name = (string)preset.Attribute("Name");
+            Assert.Contains($"Salvate le impostazioni del Chroma Key BASE {name}", output);
+            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|{name}]", output);
+        }
+
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
         // shows its two points on the track and the environment file holds the spline with them.
         [Fact]
