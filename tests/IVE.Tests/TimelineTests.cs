@@ -109,6 +109,24 @@ namespace IVE.Tests
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
         }
 
+        // J36: Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
+        // overlay track added and saved.
+        [Fact]
+        public void FormatOffersItsTracksAndSaves()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Format\nframes 5\nclick new-btn\nframes 10\n"
+                + "set timeline-name Telegiornale\nset add-track-drop Overlay\nframes 2\nclick save-btn\nframes 10\ndump BodyWindow\n");
+
+            Assert.Contains("TextField #timeline-name \"Format Name:\" = Telegiornale", output);
+            Assert.Contains("DropdownField #add-track-drop \"Add Track:\" =  [Movie|Audio|Slide|Book|Performer|Overlay]", output);
+            Assert.Contains("Label #Overlay-1-track-label \"Overlay: 1\"", output);
+            Assert.Contains("Salvata la Timeline Telegiornale della scena Studio", output);
+            var track = XElement.Load(file).Descendants("timeline").Single(x => (string)x.Attribute("id") == "Telegiornale").Element("track");
+            Assert.Equal("Overlay", (string)track.Attribute("type"));
+        }
+
         // J39: Tools/Chroma Key: applying the Default values stores nothing; changed values, applied on the
         // Default preset that cannot be overwritten, are added as a new preset in the environment file.
         [Fact]
