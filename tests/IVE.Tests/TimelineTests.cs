@@ -84,6 +84,46 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Performer Track", "Slide 1" }, timeline.Elements("track").Select(t => $"{t.Attribute("type").Value} {t.Attribute("item").Value}"));
         }
 
+        // Commands that add an overlay track and, with a double click on its row at 1 s, an overlay event whose text
+        // is set in the event dialog.
+        const string OverlayEvent = "frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
+            + "set timeline-name Notizie\nset add-track-drop Overlay\nframes 2\nset time-tracker 1\ndblclick Overlay-1\nframes 5\n"
+            + "click Overlay\nclick select-btn\nframes 5\nset overlay-text Buonasera\nclick apply_btn\nframes 5\n";
+
+        // J33: an event added on a track at the tracker, its type chosen and its dialog applied; a second one where
+        // it would cover the first is refused; saved with the timeline.
+        [Fact]
+        public void EventAddedAtTheTrackerIsSavedAndAnOverlapIsRefused()
+        {
+            var file = Environment();
+
+            var output = Start(OverlayEvent + "set time-tracker 0.5\ndblclick Overlay-1\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\n");
+
+            Assert.Contains("Non si puo' aggiunger l'evento nella posizione scelta", output);
+            Assert.Contains("Start: 0.50; Duration: 1.00;", output);
+            Assert.Contains("Label #Overlay-1-0-label \"Overlay\"", output);
+            Assert.DoesNotContain("#Overlay-1-1", output);
+            var evt = XElement.Load(file).Descendants("timeline").Single().Descendants("event").Single();
+            Assert.Equal("Overlay", (string)evt.Attribute("type"));
+            Assert.Equal("1.00", (string)evt.Attribute("start_time"));
+            Assert.Equal("2.00", (string)evt.Attribute("end_time"));
+        }
+
+        // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
+        // timeline plays.
+        [Fact]
+        public void OverlayTextIsShownWhilePlayingAndSaved()
+        {
+            var file = Environment();
+
+            var output = Start(OverlayEvent + "click play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Label #Text \"Buonasera\"", output);
+            var text = XElement.Load(file).Descendants("OverlayText").Single();
+            Assert.Equal("Buonasera", (string)text.Attribute("text"));
+            Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
+        }
+
         // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
         // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
         [Fact]
