@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using MiniExcelLibs;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The chart data table (J25, J27, J29): an .xlsx workbook beside the environment, one sheet per chart,
+    // written by Chart Add, Chart Edit and Chart Points as the player start runs them.
+    public class ChartDataTableTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-charts-" + Guid.NewGuid().ToString("N"));
+
+        public ChartDataTableTests()
+        {
+            Directory.CreateDirectory(folder);
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = Path.Combine(folder, "Studio.xml");
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"), new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(Path.Combine(folder, "Studio.xml"));
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        string Table => Path.Combine(folder, "Studio_Config", "Studio.xlsx");
+
+        static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        string Start(params string[] commands)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+
+        string[] Sheets() => MiniExcel.GetSheetNames(Table).ToArray();
+
+        [Fact]
+        public void AddedChartsGetASheetEachAndANameIsTakenOnce()
+        {
+            var output = Start("frames 40", "click chart-add-btn", "frames 2",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 40",
+                "set chart-name_field Vendite", "click add-chart_btn", "frames 20",
+                "set chart-name_field costi", "click add-chart_btn", "frames 40");
+
+            Assert.Contains("Creato il nuovo grafico VENDITE", output);
+            Assert.Contains("Esiste gia' un grafico di nome VENDITE", output);
+            Assert.Contains("Creato il nuovo grafico COSTI", output);
+            Assert.Equal(new[] { "VENDITE", "COSTI" }, Sheets());
+            Assert.Contains("<DataTable>Studio_Config/Studio.xlsx</DataTable>", File.ReadAllText(Path.Combine(folder, "Studio.xml")));
+        }
+
+        [Fact]
+        public void EditingRenamesTheSheetAndRemovingDropsIt()
+        {
+            Start("frames 40", "click chart-add-btn", "frames 2",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 40",
+                "set chart-name_field costi", "click add-chart_btn", "frames 40");
+
+            // A new start loads both charts from the table and edits the first one.
+            var output = Start("frames 40", "click chart-edit-btn", "frames 5",
+                "set name_field ricavi", "click apply_btn", "frames 40",
+                "answer yes", "click remove_btn", "frames 40");
+
+            Assert.Contains("Vuoi rimuovere il grafico RICAVI?", output);
+            Assert.Contains("Rimozione effettuata!", output);
+            Assert.Equal(new[] { "COSTI" }, Sheets());
+        }
+
+        [Fact]
+        public void PointsOfAStandChartAreKeptInItsSheet()
+        {
+            var output = Start("frames 40", "click chart-add-btn", "frames 2",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 40",
+                "click chart-point-btn", "frames 5", "set title_field Nord", "click apply_btn", "frames 20",
+                "click add-point_btn", "frames 40");
+
+            Assert.Contains("Modifiche Effettuate!", output);
+            var rows = MiniExcel.Query(Table, true, "VENDITE").Cast<System.Collections.Generic.IDictionary<string, object>>()
+                .ToDictionary(r => (string)r["Campo"], r => (string)r["Valore"]);
+            Assert.Equal("Nord", rows["Point[0].Title"]);
+            Assert.True(rows.ContainsKey("Point[1].Title"));
+            Assert.False(rows.ContainsKey("Point[2].Title"));
+        }
+    }
+}
