@@ -84,6 +84,46 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Performer Track", "Slide 1" }, timeline.Elements("track").Select(t => $"{t.Attribute("type").Value} {t.Attribute("item").Value}"));
         }
 
+        // Commands that add an overlay track and, with a double click on its row at 1 s, an overlay event whose text
+        // is set in the event dialog.
+        const string OverlayEvent = "frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
+            + "set timeline-name Notizie\nset add-track-drop Overlay\nframes 2\nset time-tracker 1\ndblclick Overlay-1\nframes 5\n"
+            + "click Overlay\nclick select-btn\nframes 5\nset overlay-text Buonasera\nclick apply_btn\nframes 5\n";
+
+        // J33: an event added on a track at the tracker, its type chosen and its dialog applied; a second one where
+        // it would cover the first is refused; saved with the timeline.
+        [Fact]
+        public void EventAddedAtTheTrackerIsSavedAndAnOverlapIsRefused()
+        {
+            var file = Environment();
+
+            var output = Start(OverlayEvent + "set time-tracker 0.5\ndblclick Overlay-1\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\n");
+
+            Assert.Contains("Non si puo' aggiunger l'evento nella posizione scelta", output);
+            Assert.Contains("Start: 0.50; Duration: 1.00;", output);
+            Assert.Contains("Label #Overlay-1-0-label \"Overlay\"", output);
+            Assert.DoesNotContain("#Overlay-1-1", output);
+            var evt = XElement.Load(file).Descendants("timeline").Single().Descendants("event").Single();
+            Assert.Equal("Overlay", (string)evt.Attribute("type"));
+            Assert.Equal("1.00", (string)evt.Attribute("start_time"));
+            Assert.Equal("2.00", (string)evt.Attribute("end_time"));
+        }
+
+        // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
+        // timeline plays.
+        [Fact]
+        public void OverlayTextIsShownWhilePlayingAndSaved()
+        {
+            var file = Environment();
+
+            var output = Start(OverlayEvent + "click play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Label #Text \"Buonasera\"", output);
+            var text = XElement.Load(file).Descendants("OverlayText").Single();
+            Assert.Equal("Buonasera", (string)text.Attribute("text"));
+            Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
+        }
+
         // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
         // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
         [Fact]
@@ -107,6 +147,43 @@ namespace IVE.Tests
             Assert.Contains("Label #time-label \"2.02 s\"", toolbars[1]);
             var labels = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #time-label")).ToArray();
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
+        }
+
+        // J36: Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
+        // overlay track added and saved.
+        [Fact]
+        public void FormatOffersItsTracksAndSaves()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Format\nframes 5\nclick new-btn\nframes 10\n"
+                + "set timeline-name Telegiornale\nset add-track-drop Overlay\nframes 2\nclick save-btn\nframes 10\ndump BodyWindow\n");
+
+            Assert.Contains("TextField #timeline-name \"Format Name:\" = Telegiornale", output);
+            Assert.Contains("DropdownField #add-track-drop \"Add Track:\" =  [Movie|Audio|Slide|Book|Performer|Overlay]", output);
+            Assert.Contains("Label #Overlay-1-track-label \"Overlay: 1\"", output);
+            Assert.Contains("Salvata la Timeline Telegiornale della scena Studio", output);
+            var track = XElement.Load(file).Descendants("timeline").Single(x => (string)x.Attribute("id") == "Telegiornale").Element("track");
+            Assert.Equal("Overlay", (string)track.Attribute("type"));
+        }
+
+        // J39: Tools/Chroma Key: applying the Default values stores nothing; changed values, applied on the
+        // Default preset that cannot be overwritten, are added as a new preset in the environment file.
+        [Fact]
+        public void ChromaKeyChangedValuesAreSavedAsANewPreset()
+        {
+            var file = Environment();
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Chroma Key\"\nframes 5\nclick apply_btn\nframes 2\n"
+                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n");
+
+            Assert.Contains("Inutile salvare il Chroma Key BASE Default in quanto ha gli stessi parametri del default", output);
+            Assert.Contains("Il Chroma Key BASE Default non puo' essere sovrascritto.", output);
+            var preset = XElement.Load(file).Elements("ChromaKey").Single();
+            Assert.Equal("BASE", (string)preset.Attribute("Type"));
+            var name = (string)preset.Attribute("Name");
+            Assert.Contains($"Salvate le impostazioni del Chroma Key BASE {name}", output);
+            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|{name}]", output);
         }
 
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
