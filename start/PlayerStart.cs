@@ -133,6 +133,10 @@ namespace IVEStart
                 mixer.AddGroup(group);
             Set("Recording", "RecordingManager", "MainMixer", mixer);
             Set("Performer/DeckardChromaKey", "DeckardChromaKey", "projectionPlane", objects["Performer/DeckardChromaKey/ProjectionPlane"].transform);
+            // The performer's image type shows one of the silhouettes (a placeholder material).
+            var silhouette = Resources.Load<Material>("Silhouette");
+            silhouette.mainTexture = new Texture2D(512, 1024);
+            Set("Performer", "PerformerPlay", "Silhouette", new List<Material> { silhouette });
             objects["Main Camera"].tag = "MainCamera";
             // The move handles: the axis tips one unit out, each arrow a thin box from the origin to its tip.
             foreach (var (axis, direction) in new[] { ("X", Vector3.right), ("Y", Vector3.up), ("Z", Vector3.forward) })

@@ -61,8 +61,8 @@ namespace IVE.Tests
                 process.WaitForExit();
         }
 
-        // The start with the commands after the environment has loaded.
-        string Start(string commands)
+        // The start with the commands after the environment has loaded (and a capture device when asked).
+        string Start(string commands, string cameras = "")
         {
             var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
             {
@@ -73,6 +73,7 @@ namespace IVE.Tests
                 RedirectStandardError = true,
             };
             start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_LIVE_CAMERAS"] = cameras;
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -192,6 +193,21 @@ namespace IVE.Tests
             Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
             Assert.Contains("Un oggetto con id logo", output);
             Assert.Equal(new[] { "Foto", "logo" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
+        }
+
+        [Fact]
+        public void PerformerIsAddedToAViewAndAnotherViewTakesItInViewEdit()
+        {
+            var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; "
+                + "click apply_btn; frames 3; answer no; click remove-performer_btn; frames 2; "
+                + "click setup-view-btn; frames 2; set select-view_drop Laterale; set performer_drop Conduttore; click apply_btn; frames 2", "Cam A");
+
+            Assert.Contains("Aggiunto il Performer alla Vista Frontale", output);
+            Assert.Contains("Vuoi rimuovere il Performer di Vista Frontale?", output);
+            Assert.Contains("Salvata la vista Laterale", output);
+            var scene = Scene("Studio");
+            Assert.Equal("Conduttore", (string)scene.Element("performer").Attribute("name"));
+            Assert.All(scene.Element("Views").Elements("view"), v => Assert.Equal("0", (string)v.Element("performer").Attribute("index")));
         }
 
         [Fact]
