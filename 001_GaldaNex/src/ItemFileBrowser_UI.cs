@@ -85,8 +85,12 @@ public class ItemFileBrowser_UI : BaseFileBrowser_UI
         Button.style.display = fromDevice ? DisplayStyle.None : DisplayStyle.Flex;
         VideoInputDrop.style.display = type == GaldaNex.ItemType.VIDEO ? DisplayStyle.Flex : DisplayStyle.None;
         NdiSourceDrop.style.display = type == GaldaNex.ItemType.NDI ? DisplayStyle.Flex : DisplayStyle.None;
-        // The id of a device or a source is its name.
+        // The id of a device or a source is its name, the one shown first included.
         IdField.isReadOnly = fromDevice;
+        if (fromDevice)
+        {
+            IdField.value = (type == GaldaNex.ItemType.VIDEO ? VideoInputDrop.value : NdiSourceDrop.value) ?? "";
+        }
     }
 
     private void Browse()

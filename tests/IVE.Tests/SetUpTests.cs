@@ -20,6 +20,7 @@ namespace IVE.Tests
             Ffmpeg("-f lavfi -i color=c=red:s=64x36 -frames:v 1 Media/logo.png");
             Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
             File.Copy(Path.Combine(folder, "Media", "logo.png"), Path.Combine(folder, "Media", "foto.png"));
+            File.Copy(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "New Book.xml"), Path.Combine(folder, "Media", "libro.xml"));
             file = Path.Combine(folder, "Studio.xml");
             XElement Item(string id, string type, string path, string position) => new XElement("item",
                 new XAttribute("id", id), new XAttribute("type", type), new XAttribute("path", path), new XAttribute("position", position),
@@ -103,19 +104,22 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void SceneItemAddsAnImageAndAMovieAndSaysWhatIsMissing()
+        public void SceneItemAddsAnImageAMovieALiveCameraAndABookAndSaysWhatIsMissing()
         {
             var output = Start("click setup-scene-item-btn; frames 2; click item-action_btn; set item-type_drop NDI; click item-action_btn; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; set item-id_field Marchio; click item-action_btn; frames 30; "
-                + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60");
+                + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60; "
+                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; "
+                + $"click add-item_tab; set item-type_drop BOOK; file {folder}/Media/libro.xml; click item-browse_btn; click item-action_btn; frames 60", "Cam A");
 
             Assert.Contains("Selezionare un file", output);
             Assert.Contains("Selezionare una sorgente NDI", output);
             Assert.Contains("Aggiunto l'oggetto Marchio alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto clip alla scena Studio", output);
+            Assert.Contains("Aggiunto l'oggetto libro alla scena Studio", output);
             var items = Scene("Studio").Element("object3d").Elements("item").ToList();
-            Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip" }, items.Select(x => (string)x.Attribute("id")));
-            Assert.Equal(new[] { "IMAGE", "MOVIE" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
+            Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip", "Cam A", "libro" }, items.Select(x => (string)x.Attribute("id")));
+            Assert.Equal(new[] { "IMAGE", "MOVIE", "VIDEO", "BOOK" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
             Assert.Contains("<item>clip</item>", File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
         }
 
