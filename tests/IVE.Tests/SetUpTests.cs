@@ -20,6 +20,7 @@ namespace IVE.Tests
             Ffmpeg("-f lavfi -i color=c=red:s=64x36 -frames:v 1 Media/logo.png");
             Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
             File.Copy(Path.Combine(folder, "Media", "logo.png"), Path.Combine(folder, "Media", "foto.png"));
+            File.Copy(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "New Book.xml"), Path.Combine(folder, "Media", "libro.xml"));
             file = Path.Combine(folder, "Studio.xml");
             XElement Item(string id, string type, string path, string position) => new XElement("item",
                 new XAttribute("id", id), new XAttribute("type", type), new XAttribute("path", path), new XAttribute("position", position),
@@ -61,8 +62,8 @@ namespace IVE.Tests
                 process.WaitForExit();
         }
 
-        // The start with the commands after the environment has loaded.
-        string Start(string commands)
+        // The start with the commands after the environment has loaded (and a capture device when asked).
+        string Start(string commands, string cameras = "")
         {
             var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
             {
@@ -73,6 +74,7 @@ namespace IVE.Tests
                 RedirectStandardError = true,
             };
             start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_LIVE_CAMERAS"] = cameras;
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -102,19 +104,22 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void SceneItemAddsAnImageAndAMovieAndSaysWhatIsMissing()
+        public void SceneItemAddsAnImageAMovieALiveCameraAndABookAndSaysWhatIsMissing()
         {
             var output = Start("click setup-scene-item-btn; frames 2; click item-action_btn; set item-type_drop NDI; click item-action_btn; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; set item-id_field Marchio; click item-action_btn; frames 30; "
-                + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60");
+                + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60; "
+                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; "
+                + $"click add-item_tab; set item-type_drop BOOK; file {folder}/Media/libro.xml; click item-browse_btn; click item-action_btn; frames 60", "Cam A");
 
             Assert.Contains("Selezionare un file", output);
             Assert.Contains("Selezionare una sorgente NDI", output);
             Assert.Contains("Aggiunto l'oggetto Marchio alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto clip alla scena Studio", output);
+            Assert.Contains("Aggiunto l'oggetto libro alla scena Studio", output);
             var items = Scene("Studio").Element("object3d").Elements("item").ToList();
-            Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip" }, items.Select(x => (string)x.Attribute("id")));
-            Assert.Equal(new[] { "IMAGE", "MOVIE" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
+            Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip", "Cam A", "libro" }, items.Select(x => (string)x.Attribute("id")));
+            Assert.Equal(new[] { "IMAGE", "MOVIE", "VIDEO", "BOOK" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
             Assert.Contains("<item>clip</item>", File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
         }
 
@@ -192,6 +197,21 @@ namespace IVE.Tests
             Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
             Assert.Contains("Un oggetto con id logo", output);
             Assert.Equal(new[] { "Foto", "logo" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
+        }
+
+        [Fact]
+        public void PerformerIsAddedToAViewAndAnotherViewTakesItInViewEdit()
+        {
+            var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; "
+                + "click apply_btn; frames 3; answer no; click remove-performer_btn; frames 2; "
+                + "click setup-view-btn; frames 2; set select-view_drop Laterale; set performer_drop Conduttore; click apply_btn; frames 2", "Cam A");
+
+            Assert.Contains("Aggiunto il Performer alla Vista Frontale", output);
+            Assert.Contains("Vuoi rimuovere il Performer di Vista Frontale?", output);
+            Assert.Contains("Salvata la vista Laterale", output);
+            var scene = Scene("Studio");
+            Assert.Equal("Conduttore", (string)scene.Element("performer").Attribute("name"));
+            Assert.All(scene.Element("Views").Elements("view"), v => Assert.Equal("0", (string)v.Element("performer").Attribute("index")));
         }
 
         [Fact]
