@@ -65,7 +65,7 @@ namespace UnityEngine.UIElements
             return lines;
         }
 
-        /// <summary>Pointer and mouse down and up and a ClickEvent (count times, clickCount 1..count) on the shown, enabled element.</summary>
+        /// <summary>The mouse entering the element and its parents (outermost first), then pointer and mouse down and up and a ClickEvent (count times, clickCount 1..count) on the shown, enabled element.</summary>
         public static bool Click(IList<VisualElement> roots, string name, int count)
         {
             var element = Find(roots, name, true) ?? FindByText(roots, name);
@@ -73,6 +73,9 @@ namespace UnityEngine.UIElements
             var bound = element.worldBound;
             var position = new Vector3(bound.center.x, bound.center.y, 0);
             var local = new Vector3(bound.width / 2, bound.height / 2, 0);
+            var entered = new List<VisualElement>();
+            for (var e = element; e != null; e = e.parent) entered.Insert(0, e);
+            foreach (var e in entered) e.SendEvent(new MouseEnterEvent { mousePosition = position });
             for (int clicks = 1; clicks <= count; clicks++)
             {
                 element.SendEvent(new PointerDownEvent { clickCount = clicks, position = position, localPosition = local });
