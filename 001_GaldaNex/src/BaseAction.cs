@@ -87,7 +87,7 @@ public class BaseAction : MonoBehaviour
         // Once set, OnHide skips its question and WaitForSaving quits after the answer.
         wantsToQuit = true;
 
-        if (!Changes())
+        if (!Changes() || !firstWantsToQuit)
         {
             return true;
         }
