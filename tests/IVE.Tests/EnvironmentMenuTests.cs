@@ -71,6 +71,7 @@ namespace IVE.Tests
                 RedirectStandardError = true,
             };
             start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono (USB)";
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -245,6 +246,18 @@ namespace IVE.Tests
 
             Assert.Contains("Vuoi salvare le modifiche effettuate della Scena Studio?", output);
             Assert.Equal(new[] { "Studio" }, SceneIds(studio));
+            Assert.DoesNotContain("Editing Environment", output);
+        }
+
+        [Fact]
+        public void ExitWhileRecordingStopsAndSavesTheMovieFirst()
+        {
+            var output = Start("click Settings", "click Recording", "frames 2", "set captureMode ScreenCapture",
+                "keydown LeftControl", "key R", "keyup LeftControl", "frames 10", "click Environment", "click Exit", "frames 100", "dump MenuBar-container");
+
+            var movie = Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4");
+            Assert.Contains("Registrazione salvata: " + movie, output);
+            Assert.True(File.Exists(movie), output);
             Assert.DoesNotContain("Editing Environment", output);
         }
     }
