@@ -65,6 +65,9 @@ namespace IVEStart
         public static int Run(TextReader commands)
         {
             Application.productName = "IVE_PLAYER";
+            // A PC has a microphone, which the recording window lists first: one unless IVE_MICROPHONES says otherwise.
+            if (Environment.GetEnvironmentVariable("IVE_MICROPHONES") == null)
+                Environment.SetEnvironmentVariable("IVE_MICROPHONES", "Microphone");
             types.Clear();
             objects.Clear();
             missing.Clear();

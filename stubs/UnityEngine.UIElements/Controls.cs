@@ -148,7 +148,11 @@ namespace UnityEngine.UIElements
     public class Toggle : BaseField<bool>
     {
         public Toggle() : this(null) { }
-        public Toggle(string label) : base(label) { }
+        public Toggle(string label) : base(label)
+        {
+            // The box beside the label, which the program restyles as the toggle's third element.
+            hierarchy.Add(new VisualElement { name = "unity-toggle__input", isInternal = true });
+        }
 
         public string text { get; set; } = "";
 
@@ -167,6 +171,8 @@ namespace UnityEngine.UIElements
         {
             low = start;
             high = end;
+            // The track the thumb is dragged along, where the program listens for the mouse.
+            hierarchy.Add(new VisualElement { name = "unity-drag-container", isInternal = true });
         }
 
         public TValueType lowValue
