@@ -25,6 +25,7 @@ namespace IVEStart
                 + "FitoutSceneItemAction FitoutViewEditAction FitoutCarouselEditAction FitoutCarouselItemAction FitoutPerformerAction "
                 + "ChartAddAction ChartEditAction ChartPointsAction ChartCategoriesAction ChartOptionsAction TimeLineAction "
                 + "SplineAction SplineOptionAction EnvironmentOptionsAction ChromaKeyAction MiscellaneousAction"),
+            ("Main/ActionManager/Player", "Camera PlayerAction"),
             ("Main/Axes", "TransformGizmos"),
             ("Main/Axes/{Origin,X,Y,Z,Yaw_1,Yaw_2,Pitch_1,Pitch_2,Roll_1,Roll_2}", ""),
             ("Main/Axes/{Arrow-X,Arrow-Y,Arrow-Z}", "MeshRenderer BoxCollider GizmosHighlight"),
@@ -54,8 +55,7 @@ namespace IVEStart
         };
 
         // The views of 001_GaldaNex/UI that are no window of their own: UIManager's template container, a
-        // VisualTreeAsset of TimelineDialogController, and the overlay of the player's control window
-        // (PlayerAction, not in this scene).
+        // VisualTreeAsset of TimelineDialogController, and the overlay of the player's control window.
         static readonly string[] NotDocuments = { "Templates", "FileBrowser", "PlayerOverlay" };
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();

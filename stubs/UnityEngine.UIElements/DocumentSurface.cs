@@ -65,7 +65,10 @@ namespace UnityEngine.UIElements
             return lines;
         }
 
-        /// <summary>Pointer and mouse down and up and a ClickEvent (count times, clickCount 1..count) on the shown, enabled element.</summary>
+        /// <summary>The element under the pointer and its ancestors, root first.</summary>
+        static List<VisualElement> hovered = new List<VisualElement>();
+
+        /// <summary>Mouse leave, enter, out and over, then pointer and mouse down and up and a ClickEvent (count times, clickCount 1..count) on the shown, enabled element.</summary>
         public static bool Click(IList<VisualElement> roots, string name, int count)
         {
             var element = Find(roots, name, true) ?? FindByText(roots, name);
@@ -73,6 +76,15 @@ namespace UnityEngine.UIElements
             var bound = element.worldBound;
             var position = new Vector3(bound.center.x, bound.center.y, 0);
             var local = new Vector3(bound.width / 2, bound.height / 2, 0);
+            // The pointer moves onto the element first: it leaves the elements it was over that do not hold this
+            // one (innermost first) and enters those it was not over (outermost first).
+            var chain = new List<VisualElement>();
+            for (var e = element; e != null; e = e.hierarchy.parent) chain.Insert(0, e);
+            foreach (var e in Enumerable.Reverse(hovered).Where(e => !chain.Contains(e))) e.SendEvent(new MouseLeaveEvent { mousePosition = position });
+            foreach (var e in chain.Where(e => !hovered.Contains(e))) e.SendEvent(new MouseEnterEvent { mousePosition = position });
+            if (hovered.Count > 0 && hovered[hovered.Count - 1] != element) hovered[hovered.Count - 1].SendEvent(new MouseOutEvent { mousePosition = position });
+            if (hovered.Count == 0 || hovered[hovered.Count - 1] != element) element.SendEvent(new MouseOverEvent { mousePosition = position, localMousePosition = local });
+            hovered = chain;
             for (int clicks = 1; clicks <= count; clicks++)
             {
                 element.SendEvent(new PointerDownEvent { clickCount = clicks, position = position, localPosition = local });
