@@ -65,9 +65,11 @@ namespace IVEStart
         public static int Run(TextReader commands)
         {
             Application.productName = "IVE_PLAYER";
-            // A PC has a microphone, which the recording window lists first: one unless IVE_MICROPHONES says otherwise.
-            if (Environment.GetEnvironmentVariable("IVE_MICROPHONES") == null)
-                Environment.SetEnvironmentVariable("IVE_MICROPHONES", "Microphone");
+            // The studio PC has a microphone (the recording window lists the first) and a capture camera (the
+            // performer window selects the first): one each unless IVE_MICROPHONES or IVE_LIVE_CAMERAS says otherwise.
+            foreach (var (setting, device) in new[] { ("IVE_MICROPHONES", "Microphone"), ("IVE_LIVE_CAMERAS", "Camera") })
+                if (Environment.GetEnvironmentVariable(setting) == null)
+                    Environment.SetEnvironmentVariable(setting, device);
             types.Clear();
             objects.Clear();
             missing.Clear();
