@@ -86,6 +86,7 @@ namespace IVE.Tests
                 + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
+            Assert.DoesNotContain("[Exception]", output);
             Assert.Contains($"\"Editing Environment -> {file}", output);
             Assert.Equal("  UI_MenuBar #UI_MenuBar", Window(output, "MenuBar"));
             foreach (var menu in new[] { "Environment", "Set Up", "Book", "Chart", "Tools", "Settings", "Help" })
