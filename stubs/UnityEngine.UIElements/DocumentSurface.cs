@@ -73,6 +73,9 @@ namespace UnityEngine.UIElements
             var bound = element.worldBound;
             var position = new Vector3(bound.center.x, bound.center.y, 0);
             var local = new Vector3(bound.width / 2, bound.height / 2, 0);
+            // The pointer comes onto the element first: it enters the element and each element around it.
+            for (var e = element; e != null; e = e.parent)
+                e.SendEvent(new MouseEnterEvent { mousePosition = position, localMousePosition = local });
             for (int clicks = 1; clicks <= count; clicks++)
             {
                 element.SendEvent(new PointerDownEvent { clickCount = clicks, position = position, localPosition = local });

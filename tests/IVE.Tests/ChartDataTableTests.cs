@@ -110,5 +110,18 @@ namespace IVE.Tests
             Assert.True(rows.ContainsKey("Point[1].Title"));
             Assert.False(rows.ContainsKey("Point[2].Title"));
         }
+
+        // J31: Chart/Show lists the charts of the scene; the one shown is the one Chart Edit then edits.
+        [Fact]
+        public void ChartShowBringsTheChosenChartForward()
+        {
+            string[] Show(string name) => new[] { "click Chart", "frames 1", "click Show", "frames 1", "click " + name, "frames 60",
+                "click chart-edit-btn", "frames 5", "dump name_field" };
+            var output = Start(new[] { "frames 40", "click chart-add-btn", "frames 2",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 40",
+                "set chart-name_field costi", "click add-chart_btn", "frames 40" }.Concat(Show("VENDITE")).Concat(Show("COSTI")).ToArray());
+
+            Assert.Equal(new[] { "VENDITE", "COSTI" }, output.Split('\n').Where(l => l.StartsWith("TextField #name_field = ")).Select(l => l.Substring(24).Trim()));
+        }
     }
 }
