@@ -115,5 +115,23 @@ namespace IVE.Tests
             foreach (var text in new[] { "Inquadra", "inquadra", "Vista", "alla scena", "Identificativo", "successiva", "AzioneCarousel", "scorri il carousel", "apri" })
                 Assert.Contains($"Label \"{text}\"", output);
         }
+
+        // J60: the wheel off the picture does nothing; on it, it zooms; a right drag turns the camera; D with the
+        // wheel moves it sideways. "Camera from here" of the view window shows where the camera got to.
+        [Fact]
+        public void MouseAndKeysMoveTheCamera()
+        {
+            Environment();
+            const string Here = "click camera_btn\nframes 1\ndump camera_label\n";
+
+            var output = Start("frames 30\nclick setup-view-btn\nframes 3\nmouse 5000 5000 scroll 1\nframes 3\n" + Here
+                + "mouse 900 500 scroll 1\nframes 3\n" + Here
+                + "keydown Mouse1\nframes 3\nmouse 950 500\nframes 1\nmouse 1000 500\nframes 2\nkeyup Mouse1\nframes 2\n" + Here
+                + "keydown D\nmouse 900 500 scroll 1\nframes 1\nkeyup D\nframes 2\n" + Here);
+
+            Assert.Equal(new[] { "(0.00, 1.60, -8.00) rot (0.00, 0.00, 0.00)", "(0.00, 1.60, -7.00) rot (0.00, 0.00, 0.00)",
+                "(0.00, 1.60, -7.00) rot (0.00, 10.00, 0.00)", "(1.16, 1.60, -6.19) rot (0.00, 10.00, 0.00)" },
+                output.Split('\n').Where(l => l.Contains("#camera_label")).Select(l => l.Substring(l.IndexOf("pos ") + 4, l.IndexOf(" fov") - l.IndexOf("pos ") - 4)));
+        }
     }
 }
