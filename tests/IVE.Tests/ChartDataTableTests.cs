@@ -123,5 +123,26 @@ namespace IVE.Tests
 
             Assert.Equal(new[] { "VENDITE", "COSTI" }, output.Split('\n').Where(l => l.StartsWith("TextField #name_field = ")).Select(l => l.Substring(24).Trim()));
         }
+
+        // J28: Categories Edit of a bar chart over a CSV link: the two month columns are shown, the text column is
+        // refused; a new start (the chart shown again) finds the choice kept in the table.
+        [Fact]
+        public void CategoriesShownAreKeptAndATextColumnIsRefused()
+        {
+            File.WriteAllText(Path.Combine(folder, "vendite.csv"), "Regione;Gennaio;Febbraio\nNord;10;20\nSud;30;40\n");
+            var output = Start("frames 40", "click chart-add-btn", "frames 2", "set chart-type_drop Bar",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 60",
+                "click chart-edit-btn", "frames 5", "set data-link_field " + Path.Combine(folder, "vendite.csv"), "click apply_btn", "frames 60",
+                "click chart-categories-btn", "frames 5", "set column-show_check true",
+                "set data-column_drop Gennaio", "set column-show_check true", "set data-column_drop Febbraio", "set column-show_check true",
+                "click apply_btn", "frames 60");
+            Assert.Contains("La colonna che si vuole mostrate (Regione) e' di tipo alfanumerico", output);
+
+            output = Start("frames 40", "click Chart", "frames 1", "click Show", "frames 1", "click VENDITE", "frames 60",
+                "click chart-categories-btn", "frames 5", "dump column-show_check",
+                "set data-column_drop Gennaio", "dump column-show_check", "set data-column_drop Febbraio", "dump column-show_check");
+
+            Assert.Equal(new[] { "False", "True", "True" }, output.Split('\n').Where(l => l.StartsWith("Toggle #column-show_check = ")).Select(l => l.Substring(28).Trim()));
+        }
     }
 }
