@@ -133,5 +133,34 @@ namespace IVE.Tests
                 "(0.00, 1.60, -7.00) rot (0.00, 10.00, 0.00)", "(1.16, 1.60, -6.19) rot (0.00, 10.00, 0.00)" },
                 output.Split('\n').Where(l => l.Contains("#camera_label")).Select(l => l.Substring(l.IndexOf("pos ") + 4, l.IndexOf(" fov") - l.IndexOf("pos ") - 4)));
         }
+
+        // J59: a carousel of an image and a movie. Holding Tab, a click beside the items brings nothing forward;
+        // a click on the centred item brings it forward (detached from the wheel, it is listed on its own when a
+        // timeline track picks its object); the left arrow first turns the movie to the centre.
+        [Fact]
+        public void ArrowsAndTabClickBringTheCentredItemForward()
+        {
+            var file = Environment();
+            foreach (var media in new[] { "-f lavfi -i color=c=red:s=64x36 -frames:v 1 foto.png", "-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p clip.mp4" })
+                using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -y " + media) { WorkingDirectory = folder, UseShellExecute = false }))
+                    ffmpeg.WaitForExit();
+            XElement Item(string id, string type, string path) => new XElement("item", new XAttribute("id", id), new XAttribute("type", type), new XAttribute("path", path),
+                new XAttribute("position", "(0.000, 0.000, 0.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"));
+            var scene = XElement.Load(file);
+            scene.Element("scene").Element("Carousels").Add(new XElement("carousel", new XAttribute("id", "Giostra"), new XAttribute("currentConfig", "0"),
+                Item("Foto", "IMAGE", "foto.png"), Item("Clip", "MOVIE", "clip.mp4"),
+                new XElement("config", new XAttribute("index", "0"), new XAttribute("startingItem", "0"), new XAttribute("amplitud", "(3.000, 1.000, 3.000)"),
+                    new XAttribute("position", "(0.000, 1.000, 5.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"))));
+            scene.Element("scene").Element("Views").Element("view").Add(new XElement("carousel", new XAttribute("id", "Giostra")));
+            scene.Save(file);
+            string Click(int y) => $"keydown Tab\nmouse 960 {y}\nframes 3\nmouse 960 {y} left\nframes 60\nkeyup Tab\nframes 5\n";
+            const string Objects = "click tools-timeline-btn\nframes 5\nclick new-btn\nframes 5\nset add-track-drop Object\nframes 5\ndump Middle_Container\n";
+            string[] Listed(string output) => output.Split('\n').Where(l => l.Contains("Foldout")).Select(l => l.Trim()).ToArray();
+
+            Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Foto\" = False", "Foldout \"Performer\" = False" },
+                Listed(Start("frames 60\n" + Click(800) + Click(490) + Objects)));
+            Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Clip\" = False", "Foldout \"Performer\" = False" },
+                Listed(Start("frames 60\nkey LeftArrow\nframes 100\n" + Click(490) + Objects)));
+        }
     }
 }
