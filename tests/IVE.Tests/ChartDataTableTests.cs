@@ -17,7 +17,7 @@ namespace IVE.Tests
         public ChartDataTableTests()
         {
             Directory.CreateDirectory(folder);
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = Path.Combine(folder, "Studio.xml");
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
             new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
@@ -31,35 +31,7 @@ namespace IVE.Tests
 
         string Table => Path.Combine(folder, "Studio_Config", "Studio.xlsx");
 
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
-
-        string Start(params string[] commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(params string[] commands) => PlayerRun.Start(folder, string.Join("\n", commands) + "\n");
 
         string[] Sheets() => MiniExcel.GetSheetNames(Table).ToArray();
 

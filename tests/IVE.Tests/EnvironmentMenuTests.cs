@@ -22,21 +22,13 @@ namespace IVE.Tests
             Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
             studio = Environment("Studio", ("Logo", "IMAGE", "Media/logo.png"), ("Clip", "MOVIE", "Media/clip.mp4"));
             esterno = Environment("Esterno", ("Foto", "IMAGE", "Media/logo.png"));
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = studio;
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "RecentIveSceneManager").Add(new XElement("value", Path.Combine(folder, "Sparito.xml")));
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
         }
 
         public void Dispose() => Directory.Delete(folder, true);
-
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
 
         void Ffmpeg(string args)
         {
@@ -60,28 +52,7 @@ namespace IVE.Tests
         }
 
         // The start with the commands after the environment has loaded; what it printed.
-        string Start(params string[] commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono (USB)";
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write("frames 60\n" + string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(params string[] commands) => PlayerRun.Start(folder, "frames 60\n" + string.Join("\n", commands) + "\n", 120, ("IVE_MICROPHONES", "Microfono (USB)"));
 
         static string Editing(string file) => $"\"Editing Environment -> {file}\"";
 

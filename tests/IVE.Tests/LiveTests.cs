@@ -16,14 +16,6 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
-
         // Two scenes, the first with two views, their voice commands in the folder VoiceCommand.
         string Environment()
         {
@@ -35,34 +27,13 @@ namespace IVE.Tests
                 new XElement("Timelines"), new XElement("Splines"));
             new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
                 Scene("Studio", "Frontale", "Laterale"), Scene("Esterno", "Piazza")).Save(file);
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
             return file;
         }
 
-        string Start(string commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono USB";
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(commands);
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(string commands) => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", "Microfono USB"));
 
         // The status line of the menu bar (the file, then the scene and view once one is chosen), in the order of
         // the dumps.

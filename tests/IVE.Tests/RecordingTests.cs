@@ -47,14 +47,6 @@ namespace IVE.Tests
         static void Serialize(object component, string field, object value) =>
             component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
-
         // The recording objects of the scene, started: FFmpegCodec has probed ffmpeg's encoders.
         static void BuildScene()
         {
@@ -67,7 +59,7 @@ namespace IVE.Tests
             window.transform.SetParent(ui.transform);
             var document = window.AddComponent<UIDocument>();
             document.panelSettings = panel;
-            document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(RepoRoot(), "001_GaldaNex", "UI", "Recording.uxml"));
+            document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "UI", "Recording.uxml"));
             var windowController = window.AddComponent<WindowController>();
             Serialize(windowController, "closeButtonController", true);
             var controller = window.AddComponent<RecordingController>();
@@ -114,28 +106,7 @@ namespace IVE.Tests
         }
 
         // The player start as the README runs it, in the test's folder, on a machine with one microphone.
-        string Start(string commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            start.EnvironmentVariables["IVE_MICROPHONES"] = "Microfono (USB)";
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(commands);
-                process.StandardInput.Close();
-                var text = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return text + error.Result;
-            }
-        }
+        string Start(string commands) => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", "Microfono (USB)"));
 
         const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
 

@@ -20,7 +20,7 @@ namespace IVE.Tests
             Ffmpeg("-f lavfi -i color=c=red:s=64x36 -frames:v 1 Media/logo.png");
             Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
             File.Copy(Path.Combine(folder, "Media", "logo.png"), Path.Combine(folder, "Media", "foto.png"));
-            File.Copy(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "New Book.xml"), Path.Combine(folder, "Media", "libro.xml"));
+            File.Copy(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "New Book.xml"), Path.Combine(folder, "Media", "libro.xml"));
             file = Path.Combine(folder, "Studio.xml");
             XElement Item(string id, string type, string path, string position) => new XElement("item",
                 new XAttribute("id", id), new XAttribute("type", type), new XAttribute("path", path), new XAttribute("position", position),
@@ -41,20 +41,12 @@ namespace IVE.Tests
                         View("Frontale", "(0.000, 1.600, -8.000)", "(0.000, 0.000, 0.000)", new XElement("carousel", new XAttribute("id", "Giostra"))),
                         View("Laterale", "(6.000, 1.600, 0.000)", "(0.000, -90.000, 0.000)")),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
         }
 
         public void Dispose() => Directory.Delete(folder, true);
-
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
 
         void Ffmpeg(string args)
         {
@@ -63,28 +55,7 @@ namespace IVE.Tests
         }
 
         // The start with the commands after the environment has loaded (and a capture device when asked).
-        string Start(string commands, string cameras = "")
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            start.EnvironmentVariables["IVE_LIVE_CAMERAS"] = cameras;
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write("frames 60\n" + commands.Replace("; ", "\n") + "\n");
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(string commands, string cameras = "") => PlayerRun.Start(folder, "frames 60\n" + commands.Replace("; ", "\n") + "\n", 120, ("IVE_LIVE_CAMERAS", cameras));
 
         XElement Scene(string id) => XElement.Load(file).Elements("scene").FirstOrDefault(x => (string)x.Attribute("id") == id);
 

@@ -23,43 +23,15 @@ namespace IVE.Tests
                     new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
                         new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
         }
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
-
         // The commands after the environment has loaded.
-        string Start(params string[] commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write("frames 300\n" + string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(180000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(params string[] commands) => PlayerRun.Start(folder, "frames 300\n" + string.Join("\n", commands) + "\n", 180);
 
         static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
 

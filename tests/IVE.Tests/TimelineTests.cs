@@ -16,14 +16,6 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        static string RepoRoot()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
-                    return dir.FullName;
-            throw new DirectoryNotFoundException("001_GaldaNex");
-        }
-
         // A scene with two views and the given timelines, named by the settings of the working folder.
         string Environment(params XElement[] timelines)
         {
@@ -36,33 +28,13 @@ namespace IVE.Tests
                     new XElement("object3d"), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
                     new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
             return file;
         }
 
-        string Start(string commands)
-        {
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            using (var process = Process.Start(start))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(commands);
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), "the start did not end");
-                return output + error.Result;
-            }
-        }
+        string Start(string commands) => PlayerRun.Start(folder, commands);
 
         // J32: Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
         // second time the window says the track is there), saved: the environment file holds the timeline.

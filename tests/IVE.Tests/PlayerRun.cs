@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace IVE.Tests
+{
+    // The player start as the README runs it: Start.exe player under mono in a working folder, with
+    // stubs/bin on PATH and the commands on its input; what it printed, standard output then error.
+    static class PlayerRun
+    {
+        public static string RepoRoot()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
+                    return dir.FullName;
+            throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        /// <summary>Runs the start; each (name, value) of <paramref name="environment"/> is set for it.</summary>
+        public static string Start(string folder, string input, int seconds = 120, params (string name, string value)[] environment)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "Start.exe")}\" player")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs", "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            foreach (var (name, value) in environment)
+                start.EnvironmentVariables[name] = value;
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(seconds * 1000), "the start did not end");
+                return output + error.Result;
+            }
+        }
+    }
+}
