@@ -647,7 +647,7 @@ public class FitoutSceneItemAction : BaseAction
     {
         // An item counts as a scene when it is a database whose folder sits directly inside a
         // folder named "Scene".
-        if (item.type == GaldaNex.ItemType.DATABASE && Path.GetFileName(Path.GetDirectoryName(item.path)) == "Scene")
+        if (item.type == GaldaNex.ItemType.DATABASE && Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(item.path))) == "Scene")
             return true;
 
         return false;

@@ -1,5 +1,5 @@
-// Stand-in for Klak.Ndi.NdiReceiver of the KlakNDI package: the NDI source it would receive from; no
-// NDI source exists here, so nothing is received.
+// Stand-in for Klak.Ndi.NdiReceiver of the KlakNDI package: the NDI source it would receive from; nothing
+// is received here.
 using UnityEngine;
 
 namespace Klak.Ndi

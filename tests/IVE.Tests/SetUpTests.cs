@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -54,8 +55,20 @@ namespace IVE.Tests
                 process.WaitForExit();
         }
 
-        // The start with the commands after the environment has loaded (and a capture device when asked).
-        string Start(string commands, string cameras = "") => PlayerRun.Start(folder, "frames 60\n" + commands.Replace("; ", "\n") + "\n", 120, ("IVE_LIVE_CAMERAS", cameras));
+        // The start with the commands after the environment has loaded (and capture devices and NDI sources when asked).
+        string Start(string commands, string cameras = "", string ndi = "") => PlayerRun.Start(folder, "frames 60\n" + commands.Replace("; ", "\n") + "\n", 120,
+            ("IVE_LIVE_CAMERAS", cameras), ("IVE_NDI_SOURCES", ndi));
+
+        // A bundle folder of the PelneRix database, Database/GROUP/NAME: NAME.xml and the bundle NAME, a zip holding
+        // NAME.prefab in the prefab XML form (as the BuildPipeline stand-in writes it).
+        void Bundle(string group, string name, string prefab)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(folder, "Database", group, name)).FullName;
+            new XElement(group, new XAttribute("id", name), new XAttribute("type", group)).Save(Path.Combine(dir, name + ".xml"));
+            using (var zip = ZipFile.Open(Path.Combine(dir, name), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry(name + ".prefab").Open()))
+                writer.Write(prefab);
+        }
 
         XElement Scene(string id) => XElement.Load(file).Elements("scene").FirstOrDefault(x => (string)x.Attribute("id") == id);
 
@@ -92,6 +105,44 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip", "Cam A", "libro" }, items.Select(x => (string)x.Attribute("id")));
             Assert.Equal(new[] { "IMAGE", "MOVIE", "VIDEO", "BOOK" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
             Assert.Contains("<item>clip</item>", File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml")));
+        }
+
+        [Fact]
+        public void SceneItemAddsObjectAndSceneBundlesOfTheDatabaseButNotAFolderWithoutOne()
+        {
+            Bundle("Object", "Sedia", "<GameObject name=\"Sedia\"><Component type=\"UnityEngine.BoxCollider\"/></GameObject>");
+            Bundle("Scene", "Piazza", "<GameObject name=\"Piazza\"><GameObject name=\"Cam\" position=\"0,2,-6\"><Component type=\"UnityEngine.Camera\"/></GameObject></GameObject>");
+            Directory.CreateDirectory(Path.Combine(folder, "Database", "Object", "Vuota"));
+            var output = Start($"click setup-scene-item-btn; frames 2; file {folder}/Database/Object/Vuota; click item-browse_btn; click item-action_btn; frames 30; "
+                + $"file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 30; "
+                + $"click add-item_tab; file {folder}/Database/Scene/Piazza; click item-browse_btn; answer no; answer no; click item-action_btn; frames 30");
+
+            Assert.Contains("Could not find Object3d file", output);
+            Assert.Contains("L'item Piazza contiene una Camera.", output);
+            var items = Scene("Studio").Element("object3d").Elements("item").Skip(2).ToList();
+            Assert.Equal(new[] { "Database/Object/Sedia/Sedia.xml", "Database/Scene/Piazza/Piazza.xml" }, items.Select(x => (string)x.Attribute("path")));
+            Assert.Equal(new[] { "Sedia", "Piazza" }, items.Select(x => (string)x.Attribute("id")));
+            // The object is placed in front of the camera; the scene stays where it was made.
+            Assert.Equal(new[] { "(0.000, 1.600, -5.000)", "(0.000, 0.000, 0.000)" }, items.Select(x => (string)x.Attribute("position")));
+            var voice = File.ReadAllText(Path.Combine(folder, "VoiceCommand", "Studio.xml"));
+            Assert.Contains("<item>Sedia</item>", voice);
+            Assert.DoesNotContain("<item>Piazza</item>", voice);
+        }
+
+        [Fact]
+        public void NdiSourcesAreAddedToSceneAndCarouselAndAnItemTakesAnotherSource()
+        {
+            var output = Start("click setup-scene-item-btn; frames 2; set item-type_drop NDI; set ndi-source_drop REGIA 2; click item-action_btn; frames 30; "
+                + "click add-item_tab; set item-type_drop NDI; set ndi-source_drop REGIA 1; click item-action_btn; frames 30; "
+                + "set ndi-input_drop REGIA 2; click apply_btn; frames 2; set ndi-input_drop REGIA 3; click apply_btn; frames 2; "
+                + "click setup-carousel-item-btn; frames 2; set item-type_drop NDI; set ndi-source_drop REGIA 1; click item-action_btn; frames 30", ndi: "REGIA 1;REGIA 2;REGIA 3");
+
+            Assert.Contains("Un item con id REGIA 2", output);
+            Assert.Contains("Aggiornati i dati dell'item REGIA 3", output);
+            var items = Scene("Studio").Element("object3d").Elements("item").Skip(2).ToList();
+            Assert.Equal(new[] { "REGIA 2", "REGIA 3" }, items.Select(x => (string)x.Attribute("path")));
+            Assert.All(items, x => Assert.Equal("NDI", (string)x.Attribute("type")));
+            Assert.Equal(new[] { "Foto", "REGIA 1" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
         }
 
         [Fact]
