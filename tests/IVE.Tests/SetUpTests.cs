@@ -210,26 +210,31 @@ namespace IVE.Tests
         [Fact]
         public void CarouselItemRefusesAViewWithoutTheCarouselAndAddsItemsWithNewIds()
         {
+            Bundle("Object", "Sedia", "<GameObject name=\"Sedia\"><Component type=\"UnityEngine.BoxCollider\"/></GameObject>");
             var output = Start("click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
                 + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 60; "
-                + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10");
+                + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10; "
+                + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60");
 
             Assert.Contains("non e' presente nella Carousel List della vista corrente (Laterale)", output);
             Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
             Assert.Contains("Un oggetto con id logo", output);
-            Assert.Equal(new[] { "Foto", "logo" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
+            Assert.Equal(new[] { "Foto", "logo", "Sedia" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
         }
 
         [Fact]
-        public void PerformerIsAddedToAViewAndAnotherViewTakesItInViewEdit()
+        public void PerformersAreAddedToTwoViewsAndAnotherViewTakesOneInViewEdit()
         {
             var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; "
                 + "click apply_btn; frames 3; answer no; click remove-performer_btn; frames 2; "
+                + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; "
+                + "set performer-name-field Ospite; set select-performer-drop Conduttore; frames 2; answer no; "
                 + "click setup-view-btn; frames 2; set select-view_drop Laterale; set performer_drop Conduttore; click apply_btn; frames 2", "Cam A");
 
             Assert.Contains("Aggiunto il Performer alla Vista Frontale", output);
             Assert.Contains("Vuoi rimuovere il Performer di Vista Frontale?", output);
+            Assert.Contains("Non puoi cambiare il Performer mentre vi sono modifiche in corso.", output);
             Assert.Contains("Salvata la vista Laterale", output);
             var scene = Scene("Studio");
             Assert.Equal("Conduttore", (string)scene.Element("performer").Attribute("name"));
