@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Linq;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -11,7 +12,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // Recording and media jobs: J52, J54 and J55 through the player start, one run each (a run records
+    // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each (a run records
     // once: later recorder-style switches wait for a window resize that the stand-in window never makes);
     // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
     // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
@@ -122,6 +123,33 @@ namespace IVE.Tests
             Assert.Matches(@"#encoder = libx26\d \[libx265\|libx264\]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS|TRACKS_FRAMES]", text);
+        }
+
+        // J53: the timeline's Rec seeks it to 0, counts down and records it as it plays; the recording ends
+        // with it, and its frames are encoded into VSLRecordings/movie_1/movie_1.mp4.
+        [Fact]
+        public void RecOfATimelineCountsDownAndRecordsItToItsEnd()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            new XElement("IveSceneManager", new XElement("scene", new XAttribute("id", "Studio"), new XElement("object3d"), new XElement("Carousels"),
+                new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"), new XElement("camera",
+                    new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                new XElement("Timelines", new XElement("timeline", new XAttribute("id", "Apertura"), new XElement("track", new XAttribute("type", "Performer"),
+                    new XAttribute("item", "Track"), new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "0.00"),
+                        new XAttribute("end_time", "1.00"), new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))))),
+                new XElement("Splines"))).Save(file);
+            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\nset countDown true\nset countDownSeconds 2\n" +
+                "click Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\nclick rec_btn\nframes 20\ndump LoadingText\nframes 50\ndump LoadingText\nframes 300\n");
+
+            var movie = Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4");
+            Assert.Contains("Text #LoadingText \"2\"\nText #LoadingText \"1\"", text.Replace("\r", ""));
+            Assert.True(File.Exists(movie), text);
+            Assert.Contains("Completamento della registrazione in corso", text);
+            Assert.Contains("Registrazione salvata: " + movie, text);
         }
 
         // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames are encoded into
