@@ -13,7 +13,8 @@ using Xunit;
 namespace IVE.Tests
 {
     // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each (a run records
-    // once: later recorder-style switches wait for a window resize that the stand-in window never makes);
+    // once: a later recorder-style switch waits in RecorderUtils.WaitForRightSize for the client size to change,
+    // and it gives the borderless screen-sized window the size it has already);
     // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
     // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
     // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
