@@ -132,6 +132,8 @@ namespace IVEStart
             Set("UIManager/MenuBar", "MenuBarController", "SubElements_Inspector", new Constants.Element[0]);
             Set("UIManager/TimelineDialog", "TimelineDialogController", "fileBrowser", VisualTreeAsset.FromFile(Path.Combine(uiDir, "FileBrowser.uxml")));
             Set("Recording", "RecordingManager", "panelSettings", ui);
+            // The cursor that the screen-capture recorder draws on its frames: a blank placeholder.
+            Set("Recording", "RecordingManager", "cursorTexture", new Texture2D(32, 32));
             // The mixer: the recording group and its gain bands "-1".."3" (10 dB each, RecordingManager.GetGroup).
             var mixer = new UnityEngine.Audio.AudioMixer { name = "MainMixer" };
             foreach (var group in new[] { "Master", "Master/RecordingGroup" }.Concat(Enumerable.Range(-1, 5).Select(b => "Master/RecordingGroup/" + b)))

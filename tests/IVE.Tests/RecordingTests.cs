@@ -160,12 +160,13 @@ namespace IVE.Tests
         {
             Directory.CreateDirectory(Path.Combine(folder, "VSLRecordings", "movie_4"));
 
-            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\nset ui true\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
 
             var movie = Path.Combine(folder, "VSLRecordings", "movie_5", "movie_5.mp4");
             Assert.True(File.Exists(movie), text);
             Assert.False(Directory.Exists(Path.Combine(folder, "VSLRecordings", "movie_5", "frames")));
             Assert.Contains("Registrazione salvata: " + movie, text);
+            Assert.DoesNotContain("Exception", text);
         }
 
         // J54, error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
