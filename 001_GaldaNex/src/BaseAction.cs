@@ -141,7 +141,7 @@ public class BaseAction : MonoBehaviour
         SaveChanges(button);
     }
 
-    protected void SaveChanges(DialogResult button)
+    protected virtual void SaveChanges(DialogResult button)
     {
         // Both flags are cleared first, so a "No" answer without reset lets WaitForSaving finish
         // at once.

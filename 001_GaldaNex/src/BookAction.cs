@@ -524,12 +524,10 @@ public class BookAction : BaseAction
         doc.Save(xmlAbsoluteFolder);
     }
 
-    protected void SaveChanges(DialogResult button)
+    protected override void SaveChanges(DialogResult button)
     {
         if (button == DialogResult.Yes)
             SaveFile(EditedItem.id + ".xml");
-
-        DeleteBook();
     }
 
     private void AddBookTo(bool addToScene)

@@ -550,7 +550,7 @@ public class ChartCategoriesAction : BaseAction
         controller.Initialize(EditedCluster);
     }
 
-    protected void SaveChanges(System.Windows.Forms.DialogResult button)
+    protected override void SaveChanges(System.Windows.Forms.DialogResult button)
     {
         if (button == System.Windows.Forms.DialogResult.Yes)
         {
