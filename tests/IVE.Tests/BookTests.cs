@@ -110,18 +110,24 @@ namespace IVE.Tests
             Assert.Equal("Album.xml", (string)item.Attribute("path"));
         }
 
-        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file.
+        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it.
         [Fact]
         public void CloseAsksToSaveAChangedBook()
         {
             Start(NewAlbum());
+            string[] AddPaperAndClose(string answer) => new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
+                .Concat(new[] { "click add-paper_btn", "frames 2", "answer " + answer }).Concat(Menu("Close")).Concat(new[] { "dump" }).ToArray();
 
-            var output = Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
-                .Concat(new[] { "click add-paper_btn", "frames 2", "answer no" }).Concat(Menu("Close")).Concat(new[] { "dump" }).ToArray());
+            var output = Start(AddPaperAndClose("no"));
 
             Assert.Contains("Vuoi salvare le modifiche del book Album?", output);
             Assert.Contains("UIDocument BookNew" + System.Environment.NewLine + "  VisualElement #UXML_BaseWindow [hidden]", output.Replace("\r", ""));
             Assert.Equal("2", (string)XElement.Load(Book("Album.xml")).Attribute("papers"));
+
+            output = Start(AddPaperAndClose("yes"));
+
+            Assert.Contains("UIDocument BookNew" + System.Environment.NewLine + "  VisualElement #UXML_BaseWindow [hidden]", output.Replace("\r", ""));
+            Assert.Equal("3", (string)XElement.Load(Book("Album.xml")).Attribute("papers"));
         }
     }
 }
