@@ -35,6 +35,22 @@ namespace IVE.Tests
 
         string[] Sheets() => MiniExcel.GetSheetNames(Table).ToArray();
 
+        System.Collections.Generic.Dictionary<string, string> Rows(string sheet) => MiniExcel.Query(Table, true, sheet)
+            .Cast<System.Collections.Generic.IDictionary<string, object>>().ToDictionary(r => (string)r["Campo"], r => (string)r["Valore"]);
+
+        // A bar chart VENDITE over a CSV file of the working folder, then its Categories Edit window.
+        string[] BarChartCategories(string csv, string text)
+        {
+            File.WriteAllText(Path.Combine(folder, csv), text);
+            return new[] { "frames 40", "click chart-add-btn", "frames 2", "set chart-type_drop Bar",
+                "set chart-name_field vendite", "click add-chart_btn", "frames 60",
+                "click chart-edit-btn", "frames 5", "set data-link_field " + Path.Combine(folder, csv), "click apply_btn", "frames 60",
+                "click chart-categories-btn", "frames 5" };
+        }
+
+        static string[] Values(string output, string field) =>
+            output.Split('\n').Where(l => l.StartsWith(field + " = ")).Select(l => l.Substring(field.Length + 3).Trim()).ToArray();
+
         [Fact]
         public void AddedChartsGetASheetEachAndANameIsTakenOnce()
         {
@@ -76,8 +92,7 @@ namespace IVE.Tests
                 "click add-point_btn", "frames 40");
 
             Assert.Contains("Modifiche Effettuate!", output);
-            var rows = MiniExcel.Query(Table, true, "VENDITE").Cast<System.Collections.Generic.IDictionary<string, object>>()
-                .ToDictionary(r => (string)r["Campo"], r => (string)r["Valore"]);
+            var rows = Rows("VENDITE");
             Assert.Equal("Nord", rows["Point[0].Title"]);
             Assert.True(rows.ContainsKey("Point[1].Title"));
             Assert.False(rows.ContainsKey("Point[2].Title"));
@@ -93,7 +108,7 @@ namespace IVE.Tests
                 "set chart-name_field vendite", "click add-chart_btn", "frames 40",
                 "set chart-name_field costi", "click add-chart_btn", "frames 40" }.Concat(Show("VENDITE")).Concat(Show("COSTI")).ToArray());
 
-            Assert.Equal(new[] { "VENDITE", "COSTI" }, output.Split('\n').Where(l => l.StartsWith("TextField #name_field = ")).Select(l => l.Substring(24).Trim()));
+            Assert.Equal(new[] { "VENDITE", "COSTI" }, Values(output, "TextField #name_field"));
         }
 
         // J28: Categories Edit of a bar chart over a CSV link: the two month columns are shown, the text column is
@@ -101,20 +116,32 @@ namespace IVE.Tests
         [Fact]
         public void CategoriesShownAreKeptAndATextColumnIsRefused()
         {
-            File.WriteAllText(Path.Combine(folder, "vendite.csv"), "Regione;Gennaio;Febbraio\nNord;10;20\nSud;30;40\n");
-            var output = Start("frames 40", "click chart-add-btn", "frames 2", "set chart-type_drop Bar",
-                "set chart-name_field vendite", "click add-chart_btn", "frames 60",
-                "click chart-edit-btn", "frames 5", "set data-link_field " + Path.Combine(folder, "vendite.csv"), "click apply_btn", "frames 60",
-                "click chart-categories-btn", "frames 5", "set column-show_check true",
+            var output = Start(BarChartCategories("vendite.csv", "Regione;Gennaio;Febbraio\nNord;10;20\nSud;30;40\n").Concat(new[] { "set column-show_check true",
                 "set data-column_drop Gennaio", "set column-show_check true", "set data-column_drop Febbraio", "set column-show_check true",
-                "click apply_btn", "frames 60");
+                "click apply_btn", "frames 60" }).ToArray());
             Assert.Contains("La colonna che si vuole mostrate (Regione) e' di tipo alfanumerico", output);
 
             output = Start("frames 40", "click Chart", "frames 1", "click Show", "frames 1", "click VENDITE", "frames 60",
                 "click chart-categories-btn", "frames 5", "dump column-show_check",
                 "set data-column_drop Gennaio", "dump column-show_check", "set data-column_drop Febbraio", "dump column-show_check");
 
-            Assert.Equal(new[] { "False", "True", "True" }, output.Split('\n').Where(l => l.StartsWith("Toggle #column-show_check = ")).Select(l => l.Substring(28).Trim()));
+            Assert.Equal(new[] { "False", "True", "True" }, Values(output, "Toggle #column-show_check"));
+        }
+
+        // J28: a date filter applied in Categories Edit ends the dates the chart steps through at the last one
+        // that passes (the date field shows it); Apply keeps the filter in the chart's sheet.
+        [Fact]
+        public void DateFilterEndsTheChartDatesAndIsKept()
+        {
+            var output = Start(BarChartCategories("date.csv", "Data;Vendite\n01/01/2024;10\n02/02/2024;20\n03/03/2024;30\n").Concat(new[] {
+                "set data-column_drop Data", "set column-abscissa_check true", "frames 30",
+                "set data-column_drop Vendite", "set column-show_check true", "frames 30", "dump date-value_field",
+                "set data-column_drop Data", "set filter_drop LESS", "set filter_field 15/02/2024", "click apply-filter_btn", "frames 60",
+                "dump date-value_field", "click apply_btn", "frames 60" }).ToArray());
+
+            Assert.Equal(new[] { "3/3/2024", "2/2/2024" }, Values(output, "TextField #date-value_field"));
+            Assert.Equal("LESS", Rows("VENDITE")["LegendCategories[0].filterOperator"]);
+            Assert.Equal("15/02/2024", Rows("VENDITE")["LegendCategories[0].filterValue"]);
         }
     }
 }
