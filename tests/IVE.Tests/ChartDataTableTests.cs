@@ -143,5 +143,17 @@ namespace IVE.Tests
             Assert.Equal("LESS", Rows("VENDITE")["LegendCategories[0].filterOperator"]);
             Assert.Equal("15/02/2024", Rows("VENDITE")["LegendCategories[0].filterValue"]);
         }
+
+        // J28: closing Categories Edit with a change asks to save it: "no" gives the chart back as it was, "yes" keeps it.
+        [Fact]
+        public void ClosingCategoriesAsksToSave()
+        {
+            string[] ChangeAndClose(string answer) => new[] { "set legend-title_field Titolo", "frames 5", "answer " + answer,
+                "click CloseButton", "frames 60", "click chart-categories-btn", "frames 5", "dump legend-title_field" };
+            var output = Start(BarChartCategories("vendite.csv", "Regione;Gennaio\nNord;10\n").Concat(ChangeAndClose("no")).Concat(ChangeAndClose("yes")).ToArray());
+
+            Assert.Contains("Vuoi salvare le modifiche del grafico VENDITE?", output);
+            Assert.Equal(new[] { "", "Titolo" }, Values(output, "TextField #legend-title_field"));
+        }
     }
 }
