@@ -194,7 +194,8 @@ namespace UnityEngine.Networking
                 Uri parsed;
                 if (!Uri.TryCreate(u, UriKind.Absolute, out parsed) || parsed.IsFile)
                 {
-                    var path = parsed != null && parsed.IsFile ? parsed.LocalPath : u;
+                    // "file:///" + an absolute path gives four slashes here: one slash before the path, as a Unix path.
+                    var path = u.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? "/" + Uri.UnescapeDataString(u.Substring(5)).TrimStart('/') : u;
                     if (!File.Exists(path))
                     {
                         Fail(Result.ConnectionError, "Cannot connect to destination host");
