@@ -222,7 +222,10 @@ namespace UnityEngine
         /// <summary>A descendant by path of names ("a/b/c"), each step among the direct children.</summary>
         public Transform Find(string path)
         {
-            var t = this;
+            // A child named with a whole file path (a Windows path has no '/'): that child first.
+            var t = children.FirstOrDefault(c => c.name == path);
+            if (t != null) return t;
+            t = this;
             foreach (var part in path.Split('/'))
             {
                 if (part.Length == 0) continue;
