@@ -142,7 +142,7 @@ public class IVE_Gesture : MonoBehaviour
         {
             // A drag keeps going with the button treated as held until the interaction key is
             // released.
-            if(mouse.dragging) mouse.Interaction(true, Input.mousePosition);
+            if(mouse.fed.IsBusy()) mouse.Interaction(true, Input.mousePosition);
             else mouse.Interaction(Input.GetMouseButton(0), Input.mousePosition);
         }
     }

@@ -109,6 +109,7 @@ public class PlayerController : UIBaseController<List<GaldaNex.Scene>>
         viewContainer = root.Q<VisualElement>("view-container");
         CameraViewButtonStatusController = new ButtonWithStatusController(root.Q<Button>("camera-view-btn"), "button-status-off", "button-status-on");
         CurrentCameraViewButtonStatusController = new ButtonWithStatusController(root.Q<Button>("current-camera-view-btn"), "button-status-off", "button-status-on");
+        root.Q<Button>("camera-device-btn").RegisterCallback<ClickEvent>(evt => UIManager.ShowAndInitializeWindow<PlayerCameraDeviceController, bool>(false, false));
 
         TransitionDurationSlider = root.Q<Slider>("transition-duration-slider");
         remainingTimeLabel = root.Q<Label>("remaining-time-label");

@@ -1,5 +1,5 @@
 // Stand-in for the RenderHeads.Media.AVProLiveCamera.AVProLiveCamera component of the AVPro Live Camera
-// asset: which device and mode to open; Begin starts that device of the manager's list.
+// asset: which device and mode to open; Begin (also at Start) starts that device of the manager's list.
 using UnityEngine;
 
 namespace RenderHeads.Media.AVProLiveCamera
@@ -32,6 +32,12 @@ namespace RenderHeads.Media.AVProLiveCamera
 
         /// <summary>What the device shows: blank, the size of the running mode.</summary>
         public Texture OutputTexture { get; private set; }
+
+        /// <summary>As the component does when the scene starts: it opens the chosen device.</summary>
+        protected void Start()
+        {
+            Begin();
+        }
 
         public void Begin()
         {

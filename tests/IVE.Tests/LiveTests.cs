@@ -33,7 +33,8 @@ namespace IVE.Tests
             return file;
         }
 
-        string Start(string commands) => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", "Microfono USB"));
+        string Start(string commands, string cameras = "Camera") =>
+            PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", "Microfono USB"), ("IVE_LIVE_CAMERAS", cameras));
 
         // The status line of the menu bar (the file, then the scene and view once one is chosen), in the order of
         // the dumps.
@@ -105,9 +106,60 @@ namespace IVE.Tests
                 output.Split('\n').Where(l => l.Contains("#camera_label")).Select(l => l.Substring(l.IndexOf("pos ") + 4, l.IndexOf(" fov") - l.IndexOf("pos ") - 4)));
         }
 
+        // J63: the player window: the scene dropdown changes the scene; a view button chooses the next view, Go
+        // moves there in the transition time (only Stop works meanwhile); the timeline tab plays a timeline (its
+        // overlay is shown), stops it (hidden) and the slider seeks it.
+        [Fact]
+        public void PlayerWindowChangesSceneGoesToTheNextViewAndPlaysATimeline()
+        {
+            var file = Environment();
+            var scene = XElement.Load(file);
+            scene.Element("scene").Element("Timelines").Add(new XElement("timeline", new XAttribute("id", "Notizie"),
+                new XElement("track", new XAttribute("type", "Overlay"), new XAttribute("item", "1"),
+                    new XElement("event", new XAttribute("type", "Overlay"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
+                        new XElement("OverlayText", new XAttribute("text", "In onda"), new XAttribute("fontName", "Lato-Regular SDF"))))));
+            scene.Save(file);
+
+            var output = Start("frames 30\nset scene-drop Esterno\nframes 5\ndump current-view-label\nset scene-drop Studio\nframes 5\n"
+                + "click view-2-btn\nframes 5\nset transition-duration-slider 1\nclick go-next-btn\nframes 10\ndump transition\nframes 60\ndump current-view-label\n"
+                + "click timeline-tab-btn\nset select-timeline-drop Notizie\nframes 2\nclick play_btn\nframes 75\ndump Text\ndump play_slider\n"
+                + "click stop_btn\nframes 5\ndump Text\ndump play_slider\nset play_slider 1.5\nframes 5\ndump Text\ndump play_slider\n");
+
+            Assert.Equal(new[] { "Vista corrente: Piazza", "Vista corrente: Laterale" },
+                output.Split('\n').Where(l => l.Contains("#current-view-label")).Select(l => l.Split('"')[1]));
+            Assert.Contains("Label #remaining-time-label \"0.80 s\"\n  Button #go-next-btn \"Go\" [disabled]\n  Button #stop-camera-btn \"Stop\"\n", output.Replace("\r", ""));
+            Assert.Equal(new[] { "Label #Text \"In onda\"", "Slider #play_slider = 0", "Slider #play_slider = 0", "Label #Text \"In onda\"", "Slider #play_slider = 1.5" },
+                output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #Text") || l.StartsWith("Slider #play_slider")));
+        }
+
+        // J64: the player window's Camera button opens the live camera settings: the silhouettes, then the two
+        // devices; the second device in its second mode is what the performer then runs (the Set Up performer
+        // window reads it off the device).
+        [Fact]
+        public void CameraDeviceWindowPutsThePerformerOnTheChosenDeviceAndMode()
+        {
+            var file = Environment();
+            var scene = XElement.Load(file);
+            scene.Element("scene").AddFirst(new XElement("performer", new XAttribute("index", "0"), new XAttribute("name", "Conduttore"), new XAttribute("type", "LIVECAMERA"),
+                new XElement("livecamera", new XAttribute("name", "Cam A"), new XAttribute("index", "0"), new XAttribute("mode", "0"))));
+            foreach (var view in scene.Element("scene").Element("Views").Elements("view"))
+                view.Add(new XElement("performer", new XAttribute("index", "0")));
+            scene.Save(file);
+
+            var output = Start("frames 30\nclick camera-device-btn\nframes 5\ndump select-live-camera-drop\nset select-live-camera-drop \"Cam B\"\nframes 30\n"
+                + "set select-resolution-drop 1280x720\nframes 30\nclick setup-performer-btn\nframes 5\ndump camera-options-section-container\n", "Cam A;Cam B");
+
+            Assert.Contains("DropdownField #select-live-camera-drop = Cam A [Silhouette|Cam A|Cam B]", output);
+            Assert.Contains("DropdownField #select-live-camera-drop = Cam B [Cam A|Cam B]", output);
+            Assert.Contains("DropdownField #select-resolution-drop = 1280x720 [1920x1080|1280x720]", output);
+            Assert.Contains("DropdownField #fps-drop = 50.00 [50.00]", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+
         // J59: a carousel of an image and a movie. Holding Tab, a click beside the items brings nothing forward;
         // a click on the centred item brings it forward (detached from the wheel, it is listed on its own when a
-        // timeline track picks its object); the left arrow first turns the movie to the centre.
+        // timeline track picks its object); the left arrow first turns the movie to the centre. A second Tab-click
+        // on the item brought forward sends it back to the wheel.
         [Fact]
         public void ArrowsAndTabClickBringTheCentredItemForward()
         {
@@ -132,6 +184,8 @@ namespace IVE.Tests
                 Listed(Start("frames 60\n" + Click(800) + Click(490) + Objects)));
             Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Clip\" = False", "Foldout \"Performer\" = False" },
                 Listed(Start("frames 60\nkey LeftArrow\nframes 100\n" + Click(490) + Objects)));
+            Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Performer\" = False" },
+                Listed(Start("frames 60\n" + Click(490) + Click(490) + Objects)));
         }
     }
 }
