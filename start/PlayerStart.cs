@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UIElements;
 
 namespace IVEStart
@@ -52,6 +53,7 @@ namespace IVEStart
             ("EventSystem", "EventSystem"),
             ("EventSystem/{UiPanelSettings,LogoPanelSettings}", "PanelRaycaster"),
             ("UIManager", "UIManager"),
+            ("PostProcessVolume", "PostProcessVolume"),
         };
 
         // The views of 001_GaldaNex/UI that are no window of their own: UIManager's template container, a
@@ -143,6 +145,13 @@ namespace IVEStart
             silhouette.mainTexture = new Texture2D(512, 1024);
             Set("Performer", "PerformerPlay", "Silhouette", new List<Material> { silhouette });
             objects["Main Camera"].tag = "MainCamera";
+            // The global post-processing volume; its profile asset holds the eleven effects that the effect panels edit.
+            var profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+            foreach (var effect in new[] { typeof(AmbientOcclusion), typeof(AutoExposure), typeof(Bloom), typeof(ChromaticAberration), typeof(ColorGrading),
+                typeof(DepthOfField), typeof(Grain), typeof(LensDistortion), typeof(MotionBlur), typeof(ScreenSpaceReflections), typeof(Vignette) })
+                profile.AddSettings(effect);
+            Set("PostProcessVolume", "PostProcessVolume", "isGlobal", true);
+            Set("PostProcessVolume", "PostProcessVolume", "sharedProfile", profile);
             // The move handles: the axis tips one unit out, each arrow a thin box from the origin to its tip.
             foreach (var (axis, direction) in new[] { ("X", Vector3.right), ("Y", Vector3.up), ("Z", Vector3.forward) })
             {
