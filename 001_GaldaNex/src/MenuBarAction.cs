@@ -38,6 +38,8 @@ public class MenuBarAction : MonoBehaviour
 
         BaseMenu.Init();
         controller.OnSubMenuRowCheckClicked += OnCheckClicked;
+        // The size rows follow the applied size, also the saved one that IVE_Main applies after the menu is built.
+        UIManager.OnUiSize += () => Check(Enumerable.Range(1, 5).Select(x => SizePath + x).ToList(), SizePath + IVE_Main.MiscellaneousData.UI_Size);
         Started = true;
 
         // The environment may have been loaded before the menu existed: its voices follow it as
@@ -159,7 +161,6 @@ public class MenuBarAction : MonoBehaviour
         }
         else if (id.StartsWith(SizePath) && int.TryParse(id.Substring(SizePath.Length), out int size))
         {
-            Check(Enumerable.Range(1, 5).Select(x => SizePath + x).ToList(), id);
             UIManager.PanelResolution(size);
         }
         else if (id.StartsWith(StylePath))

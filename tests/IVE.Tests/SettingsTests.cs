@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The settings windows of the Settings menu (J42, J46-J48) through the player start, as BookTests runs it.
+    // The settings windows and rows of the Settings menu (J42-J48) and the user manual (J49) through the player start, as BookTests runs it.
     public class SettingsTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "ive-settings-" + Guid.NewGuid().ToString("N"));
@@ -47,6 +47,45 @@ namespace IVE.Tests
             var light = environment.Element("Lights").Element("light");
             Assert.Equal("Light_01", (string)light.Attribute("name"));
             Assert.Equal("2.00", (string)light.Attribute("intensity"));
+        }
+
+        // J43: the effect panels opened from the environment options edit the scene's profile; applied, it is read back at the next start.
+        [Fact]
+        public void EffectPanelsAreSavedAndReadBack()
+        {
+            var panels = new[] { "click opt-environment-btn", "frames 3", "click postprocess_tab", "frames 1", "click Bloom_btn", "frames 2" };
+            Start(panels.Concat(new[] { "set activate true", "set SoftKnee 0.8", "click Vignette_btn", "frames 2", "set activate true", "click apply", "frames 3" }).ToArray());
+
+            var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate" }).ToArray());
+
+            var values = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Toggle #activate") || l.StartsWith("Slider #SoftKnee")).ToArray();
+            Assert.Equal(new[] { "Toggle #activate = True", "Slider #SoftKnee = 0.8", "Toggle #activate = True", "Toggle #activate = False" }, values);
+        }
+
+        // J44, J45: the chosen frame rate and interface size are ticked again at the next start.
+        [Fact]
+        public void FrameRateAndInterfaceSizeAreKeptForTheNextStart()
+        {
+            Start("click Settings", "frames 1", "click Frame Rate", "frames 1", "click HD: 60", "frames 2",
+                "click Settings", "frames 1", "click User Interface", "frames 1", "click Size", "frames 1", "click 5", "frames 2");
+
+            var output = Start("click Settings", "frames 1", "click Frame Rate", "frames 1", "dump Settings/Frame Rate",
+                "click User Interface", "frames 1", "click Size", "frames 1", "dump Settings/User Interface/Size");
+
+            // A row's first part is its tick, hidden unless the row is ticked.
+            const string row = "VisualElement #SubMenuButtonsContainer-";
+            var lines = output.Split('\n').Select(l => l.Trim()).ToArray();
+            var ticked = Enumerable.Range(0, lines.Length - 1).Where(i => lines[i].StartsWith(row) && lines[i + 1] == "VisualElement").Select(i => lines[i].Substring(row.Length));
+            Assert.Equal(new[] { "Settings/Frame Rate/HD: 60", "Settings/User Interface/Size/5" }, ticked);
+        }
+
+        // J49: the user manual is shown in the browser at its address.
+        [Fact]
+        public void UserManualOpensItsAddress()
+        {
+            var output = Start("click Help", "frames 1", "click User Manual", "frames 2");
+
+            Assert.Contains("Browser: https://manuals.example/user-manual.pdf", output);
         }
 
         // J46: the chosen resolution is applied to the window and shown as the current one.
