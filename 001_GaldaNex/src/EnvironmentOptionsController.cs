@@ -486,20 +486,27 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
         Button("reset-pp_btn", () => OnResetPp?.Invoke());
 
         // Pannelli degli effetti del profilo della scena
-        Button("AmbientOcclusion_btn", () => UIManager.ShowAndInitializeBySideWindow<AmbientOcclusionController, AmbientOcclusion>(this, Profile.AmbientOcclusion));
-        Button("AutoExposure_btn", () => UIManager.ShowAndInitializeBySideWindow<AutoExposureController, AutoExposure>(this, Profile.AutoExposure));
-        Button("Bloom_btn", () => UIManager.ShowAndInitializeBySideWindow<BloomController, (Bloom, IVE_PostProcess.OtherProfileSettings)>(this, (Profile.Bloom, Profile.Others)));
-        Button("ChromaticAberration_btn", () => UIManager.ShowAndInitializeBySideWindow<ChromaticAberrationController, (ChromaticAberration, IVE_PostProcess.OtherProfileSettings)>(this, (Profile.ChromaticAberration, Profile.Others)));
-        Button("ColorGrading_btn", () => UIManager.ShowAndInitializeBySideWindow<ColorGradingController, ColorGrading>(this, Profile.ColorGrading));
-        Button("DepthOfField_btn", () => UIManager.ShowAndInitializeBySideWindow<DepthOfFieldController, DepthOfField>(this, Profile.DepthOfField));
-        Button("Grain_btn", () => UIManager.ShowAndInitializeBySideWindow<GrainController, Grain>(this, Profile.Grain));
-        Button("LensDistortion_btn", () => UIManager.ShowAndInitializeBySideWindow<LensDistortionController, LensDistortion>(this, Profile.LensDistortion));
-        Button("MotionBlur_btn", () => UIManager.ShowAndInitializeBySideWindow<MotionBlurController, MotionBlur>(this, Profile.MotionBlur));
-        Button("ScreenSpaceReflections_btn", () => UIManager.ShowAndInitializeBySideWindow<ScreenSpaceReflectionsController, ScreenSpaceReflections>(this, Profile.ScreenSpaceReflections));
-        Button("Vignette_btn", () => UIManager.ShowAndInitializeBySideWindow<VignetteController, Vignette>(this, Profile.Vignette));
+        Effect("AmbientOcclusion_btn", () => UIManager.ShowAndInitializeBySideWindow<AmbientOcclusionController, AmbientOcclusion>(this, Profile.AmbientOcclusion));
+        Effect("AutoExposure_btn", () => UIManager.ShowAndInitializeBySideWindow<AutoExposureController, AutoExposure>(this, Profile.AutoExposure));
+        Effect("Bloom_btn", () => UIManager.ShowAndInitializeBySideWindow<BloomController, (Bloom, IVE_PostProcess.OtherProfileSettings)>(this, (Profile.Bloom, Profile.Others)));
+        Effect("ChromaticAberration_btn", () => UIManager.ShowAndInitializeBySideWindow<ChromaticAberrationController, (ChromaticAberration, IVE_PostProcess.OtherProfileSettings)>(this, (Profile.ChromaticAberration, Profile.Others)));
+        Effect("ColorGrading_btn", () => UIManager.ShowAndInitializeBySideWindow<ColorGradingController, ColorGrading>(this, Profile.ColorGrading));
+        Effect("DepthOfField_btn", () => UIManager.ShowAndInitializeBySideWindow<DepthOfFieldController, DepthOfField>(this, Profile.DepthOfField));
+        Effect("Grain_btn", () => UIManager.ShowAndInitializeBySideWindow<GrainController, Grain>(this, Profile.Grain));
+        Effect("LensDistortion_btn", () => UIManager.ShowAndInitializeBySideWindow<LensDistortionController, LensDistortion>(this, Profile.LensDistortion));
+        Effect("MotionBlur_btn", () => UIManager.ShowAndInitializeBySideWindow<MotionBlurController, MotionBlur>(this, Profile.MotionBlur));
+        Effect("ScreenSpaceReflections_btn", () => UIManager.ShowAndInitializeBySideWindow<ScreenSpaceReflectionsController, ScreenSpaceReflections>(this, Profile.ScreenSpaceReflections));
+        Effect("Vignette_btn", () => UIManager.ShowAndInitializeBySideWindow<VignetteController, Vignette>(this, Profile.Vignette));
     }
 
     private IVE_PostProcess.Profile Profile => environment.PostProcess.Profile;
+
+    // The effect panel opened last and its opener: Apply and Reset make a new edited environment, and an open
+    // panel is opened again on its effect, else it would go on editing the one before.
+    private IController effectPanel;
+    private Func<IController> openEffect;
+
+    private void Effect(string name, Func<IController> open) => Button(name, () => effectPanel = (openEffect = open)());
 
     public void SetPostProcessingComponent(GaldaNex.Environment env)
     {
@@ -530,6 +537,8 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
         SetToggle("pp-stop-nan_toggle", layer.stopNaNPropagation);
         SetToggle("pp-final-blit_toggle", layer.finalBlitToCameraTarget);
         SetCurrentPpFog();
+        if (effectPanel != null && effectPanel.IsOpen())
+            effectPanel = openEffect();
     }
 
     /// <summary>

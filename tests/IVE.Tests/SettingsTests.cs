@@ -49,12 +49,12 @@ namespace IVE.Tests
             Assert.Equal("2.00", (string)light.Attribute("intensity"));
         }
 
-        // J43: the effect panels opened from the environment options edit the scene's profile; applied, it is read back at the next start.
+        // J43: the effect panels opened from the environment options edit the scene's profile, also after an Apply; it is read back at the next start.
         [Fact]
         public void EffectPanelsAreSavedAndReadBack()
         {
             var panels = new[] { "click opt-environment-btn", "frames 3", "click postprocess_tab", "frames 1", "click Bloom_btn", "frames 2" };
-            Start(panels.Concat(new[] { "set activate true", "set SoftKnee 0.8", "click Vignette_btn", "frames 2", "set activate true", "click apply", "frames 3" }).ToArray());
+            Start(panels.Concat(new[] { "set activate true", "click apply", "frames 3", "set SoftKnee 0.8", "click Vignette_btn", "frames 2", "set activate true", "click apply", "frames 3" }).ToArray());
 
             var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate" }).ToArray());
 
