@@ -16,16 +16,17 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // A scene with two views and the given timelines, named by the settings of the working folder.
-        string Environment(params XElement[] timelines)
+        // A scene with two views and the given items and timelines, named by the settings of the working folder.
+        string Environment(params XElement[] content)
         {
+            var timelines = content.Where(x => x.Name == "timeline");
             var file = Path.Combine(folder, "Studio.xml");
             XElement View(string id, string position) => new XElement("view", new XAttribute("id", id),
                 new XElement("camera", new XAttribute("position", position), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")));
             new XElement("IveSceneManager",
                 new XElement("VoiceCommand", "VoiceCommand"),
                 new XElement("scene", new XAttribute("id", "Studio"),
-                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("object3d", content.Where(x => x.Name == "item")), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
                     new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
             var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
@@ -79,6 +80,47 @@ namespace IVE.Tests
             Assert.Equal("Overlay", (string)evt.Attribute("type"));
             Assert.Equal("1.00", (string)evt.Attribute("start_time"));
             Assert.Equal("2.00", (string)evt.Attribute("end_time"));
+        }
+
+        // J33: two performer events; from the first one's dialog the event shift moves the later events of the
+        // track by 1.5 s; the second one's start cannot be set over the first (it stops at its end); saved.
+        [Fact]
+        public void EventShiftMovesLaterEventsAndTheStartStopsAtThePreviousEvent()
+        {
+            var file = Environment();
+            const string Add = "dblclick Performer-Track\nframes 5\nclick apply_btn\nframes 5\n";
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
+                + "set timeline-name Turni\nset add-track-drop Performer\nframes 2\nset time-tracker 1\n" + Add + "set time-tracker 3\n" + Add
+                + "click Performer-Track-0\nframes 5\nclick eventShift\nframes 5\nset shiftTime 1.5\nset condition_2 true\nset condition_3 true\n"
+                + "click apply_btn\nframes 5\nclick apply_btn\nframes 5\nclick Performer-Track-1\nframes 5\ndump start-time_slider\n"
+                + "set start-time_slider 0.5\ndump start-time_slider\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Slider #start-time_slider = 4.5", output);
+            Assert.Contains("Slider #start-time_slider = 2\n", output.Replace("\r", ""));
+            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("start_time").Value}-{e.Attribute("end_time").Value}");
+            Assert.Equal(new[] { "1.00-2.00", "2.00-3.00" }, events);
+        }
+
+        // J33: a slide track's first event is a SlideSet on an object of the scene, chosen in the object picker;
+        // with one image only it is refused.
+        [Fact]
+        public void SlideSetOnAnObjectNeedsTwoImages()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Media"));
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4")
+                { WorkingDirectory = folder, UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            Environment(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "Media/clip.mp4"),
+                new XAttribute("position", "(0.000, 2.000, 4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)")));
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
+                + "dblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\nclick image-on_btn\nframes 5\nclick Object3D\nclick Schermo\n"
+                + "click select-btn\nframes 5\nset path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
+
+            Assert.DoesNotContain("Could not find GameObject", output);
+            Assert.Contains("Bisogna specificare almeno 2 immagini per eseguire un'operazione di Sliding", output);
+            Assert.Contains("Label #selected-obj_label \"Object3D/Schermo\"", output);
         }
 
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the

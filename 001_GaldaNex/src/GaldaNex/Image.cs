@@ -8,7 +8,7 @@ namespace GaldaNex
 {
     /// <summary>
     /// An image shown on a material of an object of the scene: the image of an IMAGE item, of an
-    /// ImageApply event (the track item is the object) or of a slide set.
+    /// ImageApply event or of a slide set.
     /// </summary>
     [Serializable]
     public class Image : ApplyOn
@@ -71,12 +71,12 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// Binds the image of an event to the object named by the track item.
+        /// Binds the image of an event to the object its settings name (the track item is the image
+        /// source, or the slide number).
         /// </summary>
         public void CreateEvent(Scene scene, string trackItem)
         {
             ItemId = null;
-            objectToApplyPath = trackItem;
             if (IsEvent)
             {
                 applyOnObject = forceApplyOnObject = true;
