@@ -1,7 +1,8 @@
 // The UI commands (dump, click, dblclick, set) on the shown UI Toolkit documents: not part of Unity's
 // API. Each enabled UIDocument with a root is shown, front-most last (sorting order); an element is
 // shown when it and all its ancestors have display not None and visibility not Hidden. A click names
-// an element, or else the text it shows (list rows have no names).
+// an element, or else the text it shows (list rows have no names). A document whose panel targets
+// another display than the first says so in dump ([display N]).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -37,7 +38,8 @@ namespace UnityEngine.UIElements
             foreach (var document in UIDocument.Shown())
             {
                 bool hidden = !document.Root.IsShown;
-                lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : ""));
+                var display = document.panelSettings != null ? document.panelSettings.targetDisplay : 0;
+                lines.Add($"UIDocument {document.gameObject.name}" + (hidden ? " [hidden]" : "") + (display != 0 ? $" [display {display}]" : ""));
                 if (!hidden)
                     foreach (var child in document.Root.hierarchy.Children())
                         UiCommands.Write(child, 1, lines);

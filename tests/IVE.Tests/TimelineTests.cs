@@ -138,15 +138,39 @@ namespace IVE.Tests
             Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
         }
 
+        // J37: an RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
+        // event is opened again); the font editor's font and size are applied; while playing the overlay shows
+        // the first two items with their times; all saved.
+        [Fact]
+        public void RssOverlayShowsTheFeedItemsInTheEditedFont()
+        {
+            var file = Environment();
+            var feed = Path.Combine(folder, "notizie.xml");
+            new XElement("rss", new XElement("channel", new[] { ("Piove a Roma", "08:30"), ("Sole a Napoli", "09:15"), ("Neve a Torino", "10:00") }
+                .Select(i => new XElement("item", new XElement("title", i.Item1), new XElement("pubDate", $"Mon, 14 Dec 2026 {i.Item2}:00"))))).Save(feed);
+
+            var output = Start(OverlayEvent.Replace("set overlay-text Buonasera\n", $"set Type RSS\nset rss-url file://{feed}\n")
+                + "click Overlay-1-0\nframes 5\nset rss-numbers 2\nclick font-editor\nframes 5\nset Fonts Lato-Bold SDF\nset font-size_slider 48\n"
+                + "click Apply\nframes 5\nclick apply_btn\nframes 5\nclick play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Label #Text \"08:30 Piove a Roma" + new string(' ', 40) + "09:15 Sole a Napoli\"", output);
+            var overlay = XElement.Load(file).Descendants("event").Single();
+            Assert.Equal($"file://{feed} 2", $"{overlay.Element("OverlayRss").Attribute("url").Value} {overlay.Element("OverlayRss").Attribute("showNumbers").Value}");
+            Assert.Equal("Lato-Bold SDF 48", $"{overlay.Element("OverlayText").Attribute("fontName").Value} {overlay.Element("OverlayText").Attribute("fontSize").Value}");
+        }
+
+        // A timeline with a performer event from 1 s to 2 s.
+        static XElement Apertura() => new XElement("timeline", new XAttribute("id", "Apertura"),
+            new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"),
+                new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
+                    new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))));
+
         // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
         // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
         [Fact]
         public void TimelinePlaysToItsEndAndRewinds()
         {
-            Environment(new XElement("timeline", new XAttribute("id", "Apertura"),
-                new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"),
-                    new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
-                        new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0")))),
+            Environment(Apertura(),
                 new XElement("timeline", new XAttribute("id", "Chiusura")));
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
@@ -161,6 +185,20 @@ namespace IVE.Tests
             Assert.Contains("Label #time-label \"2.02 s\"", toolbars[1]);
             var labels = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #time-label")).ToArray();
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
+        }
+
+        // J35: RightCtrl+Return in the timeline window plays it from the tracker (0.5 s of a timeline ending at 2 s)
+        // with the UI on the second display; at its end the UI is back on the first.
+        [Fact]
+        public void FullScreenPlayMovesTheUiToTheSecondDisplayUntilTheEnd()
+        {
+            Environment(Apertura());
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
+                + "set time-tracker 0.5\nkeydown RightControl\nkey Return\nkeyup RightControl\nframes 65\ndump\nframes 20\ndump\n");
+
+            var timeline = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("UIDocument Timeline ") || l == "UIDocument Timeline").ToArray();
+            Assert.Equal(new[] { "UIDocument Timeline [display 1]", "UIDocument Timeline" }, timeline);
         }
 
         // J36: Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
@@ -207,7 +245,7 @@ namespace IVE.Tests
         {
             var file = Environment();
 
-            var output = Start("frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n"
+            var output = Start(NewSpline
                 + "click apply-change-btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\ndump tracks-container\ndump open-drop\n");
 
             Assert.Contains("Label #Spline-Camera_Free-track-label \"Spline: Camera Free\"", output);
@@ -217,6 +255,43 @@ namespace IVE.Tests
             var spline = XElement.Load(file).Descendants("spline").Single(x => (string)x.Attribute("id") == "Volo");
             Assert.Equal("Camera", (string)spline.Attribute("item"));
             Assert.Equal(2, spline.Descendants("point").Count());
+        }
+
+        const string NewSpline = "frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n";
+
+        // J38: points added on the track: at its end (asked, taken from the current view) and between the first two;
+        // edited as a ping-pong looking at a fixed point; path options; played (the preview camera follows);
+        // stopped, renamed and saved.
+        [Fact]
+        public void SplinePointsModeAndLookAtAreEditedPlayedAndSaved()
+        {
+            var file = Environment();
+
+            var output = Start(NewSpline + "click apply-change-btn\nframes 5\nset time-tracker 10\nanswer yes\ndblclick Spline-Camera_Free\nframes 5\n"
+                + "set time-tracker 2.5\ndblclick Spline-Camera_Free\nframes 5\nclick Spline-Camera_Free-edit\nframes 5\nset spline-mode-drop PINGPONG\n"
+                + "set lookat-mode-drop FixedPoint\nframes 2\nclick apply-change-btn\nframes 5\nclick path-option-btn\nframes 5\nset point_size_slider 2\n"
+                + "click play_btn\nframes 100\ndump time-label\nclick stop_btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\n");
+
+            Assert.Contains("Vuoi aggiungere un punto coincidente con la vista corrente?", output);
+            Assert.Contains("Label #time-label \"1.98 s\"", output);
+            Assert.DoesNotContain("Exception", output);
+            var spline = XElement.Load(file).Descendants("spline").Single();
+            Assert.Equal("Volo PINGPONG FixedPoint", $"{spline.Attribute("id").Value} {spline.Attribute("mode").Value} {spline.Element("lookAt").Attribute("mode").Value}");
+            Assert.Equal(new[] { "(-2.000, 1.600, -4.000)", "(0.000, 1.600, -4.000)", "(2.000, 1.600, -4.000)", "(0.000, 1.600, -8.000)" },
+                spline.Descendants("point").Select(p => p.Attribute("position").Value));
+        }
+
+        // J38: a circle spline has its points on the circle: adding one is refused.
+        [Fact]
+        public void CircleSplineRefusesANewPoint()
+        {
+            Environment();
+
+            var output = Start(NewSpline + "set path-type-drop Circle\nclick apply-change-btn\nframes 5\nset time-tracker 5\ndblclick Spline-Camera_Circle\nframes 5\ndump tracks-container\n");
+
+            Assert.Contains("Non si puo' aggiungere o eliminare punti ad una spline di tipo circle", output);
+            Assert.Contains("VisualElement #Spline-Camera_Circle-4", output);
+            Assert.DoesNotContain("#Spline-Camera_Circle-5", output);
         }
     }
 }
