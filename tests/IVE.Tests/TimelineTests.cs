@@ -102,10 +102,11 @@ namespace IVE.Tests
             Assert.Equal(new[] { "1.00-2.00", "2.00-3.00" }, events);
         }
 
-        // J33: an object track's ObjectMove, absolute, is saved; a slide track's first event is a SlideSet on an
-        // object of the scene, chosen in the object picker; with one image only it is refused.
+        // J33: an object track's ObjectMove, absolute, and a camera track's move to a view, smoothed, are saved; a
+        // slide track's first event is a SlideSet on an object of the scene, chosen in the object picker; with one
+        // image only it is refused.
         [Fact]
-        public void ObjectMoveIsSavedAndASlideSetOnAnObjectNeedsTwoImages()
+        public void ObjectAndCameraMovesAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
         {
             Directory.CreateDirectory(Path.Combine(folder, "Media"));
             using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4")
@@ -116,15 +117,16 @@ namespace IVE.Tests
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Object\nframes 2\n"
                 + "click Schermo\nclick select-btn\nframes 5\ndblclick Object-Object3D/Schermo\nframes 5\nclick ObjectMove\nclick select-btn\nframes 5\n"
-                + "set operation-drop Absolute\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
+                + "set operation-drop Absolute\nclick apply_btn\nframes 5\nset add-track-drop Camera\nframes 2\nclick Laterale\nclick select-btn\nframes 5\n"
+                + "dblclick Camera-Laterale\nframes 5\nset InterpolationMode Smoothstep\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
                 + "dblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\nclick image-on_btn\nframes 5\nclick Object3D\nclick Schermo\n"
                 + "click select-btn\nframes 5\nset path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
 
             Assert.DoesNotContain("Could not find GameObject", output);
             Assert.Contains("Bisogna specificare almeno 2 immagini per eseguire un'operazione di Sliding", output);
             Assert.Contains("Label #selected-obj_label \"Object3D/Schermo\"", output);
-            var move = XElement.Load(file).Descendants("event").Single();
-            Assert.Equal("ObjectMove Absolute", $"{move.Attribute("type").Value} {move.Attribute("field").Value}");
+            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("type").Value} {e.Attribute("field").Value}");
+            Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep" }, events);
         }
 
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
@@ -143,8 +145,8 @@ namespace IVE.Tests
         }
 
         // J37: an RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
-        // event is opened again); the font editor's font and size are applied; while playing the overlay shows
-        // the first two items with their times; all saved.
+        // event is opened again); the font editor's font, size and alignment are applied; while playing the overlay
+        // shows the first two items with their times; all saved.
         [Fact]
         public void RssOverlayShowsTheFeedItemsInTheEditedFont()
         {
@@ -154,13 +156,14 @@ namespace IVE.Tests
                 .Select(i => new XElement("item", new XElement("title", i.Item1), new XElement("pubDate", $"Mon, 14 Dec 2026 {i.Item2}:00"))))).Save(feed);
 
             var output = Start(OverlayEvent.Replace("set overlay-text Buonasera\n", $"set Type RSS\nset rss-url file://{feed}\n")
-                + "click Overlay-1-0\nframes 5\nset rss-numbers 2\nclick font-editor\nframes 5\nset Fonts Lato-Bold SDF\nset font-size_slider 48\n"
+                + "click Overlay-1-0\nframes 5\nset rss-numbers 2\nclick font-editor\nframes 5\nset Fonts Lato-Bold SDF\nset font-size_slider 48\nset Align Center\n"
                 + "click Apply\nframes 5\nclick apply_btn\nframes 5\nclick play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
 
             Assert.Contains("Label #Text \"08:30 Piove a Roma" + new string(' ', 40) + "09:15 Sole a Napoli\"", output);
             var overlay = XElement.Load(file).Descendants("event").Single();
             Assert.Equal($"file://{feed} 2", $"{overlay.Element("OverlayRss").Attribute("url").Value} {overlay.Element("OverlayRss").Attribute("showNumbers").Value}");
-            Assert.Equal("Lato-Bold SDF 48", $"{overlay.Element("OverlayText").Attribute("fontName").Value} {overlay.Element("OverlayText").Attribute("fontSize").Value}");
+            var text = overlay.Element("OverlayText");
+            Assert.Equal("Lato-Bold SDF 48 Center", $"{text.Attribute("fontName").Value} {text.Attribute("fontSize").Value} {text.Attribute("textAlign").Value}");
         }
 
         // A timeline with a performer event from 1 s to 2 s.
