@@ -570,37 +570,40 @@ public class TimelineDialogController : UIBaseController<(GaldaNex.EventType typ
         DisplayNone();
         CurrentMovieLenght = 0;
         CurrentEvent = dialog.data as GaldaNex.Event;
-        if (CurrentEvent == null) { return; }
-
-        // A snapshot of the event is taken so Cancel can restore it.
-        OriginalEvent = new GaldaNex.Event();
-        OriginalEvent.CopyFrom(CurrentEvent);
-
-        var space = GetEventSpace();
-        PreviuosEventEndTime = space.previous;
-        NextEventStartTime = space.next;
-        // Ranges come from the neighbour gaps and must be set before any start or duration value
-        // is written.
-        GetEventsTime(setStartTimeSlider: true);
-
-        PlayButton.text = "Play";
-        // Duration is re-derived from start and end so the two cannot disagree.
-        CurrentEvent.Duration = CurrentEvent.EndTime - CurrentEvent.StartTime; // da ripristinare perche' potrebbe venire fatta una StartTimeShifr sulla durata e non trasferita all'EndTime
-
-        CurrentPerformer = null; // riattiva i player disattivati
-        PlaySlider.SetValueWithoutNotify(0); // resetta il movie alla partenza
-        // In format mode the preview covers the longer of the event and its format group.
-        var highValue = IsFormat ? Mathf.Max(CurrentEvent.Duration, CurrentEvent.Format.GroupDuration()) : CurrentEvent.Duration;
-
-        // A zero or negative duration leaves the preview range unchanged.
-        if (highValue > 0)
+        // A spline point is no event: only what reads the event is skipped for it.
+        if (CurrentEvent == null && !(dialog.data is SplineAction.Point)) { return; }
+        if (CurrentEvent != null)
         {
-            // altrimenti genera un errore dovuto al annulla dell'apply e quindi della durata dell evento
-            StartCoroutine(SetPlayerSliderHighValue(highValue));
+            // A snapshot of the event is taken so Cancel can restore it.
+            OriginalEvent = new GaldaNex.Event();
+            OriginalEvent.CopyFrom(CurrentEvent);
+
+            var space = GetEventSpace();
+            PreviuosEventEndTime = space.previous;
+            NextEventStartTime = space.next;
+            // Ranges come from the neighbour gaps and must be set before any start or duration value
+            // is written.
+            GetEventsTime(setStartTimeSlider: true);
+
+            PlayButton.text = "Play";
+            // Duration is re-derived from start and end so the two cannot disagree.
+            CurrentEvent.Duration = CurrentEvent.EndTime - CurrentEvent.StartTime; // da ripristinare perche' potrebbe venire fatta una StartTimeShifr sulla durata e non trasferita all'EndTime
+
+            CurrentPerformer = null; // riattiva i player disattivati
+            PlaySlider.SetValueWithoutNotify(0); // resetta il movie alla partenza
+            // In format mode the preview covers the longer of the event and its format group.
+            var highValue = IsFormat ? Mathf.Max(CurrentEvent.Duration, CurrentEvent.Format.GroupDuration()) : CurrentEvent.Duration;
+
+            // A zero or negative duration leaves the preview range unchanged.
+            if (highValue > 0)
+            {
+                // altrimenti genera un errore dovuto al annulla dell'apply e quindi della durata dell evento
+                StartCoroutine(SetPlayerSliderHighValue(highValue));
+            }
+            ShowEditInFormat();
         }
 
         DataSection.style.display = DisplayStyle.Flex;
-        ShowEditInFormat();
 
         CurrentType = dialog.type;
         switch (dialog.type)

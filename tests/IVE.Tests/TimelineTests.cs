@@ -266,25 +266,28 @@ namespace IVE.Tests
 
         const string NewSpline = "frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n";
 
-        // J38: points added on the track: at its end (asked, taken from the current view) and between the first two;
-        // edited as a ping-pong looking at a fixed point; path options; played (the preview camera follows);
-        // stopped, renamed and saved.
+        // J38: points added on the track: at its end (asked, taken from the current view) and between the first two,
+        // the new one viewed and set to the view from its dialog; edited as a ping-pong looking at a new look-at
+        // spline; path options; played (the preview camera follows); stopped, renamed and saved.
         [Fact]
         public void SplinePointsModeAndLookAtAreEditedPlayedAndSaved()
         {
             var file = Environment();
 
             var output = Start(NewSpline + "click apply-change-btn\nframes 5\nset time-tracker 10\nanswer yes\ndblclick Spline-Camera_Free\nframes 5\n"
-                + "set time-tracker 2.5\ndblclick Spline-Camera_Free\nframes 5\nclick Spline-Camera_Free-edit\nframes 5\nset spline-mode-drop PINGPONG\n"
-                + "set lookat-mode-drop FixedPoint\nframes 2\nclick apply-change-btn\nframes 5\nclick path-option-btn\nframes 5\nset point_size_slider 2\n"
+                + "set time-tracker 2.5\ndblclick Spline-Camera_Free\nframes 5\nclick Spline-Camera_Free-1\nframes 5\nclick point-view_btn\n"
+                + "click set-point-current-view_btn\nclick apply_btn\nframes 5\nclick Spline-Camera_Free-edit\nframes 5\nset spline-mode-drop PINGPONG\n"
+                + "set lookat-mode-drop Spline\nclick create-lookat-spline-btn\nframes 2\nclick apply-change-btn\nframes 5\nclick path-option-btn\nframes 5\nset point_size_slider 2\n"
                 + "click play_btn\nframes 100\ndump time-label\nclick stop_btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\n");
 
             Assert.Contains("Vuoi aggiungere un punto coincidente con la vista corrente?", output);
             Assert.Contains("Label #time-label \"1.98 s\"", output);
             Assert.DoesNotContain("Exception", output);
-            var spline = XElement.Load(file).Descendants("spline").Single();
-            Assert.Equal("Volo PINGPONG FixedPoint", $"{spline.Attribute("id").Value} {spline.Attribute("mode").Value} {spline.Element("lookAt").Attribute("mode").Value}");
-            Assert.Equal(new[] { "(-2.000, 1.600, -4.000)", "(0.000, 1.600, -4.000)", "(2.000, 1.600, -4.000)", "(0.000, 1.600, -8.000)" },
+            var splines = XElement.Load(file).Descendants("spline").ToList();
+            Assert.Equal(new[] { "Volo", "VoloLookAt" }, splines.Select(x => x.Attribute("id").Value));
+            var spline = splines[0];
+            Assert.Equal("PINGPONG Spline VoloLookAt", $"{spline.Attribute("mode").Value} {spline.Element("lookAt").Attribute("mode").Value} {spline.Element("lookAt").Attribute("spline").Value}");
+            Assert.Equal(new[] { "(-2.000, 1.600, -4.000)", "(1.000, 2.600, -3.000)", "(2.000, 1.600, -4.000)", "(0.000, 1.600, -8.000)" },
                 spline.Descendants("point").Select(p => p.Attribute("position").Value));
         }
 
