@@ -102,31 +102,35 @@ namespace IVE.Tests
             Assert.Equal(new[] { "1.00-2.00", "2.00-3.00" }, events);
         }
 
-        // J33: an object track's ObjectMove, absolute, and a camera track's move to a view, smoothed, are saved; a
-        // slide track's first event is a SlideSet on an object of the scene, chosen in the object picker; with one
-        // image only it is refused.
+        // J33: an object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
+        // event showing its image file are saved; a slide track's first event is a SlideSet on an object of the
+        // scene, chosen in the object picker; with one image only it is refused.
         [Fact]
-        public void ObjectAndCameraMovesAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
+        public void MoveAndImageEventsAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
         {
             Directory.CreateDirectory(Path.Combine(folder, "Media"));
-            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4")
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 "
+                + "-map 0 -pix_fmt yuv420p Media/clip.mp4 -map 0 -frames:v 1 Media/logo.png")
                 { WorkingDirectory = folder, UseShellExecute = false }))
                 ffmpeg.WaitForExit();
+            var logo = Path.Combine(folder, "Media", "logo.png");
             var file = Environment(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "Media/clip.mp4"),
                 new XAttribute("position", "(0.000, 2.000, 4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)")));
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Object\nframes 2\n"
                 + "click Schermo\nclick select-btn\nframes 5\ndblclick Object-Object3D/Schermo\nframes 5\nclick ObjectMove\nclick select-btn\nframes 5\n"
                 + "set operation-drop Absolute\nclick apply_btn\nframes 5\nset add-track-drop Camera\nframes 2\nclick Laterale\nclick select-btn\nframes 5\n"
-                + "dblclick Camera-Laterale\nframes 5\nset InterpolationMode Smoothstep\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
+                + "dblclick Camera-Laterale\nframes 5\nset InterpolationMode Smoothstep\nclick apply_btn\nframes 5\n"
+                + $"file {logo}\nset add-track-drop Image\nframes 2\nclick New Image\nclick select-btn\nframes 10\ndblclick Image-{logo}\nframes 5\nclick apply_btn\nframes 5\n"
+                + "click save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
                 + "dblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\nclick image-on_btn\nframes 5\nclick Object3D\nclick Schermo\n"
                 + "click select-btn\nframes 5\nset path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
 
             Assert.DoesNotContain("Could not find GameObject", output);
             Assert.Contains("Bisogna specificare almeno 2 immagini per eseguire un'operazione di Sliding", output);
             Assert.Contains("Label #selected-obj_label \"Object3D/Schermo\"", output);
-            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("type").Value} {e.Attribute("field").Value}");
-            Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep" }, events);
+            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("type").Value} {(string)e.Attribute("field") ?? (string)e.Attribute("path")}");
+            Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep", "ImageApply " + logo }, events);
         }
 
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the

@@ -71,12 +71,12 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// Binds the image of an event to the object its settings name (the track item is the image
-        /// source, or the slide number).
+        /// Binds the image of an event, read from the track item, to the object its settings name.
         /// </summary>
         public void CreateEvent(Scene scene, string trackItem)
         {
             ItemId = null;
+            Path = trackItem;
             if (IsEvent)
             {
                 applyOnObject = forceApplyOnObject = true;
