@@ -16,16 +16,17 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // A scene with two views and the given timelines, named by the settings of the working folder.
-        string Environment(params XElement[] timelines)
+        // A scene with two views and the given items and timelines, named by the settings of the working folder.
+        string Environment(params XElement[] content)
         {
+            var timelines = content.Where(x => x.Name == "timeline");
             var file = Path.Combine(folder, "Studio.xml");
             XElement View(string id, string position) => new XElement("view", new XAttribute("id", id),
                 new XElement("camera", new XAttribute("position", position), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")));
             new XElement("IveSceneManager",
                 new XElement("VoiceCommand", "VoiceCommand"),
                 new XElement("scene", new XAttribute("id", "Studio"),
-                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("object3d", content.Where(x => x.Name == "item")), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
                     new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
             var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
@@ -81,6 +82,57 @@ namespace IVE.Tests
             Assert.Equal("2.00", (string)evt.Attribute("end_time"));
         }
 
+        // J33: two performer events; from the first one's dialog the event shift moves the later events of the
+        // track by 1.5 s; the second one's start cannot be set over the first (it stops at its end); saved.
+        [Fact]
+        public void EventShiftMovesLaterEventsAndTheStartStopsAtThePreviousEvent()
+        {
+            var file = Environment();
+            const string Add = "dblclick Performer-Track\nframes 5\nclick apply_btn\nframes 5\n";
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
+                + "set timeline-name Turni\nset add-track-drop Performer\nframes 2\nset time-tracker 1\n" + Add + "set time-tracker 3\n" + Add
+                + "click Performer-Track-0\nframes 5\nclick eventShift\nframes 5\nset shiftTime 1.5\nset condition_2 true\nset condition_3 true\n"
+                + "click apply_btn\nframes 5\nclick apply_btn\nframes 5\nclick Performer-Track-1\nframes 5\ndump start-time_slider\n"
+                + "set start-time_slider 0.5\ndump start-time_slider\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Slider #start-time_slider = 4.5", output);
+            Assert.Contains("Slider #start-time_slider = 2\n", output.Replace("\r", ""));
+            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("start_time").Value}-{e.Attribute("end_time").Value}");
+            Assert.Equal(new[] { "1.00-2.00", "2.00-3.00" }, events);
+        }
+
+        // J33: an object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
+        // event showing its image file are saved; a slide track's first event is a SlideSet on an object of the
+        // scene, chosen in the object picker; with one image only it is refused.
+        [Fact]
+        public void MoveAndImageEventsAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Media"));
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 "
+                + "-map 0 -pix_fmt yuv420p Media/clip.mp4 -map 0 -frames:v 1 Media/logo.png")
+                { WorkingDirectory = folder, UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            var logo = Path.Combine(folder, "Media", "logo.png");
+            var file = Environment(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "Media/clip.mp4"),
+                new XAttribute("position", "(0.000, 2.000, 4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)")));
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Object\nframes 2\n"
+                + "click Schermo\nclick select-btn\nframes 5\ndblclick Object-Object3D/Schermo\nframes 5\nclick ObjectMove\nclick select-btn\nframes 5\n"
+                + "set operation-drop Absolute\nclick apply_btn\nframes 5\nset add-track-drop Camera\nframes 2\nclick Laterale\nclick select-btn\nframes 5\n"
+                + "dblclick Camera-Laterale\nframes 5\nset InterpolationMode Smoothstep\nclick apply_btn\nframes 5\n"
+                + $"file {logo}\nset add-track-drop Image\nframes 2\nclick New Image\nclick select-btn\nframes 10\ndblclick Image-{logo}\nframes 5\nclick apply_btn\nframes 5\n"
+                + "click save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
+                + "dblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\nclick image-on_btn\nframes 5\nclick Object3D\nclick Schermo\n"
+                + "click select-btn\nframes 5\nset path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
+
+            Assert.DoesNotContain("Could not find GameObject", output);
+            Assert.Contains("Bisogna specificare almeno 2 immagini per eseguire un'operazione di Sliding", output);
+            Assert.Contains("Label #selected-obj_label \"Object3D/Schermo\"", output);
+            var events = XElement.Load(file).Descendants("event").Select(e => $"{e.Attribute("type").Value} {(string)e.Attribute("field") ?? (string)e.Attribute("path")}");
+            Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep", "ImageApply " + logo }, events);
+        }
+
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
         // timeline plays.
         [Fact]
@@ -96,15 +148,40 @@ namespace IVE.Tests
             Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
         }
 
+        // J37: an RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
+        // event is opened again); the font editor's font, size and alignment are applied; while playing the overlay
+        // shows the first two items with their times; all saved.
+        [Fact]
+        public void RssOverlayShowsTheFeedItemsInTheEditedFont()
+        {
+            var file = Environment();
+            var feed = Path.Combine(folder, "notizie.xml");
+            new XElement("rss", new XElement("channel", new[] { ("Piove a Roma", "08:30"), ("Sole a Napoli", "09:15"), ("Neve a Torino", "10:00") }
+                .Select(i => new XElement("item", new XElement("title", i.Item1), new XElement("pubDate", $"Mon, 14 Dec 2026 {i.Item2}:00"))))).Save(feed);
+
+            var output = Start(OverlayEvent.Replace("set overlay-text Buonasera\n", $"set Type RSS\nset rss-url file://{feed}\n")
+                + "click Overlay-1-0\nframes 5\nset rss-numbers 2\nclick font-editor\nframes 5\nset Fonts Lato-Bold SDF\nset font-size_slider 48\nset Align Center\n"
+                + "click Apply\nframes 5\nclick apply_btn\nframes 5\nclick play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
+
+            Assert.Contains("Label #Text \"08:30 Piove a Roma" + new string(' ', 40) + "09:15 Sole a Napoli\"", output);
+            var overlay = XElement.Load(file).Descendants("event").Single();
+            Assert.Equal($"file://{feed} 2", $"{overlay.Element("OverlayRss").Attribute("url").Value} {overlay.Element("OverlayRss").Attribute("showNumbers").Value}");
+            var text = overlay.Element("OverlayText");
+            Assert.Equal("Lato-Bold SDF 48 Center", $"{text.Attribute("fontName").Value} {text.Attribute("fontSize").Value} {text.Attribute("textAlign").Value}");
+        }
+
+        // A timeline with a performer event from 1 s to 2 s.
+        static XElement Apertura() => new XElement("timeline", new XAttribute("id", "Apertura"),
+            new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"),
+                new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
+                    new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))));
+
         // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
         // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
         [Fact]
         public void TimelinePlaysToItsEndAndRewinds()
         {
-            Environment(new XElement("timeline", new XAttribute("id", "Apertura"),
-                new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"),
-                    new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
-                        new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0")))),
+            Environment(Apertura(),
                 new XElement("timeline", new XAttribute("id", "Chiusura")));
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
@@ -119,6 +196,20 @@ namespace IVE.Tests
             Assert.Contains("Label #time-label \"2.02 s\"", toolbars[1]);
             var labels = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #time-label")).ToArray();
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
+        }
+
+        // J35: RightCtrl+Return in the timeline window plays it from the tracker (0.5 s of a timeline ending at 2 s)
+        // with the UI on the second display; at its end the UI is back on the first.
+        [Fact]
+        public void FullScreenPlayMovesTheUiToTheSecondDisplayUntilTheEnd()
+        {
+            Environment(Apertura());
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
+                + "set time-tracker 0.5\nkeydown RightControl\nkey Return\nkeyup RightControl\nframes 65\ndump\nframes 20\ndump\n");
+
+            var timeline = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("UIDocument Timeline ") || l == "UIDocument Timeline").ToArray();
+            Assert.Equal(new[] { "UIDocument Timeline [display 1]", "UIDocument Timeline" }, timeline);
         }
 
         // J36: Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
@@ -165,7 +256,7 @@ namespace IVE.Tests
         {
             var file = Environment();
 
-            var output = Start("frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n"
+            var output = Start(NewSpline
                 + "click apply-change-btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\ndump tracks-container\ndump open-drop\n");
 
             Assert.Contains("Label #Spline-Camera_Free-track-label \"Spline: Camera Free\"", output);
@@ -175,6 +266,46 @@ namespace IVE.Tests
             var spline = XElement.Load(file).Descendants("spline").Single(x => (string)x.Attribute("id") == "Volo");
             Assert.Equal("Camera", (string)spline.Attribute("item"));
             Assert.Equal(2, spline.Descendants("point").Count());
+        }
+
+        const string NewSpline = "frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n";
+
+        // J38: points added on the track: at its end (asked, taken from the current view) and between the first two,
+        // the new one viewed and set to the view from its dialog; edited as a ping-pong looking at a new look-at
+        // spline; path options; played (the preview camera follows); stopped, renamed and saved.
+        [Fact]
+        public void SplinePointsModeAndLookAtAreEditedPlayedAndSaved()
+        {
+            var file = Environment();
+
+            var output = Start(NewSpline + "click apply-change-btn\nframes 5\nset time-tracker 10\nanswer yes\ndblclick Spline-Camera_Free\nframes 5\n"
+                + "set time-tracker 2.5\ndblclick Spline-Camera_Free\nframes 5\nclick Spline-Camera_Free-1\nframes 5\nclick point-view_btn\n"
+                + "click set-point-current-view_btn\nclick apply_btn\nframes 5\nclick Spline-Camera_Free-edit\nframes 5\nset spline-mode-drop PINGPONG\n"
+                + "set lookat-mode-drop Spline\nclick create-lookat-spline-btn\nframes 2\nclick apply-change-btn\nframes 5\nclick path-option-btn\nframes 5\nset point_size_slider 2\n"
+                + "click play_btn\nframes 100\ndump time-label\nclick stop_btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\n");
+
+            Assert.Contains("Vuoi aggiungere un punto coincidente con la vista corrente?", output);
+            Assert.Contains("Label #time-label \"1.98 s\"", output);
+            Assert.DoesNotContain("Exception", output);
+            var splines = XElement.Load(file).Descendants("spline").ToList();
+            Assert.Equal(new[] { "Volo", "VoloLookAt" }, splines.Select(x => x.Attribute("id").Value));
+            var spline = splines[0];
+            Assert.Equal("PINGPONG Spline VoloLookAt", $"{spline.Attribute("mode").Value} {spline.Element("lookAt").Attribute("mode").Value} {spline.Element("lookAt").Attribute("spline").Value}");
+            Assert.Equal(new[] { "(-2.000, 1.600, -4.000)", "(1.000, 2.600, -3.000)", "(2.000, 1.600, -4.000)", "(0.000, 1.600, -8.000)" },
+                spline.Descendants("point").Select(p => p.Attribute("position").Value));
+        }
+
+        // J38: a circle spline has its points on the circle: adding one is refused.
+        [Fact]
+        public void CircleSplineRefusesANewPoint()
+        {
+            Environment();
+
+            var output = Start(NewSpline + "set path-type-drop Circle\nclick apply-change-btn\nframes 5\nset time-tracker 5\ndblclick Spline-Camera_Circle\nframes 5\ndump tracks-container\n");
+
+            Assert.Contains("Non si puo' aggiungere o eliminare punti ad una spline di tipo circle", output);
+            Assert.Contains("VisualElement #Spline-Camera_Circle-4", output);
+            Assert.DoesNotContain("#Spline-Camera_Circle-5", output);
         }
     }
 }
