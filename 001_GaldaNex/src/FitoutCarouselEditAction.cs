@@ -44,9 +44,8 @@ public class FitoutCarouselEditAction : BaseAction
         {
             // Ask about saving pending edits before the selection moves to another carousel.
             SaveQuestion();
-            currentScene.NextCarousel();
-            controller.UpdateTitle(currentCarousel, Changes());
-            UpdatePylon();
+            currentCarousel = currentScene.NextCarousel();
+            InitCarousels();
         };
         controller.OnNextConfigurationBnt += () =>
         {
@@ -80,7 +79,7 @@ public class FitoutCarouselEditAction : BaseAction
         controller.OnSelectCarouselDropChanged += (value) =>
         {
             SaveQuestion();
-            currentScene.SetCarousel(value);
+            currentCarousel = currentScene.SetCarousel(value);
             InitCarousels();
         };
         controller.OnAmplitudChanged += (value) =>

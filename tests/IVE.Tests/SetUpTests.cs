@@ -112,13 +112,18 @@ namespace IVE.Tests
         {
             Bundle("Object", "Sedia", "<GameObject name=\"Sedia\"><Component type=\"UnityEngine.BoxCollider\"/></GameObject>");
             Bundle("Scene", "Piazza", "<GameObject name=\"Piazza\"><GameObject name=\"Cam\" position=\"0,2,-6\"><Component type=\"UnityEngine.Camera\"/></GameObject></GameObject>");
+            File.WriteAllText(Directory.CreateDirectory(Path.Combine(folder, "Database", "Scene", "Piazza", "RenderingLighting")).FullName
+                + "/RenderingLightingEnvironment.json", "{\"fog\":true}");
             Directory.CreateDirectory(Path.Combine(folder, "Database", "Object", "Vuota"));
             var output = Start($"click setup-scene-item-btn; frames 2; file {folder}/Database/Object/Vuota; click item-browse_btn; click item-action_btn; frames 30; "
                 + $"file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 30; "
-                + $"click add-item_tab; file {folder}/Database/Scene/Piazza; click item-browse_btn; answer no; answer no; click item-action_btn; frames 30");
+                + $"click add-item_tab; file {folder}/Database/Scene/Piazza; click item-browse_btn; answer yes; answer no; click item-action_btn; frames 30");
 
             Assert.Contains("Could not find Object3d file", output);
             Assert.Contains("L'item Piazza contiene una Camera.", output);
+            // The scene bundle's lighting becomes the scene's, with no error on the way.
+            Assert.DoesNotContain("CopyLightingSettings", output);
+            Assert.Equal("Piazza", (string)Scene("Studio").Element("environment").Element("render").Attribute("RenderingLightId"));
             var items = Scene("Studio").Element("object3d").Elements("item").Skip(2).ToList();
             Assert.Equal(new[] { "Database/Object/Sedia/Sedia.xml", "Database/Scene/Piazza/Piazza.xml" }, items.Select(x => (string)x.Attribute("path")));
             Assert.Equal(new[] { "Sedia", "Piazza" }, items.Select(x => (string)x.Attribute("id")));
@@ -195,16 +200,31 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void CarouselEditAddsACarouselToEveryViewAndRemovesOnlyWhenConfirmed()
+        public void CarouselEditSelectsRenamesAddsToEveryViewAndRemovesOnlyWhenConfirmed()
         {
-            var output = Start("click setup-carousel-btn; frames 2; click addcarousel_btn; frames 2; "
-                + "answer no; click remove-carousel_btn; frames 2; answer yes; click remove-carousel_btn; frames 2");
+            // A second carousel Ruota, first of the view Laterale.
+            var env = XElement.Load(file);
+            var ruota = new XElement(env.Element("scene").Element("Carousels").Element("carousel"));
+            ruota.SetAttributeValue("id", "Ruota");
+            ruota.Elements("item").Remove();
+            env.Element("scene").Element("Carousels").Add(ruota);
+            env.Element("scene").Element("Views").Elements("view").Last().Element("camera").AddAfterSelf(new XElement("carousel", new XAttribute("id", "Ruota")));
+            env.Save(file);
+            var output = Start("click setup-carousel-btn; frames 2; set select-carousel_drop Ruota; frames 2; dump WindowTitle; "
+                + "set carouselname_field Giostra; click apply_btn; frames 2; answer no; click remove-carousel_btn; frames 2; "
+                + "click nextcarousel_btn; frames 2; dump WindowTitle; click addcarousel_btn; frames 2; click nextcarousel_btn; frames 2; "
+                + "answer yes; click remove-carousel_btn; frames 2");
 
-            Assert.Equal(2, output.Split(new[] { "Vuoi rimuovere il carousel Giostra dalla scena Studio?" }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("Label #WindowTitle \"Carousel: Ruota; Config: 0\"", output);
+            Assert.Contains("Esiste gia' un Carousel di nome Giostra", output);
+            Assert.Contains("Label #WindowTitle \"Carousel: Giostra; Config: 0; First Item: Foto\"", output);
+            Assert.Equal(2, output.Split(new[] { "Vuoi rimuovere il carousel Ruota dalla scena Studio?" }, StringSplitOptions.None).Length - 1);
             var scene = Scene("Studio");
-            var added = Ids(scene.Element("Carousels"), "carousel").Single();
-            Assert.StartsWith("Carousel_", added);
-            Assert.All(scene.Element("Views").Elements("view"), v => Assert.Equal(new[] { added }, Ids(v, "carousel")));
+            var ids = Ids(scene.Element("Carousels"), "carousel");
+            Assert.Equal("Giostra", ids[0]);
+            Assert.StartsWith("Carousel_", ids.Skip(1).Single());
+            Assert.All(scene.Element("Views").Elements("view"), v => Assert.Contains(ids[1], Ids(v, "carousel")));
+            Assert.DoesNotContain("Ruota", scene.Element("Views").ToString());
         }
 
         [Fact]
