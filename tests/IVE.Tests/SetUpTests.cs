@@ -212,12 +212,13 @@ namespace IVE.Tests
             env.Save(file);
             var output = Start("click setup-carousel-btn; frames 2; set select-carousel_drop Ruota; frames 2; dump WindowTitle; "
                 + "set carouselname_field Giostra; click apply_btn; frames 2; answer no; click remove-carousel_btn; frames 2; "
-                + "click nextcarousel_btn; frames 2; dump WindowTitle; click addcarousel_btn; frames 2; click nextcarousel_btn; frames 2; "
-                + "answer yes; click remove-carousel_btn; frames 2");
+                + "click nextcarousel_btn; frames 2; dump WindowTitle; click addcarousel_btn; frames 2; dump WindowTitle; "
+                + "set select-carousel_drop Ruota; frames 2; answer yes; click remove-carousel_btn; frames 2");
 
             Assert.Contains("Label #WindowTitle \"Carousel: Ruota; Config: 0\"", output);
             Assert.Contains("Esiste gia' un Carousel di nome Giostra", output);
             Assert.Contains("Label #WindowTitle \"Carousel: Giostra; Config: 0; First Item: Foto\"", output);
+            Assert.Matches("Label #WindowTitle \"Carousel: Carousel_[0-9_]+; Config: 0\"", output);
             Assert.Equal(2, output.Split(new[] { "Vuoi rimuovere il carousel Ruota dalla scena Studio?" }, StringSplitOptions.None).Length - 1);
             var scene = Scene("Studio");
             var ids = Ids(scene.Element("Carousels"), "carousel");

@@ -111,7 +111,9 @@ namespace GaldaNex
             {
                 return;
             }
-            if (carousels.Count > 0)
+            // The view's first carousel, unless the view shows the current one (Scene.ViewCarousel
+            // shows the view of the carousel just chosen).
+            if (carousels.Count > 0 && !carousels.Contains(scene.GetCurrentCarousel()?.id))
             {
                 scene.SetCarousel(carousels[0], carouselAttach);
             }
