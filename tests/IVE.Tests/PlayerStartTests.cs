@@ -54,7 +54,7 @@ namespace IVE.Tests
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
             Settings(file);
 
-            var output = Start("frames 30\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\n"
+            var output = Start("frames 30\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\nclick virtual-set-site-button\nframes 1\n"
                 + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
@@ -66,6 +66,7 @@ namespace IVE.Tests
             // Help/About from the menu; the toolbar's scene button opens the scene edit window, which lists the
             // scenes built from the file.
             Assert.Equal("  VisualElement #UXML_BaseWindow", Window(output, "About"));
+            Assert.Contains("Browser: https://www.virtualset.example", output);
             Assert.Equal("  VisualElement #UXML_BaseWindow", Window(output, "FitoutEditScene"));
             Assert.Contains("[Studio|Esterno]", output);
         }
