@@ -56,9 +56,9 @@ namespace IVEStart
             ("PostProcessVolume", "PostProcessVolume"),
         };
 
-        // The views of 001_GaldaNex/UI that are no window of their own: UIManager's template container, a
-        // VisualTreeAsset of TimelineDialogController, and the overlay of the player's control window.
-        static readonly string[] NotDocuments = { "Templates", "FileBrowser", "PlayerOverlay" };
+        // The views of 001_GaldaNex/UI that are no window of their own: UIManager's template container and a
+        // VisualTreeAsset of TimelineDialogController.
+        static readonly string[] NotDocuments = { "Templates", "FileBrowser" };
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
@@ -100,7 +100,8 @@ namespace IVEStart
                     continue;
                 }
                 var go = Object("UIManager/" + name);
-                Document(go, name, name == "Logo" ? logo : ui);
+                // The player output's overlay (PlayerOverlay) has a panel of its own, as the Overlay object has.
+                Document(go, name, name == "Logo" ? logo : name == "PlayerOverlay" ? Panel("PlayerOverlayPanelSettings") : ui);
                 // A window controller gets its window, closed at start: the base window with its drag, resize,
                 // collapse and close parts, or the colour selector, which is only dragged.
                 var view = File.ReadAllText(file);

@@ -164,6 +164,9 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        /// <summary>Unity's built-in Default-Material (Standard shader: white, no main texture), one asset shared by the renderers that hold it.</summary>
+        internal static readonly Material DefaultMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material", mainTexture = null, color = Color.white };
+
         List<Material> m_materials = new List<Material>();
 
         public bool enabled { get; set; } = true;
@@ -207,7 +210,7 @@ namespace UnityEngine
         {
             get
             {
-                if (m_materials.Count == 0) m_materials.Add(new Material((Shader)null) { name = "Default-Material" });
+                if (m_materials.Count == 0) m_materials.Add(DefaultMaterial);
                 return Instance(0);
             }
             set
@@ -263,8 +266,11 @@ namespace UnityEngine
         public bool isEmpty => values.Count == 0;
     }
 
+    /// <summary>A mesh renderer of the scene or a prefab: it holds the Default-Material until it is given another.</summary>
     public class MeshRenderer : Renderer
     {
+        public MeshRenderer() => sharedMaterial = DefaultMaterial;
+
         public Mesh additionalVertexStreams { get; set; }
     }
 

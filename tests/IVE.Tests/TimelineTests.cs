@@ -102,29 +102,37 @@ namespace IVE.Tests
             Assert.Equal(new[] { "1.00-2.00", "2.00-3.00" }, events);
         }
 
-        // J33: an object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
-        // event showing its image file are saved; a slide track's first event is a SlideSet on an object of the
-        // scene, chosen in the object picker; with one image only it is refused.
-        [Fact]
-        public void MoveAndImageEventsAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
+        // A movie item on its quad, with its clip and an image that ffmpeg makes in Media of the working folder.
+        XElement Schermo()
         {
             Directory.CreateDirectory(Path.Combine(folder, "Media"));
             using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i testsrc=s=64x36:d=1:r=10 "
                 + "-map 0 -pix_fmt yuv420p Media/clip.mp4 -map 0 -frames:v 1 Media/logo.png")
                 { WorkingDirectory = folder, UseShellExecute = false }))
                 ffmpeg.WaitForExit();
+            return new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "Media/clip.mp4"),
+                new XAttribute("position", "(0.000, 2.000, 4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"));
+        }
+
+        // Commands that add a slide track and open its first event, a SlideSet on the movie object Schermo.
+        const string SlideSetOnSchermo = "set add-track-drop Slide\nframes 2\ndblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\n"
+            + "click image-on_btn\nframes 5\nclick Object3D\nclick Schermo\nclick select-btn\nframes 5\n";
+
+        // J33: an object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
+        // event showing its image file are saved; a slide track's first event is a SlideSet on an object of the
+        // scene, chosen in the object picker; with one image only it is refused.
+        [Fact]
+        public void MoveAndImageEventsAreSavedAndASlideSetOnAnObjectNeedsTwoImages()
+        {
             var logo = Path.Combine(folder, "Media", "logo.png");
-            var file = Environment(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "Media/clip.mp4"),
-                new XAttribute("position", "(0.000, 2.000, 4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)")));
+            var file = Environment(Schermo());
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Object\nframes 2\n"
                 + "click Schermo\nclick select-btn\nframes 5\ndblclick Object-Object3D/Schermo\nframes 5\nclick ObjectMove\nclick select-btn\nframes 5\n"
                 + "set operation-drop Absolute\nclick apply_btn\nframes 5\nset add-track-drop Camera\nframes 2\nclick Laterale\nclick select-btn\nframes 5\n"
                 + "dblclick Camera-Laterale\nframes 5\nset InterpolationMode Smoothstep\nclick apply_btn\nframes 5\n"
                 + $"file {logo}\nset add-track-drop Image\nframes 2\nclick New Image\nclick select-btn\nframes 10\ndblclick Image-{logo}\nframes 5\nclick apply_btn\nframes 5\n"
-                + "click save-btn\nframes 10\nset add-track-drop Slide\nframes 2\n"
-                + "dblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\nclick image-on_btn\nframes 5\nclick Object3D\nclick Schermo\n"
-                + "click select-btn\nframes 5\nset path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
+                + "click save-btn\nframes 10\n" + SlideSetOnSchermo + "set path-1_field Media/clip.mp4\nclick apply_btn\nframes 5\ndump selected-obj_label\n");
 
             Assert.DoesNotContain("Could not find GameObject", output);
             Assert.Contains("Bisogna specificare almeno 2 immagini per eseguire un'operazione di Sliding", output);
@@ -133,8 +141,25 @@ namespace IVE.Tests
             Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep", "ImageApply " + logo }, events);
         }
 
+        // J33: a SlideSet of two images on the movie object takes the material of its quad (the one every Unity
+        // renderer holds), is applied, saved with its images and played.
+        [Fact]
+        public void SlideSetOfTwoImagesOnAMovieObjectIsSavedAndPlayed()
+        {
+            var file = Environment(Schermo());
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n" + SlideSetOnSchermo
+                + "set path-1_field Media/logo.png\nset path-2_field Media/logo.png\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\nclick play_btn\nframes 60\n");
+
+            Assert.DoesNotContain("Bisogna specificare il materiale", output);
+            Assert.DoesNotContain("Exception", output);
+            var evt = XElement.Load(file).Descendants("event").Single();
+            Assert.Equal("SlideSet Object3D/Schermo", $"{evt.Attribute("type").Value} {evt.Attribute("objectToApply").Value}");
+            Assert.Equal(new[] { "Media/logo.png", "Media/logo.png" }, evt.Elements("image").Select(i => i.Value));
+        }
+
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
-        // timeline plays.
+        // timeline plays; the saved timeline, opened and played again, shows it in the player output's overlay.
         [Fact]
         public void OverlayTextIsShownWhilePlayingAndSaved()
         {
@@ -146,6 +171,11 @@ namespace IVE.Tests
             var text = XElement.Load(file).Descendants("OverlayText").Single();
             Assert.Equal("Buonasera", (string)text.Attribute("text"));
             Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
+
+            // Opened again in a new run, the saved timeline plays its overlay in the player output (PlayerOverlay).
+            output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Notizie\nframes 5\nclick play_btn\nframes 75\ndump\n");
+            var playerOverlay = output.Split(new[] { "UIDocument " }, StringSplitOptions.None).Single(d => d.StartsWith("PlayerOverlay"));
+            Assert.Contains("Label #Text \"Buonasera\"", playerOverlay);
         }
 
         // J37: an RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
