@@ -174,6 +174,7 @@ namespace IVE.Tests
 
             // Opened again in a new run, the saved timeline plays its overlay in the player output (PlayerOverlay).
             output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Notizie\nframes 5\nclick play_btn\nframes 75\ndump\n");
+            Assert.DoesNotContain("Exception", output);
             var playerOverlay = output.Split(new[] { "UIDocument " }, StringSplitOptions.None).Single(d => d.StartsWith("PlayerOverlay"));
             Assert.Contains("Label #Text \"Buonasera\"", playerOverlay);
         }
