@@ -158,6 +158,22 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Media/logo.png", "Media/logo.png" }, evt.Elements("image").Select(i => i.Value));
         }
 
+        // J33: a CustomFX event on the movie object's renderer takes a dissolve effect of the list, is saved with it
+        // and played (its dissolve materials made from the object's).
+        [Fact]
+        public void CustomFxDissolveOnAMovieObjectIsSavedAndPlayed()
+        {
+            var file = Environment(Schermo());
+
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop CustomFX\nframes 2\n"
+                + "click Object3D\nclick Schermo\nclick select-btn\nframes 5\ndblclick CustomFX-Object3D/Schermo\nframes 5\nset mesh-renderer_toggle true\n"
+                + "set select-effect-drop ReverseDissolveUnlit\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\nclick play_btn\nframes 120\n");
+
+            Assert.DoesNotContain("Exception", output);
+            var evt = XElement.Load(file).Descendants("event").Single();
+            Assert.Equal("MeshRenderer Material ReverseDissolveUnlit", $"{evt.Attribute("component").Value} {evt.Attribute("field").Value} {evt.Attribute("value").Value}");
+        }
+
         // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
         // timeline plays; the saved timeline, opened and played again, shows it in the player output's overlay.
         [Fact]
