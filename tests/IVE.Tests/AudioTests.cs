@@ -46,9 +46,7 @@ namespace IVE.Tests
                         sounds.Select(s => new XElement("track", new XAttribute("type", "Audio"), new XAttribute("item", s),
                             new XElement("event", new XAttribute("type", "AudioPlay"), new XAttribute("start_time", "0.00"), new XAttribute("end_time", "2.00")))))),
                     new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
             return file;
         }
 

@@ -17,9 +17,7 @@ namespace IVE.Tests
         public ChartDataTableTests()
         {
             Directory.CreateDirectory(folder);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = Path.Combine(folder, "Studio.xml");
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, Path.Combine(folder, "Studio.xml"));
             new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
                 new XElement("scene", new XAttribute("id", "Studio"), new XElement("object3d"), new XElement("Carousels"),
                     new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),

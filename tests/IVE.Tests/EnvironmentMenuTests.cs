@@ -22,8 +22,7 @@ namespace IVE.Tests
             Ffmpeg("-f lavfi -i testsrc=s=64x36:d=1:r=10 -pix_fmt yuv420p Media/clip.mp4");
             studio = Environment("Studio", ("Logo", "IMAGE", "Media/logo.png"), ("Clip", "MOVIE", "Media/clip.mp4"));
             esterno = Environment("Esterno", ("Foto", "IMAGE", "Media/logo.png"));
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = studio;
+            var settings = PlayerRun.Settings(folder, studio);
             settings.Descendants("setting").First(x => (string)x.Attribute("id") == "RecentIveSceneManager").Add(new XElement("value", Path.Combine(folder, "Sparito.xml")));
             settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
         }

@@ -27,9 +27,7 @@ namespace IVE.Tests
                 new XElement("Timelines"), new XElement("Splines"));
             new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
                 Scene("Studio", "Frontale", "Laterale"), Scene("Esterno", "Piazza")).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
             return file;
         }
 

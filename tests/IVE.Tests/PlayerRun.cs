@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace IVE.Tests
@@ -15,6 +17,16 @@ namespace IVE.Tests
                 if (Directory.Exists(Path.Combine(dir.FullName, "001_GaldaNex")))
                     return dir.FullName;
             throw new DirectoryNotFoundException("001_GaldaNex");
+        }
+
+        /// <summary>Writes the shipped settings into <paramref name="folder"/>, the setting IveSceneManager naming
+        /// <paramref name="environment"/>, and gives them back.</summary>
+        public static XElement Settings(string folder, string environment)
+        {
+            var settings = XElement.Load(Path.Combine(RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
+            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = environment;
+            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            return settings;
         }
 
         /// <summary>Runs the start; each (name, value) of <paramref name="environment"/> is set for it.</summary>

@@ -17,14 +17,6 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // The shipped settings with the setting IveSceneManager naming the environment file.
-        void Settings(string environment)
-        {
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = environment;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
-        }
-
         string Start(string commands) => PlayerRun.Start(folder, commands);
 
         // The window of the document as `dump NAME-container` printed it last: its first line, "[hidden]" while closed.
@@ -52,7 +44,7 @@ namespace IVE.Tests
                     new XElement("Views", new XElement("view", new XAttribute("id", "Piazza"),
                         new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            Settings(file);
+            PlayerRun.Settings(folder, file);
 
             var output = Start("frames 30\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\nclick virtual-set-site-button\nframes 1\n"
                 + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
@@ -75,7 +67,7 @@ namespace IVE.Tests
         public void StartSaysWhenTheEnvironmentFileIsMissing()
         {
             var file = Path.Combine(folder, "Missing.xml");
-            Settings(file);
+            PlayerRun.Settings(folder, file);
 
             var output = Start("frames 30\n");
 

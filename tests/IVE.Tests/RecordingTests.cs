@@ -139,9 +139,7 @@ namespace IVE.Tests
                     new XAttribute("item", "Track"), new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "0.00"),
                         new XAttribute("end_time", "1.00"), new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))))),
                 new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
 
             var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\nset countDown true\nset countDownSeconds 2\n" +
                 "click Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\nclick rec_btn\nframes 20\ndump LoadingText\nframes 50\ndump LoadingText\nframes 300\n");

@@ -42,9 +42,7 @@ namespace IVE.Tests
                         View("Frontale", "(0.000, 1.600, -8.000)", "(0.000, 0.000, 0.000)", new XElement("carousel", new XAttribute("id", "Giostra"))),
                         View("Laterale", "(6.000, 1.600, 0.000)", "(0.000, -90.000, 0.000)")),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
         }
 
         public void Dispose() => Directory.Delete(folder, true);

@@ -23,9 +23,7 @@ namespace IVE.Tests
                     new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
                         new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
         }
 
         public void Dispose() => Directory.Delete(folder, true);

@@ -29,9 +29,7 @@ namespace IVE.Tests
                     new XElement("object3d", content.Where(x => x.Name == "item")), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
                     new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
-            var settings = XElement.Load(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "Resources", "IVE_PLAYER.xml"));
-            settings.Descendants("setting").First(x => (string)x.Attribute("id") == "IveSceneManager").Element("defaultValue").Value = file;
-            settings.Save(Path.Combine(folder, "IVE_PLAYER.xml"));
+            PlayerRun.Settings(folder, file);
             return file;
         }
 
