@@ -96,6 +96,25 @@ namespace IVE.Tests
             Assert.False(rows.ContainsKey("Point[2].Title"));
         }
 
+        // J30: Settings/Chart Option: the slots, the 3D text and the fade-in effect applied are saved in the scene's
+        // chart options and shown again at the next start.
+        [Fact]
+        public void ChartOptionsAreSavedInTheSceneAndReadBack()
+        {
+            var output = Start("frames 40", "click chart-add-btn", "frames 2", "set chart-name_field vendite", "click add-chart_btn", "frames 60",
+                "click opt-chart-btn", "frames 5", "set slot-number_slider 4", "set text3d_field Vendite 2026", "set effect-in_drop SLIDE_UP",
+                "set fade-in-time_slider 1.5", "click apply_btn", "frames 20");
+
+            Assert.Contains("Modifiche Effettuate!", output);
+            var chart = XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("chart").Single();
+            Assert.Equal("4", (string)chart.Element("Slot").Attribute("number"));
+            Assert.Equal("Vendite 2026", (string)chart.Element("Text3d").Attribute("text"));
+            Assert.Equal("SLIDE_UP 1.50", $"{chart.Element("Animation").Attribute("fadeEffectIn").Value} {chart.Element("Animation").Attribute("fadeTimeIn").Value}");
+            output = Start("frames 40", "click opt-chart-btn", "frames 5", "dump slot-number_slider", "dump effect-in_drop");
+            Assert.Equal(new[] { "4" }, Values(output, "SliderInt #slot-number_slider"));
+            Assert.Equal(new[] { "SLIDE_UP [SCALE|SLIDE_UP|SLIDE_DOWN|SLIDE_LEFT|SLIDE_RIGHT]" }, Values(output, "DropdownField #effect-in_drop"));
+        }
+
         // J31: Chart/Show lists the charts of the scene; the one shown is the one Chart Edit then edits.
         [Fact]
         public void ChartShowBringsTheChosenChartForward()
