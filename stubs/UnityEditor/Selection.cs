@@ -1,6 +1,6 @@
 // Stand-in for UnityEditor.Selection: the editor's selected objects, set by the program or by the
 // run's `select NAME...` command (a scene GameObject found by name or path, or a prefab asset by
-// its "Assets/....prefab" path; no name clears it).
+// its "Assets/....prefab" path; no name clears it). `transforms` keeps, as Unity's, only the top-level scene objects.
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -19,7 +19,15 @@ namespace UnityEditor
 
         public static GameObject[] gameObjects => selected.Where(go => go != null).ToArray();
 
-        public static Transform[] transforms => gameObjects.Select(go => go.transform).ToArray();
+        /// <summary>As in Unity, the top-level selection without prefab assets: a selected child of a selected object is left out.</summary>
+        public static Transform[] transforms
+        {
+            get
+            {
+                var scene = gameObjects.Where(go => !PrefabUtility.IsPartOfPrefabAsset(go)).Select(go => go.transform).ToArray();
+                return scene.Where(t => !scene.Any(p => p != t && t.IsChildOf(p))).ToArray();
+            }
+        }
 
         [Command("select")]
         static void Select(string[] args)

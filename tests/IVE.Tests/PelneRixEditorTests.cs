@@ -175,11 +175,12 @@ namespace IVE.Tests
             File.WriteAllText(Path.Combine(assets, "Vase.prefab"), "<GameObject name=\"Vase\"/>");
             File.WriteAllText(Path.Combine(assets, "Cup.prefab"), "<GameObject name=\"Cup\"/>");
             var output = Run(Setup + "menu LORLELOR_DB/Create Bundle/Object\nselect Assets/Props/Vase.prefab Assets/Props/Cup.prefab\n"
-                + "menu LORLELOR_DB/Create Bundle/Object\nclick view_menu\nclick Expand All\n" + Tick("Hall") + "click bundles_menu\nclick Load Selected\n"
+                + "menu LORLELOR_DB/Create Bundle/Object\nmenu LORLELOR_DB/CreatePrefab\nclick view_menu\nclick Expand All\n" + Tick("Hall") + "click bundles_menu\nclick Load Selected\n"
                 + "select Floor\nmenu LORLELOR_DB/Create Bundle/Scene\nselect Hall\nanswer yes\nmenu LORLELOR_DB/Create Bundle/Scene\n"
                 + "menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\ndump tree\n");
             Assert.Contains("menu: 'LORLELOR_DB/Create Bundle/Object' is disabled", output);
             Assert.Contains("  Object\\Vase\n  Object\\Cup\n  Created in database", output);
+            Assert.Contains("menu: 'LORLELOR_DB/CreatePrefab' is disabled", output);
             Assert.Contains("  It is not a root GameObject of the scene.", output);
             Assert.Contains("  Scene\\Hall\n  Created in database", output);
             foreach (var f in new[] { "Object/Vase/Vase", "Object/Cup/Cup.manifest", "Object/Cup/Cup.xml", "Scene/Hall/Hall",
@@ -207,8 +208,9 @@ namespace IVE.Tests
         public void K10_CreatePrefabsWithPivotAndCollider()
         {
             var output = Run("menu LORLELOR_DB/CreatePrefab\n" + Setup + Tick("Hall", "Lamp") + "click bundles_menu\nclick Load Selected\n"
-                + "menu LORLELOR_DB/Refresh all Bundles\nselect Hall Lamp\nmenu LORLELOR_DB/CreatePrefab\nset Pivot true\nset Collider Box\nclick Confirm\n");
+                + "menu LORLELOR_DB/Refresh all Bundles\nselect Hall Floor Lamp\nmenu LORLELOR_DB/CreatePrefab\nset Pivot true\nset Collider Box\nclick Confirm\n");
             Assert.Contains("menu: 'LORLELOR_DB/CreatePrefab' is disabled", output);
+            // Floor, a child of the selected Hall, is not a row of its own.
             Assert.Contains("  Created Assets/LORLELOR_Prefab/Hall.prefab\n  Created Assets/LORLELOR_Prefab/Lamp.prefab", output);
             var hall = File.ReadAllText(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Hall.prefab"));
             // Pivot at the centre of the bounds (0,0,0)-(2,3,0), and a box collider around them.
