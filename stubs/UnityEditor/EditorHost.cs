@@ -1,6 +1,6 @@
 // Not part of Unity's API: the editor's part of the stand-in host. It runs the [InitializeOnLoad]
 // static constructors of the program, answers `menu PATH` with the program's [MenuItem] of that
-// path (its validate method first), calls OnGUI of the open editor windows once a frame, sends the
+// path (its validate method first), calls Update and OnGUI of the open editor windows once a frame, sends the
 // keys of the frame to the focused element of the front window, and shows their UI Toolkit roots to
 // the UI commands (click, set, dump).
 using System;
@@ -38,7 +38,10 @@ namespace StandIn
                 Host.AfterFrame += () =>
                 {
                     foreach (var window in EditorWindow.Open.ToArray())
+                    {
+                        window.Call("Update");
                         window.Call("OnGUI");
+                    }
                     SendKeys();
                 };
                 Host.Surfaces.Add(new WindowSurface());

@@ -1,6 +1,6 @@
 // Stand-in for UnityEditor.EditorWindow: a window of the editor with its UI Toolkit root. Made by
 // CreateInstance (Awake, OnEnable); showing it (GetWindow, Show) calls its CreateGUI at once; the
-// editor host calls OnGUI once a frame; Close destroys it (OnDisable, OnDestroy). The open windows
+// editor host calls Update and OnGUI once a frame; Close destroys it (OnDisable, OnDestroy). The open windows
 // are listed for the UI commands (StandIn.EditorHost).
 using System;
 using System.Collections.Generic;
