@@ -47,7 +47,17 @@ namespace StandIn
                 Host.Surfaces.Add(new WindowSurface());
             }
             foreach (var type in Types().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
-                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            {
+                // As in the editor, a constructor that throws is logged and the editor goes on.
+                try
+                {
+                    RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                }
+                catch (TypeInitializationException e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
         }
 
         /// <summary>The keys pressed in the frame go to the focused element of the front-most window as KeyDownEvents.</summary>

@@ -225,6 +225,12 @@ namespace IVE.Tests
             var output = Run("menu LORLELOR_DB/Database/Tree View\nmenu LORLELOR_DB/Create Bundle/Scene\n");
             Assert.Contains("  To view the structure of a database, you must have previously performed the datatabase setup", output);
             Assert.Contains("  To create a bundle, you must have previously performed the database setup", output);
+            // A settings file that does not parse is logged at the start; the editor goes on and the setup writes a new one.
+            Directory.CreateDirectory(Path.Combine(root, "persistent"));
+            File.WriteAllText(Path.Combine(root, "persistent", "Settings.json"), "{bad");
+            output = Run("menu LORLELOR_DB/Database/Setup\nfile {db}\nclick browse_button\nanswer yes\nanswer no\nclick add_button\n");
+            Assert.Contains("[Exception] TypeInitializationException: The type initializer for 'PelneRix.Startup' threw an exception.", output);
+            Assert.Contains("\"Name\":\"Hall\"", Settings);
         }
 
         [Fact]
