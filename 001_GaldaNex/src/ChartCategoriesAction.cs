@@ -626,7 +626,7 @@ public class ChartCategoriesAction : BaseAction
 
         OriginalCluster = chartData.GetCurrentCluster();
 
-        if (OriginalCluster.Type == BelneTec.DataSetType.None)
+        if (OriginalCluster.Type != BelneTec.DataSetType.Graph && OriginalCluster.Type != BelneTec.DataSetType.Bar && OriginalCluster.Type != BelneTec.DataSetType.Pie)
         {
             return 0;
         }

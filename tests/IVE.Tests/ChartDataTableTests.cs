@@ -87,9 +87,12 @@ namespace IVE.Tests
             var output = Start("frames 40", "click chart-add-btn", "frames 2",
                 "set chart-name_field vendite", "click add-chart_btn", "frames 40",
                 "click chart-point-btn", "frames 5", "set title_field Nord", "click apply_btn", "frames 20",
-                "click add-point_btn", "frames 40");
+                "click add-point_btn", "frames 40", "click chart-categories-btn", "frames 5");
 
             Assert.Contains("Modifiche Effettuate!", output);
+            // Categories Edit refuses a stand chart with its message.
+            Assert.Contains("Operazioni applicabili solo a cluster di tipo Graph, Bar o Pie", output);
+            Assert.DoesNotContain("[Exception]", output);
             var rows = Rows("VENDITE");
             Assert.Equal("Nord", rows["Point[0].Title"]);
             Assert.True(rows.ContainsKey("Point[1].Title"));
