@@ -457,8 +457,8 @@ public class FitoutCarouselItemAction : BaseAction
 		OriginalItem.CopyFrom(newItem);
 		EditedItem = new GaldaNex.Item();
 		EditedItem.CopyFrom(newItem);
-		controller.ResetItem(EditedItem);
 		ItemListInit(newItem.id);
+		controller.ResetItem(EditedItem);
 		ItemAdded = true;
 	}
 	private void RemoveItem()

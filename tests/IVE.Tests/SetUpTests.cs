@@ -234,11 +234,15 @@ namespace IVE.Tests
                 + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 60; "
                 + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10; "
-                + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60");
+                + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60; "
+                + "click edit-item_tab; frames 2; dump select-item_drop; dump change-id_field");
 
             Assert.Contains("non e' presente nella Carousel List della vista corrente (Laterale)", output);
             Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
             Assert.Contains("Un oggetto con id logo", output);
+            // The item just added is the one the edit tab shows.
+            Assert.Contains("DropdownField #select-item_drop = Sedia", output);
+            Assert.Contains("TextField #change-id_field = Sedia", output);
             Assert.Equal(new[] { "Foto", "logo", "Sedia" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
         }
 
