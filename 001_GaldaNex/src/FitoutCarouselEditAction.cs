@@ -458,9 +458,9 @@ public class FitoutCarouselEditAction : BaseAction
         {
             EditedConfig.Set();
             var icxml = IVE_Main.manager.GetCurrentSceneCarouselElement();
-            var cfel = icxml.Element("config");
-            // Keep a single config element. The old one is dropped and the new one is added at the
-            // end of the carousel element.
+            var cfel = icxml.Elements("config").FirstOrDefault(x => (int?)x.Attribute("index") == EditedConfig.index);
+            // Keep a single config element of this index. The old one is dropped and the new one is
+            // added at the end of the carousel element.
             if (cfel != null) cfel.Remove(); //Delete config element
             icxml.Add(EditedConfig.GetElement()); //reinsert config element at end of xml
             // After this the originals match the edits, so Changes() returns false until the next
