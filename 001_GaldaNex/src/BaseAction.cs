@@ -367,10 +367,8 @@ public class BaseAction : MonoBehaviour
         {
             return;
         }
-        // Reads the index back from the id built in VideoSelection; int.Parse throws if the rest
-        // is not a number.
-        string id = OriginalItem.id.Replace("video_source_", "");
-        VideoSelection(int.Parse(id));
+        // Reads the device index back from the path, where VideoSelection and the loader keep it.
+        VideoSelection(int.Parse(OriginalItem.path));
     }
     protected void NdiSelection(string value)
     {

@@ -91,7 +91,7 @@ namespace IVE.Tests
             var output = Start("click setup-scene-item-btn; frames 2; click item-action_btn; set item-type_drop NDI; click item-action_btn; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; set item-id_field Marchio; click item-action_btn; frames 30; "
                 + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60; "
-                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; "
+                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; click reset_btn; frames 2; "
                 + $"click add-item_tab; set item-type_drop BOOK; file {folder}/Media/libro.xml; click item-browse_btn; click item-action_btn; frames 60", "Cam A");
 
             Assert.Contains("Selezionare un file", output);
@@ -99,6 +99,7 @@ namespace IVE.Tests
             Assert.Contains("Aggiunto l'oggetto Marchio alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto clip alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto libro alla scena Studio", output);
+            Assert.DoesNotContain("[Exception]", output);
             var items = Scene("Studio").Element("object3d").Elements("item").ToList();
             Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip", "Cam A", "libro" }, items.Select(x => (string)x.Attribute("id")));
             Assert.Equal(new[] { "IMAGE", "MOVIE", "VIDEO", "BOOK" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
