@@ -91,7 +91,7 @@ namespace IVE.Tests
             var output = Start("click setup-scene-item-btn; frames 2; click item-action_btn; set item-type_drop NDI; click item-action_btn; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; set item-id_field Marchio; click item-action_btn; frames 30; "
                 + $"click add-item_tab; set item-type_drop MOVIE; file {folder}/Media/clip.mp4; click item-browse_btn; click item-action_btn; frames 60; "
-                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; "
+                + $"click add-item_tab; set item-type_drop VIDEO; click item-action_btn; frames 30; click reset_btn; frames 2; "
                 + $"click add-item_tab; set item-type_drop BOOK; file {folder}/Media/libro.xml; click item-browse_btn; click item-action_btn; frames 60", "Cam A");
 
             Assert.Contains("Selezionare un file", output);
@@ -99,6 +99,7 @@ namespace IVE.Tests
             Assert.Contains("Aggiunto l'oggetto Marchio alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto clip alla scena Studio", output);
             Assert.Contains("Aggiunto l'oggetto libro alla scena Studio", output);
+            Assert.DoesNotContain("[Exception]", output);
             var items = Scene("Studio").Element("object3d").Elements("item").ToList();
             Assert.Equal(new[] { "Logo", "Clip", "Marchio", "clip", "Cam A", "libro" }, items.Select(x => (string)x.Attribute("id")));
             Assert.Equal(new[] { "IMAGE", "MOVIE", "VIDEO", "BOOK" }, items.Skip(2).Select(x => (string)x.Attribute("type")));
@@ -211,7 +212,8 @@ namespace IVE.Tests
             var output = Start("click setup-carousel-btn; frames 2; set select-carousel_drop Ruota; frames 2; dump WindowTitle; "
                 + "set carouselname_field Giostra; click apply_btn; frames 2; answer no; click remove-carousel_btn; frames 2; "
                 + "click nextcarousel_btn; frames 2; dump WindowTitle; click addcarousel_btn; frames 2; dump WindowTitle; "
-                + "set select-carousel_drop Ruota; frames 2; answer yes; click remove-carousel_btn; frames 2");
+                + "set select-carousel_drop Ruota; frames 2; answer yes; click remove-carousel_btn; frames 2; "
+                + "set select-carousel_drop Giostra; frames 2; click nextconfiguration_btn; frames 2; click apply_btn; frames 2");
 
             Assert.Contains("Label #WindowTitle \"Carousel: Ruota; Config: 0\"", output);
             Assert.Contains("Esiste gia' un Carousel di nome Giostra", output);
@@ -224,6 +226,8 @@ namespace IVE.Tests
             Assert.StartsWith("Carousel_", ids.Skip(1).Single());
             Assert.All(scene.Element("Views").Elements("view"), v => Assert.Contains(ids[1], Ids(v, "carousel")));
             Assert.DoesNotContain("Ruota", scene.Element("Views").ToString());
+            // Applying the second configuration keeps the first one.
+            Assert.Equal(new[] { "0", "1" }, scene.Element("Carousels").Element("carousel").Elements("config").Select(x => (string)x.Attribute("index")).OrderBy(x => x));
         }
 
         [Fact]
@@ -234,11 +238,15 @@ namespace IVE.Tests
                 + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 60; "
                 + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10; "
-                + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60");
+                + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60; "
+                + "click edit-item_tab; frames 2; dump select-item_drop; dump change-id_field");
 
             Assert.Contains("non e' presente nella Carousel List della vista corrente (Laterale)", output);
             Assert.Contains("Aggiunto l'oggetto logo al carousel Giostra", output);
             Assert.Contains("Un oggetto con id logo", output);
+            // The item just added is the one the edit tab shows.
+            Assert.Contains("DropdownField #select-item_drop = Sedia", output);
+            Assert.Contains("TextField #change-id_field = Sedia", output);
             Assert.Equal(new[] { "Foto", "logo", "Sedia" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
         }
 
