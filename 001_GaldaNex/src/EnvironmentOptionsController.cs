@@ -268,7 +268,11 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
             if (editedLight >= 0)
                 OnLightNameChanged?.Invoke(evt.newValue, editedLight);
         });
-        Drop("light-type_drop", value => OnLightTypeChanged?.Invoke(value, editedLight));
+        Drop("light-type_drop", value =>
+        {
+            OnLightTypeChanged?.Invoke(value, editedLight);
+            SetLightComponent(environment.Lights[editedLight]);
+        });
         ColorBox("light-color", value => OnLightColorChanged?.Invoke(value, editedLight));
         Slider("light-intensity_slider", value => OnIntensityChanged?.Invoke(value, editedLight));
         Float("light-range_field", value => OnRangeChanged?.Invoke(value, editedLight));

@@ -33,18 +33,21 @@ namespace IVE.Tests
 
         static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
 
-        // J42: the camera's far plane and a new light with its intensity are applied and saved in the scene.
+        // J42: the camera's far plane and a new light with its intensity, made a spot light with its range (the
+        // range field is enabled by the type), are applied and saved in the scene.
         [Fact]
         public void EnvironmentOptionsSaveTheCameraAndANewLight()
         {
             Start("click opt-environment-btn", "frames 3", "set far_field 500", "click lights_tab", "frames 1",
-                "click add-light_btn", "frames 2", "set light-intensity_slider 2", "click apply-changes-button", "frames 3");
+                "click add-light_btn", "frames 2", "set light-intensity_slider 2",
+                "set light-type_drop Spot", "set light-range_field 25", "click apply-changes-button", "frames 3");
 
             var environment = XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("environment").Single();
             Assert.Equal("500", (string)environment.Element("camera").Attribute("far"));
             var light = environment.Element("Lights").Element("light");
             Assert.Equal("Light_01", (string)light.Attribute("name"));
             Assert.Equal("2.00", (string)light.Attribute("intensity"));
+            Assert.Equal("Spot 25", $"{light.Attribute("type").Value} {light.Attribute("range").Value}");
         }
 
         // J43: the effect panels opened from the environment options edit the scene's profile, also after an Apply; it is read back at the next start.
