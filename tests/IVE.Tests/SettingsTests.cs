@@ -109,6 +109,17 @@ namespace IVE.Tests
             Assert.Contains("\"Avvia/ferma la registrazione\"", output);
         }
 
+        // J52: the free frame rate and size of the recording start at 30 fps and 1920x1080 and go up to 120 fps.
+        [Fact]
+        public void RecordingFreeRateAndSizeShowTheirValues()
+        {
+            var output = Start(Settings("Recording").Concat(new[] { "set frameRateMode FREE", "set sizeMode FREE", "dump BodyWindow", "set framerate 200", "dump framerate" }).ToArray());
+
+            var sliders = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("SliderInt #")).ToArray();
+            Assert.Equal(new[] { "SliderInt #framerate = 30", "SliderInt #width = 1920", "SliderInt #height = 1080" }, sliders.Take(3));
+            Assert.Equal("SliderInt #framerate = 120", sliders.Last());
+        }
+
         // J48: applied options are kept for the next start of the program and shown again there.
         [Fact]
         public void MiscellaneousOptionsAreKeptForTheNextStart()
