@@ -16,7 +16,7 @@ namespace IVE.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // A scene with two views and the given items and timelines, named by the settings of the working folder.
+        // A scene with two views and the given items, timelines and splines, named by the settings of the working folder.
         string Environment(params XElement[] content)
         {
             var timelines = content.Where(x => x.Name == "timeline");
@@ -28,7 +28,7 @@ namespace IVE.Tests
                 new XElement("scene", new XAttribute("id", "Studio"),
                     new XElement("object3d", content.Where(x => x.Name == "item")), new XElement("Carousels"),
                     new XElement("Views", View("Frontale", "(0.000, 1.600, -8.000)"), View("Laterale", "(5.000, 1.600, -5.000)")),
-                    new XElement("Timelines", timelines), new XElement("Splines"))).Save(file);
+                    new XElement("Timelines", timelines), new XElement("Splines", content.Where(x => x.Name == "spline")))).Save(file);
             PlayerRun.Settings(folder, file);
             return file;
         }
@@ -338,6 +338,22 @@ namespace IVE.Tests
             Assert.Equal("PINGPONG Spline VoloLookAt", $"{spline.Attribute("mode").Value} {spline.Element("lookAt").Attribute("mode").Value} {spline.Element("lookAt").Attribute("spline").Value}");
             Assert.Equal(new[] { "(-2.000, 1.600, -4.000)", "(1.000, 2.600, -3.000)", "(2.000, 1.600, -4.000)", "(0.000, 1.600, -8.000)" },
                 spline.Descendants("point").Select(p => p.Attribute("position").Value));
+        }
+
+        // J38: a 20 s spline opened, its options edited (the mode) and applied, saved: it keeps its length.
+        [Fact]
+        public void SplineOptionsKeepALongSplineLength()
+        {
+            XElement Point(string x) => new XElement("point", new XAttribute("position", $"({x}, 1.600, -4.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"));
+            var file = Environment(new XElement("spline", new XAttribute("id", "Volo"), new XAttribute("item", "Camera"), new XAttribute("time", "20.0"),
+                new XAttribute("mode", "ONCE"), new XAttribute("speed", "TIME"), new XAttribute("loop", "false"), new XAttribute("laps", "1"),
+                new XElement("lookAt", new XAttribute("mode", "None")), new XElement("path", new XAttribute("type", "Free"), Point("-2.000"), Point("2.000"))));
+
+            Start("frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nset open-drop Volo\nframes 5\nclick Spline-Camera_Free-edit\nframes 5\n"
+                + "set spline-mode-drop LOOP\nclick apply-change-btn\nframes 5\nclick save-btn\nframes 5\n");
+
+            var spline = XElement.Load(file).Descendants("spline").Single();
+            Assert.Equal("LOOP 20.0", $"{spline.Attribute("mode").Value} {spline.Attribute("time").Value}");
         }
 
         // J38: a circle spline has its points on the circle: adding one is refused.
