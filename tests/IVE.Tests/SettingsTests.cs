@@ -120,16 +120,19 @@ namespace IVE.Tests
             Assert.Equal("SliderInt #framerate = 120", sliders.Last());
         }
 
-        // J48: applied options are kept for the next start of the program and shown again there.
+        // J48: applied options (a logo's size among them) are kept for the next start of the program and shown again there.
         [Fact]
         public void MiscellaneousOptionsAreKeptForTheNextStart()
         {
-            Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "set vsync_toggle true", "set onCloseReset_toggle true", "click apply-changes-button", "frames 2" }).ToArray());
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i color=s=64x32 -frames:v 1 logo.png") { WorkingDirectory = folder, UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            Start(Settings("Miscellaneous").Concat(new[] { "file " + Path.Combine(folder, "logo.png"), "click logo-container_browse", "frames 2", "set logo-size 300", "frames 2",
+                "click others_tab", "set vsync_toggle true", "set onCloseReset_toggle true", "click apply-changes-button", "frames 2" }).ToArray());
 
-            var output = Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "dump vsync_toggle", "dump onCloseReset_toggle" }).ToArray());
+            var output = Start(Settings("Miscellaneous").Concat(new[] { "dump logo-size", "click others_tab", "dump vsync_toggle", "dump onCloseReset_toggle" }).ToArray());
 
-            var toggles = output.Split('\n').Where(l => l.Contains("#vsync_toggle") || l.Contains("#onCloseReset_toggle")).Select(l => l.Trim()).ToArray();
-            Assert.Equal(new[] { "Toggle #vsync_toggle = True", "Toggle #onCloseReset_toggle = True" }, toggles);
+            var values = output.Split('\n').Where(l => l.Contains("#logo-size") || l.Contains("#vsync_toggle") || l.Contains("#onCloseReset_toggle")).Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "SliderInt #logo-size = 300", "Toggle #vsync_toggle = True", "Toggle #onCloseReset_toggle = True" }, values);
         }
     }
 }
