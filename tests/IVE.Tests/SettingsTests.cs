@@ -57,10 +57,27 @@ namespace IVE.Tests
             var panels = new[] { "click opt-environment-btn", "frames 3", "click postprocess_tab", "frames 1", "click Bloom_btn", "frames 2" };
             Start(panels.Concat(new[] { "set activate true", "click apply", "frames 3", "set SoftKnee 0.8", "click Vignette_btn", "frames 2", "set activate true", "click apply", "frames 3" }).ToArray());
 
-            var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate" }).ToArray());
+            var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate",
+                "click ScreenSpaceReflections_btn", "frames 2", "set preset Custom", "dump maximumIterationCount" }).ToArray());
 
             var values = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Toggle #activate") || l.StartsWith("Slider #SoftKnee")).ToArray();
             Assert.Equal(new[] { "Toggle #activate = True", "Slider #SoftKnee = 0.8", "Toggle #activate = True", "Toggle #activate = False" }, values);
+            // The reflections' own iteration count (16) is shown in the Custom preset.
+            Assert.Contains("SliderInt #maximumIterationCount = 16", output);
+        }
+
+        // J40: the audio meter shows the scene's saved overall gain, a cut (below 0 dB) too.
+        [Fact]
+        public void AudioMeterShowsTheSavedOverallCut()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            var environment = XElement.Load(file);
+            environment.Element("scene").Add(new XElement("Loudness", new XAttribute("overallGain", "-6.5")));
+            environment.Save(file);
+
+            var output = Start(Settings("Audio Meter").Concat(new[] { "dump OverallVolume" }).ToArray());
+
+            Assert.Contains("Slider #OverallVolume = -6.5", output);
         }
 
         // J44, J45: the chosen frame rate and interface size are ticked again at the next start.
