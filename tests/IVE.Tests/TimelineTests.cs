@@ -172,16 +172,17 @@ namespace IVE.Tests
             Assert.Equal("MeshRenderer Material ReverseDissolveUnlit", $"{evt.Attribute("component").Value} {evt.Attribute("field").Value} {evt.Attribute("value").Value}");
         }
 
-        // J37: the overlay's text, in the font of the font list, is saved and shown in the overlay while the
+        // J37: the overlay's text, in the font of the font list, and its background's width are saved and the text shown in the overlay while the
         // timeline plays; the saved timeline, opened and played again, shows it in the player output's overlay.
         [Fact]
         public void OverlayTextIsShownWhilePlayingAndSaved()
         {
             var file = Environment();
 
-            var output = Start(OverlayEvent + "click play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
+            var output = Start(OverlayEvent.Replace("Buonasera\n", "Buonasera\nset rect-start-width 1000\n") + "click play_btn\nframes 75\ndump Text\nframes 60\nclick save-btn\nframes 10\n");
 
             Assert.Contains("Label #Text \"Buonasera\"", output);
+            Assert.Equal("(x:0.00, y:980.00, width:1000.00, height:80.00)", (string)XElement.Load(file).Descendants("OverlayBackground").Single().Attribute("startDimension"));
             var text = XElement.Load(file).Descendants("OverlayText").Single();
             Assert.Equal("Buonasera", (string)text.Attribute("text"));
             Assert.Equal("Lato-Regular SDF", (string)text.Attribute("fontName"));
