@@ -33,18 +33,21 @@ namespace IVE.Tests
 
         static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
 
-        // J42: the camera's far plane and a new light with its intensity are applied and saved in the scene.
+        // J42: the camera's far plane and a new light with its intensity, made a spot light with its range (the
+        // range field is enabled by the type), are applied and saved in the scene.
         [Fact]
         public void EnvironmentOptionsSaveTheCameraAndANewLight()
         {
             Start("click opt-environment-btn", "frames 3", "set far_field 500", "click lights_tab", "frames 1",
-                "click add-light_btn", "frames 2", "set light-intensity_slider 2", "click apply-changes-button", "frames 3");
+                "click add-light_btn", "frames 2", "set light-intensity_slider 2",
+                "set light-type_drop Spot", "set light-range_field 25", "click apply-changes-button", "frames 3");
 
             var environment = XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("environment").Single();
             Assert.Equal("500", (string)environment.Element("camera").Attribute("far"));
             var light = environment.Element("Lights").Element("light");
             Assert.Equal("Light_01", (string)light.Attribute("name"));
             Assert.Equal("2.00", (string)light.Attribute("intensity"));
+            Assert.Equal("Spot 25", $"{light.Attribute("type").Value} {light.Attribute("range").Value}");
         }
 
         // J43: the effect panels opened from the environment options edit the scene's profile, also after an Apply; it is read back at the next start.
@@ -54,10 +57,27 @@ namespace IVE.Tests
             var panels = new[] { "click opt-environment-btn", "frames 3", "click postprocess_tab", "frames 1", "click Bloom_btn", "frames 2" };
             Start(panels.Concat(new[] { "set activate true", "click apply", "frames 3", "set SoftKnee 0.8", "click Vignette_btn", "frames 2", "set activate true", "click apply", "frames 3" }).ToArray());
 
-            var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate" }).ToArray());
+            var output = Start(panels.Concat(new[] { "dump activate", "dump SoftKnee", "click Vignette_btn", "frames 2", "dump activate", "click Grain_btn", "frames 2", "dump activate",
+                "click ScreenSpaceReflections_btn", "frames 2", "set preset Custom", "dump maximumIterationCount" }).ToArray());
 
             var values = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Toggle #activate") || l.StartsWith("Slider #SoftKnee")).ToArray();
             Assert.Equal(new[] { "Toggle #activate = True", "Slider #SoftKnee = 0.8", "Toggle #activate = True", "Toggle #activate = False" }, values);
+            // The reflections' own iteration count (16) is shown in the Custom preset.
+            Assert.Contains("SliderInt #maximumIterationCount = 16", output);
+        }
+
+        // J40: the audio meter shows the scene's saved overall gain, a cut (below 0 dB) too.
+        [Fact]
+        public void AudioMeterShowsTheSavedOverallCut()
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            var environment = XElement.Load(file);
+            environment.Element("scene").Add(new XElement("Loudness", new XAttribute("overallGain", "-6.5")));
+            environment.Save(file);
+
+            var output = Start(Settings("Audio Meter").Concat(new[] { "dump OverallVolume" }).ToArray());
+
+            Assert.Contains("Slider #OverallVolume = -6.5", output);
         }
 
         // J44, J45: the chosen frame rate and interface size are ticked again at the next start.
@@ -106,16 +126,30 @@ namespace IVE.Tests
             Assert.Contains("\"Avvia/ferma la registrazione\"", output);
         }
 
-        // J48: applied options are kept for the next start of the program and shown again there.
+        // J52: the free frame rate and size of the recording start at 30 fps and 1920x1080 and go up to 120 fps.
+        [Fact]
+        public void RecordingFreeRateAndSizeShowTheirValues()
+        {
+            var output = Start(Settings("Recording").Concat(new[] { "set frameRateMode FREE", "set sizeMode FREE", "dump BodyWindow", "set framerate 200", "dump framerate" }).ToArray());
+
+            var sliders = output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("SliderInt #")).ToArray();
+            Assert.Equal(new[] { "SliderInt #framerate = 30", "SliderInt #width = 1920", "SliderInt #height = 1080" }, sliders.Take(3));
+            Assert.Equal("SliderInt #framerate = 120", sliders.Last());
+        }
+
+        // J48: applied options (a logo's size among them) are kept for the next start of the program and shown again there.
         [Fact]
         public void MiscellaneousOptionsAreKeptForTheNextStart()
         {
-            Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "set vsync_toggle true", "set onCloseReset_toggle true", "click apply-changes-button", "frames 2" }).ToArray());
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -f lavfi -i color=s=64x32 -frames:v 1 logo.png") { WorkingDirectory = folder, UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            Start(Settings("Miscellaneous").Concat(new[] { "file " + Path.Combine(folder, "logo.png"), "click logo-container_browse", "frames 2", "set logo-size 300", "frames 2",
+                "click others_tab", "set vsync_toggle true", "set onCloseReset_toggle true", "click apply-changes-button", "frames 2" }).ToArray());
 
-            var output = Start(Settings("Miscellaneous").Concat(new[] { "click others_tab", "dump vsync_toggle", "dump onCloseReset_toggle" }).ToArray());
+            var output = Start(Settings("Miscellaneous").Concat(new[] { "dump logo-size", "click others_tab", "dump vsync_toggle", "dump onCloseReset_toggle" }).ToArray());
 
-            var toggles = output.Split('\n').Where(l => l.Contains("#vsync_toggle") || l.Contains("#onCloseReset_toggle")).Select(l => l.Trim()).ToArray();
-            Assert.Equal(new[] { "Toggle #vsync_toggle = True", "Toggle #onCloseReset_toggle = True" }, toggles);
+            var values = output.Split('\n').Where(l => l.Contains("#logo-size") || l.Contains("#vsync_toggle") || l.Contains("#onCloseReset_toggle")).Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "SliderInt #logo-size = 300", "Toggle #vsync_toggle = True", "Toggle #onCloseReset_toggle = True" }, values);
         }
     }
 }
