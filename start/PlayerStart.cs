@@ -143,6 +143,9 @@ namespace IVEStart
                 mixer.AddGroup(group);
             Set("Recording", "RecordingManager", "MainMixer", mixer);
             Set("Performer/DeckardChromaKey", "DeckardChromaKey", "projectionPlane", objects["Performer/DeckardChromaKey/ProjectionPlane"].transform);
+            // The chroma-key asset's key material and its colour-correction pass, as the scene holds them (placeholders: no art is shipped).
+            Set("Performer/DeckardChromaKey", "DeckardChromaKey", "chromaMat", new Material(Shader.Find("ChromaKey")) { name = "ChromaKey" });
+            Set("Performer/DeckardChromaKey", "DeckardChromaKey", "filterPasses", new List<Material> { new Material(Shader.Find("ColorCorrection")) { name = "ColorCorrection" } });
             // The performer's image type shows one of the silhouettes (a placeholder material).
             var silhouette = Resources.Load<Material>("Silhouette");
             silhouette.mainTexture = new Texture2D(512, 1024);

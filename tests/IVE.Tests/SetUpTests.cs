@@ -238,6 +238,7 @@ namespace IVE.Tests
                 + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-carousel-item-btn; frames 2; "
                 + $"set item-type_drop IMAGE; file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 60; "
                 + $"file {folder}/Media/logo.png; click item-browse_btn; click item-action_btn; frames 10; "
+                + $"set item-type_drop BOOK; file {folder}/Media/libro.xml; click item-browse_btn; click item-action_btn; frames 60; "
                 + $"set item-type_drop DATABASE; file {folder}/Database/Object/Sedia; click item-browse_btn; click item-action_btn; frames 60; "
                 + "click edit-item_tab; frames 2; dump select-item_drop; dump change-id_field");
 
@@ -247,14 +248,14 @@ namespace IVE.Tests
             // The item just added is the one the edit tab shows.
             Assert.Contains("DropdownField #select-item_drop = Sedia", output);
             Assert.Contains("TextField #change-id_field = Sedia", output);
-            Assert.Equal(new[] { "Foto", "logo", "Sedia" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
+            Assert.Equal(new[] { "Foto", "logo", "libro", "Sedia" }, Ids(Scene("Studio").Element("Carousels").Element("carousel"), "item"));
         }
 
         [Fact]
         public void PerformersAreAddedToTwoViewsAndAnotherViewTakesOneInViewEdit()
         {
             var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; "
-                + "click apply_btn; frames 3; answer no; click remove-performer_btn; frames 2; "
+                + "set performer-type-drop DCK_LIVECAMERA; frames 5; click apply_btn; frames 3; answer no; click remove-performer_btn; frames 2; "
                 + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; "
                 + "set performer-name-field Ospite; set select-performer-drop Conduttore; frames 2; answer no; "
                 + "click setup-view-btn; frames 2; set select-view_drop Laterale; set performer_drop Conduttore; click apply_btn; frames 2", "Cam A");
@@ -264,6 +265,7 @@ namespace IVE.Tests
             Assert.Contains("Non puoi cambiare il Performer mentre vi sono modifiche in corso.", output);
             Assert.Contains("Salvata la vista Laterale", output);
             var scene = Scene("Studio");
+            Assert.DoesNotContain("Exception", output);
             Assert.Equal("Conduttore", (string)scene.Element("performer").Attribute("name"));
             Assert.All(scene.Element("Views").Elements("view"), v => Assert.Equal("0", (string)v.Element("performer").Attribute("index")));
         }
