@@ -7,7 +7,7 @@ using UnityEngine.UIElements;
 /// Edits a chart (cluster): name, title, data link and row step, placement, the stand format of
 /// InfoStand charts and the font; Apply, Reset and Remove.
 /// </summary>
-public class ChartEditController : UIBaseController<BelneTec.Cluster>
+public class ChartEditController : FontEditingController<BelneTec.Cluster>
 {
     /// <summary>
     /// The stand format controls (minimum, maximum, decimals, relative, percentage), also used by
@@ -69,7 +69,6 @@ public class ChartEditController : UIBaseController<BelneTec.Cluster>
     private SliderInt RowStepSlider;
     private Slider ScaleSlider, StepSlider, EccentricitySlider;
     private VisualElement InfostandContainer;
-    private FontEditorController fontEditor;
 
     #region Events
     public event Action<string> OnNameFieldChanged;
@@ -85,25 +84,6 @@ public class ChartEditController : UIBaseController<BelneTec.Cluster>
     public event Action OnApplytBtn;
     public event Action OnResetBtn;
     public event Action OnRemoveBtn;
-
-    public event Action<int> OnFontSizeSliderChanged;
-    public event Action<int> OnChartSpacingSliderChanged;
-    public event Action<int> OnWorldSpacingSliderChanged;
-    public event Action<FontStyles, bool> OnFontStyleBBtn;
-    public event Action<FontStyles, bool> OnFontStyleIBtn;
-    public event Action<FontStyles, bool> OnFontStyleUBtn;
-    public event Action<FontStyles, bool> OnFontStyleSCBtn;
-    public event Action<FontStyles, bool> OnFontStyleABBtn;
-    public event Action<FontStyles, bool> OnFontStyleABLowerBtn;
-    public event Action<Color> OnFontPickerChanged;
-    public event Action<bool> OnGradientToggleValueChanged;
-    public event Action<Color> OnTopLeftGradientPickerChanged, OnTopRightGradientPickerChanged, OnBottonLeftGradientPickerChanged, OnBottonRightGradientPickerChanged;
-    public event Action<bool> OnOutlineToggleValueChanged;
-    public event Action<Color> OnOutlinePickerChanged;
-    public event Action<float> OnOutlineThicknessSliderChanged;
-    public event Action<bool> OnUnderlayToggleValueChanged;
-    public event Action<Color> OnUnderlayPickerChanged;
-    public event Action<float> OnUnderlaySoftnessSliderChanged;
     #endregion
 
     public override string Name => "ChartEdit";
@@ -170,28 +150,7 @@ public class ChartEditController : UIBaseController<BelneTec.Cluster>
         InfostandContainer = root.Q<VisualElement>("infostand-container");
         Infostand.Init(InfostandContainer);
 
-        fontEditor = new FontEditorController(root.Q<VisualElement>("FontEditor"), this);
-        fontEditor.OnFontSizeSliderChanged += (value) => OnFontSizeSliderChanged?.Invoke(value);
-        fontEditor.OnChartSpacingSliderChanged += (value) => OnChartSpacingSliderChanged?.Invoke(value);
-        fontEditor.OnWorldSpacingSliderChanged += (value) => OnWorldSpacingSliderChanged?.Invoke(value);
-        fontEditor.OnFontStyleBBtn += (style, value) => OnFontStyleBBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleIBtn += (style, value) => OnFontStyleIBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleUBtn += (style, value) => OnFontStyleUBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleSCBtn += (style, value) => OnFontStyleSCBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleABBtn += (style, value) => OnFontStyleABBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleABLowerBtn += (style, value) => OnFontStyleABLowerBtn?.Invoke(style, value);
-        fontEditor.OnFontPickerChanged += (value) => OnFontPickerChanged?.Invoke(value);
-        fontEditor.OnGradientToggleValueChanged += (value) => OnGradientToggleValueChanged?.Invoke(value);
-        fontEditor.OnTopLeftGradientPickerChanged += (value) => OnTopLeftGradientPickerChanged?.Invoke(value);
-        fontEditor.OnTopRightGradientPickerChanged += (value) => OnTopRightGradientPickerChanged?.Invoke(value);
-        fontEditor.OnBottonLeftGradientPickerChanged += (value) => OnBottonLeftGradientPickerChanged?.Invoke(value);
-        fontEditor.OnBottonRightGradientPickerChanged += (value) => OnBottonRightGradientPickerChanged?.Invoke(value);
-        fontEditor.OnOutlineToggleValueChanged += (value) => OnOutlineToggleValueChanged?.Invoke(value);
-        fontEditor.OnOutlinePickerChanged += (value) => OnOutlinePickerChanged?.Invoke(value);
-        fontEditor.OnOutlineThicknessSliderChanged += (value) => OnOutlineThicknessSliderChanged?.Invoke(value);
-        fontEditor.OnUnderlayToggleValueChanged += (value) => OnUnderlayToggleValueChanged?.Invoke(value);
-        fontEditor.OnUnderlayPickerChanged += (value) => OnUnderlayPickerChanged?.Invoke(value);
-        fontEditor.OnUnderlaySoftnessSliderChanged += (value) => OnUnderlaySoftnessSliderChanged?.Invoke(value);
+        InitFontEditor(root);
 
         root.Q<Button>("apply_btn").RegisterCallback<ClickEvent>((evt) => OnApplytBtn?.Invoke());
         root.Q<Button>("reset_btn").RegisterCallback<ClickEvent>((evt) => OnResetBtn?.Invoke());

@@ -7,7 +7,7 @@ using UnityEngine.UIElements;
 /// Edits the points (stands) of an InfoStand chart: the point and its sub-type, title, image,
 /// value, colour, offset and font, plus moving it left or right, adding and removing points.
 /// </summary>
-public class ChartPointsController : UIBaseController<BelneTec.StandPoint>
+public class ChartPointsController : FontEditingController<BelneTec.StandPoint>
 {
     [SerializeField] private UIDocument document;
     [SerializeField] private WindowController windowController;
@@ -17,7 +17,6 @@ public class ChartPointsController : UIBaseController<BelneTec.StandPoint>
     private VisualElement DataColorPickerBox;
     private Button RemoveBtn;
     private string RemoveBtnTemplate;
-    private FontEditorController fontEditor;
 
     #region Events
     public event Action OnOpenFSBtn;
@@ -33,25 +32,6 @@ public class ChartPointsController : UIBaseController<BelneTec.StandPoint>
     public event Action OnMoveRightBtn;
     public event Action<Vector3> OnPositionChanged;
     public event Action<bool> OnCoordinateButtonClicked;
-
-    public event Action<int> OnFontSizeSliderChanged;
-    public event Action<int> OnChartSpacingSliderChanged;
-    public event Action<int> OnWorldSpacingSliderChanged;
-    public event Action<FontStyles, bool> OnFontStyleBBtn;
-    public event Action<FontStyles, bool> OnFontStyleIBtn;
-    public event Action<FontStyles, bool> OnFontStyleUBtn;
-    public event Action<FontStyles, bool> OnFontStyleSCBtn;
-    public event Action<FontStyles, bool> OnFontStyleABBtn;
-    public event Action<FontStyles, bool> OnFontStyleABLowerBtn;
-    public event Action<Color> OnFontPickerChanged;
-    public event Action<bool> OnGradientToggleValueChanged;
-    public event Action<Color> OnTopLeftGradientPickerChanged, OnTopRightGradientPickerChanged, OnBottonLeftGradientPickerChanged, OnBottonRightGradientPickerChanged;
-    public event Action<bool> OnOutlineToggleValueChanged;
-    public event Action<Color> OnOutlinePickerChanged;
-    public event Action<float> OnOutlineThicknessSliderChanged;
-    public event Action<bool> OnUnderlayToggleValueChanged;
-    public event Action<Color> OnUnderlayPickerChanged;
-    public event Action<float> OnUnderlaySoftnessSliderChanged;
     #endregion
 
     public override string Name => "ChartPoints";
@@ -120,28 +100,7 @@ public class ChartPointsController : UIBaseController<BelneTec.StandPoint>
         positionVectorController.OnVectorChanged += (vector) => OnPositionChanged?.Invoke(vector);
         positionVectorController.OnCoordinateButtonClicked += (global) => OnCoordinateButtonClicked?.Invoke(global);
 
-        fontEditor = new FontEditorController(root.Q<VisualElement>("FontEditor"), this);
-        fontEditor.OnFontSizeSliderChanged += (value) => OnFontSizeSliderChanged?.Invoke(value);
-        fontEditor.OnChartSpacingSliderChanged += (value) => OnChartSpacingSliderChanged?.Invoke(value);
-        fontEditor.OnWorldSpacingSliderChanged += (value) => OnWorldSpacingSliderChanged?.Invoke(value);
-        fontEditor.OnFontStyleBBtn += (style, value) => OnFontStyleBBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleIBtn += (style, value) => OnFontStyleIBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleUBtn += (style, value) => OnFontStyleUBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleSCBtn += (style, value) => OnFontStyleSCBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleABBtn += (style, value) => OnFontStyleABBtn?.Invoke(style, value);
-        fontEditor.OnFontStyleABLowerBtn += (style, value) => OnFontStyleABLowerBtn?.Invoke(style, value);
-        fontEditor.OnFontPickerChanged += (value) => OnFontPickerChanged?.Invoke(value);
-        fontEditor.OnGradientToggleValueChanged += (value) => OnGradientToggleValueChanged?.Invoke(value);
-        fontEditor.OnTopLeftGradientPickerChanged += (value) => OnTopLeftGradientPickerChanged?.Invoke(value);
-        fontEditor.OnTopRightGradientPickerChanged += (value) => OnTopRightGradientPickerChanged?.Invoke(value);
-        fontEditor.OnBottonLeftGradientPickerChanged += (value) => OnBottonLeftGradientPickerChanged?.Invoke(value);
-        fontEditor.OnBottonRightGradientPickerChanged += (value) => OnBottonRightGradientPickerChanged?.Invoke(value);
-        fontEditor.OnOutlineToggleValueChanged += (value) => OnOutlineToggleValueChanged?.Invoke(value);
-        fontEditor.OnOutlinePickerChanged += (value) => OnOutlinePickerChanged?.Invoke(value);
-        fontEditor.OnOutlineThicknessSliderChanged += (value) => OnOutlineThicknessSliderChanged?.Invoke(value);
-        fontEditor.OnUnderlayToggleValueChanged += (value) => OnUnderlayToggleValueChanged?.Invoke(value);
-        fontEditor.OnUnderlayPickerChanged += (value) => OnUnderlayPickerChanged?.Invoke(value);
-        fontEditor.OnUnderlaySoftnessSliderChanged += (value) => OnUnderlaySoftnessSliderChanged?.Invoke(value);
+        InitFontEditor(root);
 
         root.Q<Button>("reset_btn").RegisterCallback<ClickEvent>((evt) => OnResetBtn?.Invoke());
         root.Q<Button>("apply_btn").RegisterCallback<ClickEvent>((evt) => OnApplyBtn?.Invoke());
