@@ -20,15 +20,7 @@ namespace IVE.Tests
             var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
             File.WriteAllBytes(Path.Combine(folder, "img", "uno.png"), png);
             File.WriteAllBytes(Path.Combine(folder, "img", "due.png"), png);
-            var file = Path.Combine(folder, "Studio.xml");
-            new XElement("IveSceneManager",
-                new XElement("VoiceCommand", "VoiceCommand"),
-                new XElement("scene", new XAttribute("id", "Studio"),
-                    new XElement("object3d"), new XElement("Carousels"),
-                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
-                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
-                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            PlayerRun.Settings(folder, file);
+            PlayerRun.StudioEnvironment(folder);
         }
 
         public void Dispose() => Directory.Delete(folder, true);

@@ -17,12 +17,7 @@ namespace IVE.Tests
         public ChartDataTableTests()
         {
             Directory.CreateDirectory(folder);
-            PlayerRun.Settings(folder, Path.Combine(folder, "Studio.xml"));
-            new XElement("IveSceneManager", new XElement("VoiceCommand", "VoiceCommand"),
-                new XElement("scene", new XAttribute("id", "Studio"), new XElement("object3d"), new XElement("Carousels"),
-                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
-                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
-                    new XElement("Timelines"), new XElement("Splines"))).Save(Path.Combine(folder, "Studio.xml"));
+            PlayerRun.StudioEnvironment(folder);
         }
 
         public void Dispose() => Directory.Delete(folder, true);

@@ -29,6 +29,22 @@ namespace IVE.Tests
             return settings;
         }
 
+        /// <summary>Writes Studio.xml into <paramref name="folder"/>, one scene Studio with the one view Frontale and
+        /// nothing in it, and the settings naming it; gives its path.</summary>
+        public static string StudioEnvironment(string folder)
+        {
+            var file = Path.Combine(folder, "Studio.xml");
+            new XElement("IveSceneManager",
+                new XElement("VoiceCommand", "VoiceCommand"),
+                new XElement("scene", new XAttribute("id", "Studio"),
+                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
+                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
+                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
+            Settings(folder, file);
+            return file;
+        }
+
         /// <summary>Runs the start; each (name, value) of <paramref name="environment"/> is set for it.</summary>
         public static string Start(string folder, string input, int seconds = 120, params (string name, string value)[] environment)
         {
