@@ -230,5 +230,21 @@ namespace IVE.Tests
             Assert.True(File.Exists(movie), output);
             Assert.DoesNotContain("Editing Environment", output);
         }
+
+        // J03: a file that cannot be read is reported and left as it is; a missing one is written as a starting environment.
+        [Fact]
+        public void OpenReportsAMalformedFileAndStartsAMissingOne()
+        {
+            var rotto = Path.Combine(folder, "Rotto.xml");
+            var assente = Path.Combine(folder, "Assente.xml");
+            File.WriteAllText(rotto, "<IveSceneManager><scene id=\"Studio\"><object3d>");
+
+            var output = Start($"file {rotto}", "click env-open-btn", "frames 60", $"file {assente}", "click Environment", "click Open", "frames 60", "dump MenuBar-container");
+
+            Assert.Contains("Non riesco a leggere il file " + rotto, output);
+            Assert.Equal("<IveSceneManager><scene id=\"Studio\"><object3d>", File.ReadAllText(rotto));
+            Assert.Equal(new[] { "Scene_1" }, SceneIds(assente));
+            Assert.Contains(Editing(assente), output);
+        }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IVE.Tests
 {
     // The player start as the README runs it: Start.exe player under mono in a working folder, with

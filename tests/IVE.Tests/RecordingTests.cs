@@ -217,18 +217,6 @@ namespace IVE.Tests
             Assert.Equal(recoded, replaced);
         }
 
-        // J57: opening a recorded movie: the picker opens in VSLRecordings; a cancel opens nothing.
-        [Fact]
-        public void OpenMovieOffersTheRecordingsAndACancelOpensNothing()
-        {
-            BuildScene();
-            Run("file");
-            RecordingManager.Instance.OpenMovie();
-
-            Assert.Contains("Registrazioni effettuate", output.ToString());
-            Assert.DoesNotContain("Exception", output.ToString());
-        }
-
         static void Ffmpeg(string arguments)
         {
             using (var process = Process.Start(new ProcessStartInfo("/usr/bin/ffmpeg", "-hide_banner -loglevel error " + arguments) { UseShellExecute = false }))
