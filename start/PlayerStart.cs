@@ -13,7 +13,7 @@ namespace IVEStart
     // objects that IVE_Main, UIManager, ActionManager, LogoController and the controllers look up, with the
     // serialized values they read, then runs the commands through the stand-in's frame loop: IVE_Main starts
     // as in Unity (Engine.Start("IVE_PLAYER"), the environment file named by the setting IveSceneManager).
-    // Components are found by type name; one whose class is not in the build yet is left out (noted on stderr).
+    // Components are found by type name; one whose class is not in the build is an error.
     public static class PlayerStart
     {
         // GameObject path (a {a,b} part gives one object each), then its components (a|b: the first in the build).
@@ -62,7 +62,6 @@ namespace IVEStart
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
-        static readonly SortedSet<string> missing = new SortedSet<string>();
 
         public static int Run(TextReader commands)
         {
@@ -74,7 +73,6 @@ namespace IVEStart
                     Environment.SetEnvironmentVariable(setting, device);
             types.Clear();
             objects.Clear();
-            missing.Clear();
             var program = Assembly.Load("IVE");
             var controller = program.GetType("IController");
             foreach (var assembly in new[] { program, typeof(GameObject).Assembly })
@@ -91,14 +89,9 @@ namespace IVEStart
             foreach (var file in Directory.GetFiles(uiDir, "*.uxml").OrderBy(f => f, StringComparer.Ordinal))
             {
                 var name = Path.GetFileNameWithoutExtension(file);
-                var type = Type(name + "Controller") ?? Type(name);
                 if (NotDocuments.Contains(name))
                     continue;
-                if (type == null)
-                {
-                    missing.Add(File.Exists(Path.Combine(Application.RepoRoot, "001_GaldaNex", "src", name + ".cs")) ? name : name + "Controller");
-                    continue;
-                }
+                var type = Type(name + "Controller") ?? Type(name) ?? throw new TypeLoadException($"IVE start: no class {name}Controller or {name} for the view {name}");
                 var go = Object("UIManager/" + name);
                 // The player output's overlay (PlayerOverlay) has a panel of its own, as the Overlay object has.
                 Document(go, name, name == "Logo" ? logo : name == "PlayerOverlay" ? Panel("PlayerOverlayPanelSettings") : ui);
@@ -118,8 +111,8 @@ namespace IVEStart
                 Add(go, type.Name);
             }
             Document(Object("UIManager/Templates"), "Templates", ui).enabled = false;
-            if (Add(Object("UIManager/Overlay"), "OverlayController"))
-                Document(objects["UIManager/Overlay"], null, Panel("OverlayPanelSettings"));
+            Add(Object("UIManager/Overlay"), "OverlayController");
+            Document(objects["UIManager/Overlay"], null, Panel("OverlayPanelSettings"));
 
             // Serialized references: each component's empty fields of a component type get the one on its object
             // or below it; the values the scene sets besides.
@@ -166,8 +159,6 @@ namespace IVEStart
                 objects["Main/Axes/Arrow-" + axis].transform.localScale = 0.1f * Vector3.one + 0.9f * direction;
             }
 
-            if (missing.Count > 0)
-                Console.Error.WriteLine("IVE start: not in the build yet, left out of the scene: " + string.Join(" ", missing));
             var noView = types.Values.Where(t => controller != null && controller.IsAssignableFrom(t) && objects.Values.All(g => g.GetComponent(t) == null));
             if (noView.Any())
                 Console.Error.WriteLine("IVE start: window controllers without a view in 001_GaldaNex/UI: " + string.Join(" ", noView.Select(t => t.Name).OrderBy(n => n)));
@@ -206,22 +197,15 @@ namespace IVEStart
 
         static Type Type(string name) => types.TryGetValue(name, out var t) ? t : null;
 
-        // Adds the components found; true if all were.
-        static bool Add(GameObject go, string components)
+        // Adds the components; a name of no class in the build is an error.
+        static void Add(GameObject go, string components)
         {
-            var all = true;
             foreach (var name in components.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var type = name.Split('|').Select(Type).FirstOrDefault(t => t != null);
-                if (type == null)
-                {
-                    missing.Add(name);
-                    all = false;
-                }
-                else if (go.GetComponent(type) == null)
+                var type = name.Split('|').Select(Type).FirstOrDefault(t => t != null) ?? throw new TypeLoadException("IVE start: no class " + name);
+                if (go.GetComponent(type) == null)
                     go.AddComponent(type);
             }
-            return all;
         }
 
         static PanelSettings Panel(string name)

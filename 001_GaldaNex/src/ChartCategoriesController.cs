@@ -140,7 +140,7 @@ public class ChartCategoriesController : UIBaseController<BelneTec.Cluster>
         root.Q<Button>(name).RegisterCallback<ClickEvent>((evt) => raise());
     }
 
-    private VectorController Vector(string name, VectorController.VectorType type, Action<Vector3> raise)
+    private VectorController Vector(string name, VectorController.VectorType type, Action<Vector3> raise = null)
     {
         VectorController vector = new VectorController(type, root.Q<VisualElement>(name), false, false, false, false);
         vector.OnVectorChanged += raise;
@@ -262,10 +262,10 @@ public class ChartCategoriesController : UIBaseController<BelneTec.Cluster>
         }, this), TrickleDown.NoTrickleDown);
 
         // IVE label of the column; the offsets are read back by the action
-        categoryP1OffsetVectorController = Vector("category-p1-offset_v3", VectorController.VectorType.Vector3, (v) => { });
-        categoryP2OffsetVectorController = Vector("category-p2-offset_v3", VectorController.VectorType.Vector3, (v) => { });
-        categoryP3OffsetVectorController = Vector("category-p3-offset_v3", VectorController.VectorType.Vector3, (v) => { });
-        categoryOffsetVectorController = Vector("category-text-offset_v3", VectorController.VectorType.Vector3, (v) => { });
+        categoryP1OffsetVectorController = Vector("category-p1-offset_v3", VectorController.VectorType.Vector3);
+        categoryP2OffsetVectorController = Vector("category-p2-offset_v3", VectorController.VectorType.Vector3);
+        categoryP3OffsetVectorController = Vector("category-p3-offset_v3", VectorController.VectorType.Vector3);
+        categoryOffsetVectorController = Vector("category-text-offset_v3", VectorController.VectorType.Vector3);
         Line2Slider = root.Q<Slider>("line2_slider");
         Line3Slider = root.Q<Slider>("line3_slider");
 

@@ -217,8 +217,7 @@ public class ChartDataManager : MonoBehaviour
         IVE_Item InfoStandItem = InfoStand.GetComponent<IVE_Item>();
         if (!InfoStandItem) return;
         // All newline forms are flattened to spaces. Windows uses two characters and other
-        // platforms one, so each character is also replaced on its own. This assumes the platform
-        // newline has at least two characters.
+        // platforms one, so each character is also replaced on its own.
         InfoStand.name = point.Title.Replace(Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' '); //Some environment may contains double Char (windows) or single char Environment.NewLine
         InfoStandItem.Item.go = InfoStand;
         // The stand's id is its flattened title, so duplicate titles give duplicate ids.

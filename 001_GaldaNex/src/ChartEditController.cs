@@ -178,13 +178,4 @@ public class ChartEditController : FontEditingController<BelneTec.Cluster>
         Infostand.SetValues(cluster.StandFormat);
         fontEditor.Set(cluster.Font, false);
     }
-
-    public void SetGradient(VertexGradient gradient)
-    {
-        VisualElement root = Document.rootVisualElement;
-        root.Q<VisualElement>("topleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topLeft;
-        root.Q<VisualElement>("topright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topRight;
-        root.Q<VisualElement>("bottomleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomLeft;
-        root.Q<VisualElement>("bottomright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomRight;
-    }
 }

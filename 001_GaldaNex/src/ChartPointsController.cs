@@ -140,15 +140,6 @@ public class ChartPointsController : FontEditingController<BelneTec.StandPoint>
         PathField.SetValueWithoutNotify(path);
     }
 
-    public void SetGradient(VertexGradient gradient)
-    {
-        VisualElement root = Document.rootVisualElement;
-        root.Q<VisualElement>("topleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topLeft;
-        root.Q<VisualElement>("topright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topRight;
-        root.Q<VisualElement>("bottomleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomLeft;
-        root.Q<VisualElement>("bottomright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomRight;
-    }
-
     /// <summary>
     /// The remove button names the point in the title field.
     /// </summary>

@@ -58,4 +58,14 @@ public abstract class FontEditingController<T> : UIBaseController<T>
         fontEditor.OnUnderlayPickerChanged += (value) => OnUnderlayPickerChanged?.Invoke(value);
         fontEditor.OnUnderlaySoftnessSliderChanged += (value) => OnUnderlaySoftnessSliderChanged?.Invoke(value);
     }
+
+    /// <summary>Shows the four corner colours of the gradient in its pickers.</summary>
+    public void SetGradient(VertexGradient gradient)
+    {
+        VisualElement root = Document.rootVisualElement;
+        root.Q<VisualElement>("topleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topLeft;
+        root.Q<VisualElement>("topright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.topRight;
+        root.Q<VisualElement>("bottomleft_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomLeft;
+        root.Q<VisualElement>("bottomright_picker").Q<VisualElement>("ColorBox").style.backgroundColor = gradient.bottomRight;
+    }
 }

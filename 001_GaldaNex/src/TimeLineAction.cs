@@ -8,6 +8,7 @@ using UnityEngine.UIElements;
 using BelneTec;
 using static IVE_Main;
 using System;
+using Environment = System.Environment;
 
 public class TimeLineAction : BaseAction
 {
@@ -856,7 +857,7 @@ public class TimeLineAction : BaseAction
     {
         if (timelineOperation != TimelineOperation.AddTrack)
         {
-            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddTrack{System.Environment.NewLine}" +
+            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddTrack{Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella AddTrackToTimeline");
             return;
         }
@@ -1239,13 +1240,13 @@ public class TimeLineAction : BaseAction
     {
         if (currentEvent.Type != eventType)
         {
-            Debug.LogError($"currentEvent.Type = {currentEvent.Type} diverso da eventType = {eventType}{System.Environment.NewLine}" +
+            Debug.LogError($"currentEvent.Type = {currentEvent.Type} diverso da eventType = {eventType}{Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella DialogController_OnApplyButton");
             return;
         }
         if (timelineOperation != TimelineOperation.AddEvent && timelineOperation != TimelineOperation.EditEvent)
         {
-            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddEvent e EditEvent{System.Environment.NewLine}" +
+            Debug.LogError($"currentOperation = {timelineOperation} diverso da AddEvent e EditEvent{Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella DialogController_OnApplyButton");
             return;
         }
@@ -1491,7 +1492,7 @@ public class TimeLineAction : BaseAction
             if (!ChangeEventShape(eventType, currentEvent.StartTime, currentEvent.Duration))
             {
                 Engine.Message("Non si possono apportare i cambiamenti richiesti in quanto l'evento editato " +
-                   "va a sovrapporsi ad altri eventi della traccia." + System.Environment.NewLine +
+                   "va a sovrapporsi ad altri eventi della traccia." + Environment.NewLine +
                    "Viene ristabilita la situazione con i valori precedenti.");
                 currentEvent.CopyFrom(currentEventBeforeChanges);
             }
@@ -1777,8 +1778,8 @@ public class TimeLineAction : BaseAction
                     MessageController.Data data = new MessageController.Data
                     {
                         Text = $"L'operazione non puo' essere effettuata." +
-                        $"{System.Environment.NewLine}Vi sono eventi che, per effetto della traslazione," +
-                        $"{System.Environment.NewLine}avrebbero uno StartTime minore di zero."
+                        $"{Environment.NewLine}Vi sono eventi che, per effetto della traslazione," +
+                        $"{Environment.NewLine}avrebbero uno StartTime minore di zero."
                     };
                     UIManager.ShowAndInitializeWindow<MessageController, MessageController.Data>(data);
                     return; // exit from function
@@ -1882,8 +1883,8 @@ public class TimeLineAction : BaseAction
     private void OnAddElementOverlap(GaldaNex.TrackType trackType, string item, int eventId, float start, float duration)
     {
         Engine.Message("Non si puo' aggiunger l'evento nella posizione scelta" +
-            $"{System.Environment.NewLine}Start: {start:F2}; Duration: {duration:F2};" +
-            $"{System.Environment.NewLine}in quanto va a sovrapporsi ad altri eventi della traccia.");
+            $"{Environment.NewLine}Start: {start:F2}; Duration: {duration:F2};" +
+            $"{Environment.NewLine}in quanto va a sovrapporsi ad altri eventi della traccia.");
     }
 
     private void OnAddElement(GaldaNex.TrackType trackType, string item, int eventId, float start, float duration)
@@ -1891,7 +1892,7 @@ public class TimeLineAction : BaseAction
         currentTrack = edited.Tracks.Find(x => x.Type == trackType && x.Item == item);
         if (currentTrack == null)
         {
-            Debug.LogError($"Non trovo la traccia di tipo {trackType} per l'item {item}{System.Environment.NewLine}" +
+            Debug.LogError($"Non trovo la traccia di tipo {trackType} per l'item {item}{Environment.NewLine}" +
                 "Questo non dovrebbe succedere nella OnAddElement");
             controller.RemoveElement(trackType, item, eventId);
             return;
@@ -2461,7 +2462,7 @@ public class TimeLineAction : BaseAction
     private void OnMoviePathSelected()
     {
         if (WindowsMessageBox.Request($"Cambiando il file movie di questo evento si modificheranno gli eventi di tutte le timelines associati all'item MOVIE" +
-            $"{System.Environment.NewLine}{currentEvent.Track.SimpleItemName()}{System.Environment.NewLine}Continuare?", "Richiesta") == System.Windows.Forms.DialogResult.Yes)
+            $"{Environment.NewLine}{currentEvent.Track.SimpleItemName()}{Environment.NewLine}Continuare?", "Richiesta") == System.Windows.Forms.DialogResult.Yes)
         {
             StartCoroutine(OnMoviePathSelected(dialogController.MovieFileBrowser.TextField.text));
         }

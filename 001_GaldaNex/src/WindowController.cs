@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 
-
 /// <summary>
 /// Needs a UIDocument on the same object, since Awake reads its root element and every other member
 /// depends on what Awake finds there.

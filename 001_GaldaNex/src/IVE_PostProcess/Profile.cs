@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
-
 namespace IVE_PostProcess
 {
     /// <summary>
