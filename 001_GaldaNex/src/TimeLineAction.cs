@@ -631,8 +631,10 @@ public class TimeLineAction : BaseAction
 
     private void Play(float time = 0f, bool prepared = false)
     {
-        controller.OnStartPlay();
         IVE_Timeline.Instance.Play(edited, prepared, time);
+        if (edited.OrderedEvents.Count == 0) // refused by IVE_Timeline.Play: the window stays out of play mode
+            return;
+        controller.OnStartPlay();
         StartCoroutine(MoveTrackerOnPlay());
     }
 
@@ -790,6 +792,8 @@ public class TimeLineAction : BaseAction
                 objects.Insert(0, new GenericSelectionWindowController.Element(newImageGo, false, false));
                 break;
             case GaldaNex.TrackType.Chart:
+                if (IVE_MainChart.ChartDataManager.GetChartData() == null) // the scene has no chart
+                    break;
                 foreach (var cl in IVE_MainChart.ChartDataManager.GetChartCluster())
                 {
                     objects.Add(new GenericSelectionWindowController.Element(cl.Go, false, false));

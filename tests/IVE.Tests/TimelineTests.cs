@@ -36,7 +36,8 @@ namespace IVE.Tests
         string Start(string commands) => PlayerRun.Start(folder, commands);
 
         // J32: Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
-        // second time the window says the track is there), saved: the environment file holds the timeline.
+        // second time the window says the track is there; a chart track is refused, the scene has no chart), saved:
+        // the environment file holds the timeline.
         [Fact]
         public void TimelineEditorSavesANewTimelineWithItsTracks()
         {
@@ -44,9 +45,10 @@ namespace IVE.Tests
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
                 + "set timeline-name Apertura\nset add-track-drop Performer\nframes 2\nset add-track-drop Performer\nframes 2\n"
-                + "set add-track-drop Slide\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\ndump open-drop\n");
+                + "set add-track-drop Slide\nframes 2\nset add-track-drop Chart\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\ndump open-drop\n");
 
             Assert.Contains("Esiste gia' una traccia del tipo Performer - Track", output);
+            Assert.Contains("Non sono presenti item di tipo Chart all'interno della scena Studio", output);
             Assert.Contains("Label #Performer-Track-track-label \"Performer: Track\"", output);
             Assert.Contains("Label #Slide-1-track-label \"Slide: 1\"", output);
             Assert.Contains("DropdownField #open-drop \"Open:\" = Apertura [Apertura]", output);
@@ -222,16 +224,19 @@ namespace IVE.Tests
                 new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
                     new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))));
 
-        // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
-        // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
+        // J34: an empty timeline refuses to play and leaves the window as it was; a timeline opened from the list then
+        // plays: while it plays only pause and stop work and the tracker follows it; at its end the toolbar is back and
+        // the tracker stands at the end; rewind puts it at 0.
         [Fact]
         public void TimelinePlaysToItsEndAndRewinds()
         {
             Environment(Apertura(),
                 new XElement("timeline", new XAttribute("id", "Chiusura")));
 
-            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
-                + "dump tracks-container\nclick play_btn\nframes 30\ndump play-toolbar\nframes 200\ndump play-toolbar\nclick rewind_btn\ndump time-label\n");
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Chiusura\nframes 10\nclick play_btn\nframes 10\n"
+                + "set open-drop Apertura\nframes 10\ndump tracks-container\nclick play_btn\nframes 30\ndump play-toolbar\nframes 200\ndump play-toolbar\nclick rewind_btn\ndump time-label\n");
+
+            Assert.Contains("La Timeline Chiusura non contiene alcun evento.", output);
 
             Assert.Contains("Label #Performer-Track-0-label \"Performer IMAGE\"", output);
             var toolbars = output.Split(new[] { "VisualElement #play-toolbar" }, StringSplitOptions.None).Skip(1).ToArray();
