@@ -145,7 +145,7 @@ public class ChromaKeyAction : BaseAction {
         }
 
         //verifico che non esista gia un altro chromakey con lo stesso nome
-        if(OriginalSettings.Id.Name != EditedSettings.Id.Name) {
+        if(OriginalSettings.Id.Name != controller.RenameChroma.value) {
             var settings = IVE_Main.manager.ChromaKeys.Find(x => x.Id.ItsMe(EditedSettings.Id.Type, controller.RenameChroma.value));
             if(settings != null) {
                 WindowsMessageBox.Show(string.Format("Esiste gia' un Chroma Key di tipo {0} e nome {1}", EditedSettings.Id.Type, controller.RenameChroma.value), "Informazione", WindowsMessageBox.Type.IconInformation);

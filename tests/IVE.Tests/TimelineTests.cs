@@ -281,23 +281,33 @@ namespace IVE.Tests
             Assert.Equal("Overlay", (string)track.Attribute("type"));
         }
 
-        // J39: Tools/Chroma Key: applying the Default values stores nothing; changed values, applied on the
-        // Default preset that cannot be overwritten, are added as a new preset in the environment file.
+        // J39: Tools/Chroma Key: applying the Default values untouched is no change; changed values, applied on the
+        // Default preset that cannot be overwritten, are added as a new preset in the environment file; renaming a
+        // preset (Blu) onto an existing name (Verde) is refused; closing on a preset left untouched asks nothing.
         [Fact]
         public void ChromaKeyChangedValuesAreSavedAsANewPreset()
         {
             var file = Environment();
+            var environment = XElement.Load(file);
+            environment.Add(new[] { ("Verde", "0.6"), ("Blu", "0.3") }.Select(p => new XElement("ChromaKey",
+                new XAttribute("Type", "BASE"), new XAttribute("Name", p.Item1), new XElement("Base", new XAttribute("dChroma", p.Item2)))));
+            environment.Save(file);
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Chroma Key\"\nframes 5\nclick apply_btn\nframes 2\n"
-                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n");
+                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n"
+                + "set chromakey-name-drop Blu\nset chromakey-rename Verde\nframes 2\nclick apply_btn\nframes 2\n"
+                + "set chromakey-name-drop Verde\nframes 2\nclick CloseButton\nframes 5\n");
 
-            Assert.Contains("Inutile salvare il Chroma Key BASE Default in quanto ha gli stessi parametri del default", output);
+            Assert.Contains("Nessuna modifica effettuata sul Chroma Key BASE Default", output);
             Assert.Contains("Il Chroma Key BASE Default non puo' essere sovrascritto.", output);
-            var preset = XElement.Load(file).Elements("ChromaKey").Single();
-            Assert.Equal("BASE", (string)preset.Attribute("Type"));
-            var name = (string)preset.Attribute("Name");
+            Assert.Contains("Esiste gia' un Chroma Key di tipo BASE e nome Verde", output);
+            Assert.DoesNotContain("Vuoi salvare", output);
+            var presets = XElement.Load(file).Elements("ChromaKey").ToList();
+            Assert.Equal(new[] { "BASE", "BASE", "BASE" }, presets.Select(p => (string)p.Attribute("Type")));
+            var name = (string)presets[2].Attribute("Name");
+            Assert.Equal(new[] { "Verde", "Blu", name }, presets.Select(p => (string)p.Attribute("Name")));
             Assert.Contains($"Salvate le impostazioni del Chroma Key BASE {name}", output);
-            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|{name}]", output);
+            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|Verde|Blu|{name}]", output);
         }
 
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window

@@ -122,9 +122,17 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// Same type and settings, whatever the name.
+        /// Same type and settings, another name.
         /// </summary>
         public bool EqualsButName(ChromaKey other)
+        {
+            return other != null && other.Id.Name != Id.Name && SameSettings(other);
+        }
+
+        /// <summary>
+        /// Same type and settings, whatever the name.
+        /// </summary>
+        bool SameSettings(ChromaKey other)
         {
             if (other == null || other.Id.Type != Id.Type)
             {
@@ -144,7 +152,7 @@ namespace GaldaNex
         public override bool Equals(object obj)
         {
             ChromaKey other = obj as ChromaKey;
-            return other != null && Id.Equals(other.Id) && EqualsButName(other);
+            return other != null && Id.Equals(other.Id) && SameSettings(other);
         }
 
         public override int GetHashCode()
