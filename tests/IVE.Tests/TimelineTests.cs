@@ -36,7 +36,8 @@ namespace IVE.Tests
         string Start(string commands) => PlayerRun.Start(folder, commands);
 
         // J32: Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
-        // second time the window says the track is there), saved: the environment file holds the timeline.
+        // second time the window says the track is there; a chart track is refused, the scene has no chart), saved:
+        // the environment file holds the timeline.
         [Fact]
         public void TimelineEditorSavesANewTimelineWithItsTracks()
         {
@@ -44,9 +45,10 @@ namespace IVE.Tests
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
                 + "set timeline-name Apertura\nset add-track-drop Performer\nframes 2\nset add-track-drop Performer\nframes 2\n"
-                + "set add-track-drop Slide\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\ndump open-drop\n");
+                + "set add-track-drop Slide\nframes 2\nset add-track-drop Chart\nframes 2\nclick save-btn\nframes 10\ndump tracks-container\ndump open-drop\n");
 
             Assert.Contains("Esiste gia' una traccia del tipo Performer - Track", output);
+            Assert.Contains("Non sono presenti item di tipo Chart all'interno della scena Studio", output);
             Assert.Contains("Label #Performer-Track-track-label \"Performer: Track\"", output);
             Assert.Contains("Label #Slide-1-track-label \"Slide: 1\"", output);
             Assert.Contains("DropdownField #open-drop \"Open:\" = Apertura [Apertura]", output);
@@ -222,16 +224,19 @@ namespace IVE.Tests
                 new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
                     new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))));
 
-        // J34: a timeline opened from the list plays: while it plays only pause and stop work and the tracker
-        // follows it; at its end the toolbar is back and the tracker stands at the end; rewind puts it at 0.
+        // J34: an empty timeline refuses to play and leaves the window as it was; a timeline opened from the list then
+        // plays: while it plays only pause and stop work and the tracker follows it; at its end the toolbar is back and
+        // the tracker stands at the end; rewind puts it at 0.
         [Fact]
         public void TimelinePlaysToItsEndAndRewinds()
         {
             Environment(Apertura(),
                 new XElement("timeline", new XAttribute("id", "Chiusura")));
 
-            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Apertura\nframes 10\n"
-                + "dump tracks-container\nclick play_btn\nframes 30\ndump play-toolbar\nframes 200\ndump play-toolbar\nclick rewind_btn\ndump time-label\n");
+            var output = Start("frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Chiusura\nframes 10\nclick play_btn\nframes 10\n"
+                + "set open-drop Apertura\nframes 10\ndump tracks-container\nclick play_btn\nframes 30\ndump play-toolbar\nframes 200\ndump play-toolbar\nclick rewind_btn\ndump time-label\n");
+
+            Assert.Contains("La Timeline Chiusura non contiene alcun evento.", output);
 
             Assert.Contains("Label #Performer-Track-0-label \"Performer IMAGE\"", output);
             var toolbars = output.Split(new[] { "VisualElement #play-toolbar" }, StringSplitOptions.None).Skip(1).ToArray();
@@ -276,23 +281,33 @@ namespace IVE.Tests
             Assert.Equal("Overlay", (string)track.Attribute("type"));
         }
 
-        // J39: Tools/Chroma Key: applying the Default values stores nothing; changed values, applied on the
-        // Default preset that cannot be overwritten, are added as a new preset in the environment file.
+        // J39: Tools/Chroma Key: applying the Default values untouched is no change; changed values, applied on the
+        // Default preset that cannot be overwritten, are added as a new preset in the environment file; renaming a
+        // preset (Blu) onto an existing name (Verde) is refused; closing on a preset left untouched asks nothing.
         [Fact]
         public void ChromaKeyChangedValuesAreSavedAsANewPreset()
         {
             var file = Environment();
+            var environment = XElement.Load(file);
+            environment.Add(new[] { ("Verde", "0.6"), ("Blu", "0.3") }.Select(p => new XElement("ChromaKey",
+                new XAttribute("Type", "BASE"), new XAttribute("Name", p.Item1), new XElement("Base", new XAttribute("dChroma", p.Item2)))));
+            environment.Save(file);
 
             var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Chroma Key\"\nframes 5\nclick apply_btn\nframes 2\n"
-                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n");
+                + "set d-chroma_slider 0.7\nframes 2\nanswer yes\nclick apply_btn\nframes 5\ndump chromakey-name-drop\n"
+                + "set chromakey-name-drop Blu\nset chromakey-rename Verde\nframes 2\nclick apply_btn\nframes 2\n"
+                + "set chromakey-name-drop Verde\nframes 2\nclick CloseButton\nframes 5\n");
 
-            Assert.Contains("Inutile salvare il Chroma Key BASE Default in quanto ha gli stessi parametri del default", output);
+            Assert.Contains("Nessuna modifica effettuata sul Chroma Key BASE Default", output);
             Assert.Contains("Il Chroma Key BASE Default non puo' essere sovrascritto.", output);
-            var preset = XElement.Load(file).Elements("ChromaKey").Single();
-            Assert.Equal("BASE", (string)preset.Attribute("Type"));
-            var name = (string)preset.Attribute("Name");
+            Assert.Contains("Esiste gia' un Chroma Key di tipo BASE e nome Verde", output);
+            Assert.DoesNotContain("Vuoi salvare", output);
+            var presets = XElement.Load(file).Elements("ChromaKey").ToList();
+            Assert.Equal(new[] { "BASE", "BASE", "BASE" }, presets.Select(p => (string)p.Attribute("Type")));
+            var name = (string)presets[2].Attribute("Name");
+            Assert.Equal(new[] { "Verde", "Blu", name }, presets.Select(p => (string)p.Attribute("Name")));
             Assert.Contains($"Salvate le impostazioni del Chroma Key BASE {name}", output);
-            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|{name}]", output);
+            Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|Verde|Blu|{name}]", output);
         }
 
         // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
