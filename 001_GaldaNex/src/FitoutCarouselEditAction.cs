@@ -85,6 +85,7 @@ public class FitoutCarouselEditAction : BaseAction
         controller.OnAmplitudChanged += (value) =>
         {
             IVE_Gesture.carousel.SetAmplitud(value);
+            EditedConfig.amplitud = value;
         };
         controller.OnCoordinateButtonClicked += (global) =>
         {

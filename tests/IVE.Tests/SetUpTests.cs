@@ -213,7 +213,7 @@ namespace IVE.Tests
                 + "set carouselname_field Giostra; click apply_btn; frames 2; answer no; click remove-carousel_btn; frames 2; "
                 + "click nextcarousel_btn; frames 2; dump WindowTitle; click addcarousel_btn; frames 2; dump WindowTitle; "
                 + "set select-carousel_drop Ruota; frames 2; answer yes; click remove-carousel_btn; frames 2; "
-                + "set select-carousel_drop Giostra; frames 2; click nextconfiguration_btn; frames 2; click apply_btn; frames 2");
+                + "set select-carousel_drop Giostra; frames 2; click nextconfiguration_btn; frames 2; set x_field 5; click apply_btn; frames 2");
 
             Assert.Contains("Label #WindowTitle \"Carousel: Ruota; Config: 0\"", output);
             Assert.Contains("Esiste gia' un Carousel di nome Giostra", output);
@@ -226,8 +226,9 @@ namespace IVE.Tests
             Assert.StartsWith("Carousel_", ids.Skip(1).Single());
             Assert.All(scene.Element("Views").Elements("view"), v => Assert.Contains(ids[1], Ids(v, "carousel")));
             Assert.DoesNotContain("Ruota", scene.Element("Views").ToString());
-            // Applying the second configuration keeps the first one.
+            // Applying the second configuration keeps the first one, with the amplitude changed in the second.
             Assert.Equal(new[] { "0", "1" }, scene.Element("Carousels").Element("carousel").Elements("config").Select(x => (string)x.Attribute("index")).OrderBy(x => x));
+            Assert.Equal("(5.000, 1.000, 3.000)", (string)scene.Element("Carousels").Element("carousel").Elements("config").Single(x => (string)x.Attribute("index") == "1").Attribute("amplitud"));
         }
 
         [Fact]
