@@ -126,6 +126,9 @@ public class TreeAction : MonoBehaviour
 
     Scene SetScene(string id, bool open = false)
     {
+        // The editors close (and save their pending edits) before the switch, into the scene they
+        // were editing.
+        ActionManager.Instance.CloseAll(true);
         Scene scene = manager.GetCurrentScene();
         // Switches scene only when the id differs, so re-selecting the current scene does not
         // reload it.
@@ -136,7 +139,6 @@ public class TreeAction : MonoBehaviour
         {
             // Each editor is opened only after CloseAll, so at most one of these editors stays
             // open.
-            ActionManager.Instance.CloseAll(true);
             ActionManager.Instance.FitoutSceneEditAction.Open(id);
         }
 

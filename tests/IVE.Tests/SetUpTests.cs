@@ -288,11 +288,21 @@ namespace IVE.Tests
         [Fact]
         public void TreeRowsOpenTheirEditors()
         {
-            var output = Start("click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Views; dblclick Laterale; frames 2; dump select-view_drop; "
-                + "click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Objects3d; dblclick Clip; frames 2; dump change-id_field");
+            // A copy Palco of the scene; a performer named in Set Up/Performer of Studio is saved into Studio when Palco's row is opened.
+            var env = XElement.Load(file);
+            var palco = new XElement(env.Element("scene"));
+            palco.SetAttributeValue("id", "Palco");
+            env.Add(palco);
+            env.Save(file);
+            var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; "
+                + "click Tools; click Environment Tree; frames 2; click Scenes; answer yes; dblclick Palco; frames 5; "
+                + "click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Views; dblclick Laterale; frames 2; dump select-view_drop; "
+                + "click Tools; click Environment Tree; frames 2; click Scenes; click Studio; click Objects3d; dblclick Clip; frames 2; dump change-id_field", "Cam A");
 
             Assert.Contains("DropdownField #select-view_drop \"View\" = Laterale [Frontale|Laterale]", output);
             Assert.Contains("TextField #change-id_field = Clip", output);
+            Assert.Equal("Conduttore", (string)Scene("Studio").Element("performer").Attribute("name"));
+            Assert.Null(Scene("Palco").Element("performer"));
         }
     }
 }
