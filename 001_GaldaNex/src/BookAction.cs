@@ -406,6 +406,7 @@ public class BookAction : BaseAction
             {
                 string newFileName = Path.Combine(info.FullName, Path.GetFileName(page.page));
                 File.Copy(page.page, newFileName, true);
+                page.page = newFileName;
             }
             else
             {

@@ -84,6 +84,7 @@ namespace IVE.Tests
             var book = XElement.Load(Book("export/Album/Album.xml"));
             Assert.Equal("Album", (string)book.Attribute("id"));
             Assert.Equal("2", (string)book.Attribute("papers"));
+            Assert.Equal(new[] { "", "uno.png", "due.png", "" }, book.Descendants("page").Select(p => p.Value).ToArray());
         }
 
         // J23: a saved book added to a scene from the book window's dropdown lands in the environment file.
