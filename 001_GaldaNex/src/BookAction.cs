@@ -528,7 +528,7 @@ public class BookAction : BaseAction
     protected override void SaveChanges(DialogResult button)
     {
         if (button == DialogResult.Yes)
-            SaveFile(EditedItem.id + ".xml");
+            Save();
     }
 
     private void AddBookTo(bool addToScene)

@@ -32,12 +32,12 @@ namespace IVE.Tests
 
         string Book(string name) => Path.Combine(folder, name);
 
-        // A new book of two papers with an image on pages 2 and 3, saved as Album.xml.
-        string[] NewAlbum() => Menu("New")
+        // A new book of two papers with an image on pages 2 and 3, saved as Album.xml (or the file given).
+        string[] NewAlbum(string file = "Album.xml") => Menu("New")
             .Concat(new[] { "click add-paper_btn", "frames 2", "click next-paper_btn", "frames 2" })
             .Concat(new[] { "file " + Book("img/uno.png"), "click add-image-p2_btn", "frames 2" })
             .Concat(new[] { "file " + Book("img/due.png"), "click add-image-p3_btn", "frames 2" })
-            .Concat(new[] { "file " + Book("Album.xml") }).Concat(Menu("Save as")).ToArray();
+            .Concat(new[] { "file " + Book(file) }).Concat(Menu("Save as")).ToArray();
 
         // J19 + J21: the new book's papers and pages are saved, image paths relative to the book file.
         [Fact]
@@ -101,24 +101,25 @@ namespace IVE.Tests
             Assert.Equal("Album.xml", (string)item.Attribute("path"));
         }
 
-        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it.
+        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it into its own file.
         [Fact]
         public void CloseAsksToSaveAChangedBook()
         {
-            Start(NewAlbum());
-            string[] AddPaperAndClose(string answer) => new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
+            Directory.CreateDirectory(Book("libri"));
+            Start(NewAlbum("libri/Album.xml"));
+            string[] AddPaperAndClose(string answer) => new[] { "file " + Book("libri/Album.xml") }.Concat(Menu("Open"))
                 .Concat(new[] { "click add-paper_btn", "frames 2", "answer " + answer }).Concat(Menu("Close")).Concat(new[] { "dump" }).ToArray();
 
             var output = Start(AddPaperAndClose("no"));
 
             Assert.Contains("Vuoi salvare le modifiche del book Album?", output);
             Assert.Contains("UIDocument BookNew" + System.Environment.NewLine + "  VisualElement #UXML_BaseWindow [hidden]", output.Replace("\r", ""));
-            Assert.Equal("2", (string)XElement.Load(Book("Album.xml")).Attribute("papers"));
+            Assert.Equal("2", (string)XElement.Load(Book("libri/Album.xml")).Attribute("papers"));
 
             output = Start(AddPaperAndClose("yes"));
 
             Assert.Contains("UIDocument BookNew" + System.Environment.NewLine + "  VisualElement #UXML_BaseWindow [hidden]", output.Replace("\r", ""));
-            Assert.Equal("3", (string)XElement.Load(Book("Album.xml")).Attribute("papers"));
+            Assert.Equal("3", (string)XElement.Load(Book("libri/Album.xml")).Attribute("papers"));
         }
     }
 }
