@@ -359,10 +359,10 @@ public class FitoutCarouselItemAction : BaseAction
 	public IEnumerator AddItemToCarousel(GaldaNex.Item item, GaldaNex.Carousel carousel, int indexToReplace = -1, string itemToReplace = "")
 	{
 		ItemAdded = false;
-		controller.SelectItemDrop.index = 0;
 
 		if (currentCarousel == null)
 			currentCarousel = carousel;
+		controller.SelectItemDrop.index = 0;
 
 		item.parentType = GaldaNex.ParentType.CAROUSEL;
 

@@ -87,18 +87,24 @@ namespace IVE.Tests
             Assert.Equal(new[] { "", "uno.png", "due.png", "" }, book.Descendants("page").Select(p => p.Value).ToArray());
         }
 
-        // J23: a saved book added to a scene from the book window's dropdown lands in the environment file.
+        // J23: a saved book added to a scene and to a carousel (Carousel Item never opened) from the book window's dropdowns lands in the environment file.
         [Fact]
         public void SavedBookIsAddedToTheScene()
         {
+            var env = XElement.Load(Book("Studio.xml"));
+            env.Descendants("Carousels").Single().Add(new XElement("carousel", new XAttribute("id", "Giostra"), new XElement("config", new XAttribute("index", "0"))));
+            env.Save(Book("Studio.xml"));
             Start(NewAlbum());
 
-            Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open")).Concat(new[] { "set add-scene_drop Studio", "frames 10" }).ToArray());
+            var output = Start(new[] { "file " + Book("Album.xml") }.Concat(Menu("Open"))
+                .Concat(new[] { "set add-scene_drop Studio", "frames 10", "set add-carousel_drop Giostra of Studio", "frames 60" }).ToArray());
 
-            var item = XElement.Load(Book("Studio.xml")).Descendants("item").Single();
+            var item = XElement.Load(Book("Studio.xml")).Element("scene").Element("object3d").Elements("item").Single();
             Assert.Equal("BOOK", (string)item.Attribute("type"));
             Assert.Equal("Album", (string)item.Attribute("id"));
             Assert.Equal("Album.xml", (string)item.Attribute("path"));
+            Assert.DoesNotContain("Exception", output);
+            Assert.Equal("Album", (string)XElement.Load(Book("Studio.xml")).Descendants("carousel").Single().Element("item").Attribute("id"));
         }
 
         // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it into its own file.
