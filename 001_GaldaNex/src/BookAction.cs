@@ -406,6 +406,7 @@ public class BookAction : BaseAction
             {
                 string newFileName = Path.Combine(info.FullName, Path.GetFileName(page.page));
                 File.Copy(page.page, newFileName, true);
+                page.page = newFileName;
             }
             else
             {
@@ -527,7 +528,7 @@ public class BookAction : BaseAction
     protected override void SaveChanges(DialogResult button)
     {
         if (button == DialogResult.Yes)
-            SaveFile(EditedItem.id + ".xml");
+            Save();
     }
 
     private void AddBookTo(bool addToScene)
