@@ -322,6 +322,7 @@ public class FitoutSceneItemAction : BaseAction
     protected override void ApplyChanges()
     {
         ApplyChanges(true);
+        Saving = false;
     }
 
     protected void ApplyChanges(bool showMsg)

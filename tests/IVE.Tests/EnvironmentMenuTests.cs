@@ -64,8 +64,11 @@ namespace IVE.Tests
         public void NewWritesAStartingEnvironmentAndEditsIt()
         {
             var nuovo = Path.Combine(folder, "Nuovo.xml");
-            var output = Start("file", "click env-new-btn", "frames 5", $"file {nuovo}", "click Environment", "click New", "frames 60", "dump MenuBar-container");
+            // The second time with a pending Scene Item edit, saved when New asks; New goes on to its picker.
+            var output = Start("file", "click env-new-btn", "frames 5", "click setup-scene-item-btn", "frames 2", "click edit-item_tab", "frames 2",
+                "set select-item_drop Logo", "frames 2", "set x_field 1.5", "answer yes", $"file {nuovo}", "click Environment", "click New", "frames 60", "dump MenuBar-container");
 
+            Assert.Contains("Vuoi salvare le modifiche dell'Item Logo?", output);
             Assert.Contains("Save file: Select a working directory and a file name", output);
             Assert.Equal(new[] { "Scene_1" }, SceneIds(nuovo));
             Assert.Contains(Editing(nuovo), output);
