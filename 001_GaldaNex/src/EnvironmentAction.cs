@@ -193,6 +193,10 @@ public class EnvironmentAction : MonoBehaviour
         {
             StartCoroutine(UnZipAndLoad(true));
         }
+        else
+        {
+            OnLoaded();
+        }
     }
 
     private IEnumerator UnZipAndLoad(bool delete)
@@ -210,6 +214,7 @@ public class EnvironmentAction : MonoBehaviour
         if (fi.Length == 0)
         {
             Engine.Message("Non ho trovato alcun file xml nella directory " + UnZipDestination);
+            OnLoaded();
             yield break;
         }
         // Only the first xml file found at the top of the unpacked folder is loaded; the export

@@ -120,9 +120,11 @@ namespace IVE.Tests
         {
             var package = Package(true);
 
-            Start("answer no", $"file {package}", "click env-open-btn", "frames 60");
+            var output = Start("answer no", $"file {package}", "click env-open-btn", "frames 60", "dump MenuBar-container");
 
             Assert.Equal(new[] { "vecchio.txt" }, Directory.GetFiles(Path.Combine(folder, "Pacco")).Select(Path.GetFileName));
+            // The menu bar is shown again, on the environment still open.
+            Assert.Contains(Editing(studio), output);
             Assert.DoesNotContain(Recent(), File.Exists);
         }
 
@@ -132,9 +134,10 @@ namespace IVE.Tests
             var package = Package(false);
             Directory.Delete(Path.Combine(folder, "Pacco"), true);
 
-            var output = Start($"file {package}", "click env-open-btn", "frames 60");
+            var output = Start($"file {package}", "click env-open-btn", "frames 60", "dump MenuBar-container");
 
             Assert.Contains("Non ho trovato alcun file xml nella directory " + Path.Combine(folder, "Pacco"), output);
+            Assert.Contains(Editing(studio), output);
         }
 
         [Fact]
