@@ -452,7 +452,7 @@ public class IVE_Main : MonoBehaviour
 		foreach (FileInfo file in files)
 		{
 			string temppath = Path.Combine(destinationDir, file.Name);
-			file.CopyTo(temppath);
+			file.CopyTo(temppath, true);
 		}
 
 		// If copying subdirectories, copy them and their contents to new location.

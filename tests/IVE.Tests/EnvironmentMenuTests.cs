@@ -171,10 +171,17 @@ namespace IVE.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(copia));
 
             var output = Start("click chart-add-btn", "frames 2", "set chart-name_field vendite", "click add-chart_btn", "frames 40",
-                "file", "click Environment", "click Save as", "frames 5", $"file {copia}", "click Environment", "click Save as", "frames 5");
+                "file", "click Environment", "click Save as", "frames 5", $"file {copia}", "click Environment", "click Save as", "frames 5",
+                $"file {copia}", "click Environment", "click Save as", "frames 5",
+                "click setup-scene-btn", "frames 2", "set scene-name_field Regia", "answer yes", "click env-save-btn", "frames 5",
+                $"file {copia}", "click env-open-btn", "frames 60", "click Chart", "frames 1", "click Show", "frames 1", "dump Chart/Show");
 
             Assert.Contains("Save file: Save Studio as", output);
+            Assert.DoesNotContain("[Exception]", output);
+            // The program goes on editing the file that the menu bar names; the copy opens with its chart.
+            Assert.Equal(new[] { "Regia" }, SceneIds(studio));
             Assert.Equal(new[] { "Studio" }, SceneIds(copia));
+            Assert.Contains("Label \"VENDITE\"", output);
             Assert.Equal(new[] { "Logo", "Clip" }, XElement.Load(copia).Descendants("item").Select(x => (string)x.Attribute("id")));
             Assert.True(File.Exists(Path.Combine(folder, "Copie", "Copia_Config", "Studio.xlsx")), output);
             Assert.True(File.Exists(Path.Combine(folder, "Copie", "Studio.xlsx")), output);

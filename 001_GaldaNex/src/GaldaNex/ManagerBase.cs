@@ -359,7 +359,8 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// Writes the environment file under another name, which becomes the file of the manager.
+        /// Writes a copy of the environment file under another name; the manager keeps its own file.
+        /// The copy's chart tables are named in the copy's config folder (NAME_Config).
         /// </summary>
         public void SaveAs(string file)
         {
@@ -367,8 +368,13 @@ namespace GaldaNex
             {
                 return;
             }
-            xmlFile = file;
-            Save();
+            var copy = new XElement(rootElement);
+            var configDir = Path.GetFileNameWithoutExtension(xmlFile) + "_Config";
+            foreach (var table in copy.Elements("scene").Elements("chart").Elements("DataTable").Where(x => x.Value.StartsWith(configDir)))
+            {
+                table.Value = Path.GetFileNameWithoutExtension(file) + "_Config" + table.Value.Substring(configDir.Length);
+            }
+            copy.Save(file);
         }
 
         /// <summary>
