@@ -64,8 +64,11 @@ namespace IVE.Tests
         public void NewWritesAStartingEnvironmentAndEditsIt()
         {
             var nuovo = Path.Combine(folder, "Nuovo.xml");
-            var output = Start("file", "click env-new-btn", "frames 5", $"file {nuovo}", "click Environment", "click New", "frames 60", "dump MenuBar-container");
+            // The second time with a pending Scene Item edit, saved when New asks; New goes on to its picker.
+            var output = Start("file", "click env-new-btn", "frames 5", "click setup-scene-item-btn", "frames 2", "click edit-item_tab", "frames 2",
+                "set select-item_drop Logo", "frames 2", "set x_field 1.5", "answer yes", $"file {nuovo}", "click Environment", "click New", "frames 60", "dump MenuBar-container");
 
+            Assert.Contains("Vuoi salvare le modifiche dell'Item Logo?", output);
             Assert.Contains("Save file: Select a working directory and a file name", output);
             Assert.Equal(new[] { "Scene_1" }, SceneIds(nuovo));
             Assert.Contains(Editing(nuovo), output);
@@ -117,9 +120,11 @@ namespace IVE.Tests
         {
             var package = Package(true);
 
-            Start("answer no", $"file {package}", "click env-open-btn", "frames 60");
+            var output = Start("answer no", $"file {package}", "click env-open-btn", "frames 60", "dump MenuBar-container");
 
             Assert.Equal(new[] { "vecchio.txt" }, Directory.GetFiles(Path.Combine(folder, "Pacco")).Select(Path.GetFileName));
+            // The menu bar is shown again, on the environment still open.
+            Assert.Contains(Editing(studio), output);
             Assert.DoesNotContain(Recent(), File.Exists);
         }
 
@@ -129,9 +134,10 @@ namespace IVE.Tests
             var package = Package(false);
             Directory.Delete(Path.Combine(folder, "Pacco"), true);
 
-            var output = Start($"file {package}", "click env-open-btn", "frames 60");
+            var output = Start($"file {package}", "click env-open-btn", "frames 60", "dump MenuBar-container");
 
             Assert.Contains("Non ho trovato alcun file xml nella directory " + Path.Combine(folder, "Pacco"), output);
+            Assert.Contains(Editing(studio), output);
         }
 
         [Fact]
@@ -165,10 +171,17 @@ namespace IVE.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(copia));
 
             var output = Start("click chart-add-btn", "frames 2", "set chart-name_field vendite", "click add-chart_btn", "frames 40",
-                "file", "click Environment", "click Save as", "frames 5", $"file {copia}", "click Environment", "click Save as", "frames 5");
+                "file", "click Environment", "click Save as", "frames 5", $"file {copia}", "click Environment", "click Save as", "frames 5",
+                $"file {copia}", "click Environment", "click Save as", "frames 5",
+                "click setup-scene-btn", "frames 2", "set scene-name_field Regia", "answer yes", "click env-save-btn", "frames 5",
+                $"file {copia}", "click env-open-btn", "frames 60", "click Chart", "frames 1", "click Show", "frames 1", "dump Chart/Show");
 
             Assert.Contains("Save file: Save Studio as", output);
+            Assert.DoesNotContain("[Exception]", output);
+            // The program goes on editing the file that the menu bar names; the copy opens with its chart.
+            Assert.Equal(new[] { "Regia" }, SceneIds(studio));
             Assert.Equal(new[] { "Studio" }, SceneIds(copia));
+            Assert.Contains("Label \"VENDITE\"", output);
             Assert.Equal(new[] { "Logo", "Clip" }, XElement.Load(copia).Descendants("item").Select(x => (string)x.Attribute("id")));
             Assert.True(File.Exists(Path.Combine(folder, "Copie", "Copia_Config", "Studio.xlsx")), output);
             Assert.True(File.Exists(Path.Combine(folder, "Copie", "Studio.xlsx")), output);
