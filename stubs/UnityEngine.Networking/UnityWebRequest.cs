@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Networking: UnityWebRequest (GET/POST through .NET for http(s)://, file reads for
 // file:// and plain paths), done at once when sent; its async operation is yieldable from coroutines.
-// UnityWebRequestMultimedia.GetAudioClip and DownloadHandlerAudioClip (a clip with the WAV header's length).
+// UnityWebRequestMultimedia.GetAudioClip and DownloadHandlerAudioClip (a clip with the WAV header's length, else ffprobe's).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's assets: Texture, Texture2D (LoadImage reads PNG/JPG sizes through System.Drawing,
 // EncodeToPNG writes a PNG of its pixels), RenderTexture, Cubemap, Sprite, Font, Material (properties kept in
-// dictionaries), Shader, Mesh, AudioClip, TextAsset, ScriptableObject. Plain: nothing is drawn or played.
+// dictionaries), Shader, Mesh, AudioClip (length from a WAV header, other formats through ffprobe), TextAsset,
+// ScriptableObject. Plain: nothing is drawn or played.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -494,7 +495,8 @@ namespace UnityEngine
         public bool LoadAudioData() => true;
         public bool UnloadAudioData() => true;
 
-        /// <summary>A clip with the length a WAV file's header gives (other formats: length 0).</summary>
+        /// <summary>A clip with the length a WAV file's header gives; other formats are read with Debian's ffprobe
+        /// (a file it cannot read: length 0).</summary>
         internal static AudioClip FromBytes(string name, byte[] bytes)
         {
             var clip = new AudioClip { name = name };
@@ -523,11 +525,47 @@ namespace UnityEngine
                         pos += 8 + size + (size & 1);
                     }
                 }
+                else if (bytes != null && bytes.Length > 0)
+                    Probe(clip, bytes);
             }
             catch (Exception)
             {
             }
             return clip;
+        }
+
+        /// <summary>Channels, frequency and samples of the first audio stream, from ffprobe on a copy of the bytes.</summary>
+        static void Probe(AudioClip clip, byte[] bytes)
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(path, bytes);
+                var info = new System.Diagnostics.ProcessStartInfo("ffprobe", "-v error -select_streams a:0 -show_entries stream=channels,sample_rate:format=duration -of default=noprint_wrappers=1 \"" + path + "\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                string output;
+                using (var process = System.Diagnostics.Process.Start(info))
+                {
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
+                var values = output.Split('\n').Select(l => l.Trim().Split(new[] { '=' }, 2)).Where(p => p.Length == 2)
+                    .GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First()[1]);
+                if (!values.TryGetValue("channels", out var channels) || !values.TryGetValue("sample_rate", out var rate)
+                    || !values.TryGetValue("duration", out var duration))
+                    return;
+                clip.channels = int.Parse(channels);
+                clip.frequency = int.Parse(rate);
+                clip.samples = (int)Math.Round(double.Parse(duration, System.Globalization.CultureInfo.InvariantCulture) * clip.frequency);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 

@@ -106,29 +106,29 @@ namespace IVE.Tests
         }
 
         // J41: in the timeline window, Add track Audio takes a file: the track is named by its path relative
-        // to the environment file, with one AudioPlay event as long as the sound; the same file again is
-        // refused; saved with the timeline and in the scene's loudness list.
+        // to the environment file, with one AudioPlay event as long as the sound (an mp3: 2 s and the encoder's
+        // padding); the same file again is refused; saved with the timeline and in the scene's loudness list.
         [Fact]
         public void AudioTrackFromAFileIsSavedWithItsRelativePath()
         {
             Directory.CreateDirectory(Path.Combine(folder, "Suoni"));
-            Ffmpeg("-f lavfi -i sine=frequency=440:duration=2 Suoni/Forte.wav");
+            Ffmpeg("-f lavfi -i sine=frequency=440:duration=2 Suoni/Forte.mp3");
             var file = Environment(new XElement[0]);
-            var sound = Path.Combine(folder, "Suoni", "Forte.wav");
+            var sound = Path.Combine(folder, "Suoni", "Forte.mp3");
 
             var output = PlayerRun.Start(folder, "frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\n"
                 + $"set timeline-name Sigla\nfile {sound}\nset add-track-drop Audio\nframes 5\nfile {sound}\nset add-track-drop Audio\nframes 5\n"
                 + "click save-btn\nframes 10\ndump tracks-container\n");
 
             Assert.Contains("Open file: Select an Audio File", output);
-            Assert.Contains("Esiste gia' una traccia del tipo Audio - Suoni/Forte.wav", output);
-            Assert.Contains("Label #Audio-Suoni/Forte.wav-0-label \"AudioPlay\"", output);
+            Assert.Contains("Esiste gia' una traccia del tipo Audio - Suoni/Forte.mp3", output);
+            Assert.Contains("Label #Audio-Suoni/Forte.mp3-0-label \"AudioPlay\"", output);
             var xml = XElement.Load(file);
             var track = xml.Descendants("timeline").Single(t => (string)t.Attribute("id") == "Sigla").Elements("track").Single();
-            Assert.Equal("Audio Suoni/Forte.wav", $"{track.Attribute("type").Value} {track.Attribute("item").Value}");
+            Assert.Equal("Audio Suoni/Forte.mp3", $"{track.Attribute("type").Value} {track.Attribute("item").Value}");
             var evt = track.Elements("event").Single();
-            Assert.Equal("AudioPlay 0.00 2.00", $"{evt.Attribute("type").Value} {evt.Attribute("start_time").Value} {evt.Attribute("end_time").Value}");
-            Assert.Equal("AUDIO", (string)xml.Descendants("media").Single(m => (string)m.Attribute("url") == "Suoni/Forte.wav").Attribute("type"));
+            Assert.Equal("AudioPlay 0.00 2.04", $"{evt.Attribute("type").Value} {evt.Attribute("start_time").Value} {evt.Attribute("end_time").Value}");
+            Assert.Equal("AUDIO", (string)xml.Descendants("media").Single(m => (string)m.Attribute("url") == "Suoni/Forte.mp3").Attribute("type"));
         }
     }
 }
