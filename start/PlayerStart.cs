@@ -146,6 +146,9 @@ namespace IVEStart
             // The chroma-key asset's key material and its colour-correction pass, as the scene holds them (placeholders: no art is shipped).
             Set("Performer/DeckardChromaKey", "DeckardChromaKey", "chromaMat", new Material(Shader.Find("ChromaKey")) { name = "ChromaKey" });
             Set("Performer/DeckardChromaKey", "DeckardChromaKey", "filterPasses", new List<Material> { new Material(Shader.Find("ColorCorrection")) { name = "ColorCorrection" } });
+            // The skybox materials that an environment names its skybox by (blank placeholders in Resources).
+            Set("Managers", "IVE_SkyBox", "SkyboxMaterials", new[] { "Skybox_Cielo", "Skybox_Notte" }
+                .Select(name => new IVE_SkyBox.SkyboxMaterial { material = Resources.Load<Material>(name) }).ToList());
             // The performer's image type shows one of the silhouettes (a placeholder material).
             var silhouette = Resources.Load<Material>("Silhouette");
             silhouette.mainTexture = new Texture2D(512, 1024);

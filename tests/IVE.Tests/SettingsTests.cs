@@ -26,15 +26,24 @@ namespace IVE.Tests
         static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
 
         // J42: the camera's far plane and a new light with its intensity, made a spot light with its range (the
-        // range field is enabled by the type), are applied and saved in the scene.
+        // range field is enabled by the type), are applied and saved in the scene; the skybox that the scene
+        // names is chosen among the skybox materials and kept.
         [Fact]
         public void EnvironmentOptionsSaveTheCameraAndANewLight()
         {
-            Start("click opt-environment-btn", "frames 3", "set far_field 500", "click lights_tab", "frames 1",
+            var file = Path.Combine(folder, "Studio.xml");
+            var xml = XElement.Load(file);
+            xml.Element("scene").Add(new XElement("environment", new XElement("render", new XAttribute("skybox", "Skybox_Cielo"))));
+            xml.Save(file);
+
+            var output = Start("click opt-environment-btn", "frames 3", "set far_field 500", "click rendering_tab", "frames 1",
+                "dump skybox-material_drop", "click lights_tab", "frames 1",
                 "click add-light_btn", "frames 2", "set light-intensity_slider 2",
                 "set light-type_drop Spot", "set light-range_field 25", "click apply-changes-button", "frames 3");
 
-            var environment = XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("environment").Single();
+            Assert.Contains("DropdownField #skybox-material_drop \"Skybox Material\" = Skybox_Cielo [Skybox_Cielo|Skybox_Notte]", output);
+            var environment = XElement.Load(file).Descendants("environment").Single();
+            Assert.Equal("Skybox_Cielo", (string)environment.Element("render").Attribute("skybox"));
             Assert.Equal("500", (string)environment.Element("camera").Attribute("far"));
             var light = environment.Element("Lights").Element("light");
             Assert.Equal("Light_01", (string)light.Attribute("name"));
