@@ -129,6 +129,38 @@ public class SettingManager
         }
     }
 
+    /// <summary>
+    /// The events of the setting <paramref name="source"/> that send the message
+    /// <paramref name="method"/> with the first argument <paramref name="argument"/> (in any case),
+    /// as ProcessSettingEvent sends it: the events of Keyboard(S) are the keys of the next scene.
+    /// </summary>
+    public List<string> getSettingEvents(string source, string method, string argument)
+    {
+        var events = new List<string>();
+        var setting = GetSetting(source);
+        if (setting == null)
+        {
+            return events;
+        }
+        foreach (var value in setting.Elements("value"))
+        {
+            var evt = (string)value.Attribute("event");
+            var match = Call.Match(value.Value);
+            if (!match.Success || match.Groups[1].Value != method)
+            {
+                continue;
+            }
+            var first = match.Groups[3].Success && match.Groups[3].Value.Trim().Length > 0
+                ? match.Groups[3].Value.Split(',')[0].Trim()
+                : evt;
+            if (string.Equals(first, argument, StringComparison.OrdinalIgnoreCase))
+            {
+                events.Add(evt);
+            }
+        }
+        return events;
+    }
+
     public static float ConvertToFloat(string value)
     {
         float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float result);

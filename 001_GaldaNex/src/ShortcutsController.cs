@@ -47,14 +47,23 @@ public class ShortcutsController : UIBaseController<bool>
             (Key("EnableTransformGizmos", KeyCode.T), "Mostra/nasconde i gizmo dell'oggetto selezionato"),
             (Key("IncreaseTransformGizmos", KeyCode.PageUp) + " / " + Key("DecreaseTransformGizmos", KeyCode.PageDown), "Ingrandisce/riduce i gizmo"),
             (Key("IncreaseCameraSpline", KeyCode.KeypadPlus) + " / " + Key("DecreaseCameraSpline", KeyCode.KeypadMinus), "Risoluzione della camera della spline"),
-            ("S", "Scena successiva"),
-            ("V", "Vista successiva"),
-            ("C", "Configurazione successiva del carousel"),
-            ("M", "Mostra/nasconde menu e toolbar"),
-            ("F", "Frame rate live"),
+            (Keys("S"), "Scena successiva"),
+            (Keys("V"), "Vista successiva"),
+            (Keys("C"), "Configurazione successiva del carousel"),
+            (Keys("M"), "Mostra/nasconde menu e toolbar"),
+            (Keys("F"), "Frame rate live"),
             ("LeftCtrl + R", "Avvia/ferma la registrazione"),
             ("RightCtrl + Return", "Timeline a tutto schermo"),
         };
+    }
+
+    // The keys that the setting Keyboard maps to the message Keyboard(id), which IVE_Main.Interazione
+    // handles; id itself before the settings are read.
+    static string Keys(string id)
+    {
+        if (!Engine.HasStarted)
+            return id;
+        return string.Join(" / ", Engine.setting.getSettingEvents("Keyboard", "Keyboard", id));
     }
 
     static string Key(string id, KeyCode fallback)

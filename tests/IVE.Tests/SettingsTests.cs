@@ -116,12 +116,19 @@ namespace IVE.Tests
             Assert.Contains("Risoluzione attuale 1280x720", output);
         }
 
-        // J47: the shortcuts window lists the keys, those of the settings file included.
+        // J47: the shortcuts window lists the keys, those of the settings file included (next scene moved to N).
         [Fact]
         public void ShortcutsWindowListsTheKeys()
         {
+            var file = Path.Combine(folder, "IVE_PLAYER.xml");
+            var settings = XElement.Load(file);
+            settings.Descendants("value").Single(v => v.Value == "Keyboard(S)").SetAttributeValue("event", "N");
+            settings.Save(file);
+
             var output = Start(Settings("Shortcuts").Concat(new[] { "dump shortcuts-list" }).ToArray());
 
+            Assert.Contains("Label #shortcut-key \"N\"\n", output);
+            Assert.DoesNotContain("Label #shortcut-key \"S\"", output);
             Assert.Contains("\"Tab (tenere premuto)\"", output);
             Assert.Contains("\"LeftCtrl + R\"", output);
             Assert.Contains("\"Avvia/ferma la registrazione\"", output);
