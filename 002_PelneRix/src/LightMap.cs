@@ -135,7 +135,6 @@ namespace PelneRix
             }
         }
 
-#if UNITY_EDITOR
 
         public static (bool, bool) GenerateLightmapInfoStore(GameObject root)
         {
@@ -356,7 +355,6 @@ namespace PelneRix
             return AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(texture)) as TextureImporter;
         }
 
-#endif
 
         [Serializable]
         private class SphericalHarmonics

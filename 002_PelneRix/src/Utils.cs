@@ -206,7 +206,6 @@ namespace PelneRix
                 return false;
             }
 
-#if UNITY_EDITOR
             var (cancelled, done) = LightMap.GenerateLightmapInfoStore(root);
             if (cancelled)
             {
@@ -232,7 +231,6 @@ namespace PelneRix
                 }
                 File.Copy(Path.Combine(from, LightMap.MapConfigFile), Path.Combine(lightMapDir, LightMap.MapConfigFile), true);
             }
-#endif
             return true;
         }
 

@@ -34,6 +34,28 @@ namespace UnityEditor
             assetPaths.Add(asset, assetPath.Replace('\\', '/'));
         }
 
+        /// <summary>In the editor, the folders named Resources under the Assets folder, which Resources searches.</summary>
+        internal static IEnumerable<string> ResourcesFolders => StandIn.EditorHost.Running && Directory.Exists(AssetsFolder)
+            ? Directory.GetDirectories(AssetsFolder, "Resources", SearchOption.AllDirectories).OrderBy(d => d, StringComparer.Ordinal)
+            : Enumerable.Empty<string>();
+
+        /// <summary>Gives an object loaded from a file under the Assets folder the asset path of that file.</summary>
+        internal static void RegisterFile(Object asset, string file)
+        {
+            var assets = AssetsFolder.TrimEnd('/') + "/";
+            if (file != null && file.StartsWith(assets)) Register(asset, "Assets/" + file.Substring(assets.Length));
+        }
+
+        /// <summary>In the editor, an asset loaded from a bundle gets the asset path of its source that the bundle's
+        /// manifest names, while that file is still in the project.</summary>
+        internal static void RegisterSource(Object asset, string manifest, string fileName)
+        {
+            if (!StandIn.EditorHost.Running || !File.Exists(manifest)) return;
+            var source = File.ReadLines(manifest).Where(l => l.StartsWith("- ")).Select(l => l.Substring(2).Trim())
+                .FirstOrDefault(a => Path.GetFileName(a) == fileName);
+            if (source != null && File.Exists(DiskPath(source))) Register(asset, source);
+        }
+
         public static T LoadAssetAtPath<T>(string assetPath) where T : Object
         {
             var file = DiskPath(assetPath);
@@ -79,6 +101,10 @@ namespace UnityEditor
         {
         }
 
+        public static void ImportAsset(string path)
+        {
+        }
+
         /// <summary>
         /// GUIDs of the assets under Assets whose file name holds every name word of the filter and
         /// whose type matches its "t:Type" words (t:prefab, t:folder, t:scene, ... by extension).
@@ -99,7 +125,7 @@ namespace UnityEditor
                 .ToArray();
         }
 
-        static string TypeOf(string file)
+        internal static string TypeOf(string file)
         {
             if (Directory.Exists(file)) return "folder";
             switch (Path.GetExtension(file).ToLowerInvariant())

@@ -1,4 +1,5 @@
-// Stand-in for UnityEditor.AssetImporter: the import settings of an asset; it holds its path only.
+// Stand-in for UnityEditor.AssetImporter: the import settings of an asset; it holds its path only (a texture's
+// importer is a TextureImporter).
 using System.IO;
 
 namespace UnityEditor
@@ -13,7 +14,7 @@ namespace UnityEditor
             var file = AssetDatabase.DiskPath(path ?? "");
             return string.IsNullOrEmpty(path) || !(File.Exists(file) || Directory.Exists(file))
                 ? null
-                : new AssetImporter { assetPath = path };
+                : AssetDatabase.TypeOf(file) == "texture2d" ? new TextureImporter { assetPath = path } : new AssetImporter { assetPath = path };
         }
     }
 }

@@ -21,6 +21,9 @@ namespace StandIn
         static Assembly program;
         static bool hooked;
 
+        /// <summary>True once the editor has started (the start's editor mode).</summary>
+        internal static bool Running => program != null;
+
         /// <summary>
         /// Starts the editor over the program assembly: no window open, nothing selected, the frame hook and
         /// the window surface, the load-time constructors (a static constructor runs once a process).

@@ -1,6 +1,7 @@
 // Stand-in for UnityEditor.EditorUtility: the dialog and the folder picker print their caption and
-// text, and take the queued `answer` / `file` of the run (StandIn.Host).
+// text, and take the queued `answer` / `file` of the run (StandIn.Host). CompressTexture sets the texture's format.
 using StandIn;
+using UnityEngine;
 
 namespace UnityEditor
 {
@@ -28,5 +29,8 @@ namespace UnityEditor
             Host.Print("  -> " + (path ?? "cancel"));
             return path ?? "";
         }
+
+        public static void CompressTexture(Texture2D texture, TextureFormat format, TextureCompressionQuality quality) =>
+            texture.format = format;
     }
 }

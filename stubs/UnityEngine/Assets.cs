@@ -15,6 +15,8 @@ namespace UnityEngine
         RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20,
     }
 
+    public enum TextureCompressionQuality { Best = 100 }
+
     public enum FilterMode { Point, Bilinear, Trilinear }
 
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
@@ -50,7 +52,7 @@ namespace UnityEngine
 
         internal Texture2D() : this(0, 0) { }
 
-        public TextureFormat format { get; private set; }
+        public TextureFormat format { get; internal set; }
         public bool isReadable => true;
         public int mipmapCount => 1;
 

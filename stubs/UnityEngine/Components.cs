@@ -20,6 +20,8 @@ namespace UnityEngine
 
     public enum LightmapBakeType { Realtime = 4, Baked = 2, Mixed = 1 }
 
+    public enum ReceiveGI { Lightmaps = 1 }
+
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -179,6 +181,7 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
+        public int realtimeLightmapIndex { get; set; } = -1;
         public int rendererPriority { get; set; }
         public uint renderingLayerMask { get; set; } = 1;
 
@@ -272,6 +275,7 @@ namespace UnityEngine
         public MeshRenderer() => sharedMaterial = DefaultMaterial;
 
         public Mesh additionalVertexStreams { get; set; }
+        public ReceiveGI receiveGI { get; set; } = ReceiveGI.Lightmaps;
     }
 
     public class SkinnedMeshRenderer : Renderer

@@ -174,6 +174,20 @@ namespace IVE.Tests
             Directory.CreateDirectory(assets);
             File.WriteAllText(Path.Combine(assets, "Vase.prefab"), "<GameObject name=\"Vase\"/>");
             File.WriteAllText(Path.Combine(assets, "Cup.prefab"), "<GameObject name=\"Cup\"/>");
+            // A light-mapped Hall: its floor's renderer in LightMap/mapconfig.json, whose texture bundle names the
+            // light map baked into the project.
+            File.Delete(Path.Combine(db, "Scene", "Hall", "Hall"));
+            Bundle("Scene/Hall/Hall", "Scene", "<GameObject name=\"Hall\"><GameObject name=\"Floor\"><Component type=\"UnityEngine.MeshRenderer\"/></GameObject></GameObject>");
+            var lightMap = Path.Combine(db, "Scene", "Hall", "LightMap");
+            var baked = Path.Combine(root, "002_PelneRix", "Assets", "Hall", "Lightmap-0.png");
+            Directory.CreateDirectory(lightMap);
+            Directory.CreateDirectory(Path.GetDirectoryName(baked));
+            File.WriteAllText(baked, "png");
+            using (var zip = ZipFile.Open(Path.Combine(lightMap, "Lightmap-0"), ZipArchiveMode.Create))
+                zip.CreateEntryFromFile(baked, "Lightmap-0.png");
+            File.WriteAllText(Path.Combine(lightMap, "Lightmap-0.manifest"), "ManifestFileVersion: 0\nAssets:\n- Assets/Hall/Lightmap-0.png\n");
+            File.WriteAllText(Path.Combine(lightMap, "mapconfig.json"), "{\"rendererInfos\":[{\"path\":\"/Hall/Floor\",\"lightmapIndex\":0,"
+                + "\"lightmapOffsetScale\":{\"x\":0.5,\"y\":0.5,\"z\":0.25,\"w\":0}}],\"lightmaps\":[{\"name\":\"Lightmap-0\"}],\"lightmapsDir\":[],\"lightmapsShadow\":[]}");
             var output = Run(Setup + "menu LORLELOR_DB/Create Bundle/Object\nselect Assets/Props/Vase.prefab Assets/Props/Cup.prefab\n"
                 + "menu LORLELOR_DB/Create Bundle/Object\nmenu LORLELOR_DB/CreatePrefab\nclick view_menu\nclick Expand All\n" + Tick("Hall") + "click bundles_menu\nclick Load Selected\n"
                 + "select Floor\nmenu LORLELOR_DB/Create Bundle/Scene\nselect Hall\nanswer yes\nmenu LORLELOR_DB/Create Bundle/Scene\n"
@@ -184,14 +198,23 @@ namespace IVE.Tests
             Assert.Contains("  It is not a root GameObject of the scene.", output);
             Assert.Contains("  Scene\\Hall\n  Created in database", output);
             foreach (var f in new[] { "Object/Vase/Vase", "Object/Cup/Cup.manifest", "Object/Cup/Cup.xml", "Scene/Hall/Hall",
-                "Scene/Hall/RenderingLighting/RenderingLightingScene.json", "Scene/Hall/RenderingLighting/RenderingLightingEnvironment.json" })
+                "Scene/Hall/RenderingLighting/RenderingLightingScene.json", "Scene/Hall/RenderingLighting/RenderingLightingEnvironment.json",
+                "Scene/Hall/LightMap/Lightmap-0", "Scene/Hall/LightMap/Lightmap-0.manifest" })
                 Assert.True(File.Exists(Path.Combine(db, f)), f);
+            // The new light map holds the renderer as the loaded scene set it.
+            var map = Path.Combine(lightMap, "mapconfig.json");
+            Assert.Contains("{\"path\":\"/Hall/Floor\",\"lightmapIndex\":0,\"lightmapOffsetScale\":{\"x\":0.5,\"y\":0.5,\"z\":0.25", File.ReadAllText(map));
             Assert.Contains("<Object id=\"Vase\" type=\"Object\"", File.ReadAllText(Path.Combine(db, "Object", "Vase", "Vase.xml")));
             Assert.False(Directory.Exists(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Temp")));
             Assert.Contains("Label #name \"Vase\"", output);
-            // The new bundle loads back as the object it was made from.
-            output = Run("menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\n" + Tick("Vase") + "click bundles_menu\nclick Load Selected\n");
+            // The new bundles load back: Vase as the object it was made from; Hall with its renderer set by the light map
+            // (not by its prefab): an offset changed in mapconfig.json is in a prefab made from the loaded scene.
+            File.WriteAllText(map, File.ReadAllText(map).Replace("\"x\":0.5", "\"x\":0.75"));
+            output = Run("menu LORLELOR_DB/Database/Tree View\nclick view_menu\nclick Expand All\n" + Tick("Vase", "Hall") + "click bundles_menu\nclick Load Selected\n"
+                + "menu LORLELOR_DB/Refresh all Bundles\nselect Hall\nmenu LORLELOR_DB/CreatePrefab\nclick Confirm\n");
             Assert.Contains("  Loaded (Object, Vase)", output);
+            Assert.Contains("<field name=\"lightmapScaleOffset\">0.75,0.5,0.25,0</field>",
+                File.ReadAllText(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Hall.prefab")));
         }
 
         [Fact]
