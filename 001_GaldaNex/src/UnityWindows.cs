@@ -55,9 +55,10 @@ public class UnityWindows : GameView
             OriginalClientRect.Width, OriginalClientRect.Height, WinApi.SWP_NOACTIVATE | WinApi.SWP_FRAMECHANGED | WinApi.SWP_SHOWWINDOW);
         WinApi.SetForegroundWindow(RecorderStyleHandle);
 
-        // On the first call the style is marked set immediately; later calls wait for the resize
-        // before UpdateRecorderStyle sets the flag.
-        if (firstCycle)
+        // On the first call, and when the client already has its old size, the style is marked set
+        // immediately; later calls wait for the resize before UpdateRecorderStyle sets the flag.
+        WinApi.GetClientRect(RecorderStyleHandle, out WinApi.RECT client);
+        if (firstCycle || (client.Width == OriginalClientRect.Width && client.Height == OriginalClientRect.Height))
         {
             firstCycle = false;
             IsRecorderStyleSet = true;
