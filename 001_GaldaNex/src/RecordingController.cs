@@ -146,7 +146,7 @@ public class RecordingController : UIBaseController<bool>
 
         var list = GetAudioDevices();
         defaultAudioDevice = Document.rootVisualElement.Q<Label>("defaultAudioDevice");
-        defaultAudioDevice.text = list[0].ToString();
+        defaultAudioDevice.text = list.Count > 0 ? list[0] : "";
         audioDevice = Document.rootVisualElement.Q<DropdownField>("audioDevice");
         audioDevice.choices.Clear();
         audioDevice.choices.Add(defaultAudioDevice.text);
@@ -289,7 +289,7 @@ public class RecordingController : UIBaseController<bool>
         var actual = audioDevice.value;
 
         var list = GetAudioDevices();
-        defaultAudioDevice.text = list[0].ToString();
+        defaultAudioDevice.text = list.Count > 0 ? list[0] : "";
         
 
         audioDevice.choices.Clear();
