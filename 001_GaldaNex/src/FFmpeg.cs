@@ -68,12 +68,12 @@ public class FFmpeg
             {
                 // Empty stdout lines are dropped here, but stderr lines are appended even when
                 // empty.
-                if (!string.IsNullOrEmpty(e.Data)) { output.AppendLine(e.Data); }
+                if (!string.IsNullOrEmpty(e.Data)) { lock (output) output.AppendLine(e.Data); }
             };
             process.ErrorDataReceived += (s, e) =>
             {
                 ErrorData(e.Data, writeOutput);
-                output.AppendLine(e.Data);
+                lock (output) output.AppendLine(e.Data);
             };
         }
         else { process.ErrorDataReceived += (s, e) => ErrorData(e.Data, writeOutput); }
@@ -103,7 +103,8 @@ public class FFmpeg
     private static void AppendLog(string text) { RecorderUtils.Instance.RunOnMainThread(() => File.AppendAllText(RecordingLog, text)); }
     private static (string, string[]) ProcessOutput(StringBuilder output)
     {
-        string text = output.ToString();
+        string text;
+        lock (output) text = output.ToString();
         string[] strings = text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
         return (text, strings);
