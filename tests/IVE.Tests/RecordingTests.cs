@@ -12,9 +12,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each (a run records
-    // once: a later recorder-style switch waits in RecorderUtils.WaitForRightSize for the client size to change,
-    // and it gives the borderless screen-sized window the size it has already);
+    // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each;
     // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
     // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
     // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
@@ -108,22 +106,30 @@ namespace IVE.Tests
         }
 
         // The player start as the README runs it, in the test's folder, on a machine with one microphone.
-        string Start(string commands) => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", "Microfono (USB)"));
+        string Start(string commands, string microphones = "Microfono (USB)") => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", microphones));
+
+        // The kinds of the movie's streams, one a line ("video", "audio"), as ffprobe lists them.
+        static string Streams(string movie)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("/usr/bin/ffprobe", $"-v error -show_entries stream=codec_type -of csv=p=0 \"{movie}\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                return process.StandardOutput.ReadToEnd().Trim();
+        }
 
         const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
 
         // J52: Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
-        // TRACKS_FRAMES is a save mode of ScreenCapture only.
+        // TRACKS_FRAMES is a save mode of ScreenCapture only. With no microphone, Ctrl+R records without audio.
         [Fact]
         public void RecordingSettingsOfferTheModesAndTheEncodersOfFfmpeg()
         {
             var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset showAdvanced true\nframes 1\n" +
-                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n");
+                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n", "");
 
             Assert.Contains("#captureMode = FfmpegCapture [FfmpegCapture|ScreenCapture|WindowsGameBar]", text);
             Assert.Matches(@"#encoder = libx26\d \[libx265\|libx264\]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS|TRACKS_FRAMES]", text);
+            Assert.Equal("video", Streams(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
         }
 
         // J53: the timeline's Rec seeks it to 0, counts down and records it as it plays; the recording ends
@@ -151,17 +157,21 @@ namespace IVE.Tests
             Assert.Contains("Registrazione salvata: " + movie, text);
         }
 
-        // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames are encoded into
-        // VSLRecordings/movie_N/movie_N.mp4, N after the highest movie folder there.
+        // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames and the microphone are
+        // encoded into VSLRecordings/movie_N/movie_N.mp4, N after the highest movie folder there; again after
+        // the recorder style has been set and reset (J55: F1, F2), and again in the same run.
         [Fact]
         public void CtrlRRecordsTheScreenCaptureIntoTheNextMovieFolder()
         {
             Directory.CreateDirectory(Path.Combine(folder, "VSLRecordings", "movie_4"));
 
-            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\nset ui true\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\nset ui true\nkey F1\nkey F2\n" +
+                CtrlR + "frames 10\n" + CtrlR + "frames 80\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
 
             var movie = Path.Combine(folder, "VSLRecordings", "movie_5", "movie_5.mp4");
             Assert.True(File.Exists(movie), text);
+            Assert.Equal("video\naudio", Streams(movie));
+            Assert.True(File.Exists(Path.Combine(folder, "VSLRecordings", "movie_6", "movie_6.mp4")), text);
             Assert.False(Directory.Exists(Path.Combine(folder, "VSLRecordings", "movie_5", "frames")));
             Assert.Contains("Registrazione salvata: " + movie, text);
             Assert.DoesNotContain("Exception", text);
