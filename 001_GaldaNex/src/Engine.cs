@@ -140,13 +140,7 @@ public static class Engine
     /// </summary>
     public static void ChangeTitle()
     {
-        try
-        {
-            SetWindowTextW(WinApi.GetUnityWindowHandle(), $"{Application.productName} {Application.version}");
-        }
-        catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
-        {
-        }
+        SetWindowTextW(WinApi.GetUnityWindowHandle(), $"{Application.productName} {Application.version}");
     }
 
     /// <summary>

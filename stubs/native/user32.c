@@ -86,6 +86,20 @@ static void to_utf8(const WCHAR *s, char *out, size_t size)
     out[n] = 0;
 }
 
+/* The title of the stand-in main window: kept, and printed as a user would see it on the window. */
+static char main_window_title[1024];
+
+BOOL SetWindowTextW(HWND window, const WCHAR *text)
+{
+    static char line[sizeof main_window_title + 16];
+    if (window != MAIN_WINDOW)
+        return 0;
+    to_utf8(text, main_window_title, sizeof main_window_title);
+    snprintf(line, sizeof line, "Window title: %s", main_window_title);
+    print_line(0, line);
+    return 1;
+}
+
 /* The buttons of each MB_ button set (type & 0xF), in their order on the box; 0 ends a set. */
 static const int buttons[6][4] = {
     {1, 0},       /* MB_OK */

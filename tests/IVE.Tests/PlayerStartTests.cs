@@ -50,6 +50,7 @@ namespace IVE.Tests
                 + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
+            Assert.Contains("Window title: IVE_PLAYER 1.0", output);
             Assert.DoesNotContain("[Exception]", output);
             Assert.Contains($"\"Editing Environment -> {file}", output);
             Assert.Equal("  UI_MenuBar #UI_MenuBar", Window(output, "MenuBar"));
