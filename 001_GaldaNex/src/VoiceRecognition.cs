@@ -150,6 +150,18 @@ public class VoiceRecognition: MonoBehaviour  {
 
     }
 
+    /// <summary>
+    /// Drops the recognizer kept for the grammar file, so that the next Load reads the file again
+    /// (once it has been written anew).
+    /// </summary>
+    public static void Forget(string grammarPath) {
+        grammarPath = Path.GetFullPath(grammarPath);
+        foreach (var g in Grammars.FindAll(x => x.Path == grammarPath)) {
+            g.Recognizer?.Dispose();
+            Grammars.Remove(g);
+        }
+    }
+
 /// <summary>
 /// Checks the SRGS structure before GrammarRecognizer parses it; on failure, error holds one
 /// message describing the first problem.

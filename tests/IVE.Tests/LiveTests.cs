@@ -72,17 +72,21 @@ namespace IVE.Tests
             Assert.True(File.Exists(Path.Combine(folder, "VoiceCommand", "Esterno.xml")));
         }
 
-        // J62: Tools/Voice Command shows the microphone, the grammar file of the scene and its phrases by rule.
+        // J62: Tools/Voice Command shows the microphone, the grammar file of the scene and its phrases by rule; a view
+        // added in Set Up is among them, and heard (J61), without a restart.
         [Fact]
         public void VoiceCommandWindowListsTheMicrophoneTheFileAndThePhrases()
         {
             Environment();
 
-            var output = Start("frames 30\nclick Tools\nframes 1\nclick \"Voice Command\"\nframes 3\ndump BodyWindow\n");
+            var output = Start("frames 30\nclick setup-view-btn\nframes 2\nanswer no\nclick add-view_btn\nframes 3\n"
+                + "say \"inquadra la vista Studio_3\" Inquadra=INQUADRA Vista=VISTA NomeVista=Studio_3\nframes 3\n"
+                + "click Tools\nframes 1\nclick \"Voice Command\"\nframes 3\ndump BodyWindow\n");
 
+            Assert.Contains("Riconosciuto: inquadra la vista Studio_3 con confidenza High", output);
             Assert.Contains("Label #microphone-label \"Microfono attivo: Microfono USB\"", output);
             Assert.Contains($"Label #file-label \"File: {Path.Combine(folder, "VoiceCommand", "Studio.xml")}\"", output);
-            foreach (var text in new[] { "Inquadra", "inquadra", "Vista", "alla scena", "Identificativo", "successiva", "AzioneCarousel", "scorri il carousel", "apri" })
+            foreach (var text in new[] { "Inquadra", "inquadra", "Vista", "alla scena", "Identificativo", "successiva", "AzioneCarousel", "scorri il carousel", "apri", "Studio_3" })
                 Assert.Contains($"Label \"{text}\"", output);
         }
 

@@ -793,7 +793,7 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// Writes the current scene's grammar; with reload the recognizer takes it again.
+        /// Writes the current scene's grammar; with reload the recognizer reads it again.
         /// </summary>
         public void SaveVoiceCommandFile(bool reload = false)
         {
@@ -806,6 +806,7 @@ namespace GaldaNex
             scene.voiceRootElement.Save(file);
             if (reload)
             {
+                VoiceRecognition.Forget(file);
                 IVE_Main.InitGrammar();
             }
         }
