@@ -44,9 +44,10 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => currentSelectedGameObject = selected;
 
-        /// <summary>Is the pointer over a uGUI object? Nothing is laid out on screen here: false.</summary>
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
+        /// <summary>Is the pointer over UI? Over a shown UI Toolkit element that takes the pointer, as the panels'
+        /// raycasters answer; uGUI objects are not laid out on screen here, so they never count.</summary>
+        public bool IsPointerOverGameObject() => UIElements.UIDocument.PointerOver(Input.mousePosition);
+        public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }

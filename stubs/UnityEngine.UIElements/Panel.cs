@@ -34,29 +34,30 @@ namespace UnityEngine.UIElements
         public PanelSettings Settings { get; }
         public VisualElement focusedElement;
 
-        /// <summary>The front-most shown element under <paramref name="point"/> that takes the pointer.</summary>
+        /// <summary>The front-most shown element under <paramref name="point"/> that takes the pointer (a hidden element hides its children).</summary>
         public VisualElement Pick(Vector2 point) => Pick(visualTree, point);
 
         static VisualElement Pick(VisualElement element, Vector2 point)
         {
-            if (element.style.display == DisplayStyle.None) return null;
+            if (!element.IsShownSelf) return null;
             foreach (var child in element.hierarchy.Children().Reverse())
             {
                 var hit = Pick(child, point);
                 if (hit != null) return hit;
             }
-            bool pickable = element.pickingMode == PickingMode.Position && element.style.visibility != Visibility.Hidden;
-            return pickable && element.worldBound.Contains(point) ? element : null;
+            return element.pickingMode == PickingMode.Position && element.worldBound.Contains(point) ? element : null;
         }
     }
 
     public static class RuntimePanelUtils
     {
-        /// <summary>Screen pixels to panel units: divided by the document's panel scale.</summary>
+        /// <summary>Screen pixels to panel units: the panel covers the screen at its reference width (scaled with
+        /// the screen size), divided by the panel scale.</summary>
         public static Vector2 ScreenToPanel(IPanel panel, Vector2 screenPosition)
         {
             var settings = (panel as Panel)?.Settings;
             float scale = settings == null || settings.scale <= 0 ? 1 : settings.scale;
+            if (settings != null && settings.referenceResolution.x > 0) scale *= (float)Screen.width / settings.referenceResolution.x;
             return screenPosition / scale;
         }
     }

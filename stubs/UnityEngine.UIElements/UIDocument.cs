@@ -1,7 +1,8 @@
 // Stand-in for UIDocument (a MonoBehaviour showing a UXML view: its root is built from visualTreeAsset
 // while the component is enabled and dropped when it is disabled; documents with the same PanelSettings
 // share a panel whose root holds their roots by sorting order), PanelSettings and PanelRaycaster.
-// Each frame the shown documents are laid out (GeometryChangedEvent where a box changed).
+// Each frame the shown documents are laid out (GeometryChangedEvent where a box changed); the event
+// system asks them whether the pointer is over UI.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -129,6 +130,18 @@ namespace UnityEngine.UIElements
         }
 
         internal VisualElement Root => root;
+
+        /// <summary>
+        /// Is the screen point (pixels, origin bottom-left) over an element that takes the pointer in a shown
+        /// document of the first display? What the panels' raycasters tell the event system.
+        /// </summary>
+        internal static bool PointerOver(Vector2 screen)
+        {
+            foreach (var panel in Shown().Where(d => d.panelSettings == null || d.panelSettings.targetDisplay == 0).Select(d => d.root.panel).Distinct())
+                if (panel.Pick(RuntimePanelUtils.ScreenToPanel(panel, new Vector2(screen.x, Screen.height - screen.y))) != null)
+                    return true;
+            return false;
+        }
 
         /// <summary>Makes the rows of collection views that were never built (as the first layout does).</summary>
         internal static void BuildCollections()

@@ -90,18 +90,20 @@ namespace IVE.Tests
                 Assert.Contains($"Label \"{text}\"", output);
         }
 
-        // J60: the wheel off the picture does nothing; on it, it zooms; a right drag turns the camera; D with the
-        // wheel moves it sideways. "Camera from here" of the view window shows where the camera got to.
+        // J60: the wheel off the picture, or over the open view window, does nothing; on the picture it zooms; a right
+        // drag turns the camera; D with the wheel moves it sideways. "Camera from here" of the view window shows where
+        // the camera got to.
         [Fact]
         public void MouseAndKeysMoveTheCamera()
         {
             Environment();
             const string Here = "click camera_btn\nframes 1\ndump camera_label\n";
 
-            var output = Start("frames 30\nclick setup-view-btn\nframes 3\nmouse 5000 5000 scroll 1\nframes 3\n" + Here
-                + "mouse 900 500 scroll 1\nframes 3\n" + Here
-                + "keydown Mouse1\nframes 3\nmouse 950 500\nframes 1\nmouse 1000 500\nframes 2\nkeyup Mouse1\nframes 2\n" + Here
-                + "keydown D\nmouse 900 500 scroll 1\nframes 1\nkeyup D\nframes 2\n" + Here);
+            var output = Start("frames 30\nclick setup-view-btn\nframes 3\nmouse 5000 5000 scroll 1\nframes 3\n"
+                + "mouse 400 300 scroll 1\nframes 3\n" + Here
+                + "mouse 1500 500 scroll 1\nframes 3\n" + Here
+                + "keydown Mouse1\nframes 3\nmouse 1550 500\nframes 1\nmouse 1600 500\nframes 2\nkeyup Mouse1\nframes 2\n" + Here
+                + "keydown D\nmouse 1500 500 scroll 1\nframes 1\nkeyup D\nframes 2\n" + Here);
 
             Assert.Equal(new[] { "(0.00, 1.60, -8.00) rot (0.00, 0.00, 0.00)", "(0.00, 1.60, -7.00) rot (0.00, 0.00, 0.00)",
                 "(0.00, 1.60, -7.00) rot (0.00, 10.00, 0.00)", "(1.16, 1.60, -6.19) rot (0.00, 10.00, 0.00)" },
@@ -178,16 +180,18 @@ namespace IVE.Tests
                     new XAttribute("position", "(0.000, 1.000, 5.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"))));
             scene.Element("scene").Element("Views").Element("view").Add(new XElement("carousel", new XAttribute("id", "Giostra")));
             scene.Save(file);
+            // The Player window, open at start over the middle of the picture, is closed first.
+            const string Closed = "frames 60\nclick CloseButton\nframes 1\n";
             string Click(int y) => $"keydown Tab\nmouse 960 {y}\nframes 3\nmouse 960 {y} left\nframes 60\nkeyup Tab\nframes 5\n";
             const string Objects = "click tools-timeline-btn\nframes 5\nclick new-btn\nframes 5\nset add-track-drop Object\nframes 5\ndump Middle_Container\n";
             string[] Listed(string output) => output.Split('\n').Where(l => l.Contains("Foldout")).Select(l => l.Trim()).ToArray();
 
             Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Foto\" = False", "Foldout \"Performer\" = False" },
-                Listed(Start("frames 60\n" + Click(800) + Click(490) + Objects)));
+                Listed(Start(Closed + Click(800) + Click(490) + Objects)));
             Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Clip\" = False", "Foldout \"Performer\" = False" },
-                Listed(Start("frames 60\nkey LeftArrow\nframes 100\n" + Click(490) + Objects)));
+                Listed(Start(Closed + "key LeftArrow\nframes 100\n" + Click(490) + Objects)));
             Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Performer\" = False" },
-                Listed(Start("frames 60\n" + Click(490) + Click(490) + Objects)));
+                Listed(Start(Closed + Click(490) + Click(490) + Objects)));
         }
     }
 }

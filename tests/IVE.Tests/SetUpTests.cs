@@ -152,7 +152,7 @@ namespace IVE.Tests
         [Fact]
         public void DoubleClickedItemOpensItsEditorThatAppliesDuplicatesAndRemoves()
         {
-            var output = Start("mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; dump change-id_field; "
+            var output = Start("click CloseButton; frames 1; mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; dump change-id_field; "
                 + "set change-id_field Clip; click apply_btn; frames 2; set change-id_field Marchio; set x_field 1.5; click apply_btn; frames 2; "
                 + "click duplicate-item_btn; frames 3; set select-item_drop Clip; frames 2; answer yes; click remove-item_btn; frames 40");
 
@@ -273,10 +273,14 @@ namespace IVE.Tests
         [Fact]
         public void GizmoHandlesMoveTheItemUntilTHidesThem()
         {
-            // The image Logo at (0, 2, 4) seen from (0, 1.6, -8): its centre at pixel (960, 571), the up arrow above it.
-            var output = Start("mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; "
-                + "mouse 960 600; frames 2; keydown Mouse0; frames 1; mouse 960 680; frames 2; keyup Mouse0; frames 2; dump position_v3; "
-                + "key T; frames 2; mouse 960 600; frames 2; keydown Mouse0; frames 1; mouse 960 500; frames 2; keyup Mouse0; frames 2; dump position_v3");
+            // The image Logo at (-4.5, 2, 4) seen from (0, 1.6, -8): its centre at pixel (609, 571), left of the Player and
+            // item windows in the middle of the picture, the up arrow above it.
+            var scene = XElement.Load(file);
+            scene.Descendants("item").First().SetAttributeValue("position", "(-4.500, 2.000, 4.000)");
+            scene.Save(file);
+            var output = Start("mouse 609 571 left; frames 1; mouse 609 571 left; frames 3; "
+                + "mouse 609 600; frames 2; keydown Mouse0; frames 1; mouse 609 680; frames 2; keyup Mouse0; frames 2; dump position_v3; "
+                + "key T; frames 2; mouse 609 600; frames 2; keydown Mouse0; frames 1; mouse 609 500; frames 2; keyup Mouse0; frames 2; dump position_v3");
 
             var dumps = output.Split(new[] { "VisualElement #position_v3" }, StringSplitOptions.None);
             Assert.Equal(3, dumps.Length);
