@@ -12,10 +12,5 @@ namespace ChartAndGraph
         {
             return (DateTime.SpecifyKind(date, DateTimeKind.Unspecified) - Epoch).TotalSeconds;
         }
-
-        public static DateTime ValueToDate(double value)
-        {
-            return Epoch.AddSeconds(value);
-        }
     }
 }

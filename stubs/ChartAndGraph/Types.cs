@@ -15,11 +15,6 @@ namespace ChartAndGraph
         {
         }
 
-        public ChartOrientedSize(float breadth)
-        {
-            Breadth = breadth;
-        }
-
         public ChartOrientedSize(float breadth, float depth)
         {
             Breadth = breadth;

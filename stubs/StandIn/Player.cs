@@ -47,17 +47,11 @@ namespace StandIn
         /// <summary>The scene's root transforms, in order (their sibling order).</summary>
         public static readonly List<Transform> Roots = new List<Transform>();
 
-        /// <summary>Every live GameObject of the scene (not the prefab assets), in creation order.</summary>
-        public static IReadOnlyList<GameObject> SceneObjects => sceneObjects;
-
         /// <summary>While true, new GameObjects are assets (prefabs): outside the scene, no lifecycle calls.</summary>
         public static bool CreatingAsset { get; set; }
 
         /// <summary>Game time a frame advances (Time.deltaTime at timeScale 1).</summary>
         public static float FrameStep { get; set; } = 0.02f;
-
-        /// <summary>True while a frame runs.</summary>
-        public static bool InFrame => inFrame;
 
         internal static void Register(GameObject g)
         {
@@ -384,9 +378,6 @@ namespace StandIn
 
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             invocations.RemoveAll(i => i.Target == target && (method == null || i.Method == method));
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invocations.Any(i => i.Target == target && (method == null || i.Method == method));
 
         static void RunInvokes()
         {

@@ -28,11 +28,6 @@ namespace TMPro
         public Color bottomLeft;
         public Color bottomRight;
 
-        public VertexGradient(Color color)
-        {
-            topLeft = topRight = bottomLeft = bottomRight = color;
-        }
-
         public VertexGradient(Color color0, Color color1, Color color2, Color color3)
         {
             topLeft = color0;

@@ -7,8 +7,5 @@ namespace UnityEngine.Android
         public const string Microphone = "android.permission.RECORD_AUDIO";
         public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
         public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
-
-        public static bool HasUserAuthorizedPermission(string permission) => true;
-        public static void RequestUserPermission(string permission) { }
     }
 }

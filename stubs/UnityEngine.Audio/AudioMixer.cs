@@ -33,7 +33,5 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => floats.TryGetValue(name, out value);
-
-        public bool ClearFloat(string name) => floats.Remove(name);
     }
 }

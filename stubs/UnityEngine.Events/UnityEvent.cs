@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => L.Add(call);
         public void RemoveListener(UnityAction call) => L.Remove(call);
-        public void RemoveAllListeners() => L.Clear();
         public override int GetPersistentEventCount() => 0;
 
         public void Invoke()
@@ -41,8 +39,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> L => listeners ??= new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => L.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => L.Remove(call);
-        public void RemoveAllListeners() => L.Clear();
         public override int GetPersistentEventCount() => 0;
 
         public void Invoke(T0 arg0)
@@ -57,15 +53,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
 
         List<UnityAction<T0, T1>> L => listeners ??= new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) => L.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => L.Remove(call);
-        public void RemoveAllListeners() => L.Clear();
         public override int GetPersistentEventCount() => 0;
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var l in L.ToArray()) l(arg0, arg1);
-        }
     }
 }

@@ -17,10 +17,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] bytes;
-
-        public byte[] data => bytes;
         public string text => bytes == null ? null : Encoding.UTF8.GetString(bytes);
-        public bool isDone => bytes != null;
         public string error { get; internal set; }
 
         internal virtual void Received(UnityWebRequest request, byte[] body) => bytes = body;
@@ -30,16 +27,11 @@ namespace UnityEngine.Networking
 
     public class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public class DownloadHandlerFile : DownloadHandler
     {
         readonly string path;
-
-        public DownloadHandlerFile(string path) { this.path = path; }
-
-        public bool removeFileOnAbort { get; set; }
 
         internal override void Received(UnityWebRequest request, byte[] body)
         {
@@ -53,7 +45,6 @@ namespace UnityEngine.Networking
         Texture2D texture;
 
         public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
 
         internal override void Received(UnityWebRequest request, byte[] body)
         {
@@ -61,8 +52,6 @@ namespace UnityEngine.Networking
             texture = new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(request.url) };
             texture.LoadImage(body);
         }
-
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
     public class DownloadHandlerAudioClip : DownloadHandler
@@ -72,9 +61,6 @@ namespace UnityEngine.Networking
         public DownloadHandlerAudioClip(string url, AudioType audioType) { this.audioType = audioType; }
 
         public AudioType audioType { get; }
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
-        public AudioClip audioClip => clip;
 
         internal override void Received(UnityWebRequest request, byte[] body)
         {
@@ -108,8 +94,6 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -128,14 +112,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone => result != Result.InProgress;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1 : 0;
-        public float uploadProgress => isDone ? 1 : 0;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
@@ -147,33 +123,6 @@ namespace UnityEngine.Networking
             return r;
         }
 
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return r;
-        }
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var r = Post(uri, postData);
-            r.uploadHandler.contentType = contentType;
-            return r;
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData) =>
-            new UnityWebRequest(uri, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? "")));
-
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, "DELETE", new DownloadHandlerBuffer(), null);
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
-
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetRequestHeader(string name) => headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => responseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>(responseHeaders);
-
         /// <summary>Does the request now (file:// or a path: the file; http(s)://: through .NET).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -182,8 +131,6 @@ namespace UnityEngine.Networking
             op.Finish();
             return op;
         }
-
-        public UnityWebRequestAsyncOperation Send() => SendWebRequest();
 
         void Perform()
         {
@@ -254,11 +201,6 @@ namespace UnityEngine.Networking
             error = message;
         }
 
-        public void Abort()
-        {
-            if (result == Result.InProgress) Fail(Result.ConnectionError, "Request aborted");
-        }
-
         public void Dispose() { }
     }
 
@@ -266,15 +208,5 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) =>
             new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
-
-        public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) => GetAudioClip(uri.AbsoluteUri, audioType);
-    }
-
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) =>
-            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null);
-
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 }

@@ -28,12 +28,6 @@ namespace UnityEngine.Rendering.PostProcessing
             this.overrideState = overrideState;
         }
 
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
-        }
-
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
 

@@ -9,8 +9,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
 
-        public T AddSettings<T>() where T : PostProcessEffectSettings => (T)AddSettings(typeof(T));
-
         public PostProcessEffectSettings AddSettings(Type type)
         {
             if (HasSettings(type))
@@ -21,14 +19,6 @@ namespace UnityEngine.Rendering.PostProcessing
             settings.Add(effect);
             return effect;
         }
-
-        public void RemoveSettings<T>() where T : PostProcessEffectSettings
-        {
-            if (settings.RemoveAll(s => s is T) == 0)
-                throw new InvalidOperationException("Effect doesn't exist in the profile");
-        }
-
-        public bool HasSettings<T>() where T : PostProcessEffectSettings => HasSettings(typeof(T));
 
         public bool HasSettings(Type type) => settings.Exists(s => s.GetType() == type);
 

@@ -15,15 +15,7 @@ namespace UnityEngine.Rendering
 
     public enum ShaderPropertyType { Color, Vector, Float, Range, Texture, Int }
 
-    public enum IndexFormat { UInt16, UInt32 }
-
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-
-    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 
     [Serializable]
     public struct SphericalHarmonicsL2 : IEquatable<SphericalHarmonicsL2>
@@ -38,17 +30,6 @@ namespace UnityEngine.Rendering
             set => C[rgb * 9 + coefficient] = value;
         }
 
-        public void Clear() => c = new float[27];
-
-        public void AddAmbientLight(Color color)
-        {
-            this[0, 0] += color.r;
-            this[1, 0] += color.g;
-            this[2, 0] += color.b;
-        }
-
-        public void AddDirectionalLight(Vector3 direction, Color color, float intensity) => AddAmbientLight(color * intensity);
-
         public bool Equals(SphericalHarmonicsL2 o)
         {
             for (int i = 0; i < 27; i++) if (C[i] != o.C[i]) return false;
@@ -57,7 +38,5 @@ namespace UnityEngine.Rendering
 
         public override bool Equals(object o) => o is SphericalHarmonicsL2 s && Equals(s);
         public override int GetHashCode() => C[0].GetHashCode();
-        public static bool operator ==(SphericalHarmonicsL2 a, SphericalHarmonicsL2 b) => a.Equals(b);
-        public static bool operator !=(SphericalHarmonicsL2 a, SphericalHarmonicsL2 b) => !a.Equals(b);
     }
 }

@@ -5,11 +5,8 @@ namespace UnityEngine.TextCore.Text
     public class FontAsset : ScriptableObject
     {
         public Font sourceFontFile { get; set; }
-        public string faceName => name;
 
         public static FontAsset FromFile(string path) =>
             new FontAsset { name = System.IO.Path.GetFileNameWithoutExtension(path), sourceFontFile = new Font(System.IO.Path.GetFileNameWithoutExtension(path)) };
-
-        public static FontAsset CreateFontAsset(Font font) => new FontAsset { name = font != null ? font.name : "", sourceFontFile = font };
     }
 }

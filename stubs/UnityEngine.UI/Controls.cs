@@ -31,8 +31,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public void SetIsOnWithoutNotify(bool value) => this.value = value;
     }
 
     public class Dropdown : Selectable
@@ -76,8 +74,6 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<string> options) => options.ForEach(o => this.options.Add(new OptionData(o)));
-
-        public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
     }
 
     public class InputField : Selectable
@@ -102,7 +98,5 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(text);
             }
         }
-
-        public void SetTextWithoutNotify(string text) => value = text ?? "";
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get; set; } = Color.white;
 
-        public bool raycastTarget { get; set; } = true;
-
         static Material defaultUiMaterial;
 
         Material m_Material;
@@ -29,6 +27,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine.UI
             : isPointerInside ? SelectionState.Highlighted
             : SelectionState.Normal;
 
-        public bool IsInteractable() => interactable;
-
         protected virtual void Start() { }
 
         protected virtual void InstantClearState()

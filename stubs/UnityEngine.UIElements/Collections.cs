@@ -137,7 +137,6 @@ namespace UnityEngine.UIElements
         public int id { get; }
         public T data { get; }
         public IEnumerable<TreeViewItemData<T>> children => childList ?? new List<TreeViewItemData<T>>();
-        public bool hasChildren => childList != null && childList.Count > 0;
     }
 
     /// <summary>One column of a multi-column view: its cells are made by makeCell and bound by bindCell.</summary>
@@ -154,10 +153,7 @@ namespace UnityEngine.UIElements
     public class Columns : IEnumerable<Column>
     {
         readonly List<Column> list = new List<Column>();
-
-        public Column this[int index] => list[index];
         public Column this[string name] => list.FirstOrDefault(c => c.name == name);
-        public int Count => list.Count;
 
         public void Add(Column column) => list.Add(column);
         public IEnumerator<Column> GetEnumerator() => list.GetEnumerator();

@@ -207,14 +207,12 @@ namespace UnityEngine.UIElements
     {
         public Slider() : this(null) { }
         public Slider(string label, float start = 0, float end = 10) : base(label, start, end) { }
-        public Slider(float start, float end) : this(null, start, end) { }
     }
 
     public class SliderInt : BaseSlider<int>
     {
         public SliderInt() : this(null) { }
         public SliderInt(string label, int start = 0, int end = 10) : base(label, start, end) { }
-        public SliderInt(int start, int end) : this(null, start, end) { }
     }
 
     /// <summary>A range (x = min, y = max) between lowLimit and highLimit.</summary>
@@ -270,14 +268,6 @@ namespace UnityEngine.UIElements
 
         public DropdownField() : this(null) { }
         public DropdownField(string label) : base(label) { }
-
-        public DropdownField(List<string> choices, int defaultIndex) : this(null, choices, defaultIndex) { }
-
-        public DropdownField(string label, List<string> choices, int defaultIndex) : base(label)
-        {
-            this.choices = choices;
-            index = defaultIndex;
-        }
 
         public List<string> choices
         {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine.UIElements
 {
     public delegate void EventCallback<in TEventType>(TEventType evt);
-    public delegate void EventCallback<in TEventType, in TCallbackArgs>(TEventType evt, TCallbackArgs userArgs);
 
     public enum TrickleDown
     {
@@ -47,7 +46,6 @@ namespace UnityEngine.UIElements
         public bool isPropagationStopped { get; private set; }
         public bool isImmediatePropagationStopped { get; private set; }
         public bool isDefaultPrevented { get; private set; }
-        public long timestamp { get; } = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
         public void StopPropagation() { isPropagationStopped = true; }
 
@@ -56,8 +54,6 @@ namespace UnityEngine.UIElements
             isPropagationStopped = true;
             isImmediatePropagationStopped = true;
         }
-
-        public void PreventDefault() { isDefaultPrevented = true; }
 
         public void Dispose() { }
     }
@@ -87,19 +83,7 @@ namespace UnityEngine.UIElements
             Add(typeof(TEventType), callback, null, false, useTrickleDown);
         }
 
-        public void RegisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TUserArgsType userArgs, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown)
-            where TEventType : EventBase<TEventType>, new()
-        {
-            Add(typeof(TEventType), callback, userArgs, true, useTrickleDown);
-        }
-
         public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown)
-            where TEventType : EventBase<TEventType>, new()
-        {
-            registrations?.RemoveAll(r => r.Type == typeof(TEventType) && Equals(r.Callback, callback) && r.Phase == useTrickleDown);
-        }
-
-        public void UnregisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown)
             where TEventType : EventBase<TEventType>, new()
         {
             registrations?.RemoveAll(r => r.Type == typeof(TEventType) && Equals(r.Callback, callback) && r.Phase == useTrickleDown);
@@ -117,8 +101,6 @@ namespace UnityEngine.UIElements
             }
             registrations.Add(new Registration { Type = type, Callback = callback, Args = args, HasArgs = hasArgs, Phase = phase });
         }
-
-        internal bool HasCallbacks(Type type) => registrations != null && registrations.Exists(r => r.Type == type);
 
         /// <summary>Runs this element's callbacks of the event's type for one phase.</summary>
         internal void Invoke(EventBase evt, TrickleDown phase)
@@ -215,7 +197,6 @@ namespace UnityEngine.UIElements
 
     public abstract class PointerEventBase<T> : EventBase<T> where T : PointerEventBase<T>, new()
     {
-        public int pointerId { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; }
         public Vector3 position { get; set; }
@@ -248,7 +229,6 @@ namespace UnityEngine.UIElements
     public class KeyDownEvent : EventBase<KeyDownEvent>
     {
         public KeyCode keyCode { get; set; }
-        public char character { get; set; }
     }
 
     public class GeometryChangedEvent : EventBase<GeometryChangedEvent>

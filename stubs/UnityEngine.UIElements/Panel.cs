@@ -20,9 +20,6 @@ namespace UnityEngine.UIElements
     {
         public Panel(PanelSettings settings) : this(new VisualElement { name = (settings != null ? settings.name : "") + "-panel-root" }, settings) { }
 
-        /// <summary>A panel on a given root (an editor window's), with the settings of <paramref name="document"/> if any.</summary>
-        public Panel(VisualElement root, UIDocument document) : this(root, document != null ? document.panelSettings : null) { }
-
         Panel(VisualElement root, PanelSettings settings)
         {
             Settings = settings;
@@ -65,8 +62,6 @@ namespace UnityEngine.UIElements
     public static class MouseCaptureController
     {
         static IEventHandler captured;
-
-        public static bool IsMouseCaptured() => captured != null;
         public static bool HasMouseCapture(this IEventHandler handler) => handler != null && captured == handler;
         public static void CaptureMouse(this IEventHandler handler) { captured = handler; }
 

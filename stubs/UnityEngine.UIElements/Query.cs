@@ -50,7 +50,6 @@ namespace UnityEngine.UIElements
         public T Last() => Matches().LastOrDefault();
         public T AtIndex(int index) => Matches().ElementAtOrDefault(index);
         public List<T> ToList() => Matches().ToList();
-        public void ForEach(Action<T> funcCall) { foreach (var e in Matches().ToList()) funcCall(e); }
 
         public IEnumerator<T> GetEnumerator() => Matches().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -80,9 +80,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleFloat(float v) => new StyleFloat(v);
-        public static implicit operator StyleFloat(StyleKeyword k) => new StyleFloat(k);
-        public static bool operator ==(StyleFloat a, StyleFloat b) => a.Equals(b);
-        public static bool operator !=(StyleFloat a, StyleFloat b) => !a.Equals(b);
         public bool Equals(StyleFloat other) => keyword == other.keyword && value == other.value;
         public override bool Equals(object obj) => obj is StyleFloat s && Equals(s);
         public override int GetHashCode() => value.GetHashCode() ^ (int)keyword;
@@ -98,7 +95,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleColor(Color v) => new StyleColor(v);
-        public static implicit operator StyleColor(StyleKeyword k) => new StyleColor(k);
         public static bool operator ==(StyleColor a, StyleColor b) => a.Equals(b);
         public static bool operator !=(StyleColor a, StyleColor b) => !a.Equals(b);
         public bool Equals(StyleColor other) => keyword == other.keyword && value == other.value;
@@ -116,7 +112,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
-        public static implicit operator StyleEnum<T>(StyleKeyword k) => new StyleEnum<T>(k);
         public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.Equals(b);
         public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !a.Equals(b);
         public bool Equals(StyleEnum<T> other) => keyword == other.keyword && value.Equals(other.value);
@@ -131,7 +126,6 @@ namespace UnityEngine.UIElements
         public Texture2D texture { get; set; }
 
         public static Background FromTexture2D(Texture2D t) => new Background { texture = t };
-        public static implicit operator Background(Texture2D t) => FromTexture2D(t);
         public bool Equals(Background other) => ReferenceEquals(texture, other.texture);
         public override bool Equals(object obj) => obj is Background b && Equals(b);
         public override int GetHashCode() => texture == null ? 0 : texture.GetHashCode();
@@ -145,10 +139,7 @@ namespace UnityEngine.UIElements
 
         public Background value { get; set; }
         public StyleKeyword keyword { get; set; }
-
-        public static implicit operator StyleBackground(Background v) => new StyleBackground(v);
         public static implicit operator StyleBackground(Texture2D v) => new StyleBackground(v);
-        public static implicit operator StyleBackground(StyleKeyword k) => new StyleBackground(k);
     }
 
     public struct BackgroundPosition
@@ -174,7 +165,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleBackgroundPosition(BackgroundPosition v) => new StyleBackgroundPosition(v);
-        public static implicit operator StyleBackgroundPosition(StyleKeyword k) => new StyleBackgroundPosition(k);
     }
 
     public struct BackgroundSize
@@ -207,7 +197,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleBackgroundSize(BackgroundSize v) => new StyleBackgroundSize(v);
-        public static implicit operator StyleBackgroundSize(StyleKeyword k) => new StyleBackgroundSize(k);
     }
 
     /// <summary>A rotation in degrees.</summary>
@@ -227,7 +216,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
 
         public static implicit operator StyleRotate(Rotate v) => new StyleRotate(v);
-        public static implicit operator StyleRotate(StyleKeyword k) => new StyleRotate(k);
     }
 
     public struct TextShadow
@@ -244,16 +232,12 @@ namespace UnityEngine.UIElements
 
         public TextShadow value { get; set; }
         public StyleKeyword keyword { get; set; }
-
-        public static implicit operator StyleTextShadow(TextShadow v) => new StyleTextShadow(v);
-        public static implicit operator StyleTextShadow(StyleKeyword k) => new StyleTextShadow(k);
     }
 
     /// <summary>The font of a text: a font asset.</summary>
     public struct FontDefinition
     {
         public TextCore.Text.FontAsset fontAsset { get; set; }
-
     }
 
     public struct StyleFontDefinition
@@ -264,8 +248,5 @@ namespace UnityEngine.UIElements
 
         public FontDefinition value { get; set; }
         public StyleKeyword keyword { get; set; }
-
-        public static implicit operator StyleFontDefinition(FontDefinition v) => new StyleFontDefinition(v);
-        public static implicit operator StyleFontDefinition(StyleKeyword k) => new StyleFontDefinition(k);
     }
 }

@@ -112,9 +112,6 @@ namespace UnityEngine.UIElements
                 foreach (var child in owner.children) child.hierarchyParent = null;
                 owner.children.Clear();
             }
-
-            public int IndexOf(VisualElement element) => owner.children.IndexOf(element);
-            public VisualElement ElementAt(int index) => owner.children[index];
             public IEnumerable<VisualElement> Children() => owner.children.ToArray();
 
             /// <summary>Two hierarchies are equal when they belong to the same element.</summary>
@@ -148,30 +145,12 @@ namespace UnityEngine.UIElements
 
         public int IndexOf(VisualElement element) => contentContainer.children.IndexOf(element);
 
-        public VisualElement ElementAt(int index) => contentContainer.children[index];
-
         public IEnumerable<VisualElement> Children() => contentContainer.children.ToArray();
 
         public void RemoveFromHierarchy()
         {
             hierarchyParent?.hierarchy.Remove(this);
         }
-
-        public void BringToFront()
-        {
-            if (hierarchyParent == null) return;
-            hierarchyParent.children.Remove(this);
-            hierarchyParent.children.Add(this);
-        }
-
-        public void SendToBack()
-        {
-            if (hierarchyParent == null) return;
-            hierarchyParent.children.Remove(this);
-            hierarchyParent.children.Insert(0, this);
-        }
-
-        public void PlaceBehind(VisualElement sibling) => PlaceNear(sibling, 0);
 
         public void PlaceInFront(VisualElement sibling) => PlaceNear(sibling, 1);
 
@@ -199,11 +178,6 @@ namespace UnityEngine.UIElements
         public void Focus()
         {
             if (panel is Panel p) p.focusedElement = this;
-        }
-
-        public void Blur()
-        {
-            if (panel is Panel p && p.focusedElement == this) p.focusedElement = null;
         }
 
         public override void SendEvent(EventBase e) => Dispatcher.Send(this, e);

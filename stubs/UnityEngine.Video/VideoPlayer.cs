@@ -121,8 +121,6 @@ namespace UnityEngine.Video
 
         public void SetDirectAudioMute(ushort trackIndex, bool mute) => directAudioMute[trackIndex] = mute;
 
-        public bool GetDirectAudioMute(ushort trackIndex) => directAudioMute.TryGetValue(trackIndex, out var m) && m;
-
         void Release()
         {
             isPrepared = isPlaying = isPaused = preparing = playWhenPrepared = false;

@@ -13,8 +13,6 @@ namespace UnityEngine.Windows.Speech
 {
     public enum ConfidenceLevel { High, Medium, Low, Rejected }
 
-    public enum SpeechSystemStatus { Stopped, Running, Failed }
-
     public struct SemanticMeaning
     {
         public string key;
@@ -115,21 +113,6 @@ namespace UnityEngine.Windows.Speech
                 if (confidence > recognizer.MinimumConfidence) continue;
                 recognizer.Raise(new PhraseRecognizedEventArgs(phrase, confidence, meanings.Length > 0 ? meanings : null, DateTime.Now - duration, duration));
             }
-        }
-    }
-
-    public static class PhraseRecognitionSystem
-    {
-        public static bool isSupported => true;
-
-        public static SpeechSystemStatus Status { get; private set; } = SpeechSystemStatus.Running;
-
-        public static void Restart() => Status = SpeechSystemStatus.Running;
-
-        public static void Shutdown()
-        {
-            PhraseRecognizer.Running.Clear();
-            Status = SpeechSystemStatus.Stopped;
         }
     }
 }

@@ -6,25 +6,6 @@ using StandIn;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-    }
-
-    public enum SystemLanguage { Italian = 21, English = 10, Unknown = 43 }
-
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -70,24 +51,10 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath => Path.Combine(RepoRoot, "stubs", "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
-        public static string consoleLogPath => "";
         public static string productName { get; set; } = "IVE_PLAYER";
-        public static string companyName { get; set; } = "";
-        public static string identifier { get; set; } = "";
         public static string version { get; set; } = "1.0";
-        public static string unityVersion => "2022.3.0f1";
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => false;
-        public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.Italian;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
@@ -134,10 +101,5 @@ namespace UnityEngine
         }
 
         public static void Quit() => Player.RequestQuit();
-        public static void Quit(int exitCode) => Player.RequestQuit();
-
-        public static void OpenURL(string url) => Host.Print("OpenURL: " + url);
-
-        public static bool CanStreamedLevelBeLoaded(string levelName) => false;
     }
 }

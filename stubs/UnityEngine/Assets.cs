@@ -18,24 +18,14 @@ namespace UnityEngine
 
     public enum TextureCompressionQuality { Best = 100 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, DefaultHDR = 9 }
-
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0, height > 0 ? 1f / height : 0);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     public class Texture2D : Texture
@@ -54,8 +44,6 @@ namespace UnityEngine
         internal Texture2D() : this(0, 0) { }
 
         public TextureFormat format { get; internal set; }
-        public bool isReadable => true;
-        public int mipmapCount => 1;
 
         Color32[] Pixels => pixels ??= new Color32[Math.Max(0, width * height)];
 
@@ -66,10 +54,6 @@ namespace UnityEngine
             pixels = null;
         }
 
-        public bool Reinitialize(int width, int height) { Resize(width, height); return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { Resize(width, height); this.format = format; return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
-
         public Color GetPixel(int x, int y)
         {
             if (width == 0 || height == 0) return Color.clear;
@@ -78,14 +62,10 @@ namespace UnityEngine
             return Pixels[y * width + x];
         }
 
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color;
         }
-
-        public Color[] GetPixels() => Pixels.Select(c => (Color)c).ToArray();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var r = new Color[blockWidth * blockHeight];
@@ -93,7 +73,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
             return r;
         }
-        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, Pixels.Length); i++) Pixels[i] = colors[i]; }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             for (int j = 0; j < blockHeight; j++)
@@ -107,22 +86,7 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel) =>
-            SetPixels32(x, y, blockWidth, blockHeight, colors);
-
-        public byte[] GetRawTextureData() => Pixels.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
-
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i + 3 < data.Length && i / 4 < Pixels.Length; i += 4)
-                Pixels[i / 4] = new Color32(data[i], data[i + 1], data[i + 2], data[i + 3]);
-        }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
         /// <summary>Reads the image's size and pixels (PNG, JPG, BMP, GIF) through System.Drawing.</summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -156,10 +120,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] EncodeToPNG() => Encode(System.Drawing.Imaging.ImageFormat.Png);
-        public byte[] EncodeToJPG() => Encode(System.Drawing.Imaging.ImageFormat.Jpeg);
-        public byte[] EncodeToJPG(int quality) => EncodeToJPG();
-
         byte[] Encode(System.Drawing.Imaging.ImageFormat f)
         {
             using (var bmp = new System.Drawing.Bitmap(Math.Max(1, width), Math.Max(1, height)))
@@ -184,24 +144,12 @@ namespace UnityEngine
             using (var bmp = new System.Drawing.Bitmap(Math.Max(1, width), Math.Max(1, height)))
                 bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
         }
-
-        public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public static Texture2D blackTexture => new Texture2D(4, 4) { name = "black" };
-    }
-
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data);
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
     }
 
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public RenderTexture(int width, int height, int depth, Experimental.Rendering.GraphicsFormat format) : this(width, height, depth) { graphicsFormat = format; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
-        public RenderTexture(RenderTexture other) : this(other.width, other.height, other.depth, other.format) { }
 
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
@@ -209,25 +157,13 @@ namespace UnityEngine
         public Experimental.Rendering.GraphicsFormat graphicsFormat { get; set; }
         public Experimental.Rendering.GraphicsFormat depthStencilFormat { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
-        public bool enableRandomWrite { get; set; }
-        public bool IsCreated() => created;
         bool created;
         public bool Create() => created = true;
-        public void Release() => created = false;
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height, int depth = 0) => new RenderTexture(width, height, depth);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
-
-    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
     public class Cubemap : Texture
     {
-        public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = height = width; }
         internal Cubemap() { }
-        public void Apply() { }
     }
 
     public enum SpriteMeshType { FullRect, Tight }
@@ -239,7 +175,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
 
@@ -257,12 +192,7 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public int fontSize { get; set; } = 16;
-        public bool dynamic => true;
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public bool HasCharacter(char c) => true;
     }
 
     public class Shader : Object
@@ -275,25 +205,11 @@ namespace UnityEngine
         /// <summary>A shader by name; every name is found (a plain shader of that name).</summary>
         public static Shader Find(string name) => string.IsNullOrEmpty(name) ? null : new Shader { name = name };
 
-        public static int PropertyToID(string name)
-        {
-            if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1;
-            return id;
-        }
-
-        internal static string NameOf(int id) => ids.FirstOrDefault(p => p.Value == id).Key ?? id.ToString();
-
         public int GetPropertyCount() => properties.Count;
         public string GetPropertyName(int index) => properties[index].name;
         public Rendering.ShaderPropertyType GetPropertyType(int index) => properties[index].type;
         public int FindPropertyIndex(string name) => properties.FindIndex(p => p.name == name);
-        public bool isSupported => true;
         public int renderQueue { get; set; } = 2000;
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
     }
 
     public class Material : Object
@@ -333,56 +249,27 @@ namespace UnityEngine
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
         public int renderQueue { get => m_renderQueue >= 0 ? m_renderQueue : shader != null ? shader.renderQueue : 2000; set => m_renderQueue = value; }
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) keywords.UnionWith(value); } }
-        public bool enableInstancing { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
 
         public bool HasProperty(string name) =>
             floats.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) || textures.ContainsKey(name)
             || (shader != null && shader.FindPropertyIndex(name) >= 0);
-        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
-        public bool HasFloat(string name) => floats.ContainsKey(name);
-        public bool HasColor(string name) => colors.ContainsKey(name);
         public bool HasTexture(string name) => textures.ContainsKey(name);
-        public bool HasVector(string name) => vectors.ContainsKey(name);
-        public bool HasInt(string name) => floats.ContainsKey(name);
 
         public void SetFloat(string name, float value) => floats[name] = value;
-        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
         public void SetInt(string name, int value) => floats[name] = value;
-        public void SetInt(int id, int value) => SetInt(Shader.NameOf(id), value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetInteger(string name, int value) => SetInt(name, value);
-        public int GetInteger(string name) => GetInt(name);
         public void SetColor(string name, Color value) => colors[name] = value;
-        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
         public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : name == "_Color" ? Color.white : Color.clear;
-        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public void SetVector(int id, Vector4 value) => SetVector(Shader.NameOf(id), value);
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
-        public Vector4 GetVector(int id) => GetVector(Shader.NameOf(id));
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public void SetTexture(int id, Texture value) => SetTexture(Shader.NameOf(id), value);
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var v) ? v : null;
-        public Texture GetTexture(int id) => GetTexture(Shader.NameOf(id));
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
         public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
         public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
         public Vector2 GetTextureScale(string name) => scales.TryGetValue(name, out var v) ? v : Vector2.one;
-        public string[] GetTexturePropertyNames() => textures.Keys.ToArray();
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material m)
-        {
-            var copy = new Material(m);
-            foreach (var p in copy.floats) floats[p.Key] = p.Value;
-            foreach (var p in copy.colors) colors[p.Key] = p.Value;
-            foreach (var p in copy.vectors) vectors[p.Key] = p.Value;
-            foreach (var p in copy.textures) textures[p.Key] = p.Value;
-        }
     }
 
     [Flags]
@@ -393,14 +280,8 @@ namespace UnityEngine
         public Mesh() { }
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
         public int vertexCount => vertices.Length;
-        public int subMeshCount { get; set; } = 1;
-        public bool isReadable => true;
-        public Rendering.IndexFormat indexFormat { get; set; }
 
         public Bounds bounds
         {
@@ -414,21 +295,7 @@ namespace UnityEngine
             set { }
         }
 
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
-        public void RecalculateTangents() { }
-        public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void SetTriangles(int[] t, int submesh) => triangles = t;
-        public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); }
-        public void SetColors(List<Color> c) => colors = c.ToArray();
-        public int[] GetTriangles(int submesh) => triangles;
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
@@ -458,8 +325,6 @@ namespace UnityEngine
 
     public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-
     public class AudioClip : Object
     {
         float[] data = new float[0];
@@ -470,8 +335,6 @@ namespace UnityEngine
         public int samples { get; internal set; }
         public int channels { get; internal set; } = 2;
         public int frequency { get; internal set; } = 44100;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool preloadAudioData => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
@@ -485,17 +348,6 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public bool SetData(float[] buffer, int offsetSamples)
-        {
-            var need = offsetSamples * channels + buffer.Length;
-            if (data.Length < need) Array.Resize(ref data, need);
-            Array.Copy(buffer, 0, data, offsetSamples * channels, buffer.Length);
-            return true;
-        }
-
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
 
         /// <summary>A clip with the length a WAV file's header gives; other formats are read with Debian's ffprobe
         /// (a file it cannot read: length 0).</summary>
@@ -590,7 +442,6 @@ namespace UnityEngine
         }
 
         public byte[] bytes => m_bytes;
-        public long dataSize => m_bytes.Length;
         public override string ToString() => text;
     }
 
@@ -605,13 +456,5 @@ namespace UnityEngine
             StandIn.Player.Created(so);
             return so;
         }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            var t = StandIn.Types.Find(className);
-            return t != null && typeof(ScriptableObject).IsAssignableFrom(t) ? CreateInstance(t) : null;
-        }
-
-        public void SetDirty() { }
     }
 }

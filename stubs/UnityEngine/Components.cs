@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's built-in components: Camera (with its screen/world maths), Light, Renderer and
 // its kinds, MeshFilter, colliders (bounds for Physics.Raycast), Rigidbody, Animation, Animator, AudioSource,
-// AudioListener, Canvas, CanvasGroup, ReflectionProbe. Plain: they hold their values and draw nothing.
+// AudioListener, Canvas, ReflectionProbe. Plain: they hold their values and draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,28 +16,16 @@ namespace UnityEngine
 
     public enum LightShadows { None, Hard, Soft }
 
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
-
-    public enum LightmapBakeType { Realtime = 4, Baked = 2, Mixed = 1 }
-
     public enum ReceiveGI { Lightmaps = 1 }
 
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public class Camera : Behaviour
     {
         public static Camera main =>
             Player.FindObjects(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 
-        public static Camera current => main;
-
         public static Camera[] allCameras => Player.FindObjects(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled).ToArray();
-
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -49,18 +37,13 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public RenderingPath actualRenderingPath => renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath;
         public int targetDisplay { get; set; }
         public RenderTexture targetTexture { get; set; }
         public bool allowHDR { get; set; } = true;
         public bool allowMSAA { get; set; } = true;
-        public bool allowDynamicResolution { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public Rect pixelRect => new Rect(0, 0, pixelWidth, pixelHeight);
         public float aspect { get => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1; set { } }
 
         public void CopyFrom(Camera other)
@@ -82,9 +65,6 @@ namespace UnityEngine
             rect = other.rect;
             transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
         }
-
-        public void Render() { }
-        public void ResetAspect() { }
 
         float HalfHeight(float distance) => orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -135,10 +115,6 @@ namespace UnityEngine
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(ScreenToViewportPoint(p));
-
-        public Matrix4x4 worldToCameraMatrix => transform.worldToLocalMatrix;
-        public Matrix4x4 cameraToWorldMatrix => transform.localToWorldMatrix;
-        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
     }
 
     public class Light : Behaviour
@@ -146,22 +122,11 @@ namespace UnityEngine
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1;
-        public float bounceIntensity { get; set; } = 1;
         public float range { get; set; } = 10;
         public float spotAngle { get; set; } = 30;
-        public float innerSpotAngle { get; set; } = 21.8f;
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1;
-        public float shadowBias { get; set; } = 0.05f;
-        public float shadowNormalBias { get; set; } = 0.4f;
         public int cullingMask { get; set; } = -1;
-        public float colorTemperature { get; set; } = 6570;
-        public bool useColorTemperature { get; set; }
-        public LightRenderMode renderMode { get; set; }
-        public LightmapBakeType lightmapBakeType { get; set; } = LightmapBakeType.Realtime;
-        public Texture cookie { get; set; }
-        public float cookieSize { get; set; } = 10;
-        public Vector2 areaSize { get; set; } = Vector2.one;
     }
 
     public class Renderer : Component
@@ -172,18 +137,10 @@ namespace UnityEngine
         List<Material> m_materials = new List<Material>();
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public bool isPartOfStaticBatch => false;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
         public int realtimeLightmapIndex { get; set; } = -1;
-        public int rendererPriority { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
 
         [NonSerialized] HashSet<Material> own = new HashSet<Material>();
 
@@ -238,66 +195,25 @@ namespace UnityEngine
                 Own.UnionWith(m_materials.Where(m => m != null));
             }
         }
-
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_materials); }
-
-        /// <summary>World bounds: the mesh's bounds (a unit box without one) through the transform.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                var local = GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? (this as SkinnedMeshRenderer)?.sharedMesh?.bounds
-                    ?? new Bounds(Vector3.zero, Vector3.one);
-                return Physics.WorldBounds(transform, local);
-            }
-        }
-
-        public Bounds localBounds => GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds(Vector3.zero, Vector3.one);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { }
-    }
-
-    public sealed class MaterialPropertyBlock
-    {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetFloat(string name, float value) => values[name] = value;
-        public void SetColor(string name, Color value) => values[name] = value;
-        public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void Clear() => values.Clear();
-        public bool isEmpty => values.Count == 0;
     }
 
     /// <summary>A mesh renderer of the scene or a prefab: it holds the Default-Material until it is given another.</summary>
     public class MeshRenderer : Renderer
     {
         public MeshRenderer() => sharedMaterial = DefaultMaterial;
-
-        public Mesh additionalVertexStreams { get; set; }
         public ReceiveGI receiveGI { get; set; } = ReceiveGI.Lightmaps;
     }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public bool updateWhenOffscreen { get; set; }
-        public float GetBlendShapeWeight(int index) => 0;
-        public void SetBlendShapeWeight(int index, float value) { }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.vertices = sharedMesh.vertices; }
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
-
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
 
     public class LineRenderer : Renderer
     {
@@ -305,27 +221,11 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
-        public float widthMultiplier { get; set; } = 1;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
-        public LineTextureMode textureMode { get; set; }
         public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) { if (index >= 0 && index < points.Length) points[index] = position; }
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
-    }
-
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public class MeshFilter : Component
@@ -340,23 +240,11 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>The collider's box in its own space.</summary>
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
 
         public Bounds bounds => Physics.WorldBounds(transform, LocalBounds);
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            var b = bounds;
-            return Vector3.Min(Vector3.Max(position, b.min), b.max);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => ClosestPoint(position);
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) =>
-            Physics.RaycastCollider(this, ray, maxDistance, out hitInfo);
     }
 
     public class PhysicMaterial : Object { }
@@ -398,7 +286,6 @@ namespace UnityEngine
         internal Vector3? planeSize;
 
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         internal override Bounds LocalBounds =>
             sharedMesh != null && sharedMesh.vertexCount > 0 ? sharedMesh.bounds
@@ -408,52 +295,23 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
     }
-
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-        public Vector2 offset { get; set; }
-    }
-
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
     [Flags]
     public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
     public class Rigidbody : Component
     {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void AddForce(Vector3 force) { }
-        public void AddForce(Vector3 force, ForceMode mode) { }
-        public void AddTorque(Vector3 torque) { }
-        public void Sleep() { }
-        public void WakeUp() { }
     }
-
-    /// <summary>Unity's Stop, Queue, Mix; FORWARD, STOP and RESET are the names the program's animation calls use.</summary>
-    public enum AnimationPlayMode { Stop, Queue, Mix, FORWARD, STOP, RESET }
-
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     public class AnimationClip : Object
     {
         public float length { get; set; }
         public float frameRate { get; set; } = 60;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
     }
 
     public class AnimationState
@@ -461,12 +319,9 @@ namespace UnityEngine
         public string name { get; set; }
         public AnimationClip clip { get; set; }
         public float time { get; set; }
-        public float normalizedTime { get; set; }
         public float speed { get; set; } = 1;
         public float length => clip != null ? clip.length : 0;
         public bool enabled { get; set; }
-        public float weight { get; set; } = 1;
-        public WrapMode wrapMode { get; set; }
     }
 
     /// <summary>Legacy animation: keeps its clips and which one plays; nothing moves.</summary>
@@ -477,64 +332,25 @@ namespace UnityEngine
 
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
         public bool isPlaying => playing != null;
 
         public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
-
-        public int GetClipCount() => states.Count;
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState { name = newName, clip = clip });
-        }
-
-        public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
-        public AnimationClip GetClip(string name) => this[name]?.clip;
         public bool Play() { playing = clip != null ? clip.name : states.FirstOrDefault()?.name; return playing != null; }
-        public bool Play(string animation) { playing = this[animation] != null ? animation : null; return playing != null; }
-        public bool Play(PlayMode mode) => Play();
-        public bool Play(string animation, PlayMode mode) => Play(animation);
-        public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
         public void Stop() => playing = null;
-        public void Stop(string name) { if (playing == name) playing = null; }
-        public void Rewind() { foreach (var s in states) s.time = 0; }
-        public void Rewind(string name) { if (this[name] != null) this[name].time = 0; }
         public void Sample() { }
-        public bool IsPlaying(string name) => playing == name;
         public System.Collections.IEnumerator GetEnumerator() => states.GetEnumerator();
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1;
-        public bool applyRootMotion { get; set; }
-        public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
-        public void Play(string stateName) { }
-        public void Play(string stateName, int layer) { }
-        public void Play(string stateName, int layer, float normalizedTime) { }
-        public void Rebind() { }
         public void Update(float deltaTime) { }
     }
-
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
     /// <summary>Holds the clip and its settings; playing only marks it playing (no sound, no clock).</summary>
     public class AudioSource : Behaviour
@@ -548,14 +364,6 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
-        public int timeSamples { get; set; }
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public float minDistance { get; set; } = 1;
-        public float maxDistance { get; set; } = 500;
-        public int priority { get; set; } = 128;
-        public bool bypassEffects { get; set; }
-        public AudioRolloffMode rolloffMode { get; set; }
         /// <summary>An AudioMixerGroup (UnityEngine.Audio, the packages' stand-in).</summary>
         public Object outputAudioMixerGroup { get; set; }
         public bool isPlaying => playing && enabled && gameObject != null && gameObject.activeInHierarchy;
@@ -568,68 +376,22 @@ namespace UnityEngine
         void OnDisable() => playing = false;
 
         public void Play() => playing = true;
-        public void Play(ulong delay) => playing = true;
-        public void PlayDelayed(float delay) => playing = true;
-        public void PlayScheduled(double time) => playing = true;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { playing = false; time = 0; }
-        public void Pause() => playing = false;
-        public void UnPause() => playing = true;
 
         public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
-
-    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
 
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1;
         public static bool pause { get; set; }
-        public static void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
-        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
     }
-
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100;
-        public float scaleFactor { get; set; } = 1;
-        public float referencePixelsPerUnit { get; set; } = 100;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public int targetDisplay { get; set; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas => transform.parent?.GetComponentInParent<Canvas>()?.rootCanvas ?? this;
-        public static void ForceUpdateCanvases() { }
-    }
-
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
-    public class CanvasRenderer : Component
-    {
-        public Color GetColor() => color;
-        public void SetColor(Color c) => color = c;
-        Color color = Color.white;
-        public float GetAlpha() => color.a;
-        public void SetAlpha(float a) => color = new Color(color.r, color.g, color.b, a);
-        public bool cull { get; set; }
     }
 
     public class ReflectionProbe : Behaviour
@@ -641,16 +403,5 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float intensity { get; set; } = 1;
         public int resolution { get; set; } = 128;
-        public bool boxProjection { get; set; }
-        public Texture customBakedTexture { get; set; }
-        public Texture bakedTexture { get; set; }
-        public int RenderProbe() => 1;
-        public int RenderProbe(RenderTexture target) => 1;
-        public bool IsFinishedRendering(int renderId) => true;
-    }
-
-    public class LightProbeGroup : Behaviour
-    {
-        public Vector3[] probePositions { get; set; } = new Vector3[0];
     }
 }

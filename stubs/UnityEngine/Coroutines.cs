@@ -79,19 +79,6 @@ namespace UnityEngine
         Action<AsyncOperation> m_completed;
 
         public bool isDone => m_isDone;
-        public float progress => m_isDone ? 1 : 0;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_isDone) value(this);
-                else m_completed += value;
-            }
-            remove => m_completed -= value;
-        }
 
         internal void Finish()
         {

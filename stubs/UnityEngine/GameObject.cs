@@ -7,8 +7,6 @@ using StandIn;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed class GameObject : Object
@@ -45,7 +43,6 @@ namespace UnityEngine
         public int layer { get => m_layer; set => m_layer = value; }
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
         public bool activeSelf => activeSelfValue;
 
         public bool activeInHierarchy
@@ -65,8 +62,6 @@ namespace UnityEngine
             activeSelfValue = value;
             Player.ActivityChanged(this, before);
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -101,21 +96,7 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
-
-        public Component[] GetComponents(Type type) => Live.Where(type.IsInstanceOfType).ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(Live.OfType<T>());
-        }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -128,23 +109,12 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type) => GetComponentsInChildren(type, false).FirstOrDefault();
         public Component GetComponentInChildren(Type type, bool includeInactive) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             SelfAndDescendants(includeInactive).SelectMany(g => g.Live.OfType<T>()).ToArray();
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) =>
             SelfAndDescendants(includeInactive).SelectMany(g => g.Live.Where(type.IsInstanceOfType)).ToArray();
@@ -157,32 +127,8 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => GetComponentsInParent<T>(false).FirstOrDefault();
         public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInParent(Type type) =>
-            SelfAndAncestors(false).SelectMany(g => g.Live.Where(type.IsInstanceOfType)).FirstOrDefault();
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) =>
             SelfAndAncestors(includeInactive).SelectMany(g => g.Live.OfType<T>()).ToArray();
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            if (!Send(methodName, value) && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var g in SelfAndAncestors(false).ToArray()) any |= g.Send(methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
@@ -206,28 +152,5 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Player.Find(name);
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            Player.SceneObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var g = new GameObject(type.ToString());
-            g.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
-            g.AddComponent<MeshRenderer>();
-            switch (type)
-            {
-                case PrimitiveType.Sphere: g.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: g.AddComponent<CapsuleCollider>(); break;
-                case PrimitiveType.Plane: g.AddComponent<MeshCollider>().planeSize = new Vector3(10, 0, 10); break;
-                case PrimitiveType.Quad: g.AddComponent<MeshCollider>().planeSize = new Vector3(1, 1, 0); break;
-                default: g.AddComponent<BoxCollider>(); break;
-            }
-            return g;
-        }
     }
 }

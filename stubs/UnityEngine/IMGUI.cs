@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's immediate-mode GUI: Event (set by the frame loop from the input commands),
-// GUI/GUILayout (draw nothing; buttons are never pressed), GUIContent, GUIStyle, Cursor.
+// GUI (draws nothing), GUIContent, Cursor.
 using System;
 
 namespace UnityEngine
@@ -23,80 +23,26 @@ namespace UnityEngine
         public int button { get; set; }
         public char character { get; set; }
         public Vector2 mousePosition { get; set; }
-        public Vector2 delta { get; set; }
-        public int clickCount { get; set; } = 1;
-        public EventModifiers modifiers { get; set; }
-        public string commandName { get; set; } = "";
-        public bool shift => (modifiers & EventModifiers.Shift) != 0;
-        public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
-        public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag || type == EventType.MouseMove;
-        public EventType rawType => type;
-
-        public void Use() => type = EventType.Used;
     }
 
     public class GUIContent
     {
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-
-        public static GUIContent none => new GUIContent("");
 
         public string text { get; set; } = "";
         public string tooltip { get; set; } = "";
         public Texture image { get; set; }
     }
 
-    public class GUIStyle
-    {
-        public GUIStyle() { }
-        public GUIStyle(GUIStyle other) { fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; }
-
-        public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; }
-        public Font font { get; set; }
-    }
-
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
-        public static bool changed { get; set; }
 
         public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
-        public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
-    }
-
-    public static class GUILayout
-    {
-        public static void Label(string text, params object[] options) { }
-        public static bool Button(string text, params object[] options) => false;
-        public static void BeginHorizontal(params object[] options) { }
-        public static void EndHorizontal() { }
-        public static void BeginVertical(params object[] options) { }
-        public static void EndVertical() { }
-        public static void Space(float pixels) { }
-        public static void FlexibleSpace() { }
     }
 
     public enum CursorMode { Auto, ForceSoftware }
@@ -105,8 +51,6 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static Texture2D current { get; private set; }
 
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => current = texture;

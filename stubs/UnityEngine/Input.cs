@@ -46,24 +46,14 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => mouse;
         public static Vector2 mouseScrollDelta => scroll;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
         public static string inputString { get; private set; } = "";
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => TryKey(name, out var k) && GetKey(k);
-        public static bool GetKeyDown(string name) => TryKey(name, out var k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => TryKey(name, out var k) && GetKeyUp(k);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string name) => GetAxisRaw(name) != 0;
-        public static bool GetButtonDown(string name) => false;
 
         public static float GetAxis(string name) => GetAxisRaw(name);
 

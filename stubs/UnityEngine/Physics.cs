@@ -13,12 +13,9 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord => Vector2.zero;
-        public int triangleIndex => -1;
     }
 
     public static class Physics
@@ -26,10 +23,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         public const int IgnoreRaycastLayer = 4;
-
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
 
         /// <summary>The axis-aligned world box around a local box carried through the transform.</summary>
         internal static Bounds WorldBounds(Transform t, Bounds local)
@@ -61,10 +55,6 @@ namespace UnityEngine
             }
             return list.OrderBy(h => h.distance);
         }
-
-        public static bool Raycast(Ray ray) => Raycast(ray, out _, float.PositiveInfinity);
-        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray, out _, maxDistance);
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray, out _, maxDistance, layerMask);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
 
@@ -75,24 +65,5 @@ namespace UnityEngine
             hitInfo = hits.FirstOrDefault();
             return hits.Count > 0;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(new Ray(origin, direction));
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(new Ray(origin, direction), maxDistance);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(new Ray(origin, direction), out hitInfo);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-
-        public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray, float.PositiveInfinity);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers) =>
-            Hits(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal).ToArray();
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius) =>
-            Player.FindObjects(typeof(Collider), false).Cast<Collider>()
-                .Where(c => c.enabled && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
-
-        public static void SyncTransforms() { }
-        public static void Simulate(float step) { }
     }
 }

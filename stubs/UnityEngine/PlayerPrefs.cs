@@ -32,8 +32,6 @@ namespace UnityEngine
         public static void Save() => File.WriteAllText(FilePath, Prefs.ToString(Formatting.Indented));
 
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
-        public static void DeleteAll() { Prefs.RemoveAll(); Save(); }
 
         public static void SetInt(string key, int value) => Put(key, value);
         public static void SetFloat(string key, float value) => Put(key, value);

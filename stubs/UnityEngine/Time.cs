@@ -12,16 +12,9 @@ namespace UnityEngine
         static bool inFixed;
 
         public static float time => inFixed ? m_fixedTime : m_time;
-        public static double timeAsDouble => time;
         public static float deltaTime => inFixed ? fixedDeltaTime : m_deltaTime;
-        public static float smoothDeltaTime => m_deltaTime;
-        public static float unscaledTime => m_unscaled;
         public static float unscaledDeltaTime => m_unscaledDelta;
-        public static float fixedTime => m_fixedTime;
-        public static float fixedUnscaledTime => m_fixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1;
         public static int frameCount => m_frameCount;
         /// <summary>Wall-clock time within a frame on top of a clock that advances at least a frame step a frame
@@ -39,13 +32,8 @@ namespace UnityEngine
             }
         }
 
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
-
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static float realBase, lastReal;
-        public static float timeSinceLevelLoad => m_time;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => inFixed;
 
         internal static void Reset()
         {
