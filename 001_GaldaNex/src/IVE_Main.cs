@@ -293,6 +293,8 @@ public class IVE_Main : MonoBehaviour
 
 		foreach (GaldaNex.Scene s in manager.GetScenes())
 		{
+			// the items look up the scene they are loaded in
+			manager.currentScene = manager.GetScenes().IndexOf(s);
 			s.Go.transform.SetParent(IVE_ROOT.transform);
 			s.Go.SetActive(true);
 
@@ -309,6 +311,9 @@ public class IVE_Main : MonoBehaviour
 
 		yield return null;
 
+		// the charts are loaded before the timelines bind their events, the first scene current (the one shown next)
+		manager.currentScene = 0;
+		if (IVE_MainChart.ChartDataManager) yield return StartCoroutine(IVE_MainChart.ChartDataManager.Init());
 		manager.Init();
 		if (manager.IsValidEnvironment(IveSceneManager))
 		{

@@ -2,8 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// IVE_Main with the charts: the Main object's ChartDataManager loads the chart data of every
-/// scene once the scenes are loaded, and again whenever an environment is opened.
+/// IVE_Main with the charts: the Main object's ChartDataManager, which IVE_Main.LoadScenes asks to
+/// load the chart data of every scene once the items are loaded, before the timelines are bound.
 /// </summary>
 public class IVE_MainChart : IVE_Main
 {
@@ -22,20 +22,11 @@ public class IVE_MainChart : IVE_Main
         {
             yield break;
         }
+        // The start is over, as EnvironmentAction.OnLoaded ends an open.
+        Engine.ShowLoading(false);
         if (!ChartDataManager)
         {
             Engine.ShowError("ChartDataManager component must be added to Main GameObject.");
-            yield break;
-        }
-        yield return StartCoroutine(ChartDataManager.Init());
-    }
-
-    protected override IEnumerator Load(string file)
-    {
-        yield return StartCoroutine(base.Load(file));
-        if (ChartDataManager && EnvironmentLoaded)
-        {
-            yield return StartCoroutine(ChartDataManager.Init());
         }
     }
 }

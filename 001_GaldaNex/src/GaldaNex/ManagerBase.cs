@@ -451,13 +451,15 @@ namespace GaldaNex
         }
 
         /// <summary>
-        /// After the items are loaded: binds the splines and timelines of every scene to their
-        /// objects and shows the first scene.
+        /// After the items and the charts are loaded: binds the splines and timelines of every scene
+        /// to their objects, each scene the current one while its own are bound (the timeline's
+        /// reset and the performer look it up), and shows the first scene.
         /// </summary>
         public void Init()
         {
             foreach (var scene in Scenes)
             {
+                currentScene = Scenes.IndexOf(scene);
                 foreach (var spline in scene.Splines)
                 {
                     spline.Init(scene);
