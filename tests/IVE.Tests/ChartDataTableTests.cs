@@ -126,6 +126,25 @@ namespace IVE.Tests
             Assert.Equal(new[] { "VENDITE", "COSTI" }, Values(output, "TextField #name_field"));
         }
 
+        // J33/J63: a chart track of the timeline, with its event on the chart, is kept at the next start (in the window and
+        // in the file), and the player window's chart tab lists the chart.
+        [Fact]
+        public void ChartTrackAndPlayerChartTabHaveTheChartAtTheNextStart()
+        {
+            Start("frames 40", "click chart-add-btn", "frames 2", "set chart-name_field vendite", "click add-chart_btn", "frames 60",
+                "click Tools", "frames 1", "click Timeline", "frames 5", "click new-btn", "frames 10", "set timeline-name Grafici",
+                "set add-track-drop Chart", "frames 5", "click VENDITE", "click select-btn", "frames 5", "dblclick Chart-Chart/VENDITE", "frames 5",
+                "click ChartSet", "click select-btn", "frames 5", "click apply_btn", "frames 5", "click save-btn", "frames 10");
+
+            var output = Start("frames 40", "click chart-tab-btn", "frames 2", "dump object-to-display-drop",
+                "click Tools", "frames 1", "click Timeline", "frames 5", "set open-drop Grafici", "frames 10", "dump tracks-container");
+
+            Assert.Contains("Label #Chart-Chart/VENDITE-0-label \"ChartSet\"", output);
+            Assert.Equal("Chart/VENDITE ChartSet", string.Join(" ", XElement.Load(Path.Combine(folder, "Studio.xml")).Descendants("track")
+                .Select(t => $"{t.Attribute("item").Value} {t.Element("event")?.Attribute("type").Value}")));
+            Assert.Contains("[VENDITE|None]", Values(output, "DropdownField #object-to-display-drop \"Mostra:\"").Single());
+        }
+
         // J28: Categories Edit of a bar chart over a CSV link: the two month columns are shown, the text column is
         // refused; a new start (the chart shown again) finds the choice kept in the table.
         [Fact]

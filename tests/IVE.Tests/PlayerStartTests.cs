@@ -40,14 +40,16 @@ namespace IVE.Tests
                         new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
                     new XElement("Timelines"), new XElement("Splines")),
                 new XElement("scene", new XAttribute("id", "Esterno"),
-                    new XElement("object3d"), new XElement("Carousels"),
+                    new XElement("object3d", new XElement("item", new XAttribute("id", "Foto"), new XAttribute("type", "IMAGE"), new XAttribute("path", "manca.png"))),
+                    new XElement("Carousels"),
                     new XElement("Views", new XElement("view", new XAttribute("id", "Piazza"),
                         new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
                     new XElement("Timelines"), new XElement("Splines"))).Save(file);
             PlayerRun.Settings(folder, file);
 
-            var output = Start("frames 30\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\nclick virtual-set-site-button\nframes 1\n"
-                + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n");
+            var output = Start("frames 30\ndump LoadingText\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\nclick virtual-set-site-button\nframes 1\n"
+                + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n"
+                + "click Tools\nframes 1\nclick \"Environment Tree\"\nframes 3\nclick Scenes\nclick Esterno\nframes 1\ndump Middle_Container\n");
 
             Assert.True(Directory.Exists(Path.Combine(folder, "Studio_Config")), output);
             Assert.DoesNotContain("[Exception]", output);
@@ -61,6 +63,12 @@ namespace IVE.Tests
             Assert.Contains("Browser: https://www.virtualset.example", output);
             Assert.Equal("  VisualElement #UXML_BaseWindow", Window(output, "FitoutEditScene"));
             Assert.Contains("[Studio|Esterno]", output);
+            // The item of the second scene whose file is missing is shown as an error and left out (the tree shows
+            // that scene with no objects); once loaded, the loading text is gone.
+            Assert.Contains("MessageBox: Errore\nCould not find Image file manca.png\nItem: Foto", output.Replace("\r", ""));
+            Assert.Contains("Foldout \"Esterno\" = True", output);
+            Assert.DoesNotContain("Objects3d", output);
+            Assert.DoesNotContain("#LoadingText", output);
         }
 
         [Fact]

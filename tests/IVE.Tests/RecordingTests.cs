@@ -15,9 +15,9 @@ namespace IVE.Tests
     // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each (a run records
     // once: a later recorder-style switch waits in RecorderUtils.WaitForRightSize for the client size to change,
     // and it gives the borderless screen-sized window the size it has already);
-    // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
-    // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
-    // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
+    // J56 through the start, as it loads a movie item; J57, which the start reaches through no command yet, on
+    // the program's recording objects as the scene holds them (the RecordingWindow under the UIManager,
+    // RecordingManager with its recorders, RecorderUtils, PowerScreensaver and FFmpegCodec), driven by the frame loop.
     public class RecordingTests : IDisposable
     {
         readonly string folder;
@@ -76,7 +76,6 @@ namespace IVE.Tests
             main.SetActive(false);
             main.AddComponent<RecorderUtils>();
             main.AddComponent<PowerScreensaver>();
-            main.AddComponent<MovieUtils>();
             main.AddComponent<FFmpegCodec>();
             var manager = main.AddComponent<RecordingManager>();
             manager.ScreenCapture_Recorder = main.AddComponent<ScreenCapture_Recorder>();
@@ -189,32 +188,23 @@ namespace IVE.Tests
             Assert.Contains("MessageBox: Informazione\n1920x1080", text);
         }
 
-        // J56: a movie that Unity cannot play fails validation; on yes it is re-encoded beside it into
-        // _recodedForUnity.mp4, which then passes; a second re-encode only offers the existing file.
+        // J56: a movie item that Unity cannot play fails validation while the start loads it; on yes it is re-encoded
+        // beside it into _recodedForUnity.mp4 and, on yes again, the item is given the new movie in the environment file.
         [Fact]
-        public void AMovieThatFailsValidationIsReencodedForUnity()
+        public void AMovieItemThatFailsValidationIsReencodedAndReplaced()
         {
-            BuildScene();
-            var movie = Path.Combine(folder, "clip.avi");
-            Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{movie}\"");
+            Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{Path.Combine(folder, "clip.avi")}\"");
+            var file = PlayerRun.StudioEnvironment(folder);
+            var environment = XElement.Load(file);
+            environment.Element("scene").Element("object3d").Add(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "clip.avi")));
+            environment.Save(file);
+
+            var text = Start("answer yes\nanswer yes\nframes 60\n");
+
             var recoded = Path.Combine(folder, "clip_recodedForUnity.mp4");
-            string replaced = null;
-
-            Assert.False(MovieUtils.Instance.Validate(movie));
-            Run("answer yes", "answer yes");
-            if (MovieUtils.Instance.CodifyMsg(movie, "item 3") == System.Windows.Forms.DialogResult.Yes)
-                FFmpeg.MovieRecoding(movie, file => replaced = file);
-            RunUntil(() => replaced != null);
-
-            Assert.Equal(recoded, replaced);
-            Assert.True(MovieUtils.Instance.Validate(recoded));
-            Assert.Contains("(item 3) ha una codifica non adatta a Unity.", output.ToString());
-            Assert.Contains("Creato un file, con la corretta codifica, denominato", output.ToString());
-
-            Run("answer no");
-            FFmpeg.MovieRecoding(movie, file => replaced = null);
-            Assert.Contains("Esiste gia' un file denominato", output.ToString());
-            Assert.Equal(recoded, replaced);
+            Assert.Contains("(item Schermo) ha una codifica non adatta a Unity.", text);
+            Assert.True(File.Exists(recoded), text);
+            Assert.Equal(recoded, (string)XElement.Load(file).Descendants("item").Single().Attribute("path"));
         }
 
         // J57: opening a recorded movie: the picker opens in VSLRecordings; a cancel opens nothing.

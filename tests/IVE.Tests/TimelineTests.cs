@@ -244,6 +244,25 @@ namespace IVE.Tests
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
         }
 
+        // J32/J33: a timeline saved with a camera move and a performer movie event, as the window writes them: a new
+        // start loads the environment with its scene, and the timeline window opens it with both events.
+        [Fact]
+        public void TimelineWithACameraMoveAndAPerformerMovieOpensAtTheNextStart()
+        {
+            var file = Environment(Schermo(), new XElement("timeline", new XAttribute("id", "Volo"),
+                new XElement("track", new XAttribute("type", "Camera"), new XAttribute("item", "Laterale"), new XElement("event", new XAttribute("type", "CameraMove"),
+                    new XAttribute("start_time", "0.00"), new XAttribute("end_time", "1.00"), new XAttribute("field", "Linear"))),
+                new XElement("track", new XAttribute("type", "Performer"), new XAttribute("item", "Track"), new XElement("event", new XAttribute("type", "Performer"),
+                    new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"), new XAttribute("performerType", "MOVIE"), new XAttribute("moviePath", "Media/clip.mp4")))));
+
+            var output = Start("frames 30\ndump MenuBar-container\nclick Tools\nframes 1\nclick Timeline\nframes 5\nset open-drop Volo\nframes 10\ndump tracks-container\n");
+
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains($"\"Editing Environment -> {file}", output);
+            Assert.Contains("Label #Camera-Laterale-0-label \"CameraMove\"", output);
+            Assert.Contains("Label #Performer-Track-0-label \"Performer MOVIE\"", output);
+        }
+
         // J35: RightCtrl+Return in the timeline window plays it from the tracker (0.5 s of a timeline ending at 2 s)
         // with the UI on the second display; at its end the UI is back on the first.
         [Fact]
