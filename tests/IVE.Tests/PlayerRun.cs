@@ -66,9 +66,11 @@ namespace IVE.Tests
                 var error = process.StandardError.ReadToEndAsync();
                 process.StandardInput.Write(input);
                 process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEndAsync();
                 Assert.True(process.WaitForExit(seconds * 1000), "the start did not end");
-                return output + error.Result;
+                // A program the start left running (ffmpeg, a wait window) may hold the output open.
+                Assert.True(System.Threading.Tasks.Task.WaitAll(new[] { output, error }, seconds * 1000), "the start's output was not closed");
+                return output.Result + error.Result;
             }
         }
     }

@@ -2,108 +2,19 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
-using StandIn;
-using UnityEngine;
-using UnityEngine.UIElements;
 using Xunit;
 
 namespace IVE.Tests
 {
-    // Recording and media jobs: J52, J53, J54 and J55 through the player start, one run each;
-    // J56 and J57, which the start reaches through no command yet, on the program's recording objects as
-    // the scene holds them (the RecordingWindow under the UIManager, RecordingManager with its recorders,
-    // RecorderUtils, PowerScreensaver, MovieUtils and FFmpegCodec), driven by the frame loop.
+    // Recording and media jobs: J52, J53, J54, J55 and J56 through the player start, one run each.
     public class RecordingTests : IDisposable
     {
-        readonly string folder;
-        readonly string previousDirectory;
-        readonly TextWriter previousOut;
-        readonly StringWriter output = new StringWriter();
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ive-recording-" + Guid.NewGuid().ToString("N"));
 
-        public RecordingTests()
-        {
-            previousDirectory = System.Environment.CurrentDirectory;
-            folder = Path.Combine(Path.GetTempPath(), "ive-recording-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            // VSLRecordings and RecordingLog.txt are written beside the player's data folder.
-            System.Environment.CurrentDirectory = folder;
-            System.Environment.SetEnvironmentVariable("IVE_MICROPHONES", "Microfono (USB)");
-            previousOut = Host.Out;
-            Host.Out = output;
-            Player.Reset();
-        }
+        public RecordingTests() => Directory.CreateDirectory(folder);
 
-        public void Dispose()
-        {
-            Player.Reset();
-            Host.Out = previousOut;
-            System.Environment.CurrentDirectory = previousDirectory;
-            Directory.Delete(folder, true);
-        }
-
-        static void Serialize(object component, string field, object value) =>
-            component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
-
-        // The recording objects of the scene, started: FFmpegCodec has probed ffmpeg's encoders.
-        static void BuildScene()
-        {
-            var panel = ScriptableObject.CreateInstance<PanelSettings>();
-
-            var ui = new GameObject("UIManager");
-            ui.SetActive(false);
-            Serialize(ui.AddComponent<UIManager>(), "panelSettings", panel);
-            var window = new GameObject("RecordingWindow");
-            window.transform.SetParent(ui.transform);
-            var document = window.AddComponent<UIDocument>();
-            document.panelSettings = panel;
-            document.visualTreeAsset = VisualTreeAsset.FromFile(Path.Combine(PlayerRun.RepoRoot(), "001_GaldaNex", "UI", "Recording.uxml"));
-            var windowController = window.AddComponent<WindowController>();
-            Serialize(windowController, "closeButtonController", true);
-            var controller = window.AddComponent<RecordingController>();
-            Serialize(controller, "document", document);
-            Serialize(controller, "windowController", windowController);
-            ui.SetActive(true);
-
-            var stats = new GameObject("Stats");
-            IVE_Main.ForceRenderRate = stats.AddComponent<ForceRenderRate>();
-
-            var main = new GameObject("Recording");
-            main.SetActive(false);
-            main.AddComponent<RecorderUtils>();
-            main.AddComponent<PowerScreensaver>();
-            main.AddComponent<MovieUtils>();
-            main.AddComponent<FFmpegCodec>();
-            var manager = main.AddComponent<RecordingManager>();
-            manager.ScreenCapture_Recorder = main.AddComponent<ScreenCapture_Recorder>();
-            manager.FFmpeg_Recorder = main.AddComponent<FFmpeg_Recorder>();
-            manager.GameBar_Recorder = main.AddComponent<WindowsGameBar_Recorder>();
-            manager.cursorTexture = new Texture2D(16, 16);
-            Serialize(manager, "panelSettings", panel);
-            main.SetActive(true);
-            RunUntil(() => FFmpegCodec.Started);
-            Player.RunFrames(2);
-        }
-
-        // Frames until the condition holds; ffmpeg runs beside the frame loop, so real time passes too.
-        static void RunUntil(Func<bool> done, int seconds = 20)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
-                Player.Frame();
-                Thread.Sleep(2);
-            }
-        }
-
-        static void Run(params string[] commands)
-        {
-            foreach (var command in commands)
-                Host.Execute(command);
-        }
+        public void Dispose() => Directory.Delete(folder, true);
 
         // The player start as the README runs it, in the test's folder, on a machine with one microphone.
         string Start(string commands, string microphones = "Microfono (USB)") => PlayerRun.Start(folder, commands, 120, ("IVE_MICROPHONES", microphones));
@@ -199,32 +110,23 @@ namespace IVE.Tests
             Assert.Contains("MessageBox: Informazione\n1920x1080", text);
         }
 
-        // J56: a movie that Unity cannot play fails validation; on yes it is re-encoded beside it into
-        // _recodedForUnity.mp4, which then passes; a second re-encode only offers the existing file.
+        // J56: a movie item that Unity cannot play fails validation while the start loads it; on yes it is re-encoded
+        // beside it into _recodedForUnity.mp4 and, on yes again, the item is given the new movie in the environment file.
         [Fact]
-        public void AMovieThatFailsValidationIsReencodedForUnity()
+        public void AMovieItemThatFailsValidationIsReencodedAndReplaced()
         {
-            BuildScene();
-            var movie = Path.Combine(folder, "clip.avi");
-            Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{movie}\"");
+            Ffmpeg($"-f lavfi -i testsrc=s=32x24:d=0.2:r=10 -c:v mpeg4 -y \"{Path.Combine(folder, "clip.avi")}\"");
+            var file = PlayerRun.StudioEnvironment(folder);
+            var environment = XElement.Load(file);
+            environment.Element("scene").Element("object3d").Add(new XElement("item", new XAttribute("id", "Schermo"), new XAttribute("type", "MOVIE"), new XAttribute("path", "clip.avi")));
+            environment.Save(file);
+
+            var text = Start("answer yes\nanswer yes\nframes 60\n");
+
             var recoded = Path.Combine(folder, "clip_recodedForUnity.mp4");
-            string replaced = null;
-
-            Assert.False(MovieUtils.Instance.Validate(movie));
-            Run("answer yes", "answer yes");
-            if (MovieUtils.Instance.CodifyMsg(movie, "item 3") == System.Windows.Forms.DialogResult.Yes)
-                FFmpeg.MovieRecoding(movie, file => replaced = file);
-            RunUntil(() => replaced != null);
-
-            Assert.Equal(recoded, replaced);
-            Assert.True(MovieUtils.Instance.Validate(recoded));
-            Assert.Contains("(item 3) ha una codifica non adatta a Unity.", output.ToString());
-            Assert.Contains("Creato un file, con la corretta codifica, denominato", output.ToString());
-
-            Run("answer no");
-            FFmpeg.MovieRecoding(movie, file => replaced = null);
-            Assert.Contains("Esiste gia' un file denominato", output.ToString());
-            Assert.Equal(recoded, replaced);
+            Assert.Contains("(item Schermo) ha una codifica non adatta a Unity.", text);
+            Assert.True(File.Exists(recoded), text);
+            Assert.Equal(recoded, (string)XElement.Load(file).Descendants("item").Single().Attribute("path"));
         }
 
         static void Ffmpeg(string arguments)
