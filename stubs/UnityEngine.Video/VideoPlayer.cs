@@ -4,7 +4,6 @@
 // loopPointReached fires and the player loops or stops. No picture or sound is decoded.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using StandIn;
@@ -201,17 +200,7 @@ namespace UnityEngine.Video
             string output;
             try
             {
-                var info = new ProcessStartInfo("ffprobe", "-v error -show_entries format=duration:stream=codec_type,width,height,avg_frame_rate,nb_frames -of default=noprint_wrappers=1 \"" + path + "\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                using (var process = Process.Start(info))
-                {
-                    output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                }
+                output = Ffprobe.Run("-show_entries format=duration:stream=codec_type,width,height,avg_frame_rate,nb_frames", path);
             }
             catch (Exception)
             {

@@ -395,18 +395,7 @@ namespace UnityEngine
             try
             {
                 File.WriteAllBytes(path, bytes);
-                var info = new System.Diagnostics.ProcessStartInfo("ffprobe", "-v error -select_streams a:0 -show_entries stream=channels,sample_rate:format=duration -of default=noprint_wrappers=1 \"" + path + "\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                string output;
-                using (var process = System.Diagnostics.Process.Start(info))
-                {
-                    output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                }
+                var output = StandIn.Ffprobe.Run("-select_streams a:0 -show_entries stream=channels,sample_rate:format=duration", path);
                 var values = output.Split('\n').Select(l => l.Trim().Split(new[] { '=' }, 2)).Where(p => p.Length == 2)
                     .GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First()[1]);
                 if (!values.TryGetValue("channels", out var channels) || !values.TryGetValue("sample_rate", out var rate)
