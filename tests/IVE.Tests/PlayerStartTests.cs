@@ -31,21 +31,15 @@ namespace IVE.Tests
         [Fact]
         public void StartLoadsTheEnvironmentOfTheSettingsAndTheMenuOpensTheWindows()
         {
-            var file = Path.Combine(folder, "Studio.xml");
-            new XElement("IveSceneManager",
-                new XElement("VoiceCommand", "VoiceCommand"),
-                new XElement("scene", new XAttribute("id", "Studio"),
-                    new XElement("object3d"), new XElement("Carousels"),
-                    new XElement("Views", new XElement("view", new XAttribute("id", "Frontale"),
-                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
-                    new XElement("Timelines"), new XElement("Splines")),
-                new XElement("scene", new XAttribute("id", "Esterno"),
-                    new XElement("object3d", new XElement("item", new XAttribute("id", "Foto"), new XAttribute("type", "IMAGE"), new XAttribute("path", "manca.png"))),
-                    new XElement("Carousels"),
-                    new XElement("Views", new XElement("view", new XAttribute("id", "Piazza"),
-                        new XElement("camera", new XAttribute("position", "(0.000, 1.600, -8.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("fov", "60")))),
-                    new XElement("Timelines"), new XElement("Splines"))).Save(file);
-            PlayerRun.Settings(folder, file);
+            // Studio, and a second scene Esterno with the view Piazza and an image item whose file is missing.
+            var file = PlayerRun.StudioEnvironment(folder);
+            var environment = XElement.Load(file);
+            var esterno = new XElement(environment.Element("scene"));
+            esterno.SetAttributeValue("id", "Esterno");
+            esterno.Element("object3d").Add(new XElement("item", new XAttribute("id", "Foto"), new XAttribute("type", "IMAGE"), new XAttribute("path", "manca.png")));
+            esterno.Element("Views").Element("view").SetAttributeValue("id", "Piazza");
+            environment.Add(esterno);
+            environment.Save(file);
 
             var output = Start("frames 30\ndump LoadingText\ndump MenuBar-container\nclick Help\nclick About\nframes 2\ndump About-container\nclick virtual-set-site-button\nframes 1\n"
                 + "click setup-scene-btn\nframes 2\ndump FitoutEditScene-container\n"
