@@ -51,7 +51,7 @@ public class ApplyOnController
         Container = template.Q<VisualElement>("Container");
 
         MaterialIndexSlider = Container.Q<SliderInt>("material-index_slider");
-        MaterialIndexSlider.RegisterValueChangedCallback(evt => OnMaterialIndexChanged?.Invoke(evt.newValue));
+        MaterialIndexSlider.RegisterValueChangedCallback(OnMaterialIndexSlider);
 
         ShadersDrop = Container.Q<DropdownField>("applyon-shaders");
         // Choices come only from IVE_ApplyOn's shader list, so a shaderName set in Initialize that
@@ -131,9 +131,9 @@ public class ApplyOnController
 
     public void Initialize(ApplyOn data)
     {
-        MaterialIndexSlider.SetValueWithoutNotify(data.materialIndex);
         // A material count of 0 or 1 gives a high value of 0, so the slider never goes negative.
         MaterialIndexSlider.highValue = Mathf.Max(0, Mathf.Max(data.NumMaterials - 1, 0));
+        MaterialIndexSlider.SetValueWithoutNotify(data.materialIndex);
         FlipHorizontalToggle.SetValueWithoutNotify(data.flipHorizontal);
         FlipVerticalToggle.SetValueWithoutNotify(data.flipVertical);
         ShadersDrop.SetValueWithoutNotify(data.shaderName);
