@@ -347,6 +347,7 @@ namespace BelneTec
             }
             Scene = null;
             Cluster.Clear();
+            ClusterIndex = -1;
             Content.Clear();
             Option = new Option();
         }
