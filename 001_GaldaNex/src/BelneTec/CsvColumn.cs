@@ -121,10 +121,9 @@ namespace BelneTec
                     }
                 break;
                 case CsvColumnType.TIME:
-                    // Once the type is TIME, later cells are parsed with the current culture
-                    // rather than it-IT, and the time of day is dropped. Unparsable dates become
-                    // DateTime(0).
-                    if (DateTime.TryParse(value, out DateTime date))
+                    // Once the type is TIME, later cells are parsed with it-IT, and the time of
+                    // day is dropped. Unparsable dates become DateTime(0).
+                    if (DateTime.TryParse(value, CultureInfo.GetCultureInfo("it-IT"), DateTimeStyles.None, out DateTime date))
                         time.Add(new DateTime(date.Year, date.Month, date.Day));
                     else
                         time.Add(new DateTime(0));
@@ -288,9 +287,11 @@ namespace BelneTec
             if(Category.filterOperator == FilterOperator.NONE || Category.filterValue.Length == 0)
                 return;
 
-            // With RemoveEmptyEntries, an input of only "&&" leaves an empty array and
-            // splitValue[0] throws.
+            // With RemoveEmptyEntries, an input of only "&&" leaves an empty array, which
+            // selects nothing.
             string[] splitValue = Category.filterValue.Split(new string[] { "&&" }, StringSplitOptions.RemoveEmptyEntries);
+            if (splitValue.Length == 0)
+                return;
 
             switch (Type)
             {
@@ -306,11 +307,6 @@ namespace BelneTec
                         if (!ValidateTime(splitValue[1], out valueTwo))
                             return;
 
-                        // One day is added to the upper bound when the filter includes equality,
-                        // so whole end days are kept; this happens before the bounds are ordered.
-                        if(Category.FilterContainsEqual())
-                            valueTwo = valueTwo.AddDays(1);
-
                         // Bounds are swapped so "b&&a" behaves like "a&&b".
                         if(valueTwo < valueOne)
                         {
@@ -318,6 +314,12 @@ namespace BelneTec
                             valueTwo = valueOne;
                             valueOne = tempDate;
                         }
+
+                        // The upper bound is moved to the last tick of its day when the filter
+                        // includes equality, so whole end days are kept; this happens after the
+                        // bounds are ordered.
+                        if(Category.FilterContainsEqual())
+                            valueTwo = valueTwo.AddDays(1).AddTicks(-1);
                     }
 
                     switch (Category.filterOperator)
@@ -438,8 +440,8 @@ namespace BelneTec
 
                 break;
                 case CsvColumnType.FLOAT:
-                    // Filter numbers use the current culture, not it-IT as cell values do.
-                    if(!float.TryParse(splitValue[0], out float numberOne))
+                    // Filter numbers use it-IT, as cell values do.
+                    if(!float.TryParse(splitValue[0], NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out float numberOne))
                         return;
 
                     // numberTwo stays 0 with a single value, so BETWEEN with one number compares
@@ -447,7 +449,7 @@ namespace BelneTec
                     float numberTwo = 0.0f;
                     if(splitValue.Length > 1)
                     {
-                        if (!float.TryParse(splitValue[1], out numberTwo))
+                        if (!float.TryParse(splitValue[1], NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out numberTwo))
                             return;
 
                         if(numberOne > numberTwo)
