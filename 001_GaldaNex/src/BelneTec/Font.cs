@@ -68,9 +68,10 @@ namespace BelneTec
             Size = other.Size;
             CharacterSpacing = other.CharacterSpacing;
             WordSpacing = other.WordSpacing;
-            // Both fields take the source colour before EnableGradient runs, so a gradient-on copy
-            // stores that colour as the one to restore later.
-            lastColor = Color = other.Color;
+            // Both fields take the source's real colour (its lastColor while its gradient is on)
+            // before EnableGradient runs, so a gradient-on copy stores that colour as the one to
+            // restore later.
+            lastColor = Color = other.GradientEnabled ? other.lastColor : other.Color;
             OutlineOn = other.OutlineOn;
             OutlineColor = other.OutlineColor;
             OutlineThickness = other.OutlineThickness;
