@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
@@ -20,7 +21,7 @@ namespace BelneTec
             XElement input = new XElement("parameters");
             // Values are joined with commas; SetFromElement reads them back through the "Vector"
             // parser.
-            input.Add(new XAttribute("values", string.Join(",", Values)));
+            input.Add(new XAttribute("values", string.Join(",", Values.Select(v => v.ToString(CultureInfo.InvariantCulture)).ToArray())));
             input.Add(new XAttribute("relative", Format.Relative));
             input.Add(new XAttribute("min", Format.MinValue));
             input.Add(new XAttribute("max", Format.MaxValue));
