@@ -33,6 +33,7 @@ namespace BelneTec
             Color = other.Color;
             Offset = other.Offset;
             ImageLink = other.ImageLink;
+            HyperLink = other.HyperLink;
         }
 
         /// <summary>
