@@ -148,7 +148,7 @@ public class CSVReader : MonoBehaviour {
 
             // Comparison ignores case; if several headers match, the last one wins.
             if (header.ToLower() == AbscissaHeader.ToLower()) {
-                XColumn = x;
+                XColumn = Current.Columns.Count;
             }
 
             CsvColumn c = new CsvColumn(header);
