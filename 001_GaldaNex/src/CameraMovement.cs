@@ -97,11 +97,15 @@ public class CameraMovement : MonoBehaviour
 
     public void MoveTo(Vector3 pos, Vector3 rot, float timeToMove, MovementInterpolation interpolation)
     {
+        if (ItemMovement != null)
+            StopCoroutine(ItemMovement);
         ItemMovement = StartCoroutine(InternalMoveTo(transform, pos, rot, timeToMove, interpolation));
     }
 
     public void MoveTo(Transform origin, Vector3 pos, Vector3 rot, float timeToMove, MovementInterpolation interpolation)
     {
+        if (ItemMovement != null)
+            StopCoroutine(ItemMovement);
         ItemMovement = StartCoroutine(InternalMoveTo(origin, pos, rot, timeToMove, interpolation));
     }
 
@@ -128,6 +132,7 @@ public class CameraMovement : MonoBehaviour
        if (timeToMove <= 0)
         {            
             origin.SetPositionAndRotation(pos, Quaternion.Euler(rot));
+            MovementTimeLeft = 0;
             yield break;
         }
 
