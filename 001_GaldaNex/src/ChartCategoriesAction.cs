@@ -476,8 +476,7 @@ public class ChartCategoriesAction : BaseAction
             CurrentReaderCategory.filterOperator = (BelneTec.FilterOperator)Enum.Parse(typeof(BelneTec.FilterOperator), value, true);
         };
 
-        // The filter value is stored first. The reload runs only if NeedReload finds a difference,
-        // and that check also copies the filter into the original.
+        // The filter value is stored first. The reload runs only if NeedReload finds a difference.
         controller.OnApplyFilterBtn += delegate {
             CurrentReaderCategory.filterValue = controller.GetFilter();
             if (NeedReload())
@@ -1031,7 +1030,7 @@ public class ChartCategoriesAction : BaseAction
             EditedCluster.LegendCategories.Add(CurrentReaderCategory.DeepCopy());
             EditedCluster.IveLabelCategories.Add(new BelneTec.IveLabelCategory() { Header = CurrentReaderCategory.Header });
         }
-        else if (!CurrentReaderCategory.show && index >= 0)
+        else if (!CurrentReaderCategory.show && !CurrentReaderCategory.abscissa && index >= 0)
         {
             // Removing by one index from both lists relies on LegendCategories and
             // IveLabelCategories staying parallel. Every add in this class appends to both
@@ -1135,13 +1134,8 @@ public class ChartCategoriesAction : BaseAction
             }
             else if (edited.abscissa != original.abscissa || edited.show != original.show || edited.filterOperator != original.filterOperator || edited.filterValue != original.filterValue)
             {
-                // NeedReload is not read-only. It copies the edited abscissa, show and filter
-                // values onto the matching original category, so a second call right after returns
-                // false for the same edits.
-                original.abscissa = edited.abscissa;
-                original.show = edited.show;
-                original.filterOperator = edited.filterOperator;
-                original.filterValue = edited.filterValue;
+                // NeedReload is read-only. The original category keeps its saved values so that
+                // revert and discard can restore them.
                 reload = true;
             }
 
