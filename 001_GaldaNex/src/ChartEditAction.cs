@@ -127,6 +127,7 @@ public class ChartEditAction : BaseAction
         DataLink = EditedCluster.FromLink();
         controller.Initialize(EditedCluster);
 
+        BaseManager = null;
         switch (EditedCluster.Type)
         {
             case DataSetType.Graph:
@@ -223,12 +224,11 @@ public class ChartEditAction : BaseAction
                 foreach (var track in item.Tracks)
                 {
                     string item2 = track.Item.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                    // A plain prefix test, so renaming "A" also catches items under "Chart/AB";
-                    // Replace then swaps every occurrence, not just the prefix.
-                    if (item2.StartsWith(oldMediaPath))
+                    // Matches the chart folder itself or items under it; only the prefix is swapped.
+                    if (item2 == oldMediaPath || item2.StartsWith(oldMediaPath + Path.AltDirectorySeparatorChar))
                     {
                         var element = IVE_Main.manager.GetCurrentSceneTimelineElement(item.id);
-                        track.Item = item2.Replace(oldMediaPath, newMediaPath);
+                        track.Item = newMediaPath + item2.Substring(oldMediaPath.Length);
                         // A timeline is added once for each matching track, so it can appear more
                         // than once in the list.
                         timelineInitList.Add(item);
@@ -240,9 +240,9 @@ public class ChartEditAction : BaseAction
             foreach (var item in scene.Splines)
             {
                 string item2 = item.item.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                if (item2.StartsWith(oldMediaPath))
+                if (item2 == oldMediaPath || item2.StartsWith(oldMediaPath + Path.AltDirectorySeparatorChar))
                 {
-                    item.item = item2.Replace(oldMediaPath, newMediaPath);
+                    item.item = newMediaPath + item2.Substring(oldMediaPath.Length);
                     item.Init(scene);
 
                     var element = IVE_Main.manager.GetCurrentSceneSplineElement(item.id);
@@ -337,12 +337,13 @@ public class ChartEditAction : BaseAction
         // Runs even when the list is empty, after the scene has been saved.
         IVE_Timeline.Instance.InitTimeline(timelineInitList);
 
-        if (needReload)
+        if (needReload && EditedCluster != null)
         {
             yield return StartCoroutine(ReloadData(EditedCluster, true));
         }
 
-        ActionManager.Instance.MenuBarAction.ShowCluster(EditedCluster.Name);
+        if (EditedCluster != null)
+            ActionManager.Instance.MenuBarAction.ShowCluster(EditedCluster.Name);
 
         Engine.Message("Modifiche Effettuate!");
         applyingChanges = false;
