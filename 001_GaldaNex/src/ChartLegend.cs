@@ -37,7 +37,7 @@ public class ChartLegend : MonoBehaviour {
             Text = txt.GetComponent<TextMeshProUGUI>();
             Text.text = text;
             TextRt = txt.GetComponent<RectTransform>();
-            go.transform.SetParent(parent);
+            go.transform.SetParent(parent, false);
         }
 
         /// <summary>
@@ -253,6 +253,10 @@ public class ChartLegend : MonoBehaviour {
     }
 
     private void UpdatePosition() {
+        if (WorldPos != lastMode) {
+            SwitchMode();
+        }
+
         if (WorldPos) {
             transform.localPosition = WorldPosition + OffsetPosition;
             if (LookAtCamera) {
