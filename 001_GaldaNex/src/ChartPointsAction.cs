@@ -298,14 +298,14 @@ public class ChartPointsAction:BaseAction {
     }
 
     /// <summary>
-    /// A new copy becomes EditedPoint while OriginalPoint refers to the list entry itself, so edits
-    /// stay out of the stored point until Apply.
+    /// The list entry itself becomes EditedPoint while OriginalPoint is a new copy, so Reset can
+    /// restore the point until Apply.
     /// </summary>
     void OnPointDrop(string value) {
         SaveQuestion(true);
-        OriginalPoint = EditedCluster.Point.Find(x => x.TitleLine == value);
-        EditedPoint = new BelneTec.StandPoint();
-        EditedPoint.CopyFrom(OriginalPoint);
+        EditedPoint = EditedCluster.Point.Find(x => x.TitleLine == value);
+        OriginalPoint = new BelneTec.StandPoint();
+        OriginalPoint.CopyFrom(EditedPoint);
         SetSubType(EditedPoint.SubType);
         InternalReset(false);
     }
@@ -421,7 +421,6 @@ public class ChartPointsAction:BaseAction {
         // otherwise only the single row at pointIndex is rewritten.
         if (MoveLeftRight) {
             Utils.SaveAllInfoStand(chartData.Option.DataTable, EditedCluster.Name,EditedCluster.Point);
-            MoveLeftRight = false;
         } else {
             Utils.SaveInfoStand(chartData.Option.DataTable, EditedCluster.Name, pointIndex, EditedPoint);
         }
@@ -433,6 +432,8 @@ public class ChartPointsAction:BaseAction {
             Saving = false;
             return false;
         }
+
+        MoveLeftRight = false;
 
         // The stand object and the dropdown entry are renamed only after the data table write
         // succeeded, so a failed save leaves them matching the stored title.
