@@ -198,16 +198,16 @@ public class ChromaKeyAction : BaseAction {
             foreach(GaldaNex.Scene scene in IVE_Main.manager.Scenes) {
                 XElement sceneElement = IVE_Main.manager.GetSceneElement(scene.id);
                 foreach(GaldaNex.PerformerSettings performer in scene.performers) {
-                    // Matching uses the edited name, not the new one, so performers pointing at
+                    // Matching uses the original name, not the new one, so performers pointing at
                     // the old name are moved to the new id before the preset is saved.
-                    if(performer.chromaKeyId.ItsMe(chromakey.Id.Type, EditedSettings.Id.Name))
+                    if(performer.chromaKeyId.ItsMe(chromakey.Id.Type, OriginalSettings.Id.Name))
                         performer.chromaKeyId.CopyFrom(chromakey.Id);
                 }
                 // The in-memory performers and the scene XML are updated separately, so both must
                 // change or the next load would bring back the old name.
                 foreach(XElement performer in sceneElement.Elements("performer")) {
                     XElement ChromaKey = performer.Element("ChromaKey");
-                    if(ChromaKey != null && ChromaKey.Attribute("Type").Value == chromakey.Id.Type.ToString() && ChromaKey.Attribute("Name").Value == EditedSettings.Id.Name) {
+                    if(ChromaKey != null && ChromaKey.Attribute("Type").Value == chromakey.Id.Type.ToString() && ChromaKey.Attribute("Name").Value == OriginalSettings.Id.Name) {
                         ChromaKey.SetAttributeValue("Name", chromakey.Id.Name);
                     }
                 }
@@ -215,7 +215,7 @@ public class ChromaKeyAction : BaseAction {
                 foreach(var timeline in scene.Timelines) {
                     bool updated = false;
                     foreach(GaldaNex.Event evt in timeline.OrderedEvents) {
-                        if(evt.Type == GaldaNex.EventType.Performer && evt.Performer.chromaKeyId.ItsMe(chromakey.Id.Type, EditedSettings.Id.Name)) {
+                        if(evt.Type == GaldaNex.EventType.Performer && evt.Performer.chromaKeyId.ItsMe(chromakey.Id.Type, OriginalSettings.Id.Name)) {
                             evt.Performer.chromaKeyId.CopyFrom(chromakey.Id);
                             updated = true;
                         }
