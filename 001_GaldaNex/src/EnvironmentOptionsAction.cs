@@ -599,6 +599,22 @@ public class EnvironmentOptionsAction : BaseAction
         controller.OnResetPp += () =>
         {
             EditedEnvironment.PostProcess.CopyFrom(OriginalEnvironment.PostProcess);
+            var ppLayer = EditedEnvironment.PostProcess.Layer;
+            Engine.postProcessLayer.enabled = ppLayer.Enabled;
+            Engine.postProcessLayer.antialiasingMode = ppLayer.antialiasingMode;
+            Engine.postProcessLayer.subpixelMorphologicalAntialiasing.quality = ppLayer.quality;
+            Engine.postProcessLayer.volumeLayer = ppLayer.volumeLayer;
+            Engine.postProcessLayer.fastApproximateAntialiasing.fastMode = ppLayer.fastMode;
+            Engine.postProcessLayer.fastApproximateAntialiasing.keepAlpha = ppLayer.keepAlpha;
+            Engine.postProcessLayer.temporalAntialiasing.jitterSpread = ppLayer.jitterSpread;
+            Engine.postProcessLayer.temporalAntialiasing.motionBlending = ppLayer.motionBlending;
+            Engine.postProcessLayer.temporalAntialiasing.stationaryBlending = ppLayer.stationaryBlending;
+            Engine.postProcessLayer.temporalAntialiasing.sharpness = ppLayer.sharpness;
+            Engine.postProcessLayer.fog.enabled = ppLayer.fogEnabled;
+            Engine.postProcessLayer.fog.excludeSkybox = ppLayer.excludeSkybox;
+            Engine.postProcessLayer.stopNaNPropagation = ppLayer.stopNaNPropagation;
+            Engine.postProcessLayer.finalBlitToCameraTarget = ppLayer.finalBlitToCameraTarget;
+            IVE_PostProcess.PostProcessProfileExtension.CopyFrom(Engine.postProcessVolume.profile, EditedEnvironment.PostProcess.Profile);
             controller.SetPostProcessingComponent(EditedEnvironment);
         };
 
