@@ -22,9 +22,14 @@ public class FFmpeg_Recorder : BaseRecorder
     public void StopRecording()
     {
         base.StopRecording();
-        // On error the process is left running, and only the Stopping flag is reset.
+        // On error the process is killed without finalizing the file, and the Stopping flag is reset.
         if (RecordingManager.Instance.CurrentRecordingState == RecordingManager.RecordingState.OnError)
         {
+            if (videoProcess != null)
+            {
+                if (!videoProcess.HasExited) videoProcess.Kill();
+                videoProcess.Close();
+            }
             RecordingManager.Instance.Stopping = false;
             return;
         }
