@@ -520,7 +520,7 @@ public class FitoutCarouselItemAction : BaseAction
 			GetScroll();
 
 			var chartData = IVE_MainChart.ChartDataManager.GetChartData();
-			if (chartData != null && chartData.Option.Carousels.Contains(currentCarousel.id))
+			if (chartData != null && currentCarousel != null && chartData.Option.Carousels.Contains(currentCarousel.id))
 				IVE_MainChart.ChartDataManager.FadeObjectsImmediate(currentCarousel.id);
 			UpdatePylon();
 
