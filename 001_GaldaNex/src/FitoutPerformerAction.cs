@@ -239,12 +239,11 @@ public class FitoutPerformerAction : BaseAction
         if (scene == null)
             scene = IVE_Main.manager.GetCurrentScene();
 
-        // The new index is the current count; with performers 0 and 1 present it becomes 2. This
-        // assumes indices are contiguous, otherwise it can collide.
+        // The new index is the lowest free one; with performers 0 and 1 present it becomes 2.
         GaldaNex.PerformerSettings newPreformer = new GaldaNex.PerformerSettings()
         {
             name = "New Performer",
-            index = scene.performers.Count,
+            index = PerformerFreeIndex(scene),
         };
         // Placed two units in front of the main camera so it appears in view.
         newPreformer.place.pos = Camera.main.transform.position + Camera.main.transform.forward * 2;
@@ -376,8 +375,13 @@ public class FitoutPerformerAction : BaseAction
         }
         else
         {
-            if (added)
-                scene.performers.Add(BasePerformer.EditedPerformer);
+            // A performer already in the scene list is updated, not added again.
+            if (added && scene.performers.FindIndex(x => x.index == BasePerformer.EditedPerformer.index) < 0)
+            {
+                GaldaNex.PerformerSettings addedPerformer = new GaldaNex.PerformerSettings();
+                addedPerformer.CopyFrom(BasePerformer.EditedPerformer);
+                scene.performers.Add(addedPerformer);
+            }
             else
             {
                 var p = scene.performers.Find(x => x.index == BasePerformer.EditedPerformer.index);
