@@ -163,9 +163,9 @@ public class FitoutSceneEditAction : BaseAction
 
         string oldPath = Path.Combine(IVE_Main.manager.voiceDir, sceneName + ".xml");
         string newPath = Path.Combine(IVE_Main.manager.voiceDir, sceneNewName + ".xml");
-        // Any file already at the new path is deleted first because File.Move fails when the
+        // Any other file already at the new path is deleted first because File.Move fails when the
         // destination exists.
-        if (File.Exists(newPath))
+        if (File.Exists(newPath) && !string.Equals(oldPath, newPath, System.StringComparison.OrdinalIgnoreCase))
             File.Delete(newPath);
         File.Move(oldPath, newPath);
 
