@@ -361,7 +361,7 @@ public class FitoutSceneItemAction : BaseAction
                     // separator so that StartsWith can compare them with oldPath. A matching track
                     // is saved back in normalised form.
                     string trackItem = track.Item.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                    if (trackItem.StartsWith(oldPath))
+                    if (trackItem == oldPath || trackItem.StartsWith(oldPath + Path.AltDirectorySeparatorChar))
                     {
                         track.Item = trackItem.Replace(oldPath, newPath);
                         // A timeline is added once for each matching track, so it can appear more
@@ -374,7 +374,7 @@ public class FitoutSceneItemAction : BaseAction
             {
                 string splineItem = spline.item.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
-                if (splineItem.StartsWith(oldPath))
+                if (splineItem == oldPath || splineItem.StartsWith(oldPath + Path.AltDirectorySeparatorChar))
                 {
                     spline.item = splineItem.Replace(oldPath, newPath);
                     // The spline is initialised again with its new item path, then linked to its
