@@ -170,14 +170,16 @@ public class FontOverlayController : UIBaseController<GaldaNex.Overlay>
         FontController.OnFontStyleBBtn += (fontStyle, value) =>
         {
             // When bold and italic are both set, pressing B leaves italic only. Otherwise the
-            // button value sets Bold or Normal and drops any italic.
+            // button value adds Bold to any italic, or sets Normal.
             if (overlay.Track.Label.style.unityFontStyleAndWeight == UnityEngine.FontStyle.BoldAndItalic)
             {
                 overlay.Track.Label.style.unityFontStyleAndWeight = UnityEngine.FontStyle.Italic;
             }
             else
             {
-                overlay.Track.Label.style.unityFontStyleAndWeight = value ? UnityEngine.FontStyle.Bold : UnityEngine.FontStyle.Normal;
+                overlay.Track.Label.style.unityFontStyleAndWeight = value
+                    ? (overlay.Track.Label.resolvedStyle.unityFontStyleAndWeight == UnityEngine.FontStyle.Italic ? UnityEngine.FontStyle.BoldAndItalic : UnityEngine.FontStyle.Bold)
+                    : UnityEngine.FontStyle.Normal;
             }
         };
         FontController.OnFontStyleIBtn += (fontStyle, value) =>
@@ -188,7 +190,9 @@ public class FontOverlayController : UIBaseController<GaldaNex.Overlay>
             }
             else
             {
-                overlay.Track.Label.style.unityFontStyleAndWeight = value ? UnityEngine.FontStyle.Italic : UnityEngine.FontStyle.Normal;
+                overlay.Track.Label.style.unityFontStyleAndWeight = value
+                    ? (overlay.Track.Label.resolvedStyle.unityFontStyleAndWeight == UnityEngine.FontStyle.Bold ? UnityEngine.FontStyle.BoldAndItalic : UnityEngine.FontStyle.Italic)
+                    : UnityEngine.FontStyle.Normal;
             }
         };
 
