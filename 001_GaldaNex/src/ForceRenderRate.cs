@@ -62,6 +62,7 @@ public class ForceRenderRate : MonoBehaviour
             yield break;
 
         yield return null;
+        StopCoroutine(coroutine);
         currentFrameTime = Time.realtimeSinceStartup;
         StartCoroutine(coroutine);
     }
