@@ -270,11 +270,11 @@ namespace GaldaNex
 			if (PreCorrectGamma != defaultValues.PreCorrectGamma) 
 				mainElement.Add(new XAttribute("PreCorrectGamma", PreCorrectGamma));
 			if (Threshold != defaultValues.Threshold) 
-				mainElement.Add(new XAttribute("Threshold", Threshold));
+				mainElement.Add(new XAttribute("Threshold", Threshold.ToString("G9")));
 			if (ThresholdL != defaultValues.ThresholdL) 
-				mainElement.Add(new XAttribute("ThresholdL", ThresholdL));
+				mainElement.Add(new XAttribute("ThresholdL", ThresholdL.ToString("G9")));
 			if (SoftTransition != defaultValues.SoftTransition) 
-				mainElement.Add(new XAttribute("SoftTransition", SoftTransition));
+				mainElement.Add(new XAttribute("SoftTransition", SoftTransition.ToString("G9")));
 			if (MaskPower != defaultValues.MaskPower) 
 				mainElement.Add(new XAttribute("MaskPower", MaskPower));
 			if (DespillChroma != defaultValues.DespillChroma) 
