@@ -32,7 +32,7 @@ namespace GaldaNex
             set
             {
                 active = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.enabled = value;
             }
         }
@@ -43,7 +43,7 @@ namespace GaldaNex
             set
             {
                 type = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.type = value;
             }
         }
@@ -74,7 +74,7 @@ namespace GaldaNex
             set
             {
                 intensity = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.intensity = value;
             }
         }
@@ -85,7 +85,7 @@ namespace GaldaNex
             set
             {
                 color = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.color = value;
             }
         }
@@ -96,7 +96,7 @@ namespace GaldaNex
             set
             {
                 shadowType = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.shadows = value;
             }
         }
@@ -107,7 +107,7 @@ namespace GaldaNex
             set
             {
                 shadowStrength = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.shadowStrength = value;
             }
         }
@@ -118,7 +118,7 @@ namespace GaldaNex
             set
             {
                 cullingMask = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.cullingMask = value;
             }
         }
@@ -129,7 +129,7 @@ namespace GaldaNex
             set
             {
                 range = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.range = value;
             }
         }
@@ -140,7 +140,7 @@ namespace GaldaNex
             set
             {
                 spotAngle = value;
-                Light lgt = go.GetComponent<Light>();
+                Light lgt = go ? go.GetComponent<Light>() : null;
                 if (lgt) lgt.spotAngle = value;
             }
         }
@@ -259,14 +259,14 @@ namespace GaldaNex
             if (att != null)
             {
                 float[] v = (float[])Engine.setting.getValFromString("Vector", att.Value);
-                position = new Vector2(v[0], v[1]);
+                position = new Vector3(v[0], v[1], v[2]);
             }
 
             att = element.Attribute("rotation");
             if (att != null)
             {
                 float[] v = (float[])Engine.setting.getValFromString("Vector", att.Value);
-                rotation = new Vector2(v[0], v[1]);
+                rotation = new Vector3(v[0], v[1], v[2]);
             }
 
             att = element.Attribute("intensity");
@@ -295,7 +295,7 @@ namespace GaldaNex
         /// </summary>
         public void SetFromLight()
         {
-            Light lgt = go.GetComponent<Light>();
+            Light lgt = go ? go.GetComponent<Light>() : null;
             if (lgt == null) return;
             active = lgt.enabled;
             intensity = lgt.intensity;
