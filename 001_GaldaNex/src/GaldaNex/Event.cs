@@ -259,8 +259,8 @@ namespace GaldaNex
         {
             // Times are written with two decimals, so 1.234 is saved as "1.23" and precision is
             // lost on a round trip.
-            e.Add(new XAttribute("start_time", StartTime.ToString("0.00")));
-            e.Add(new XAttribute("end_time", EndTime.ToString("0.00")));
+            e.Add(new XAttribute("start_time", StartTime.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
+            e.Add(new XAttribute("end_time", EndTime.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public string Identifier
@@ -677,6 +677,25 @@ namespace GaldaNex
                     CurrentMaterials[materialItemIndex].material = OriginalMaterials[materialItemIndex].material;
                     materialItemIndex++;
                 }
+            }
+
+            for (var i = 0; i < raws.Length; i++)
+            {
+                if (OriginalMaterials[materialItemIndex].material == null)
+                {
+                    OriginalMaterials[materialItemIndex].material = raws[i].material;
+                    DissolveMaterials[materialItemIndex].material =
+                        SetFxDissolve(OriginalMaterials[materialItemIndex].material);
+                }
+
+                OriginalMaterials[materialItemIndex].instanceId =
+                    DissolveMaterials[materialItemIndex].instanceId =
+                        CurrentMaterials[materialItemIndex].instanceId = raws[i].GetInstanceID();
+                OriginalMaterials[materialItemIndex].materialIndex =
+                    DissolveMaterials[materialItemIndex].materialIndex =
+                        CurrentMaterials[materialItemIndex].materialIndex = 0;
+                CurrentMaterials[materialItemIndex].material = OriginalMaterials[materialItemIndex].material;
+                materialItemIndex++;
             }
         }
 
