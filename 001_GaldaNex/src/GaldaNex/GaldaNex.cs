@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -118,7 +119,7 @@ namespace GaldaNex
             if (go != null)
                 return go;
             // The GameObject is named with the full path because GetLoudnessGameobject looks
-            // children up by that name with Transform.Find.
+            // children up by that name.
             go = new GameObject(container.Loudness.Url);
 
             // store the loudness
@@ -326,13 +327,13 @@ namespace GaldaNex
         /// <returns>If found, the Gameobject, otherwise null</returns>
         public GameObject GetLoudnessGameobject(string name)
         {
-            // An empty container gives null right away; Find with a full path matches a child name
+            // An empty container gives null right away; a full path matches a child name
             // exactly, because the names hold the full paths.
             if (LoudnessGameObjects.transform.childCount == 0)
                 return null;
             // find the gameobject with the full specified path
             var path = IVE_Main.manager.GetFullPath(name);
-            var obj = LoudnessGameObjects.transform.Find(path);
+            var obj = FindLoudnessChild(path);
             if (obj == null)
             {
                 // check if it's a movie of the scene
@@ -342,12 +343,20 @@ namespace GaldaNex
                 {
                     // find the movie usign the scene path
                     path = IVE_Main.manager.GetFullPath(item.path);
-                    obj = LoudnessGameObjects.transform.Find(path);
+                    obj = FindLoudnessChild(path);
                 }
             }
             if (obj == null)
                 return null;
             return obj.gameObject;
+        }
+
+        private Transform FindLoudnessChild(string path)
+        {
+            foreach (Transform child in LoudnessGameObjects.transform)
+                if (child.name == path)
+                    return child;
+            return null;
         }
 
         /// <summary>
@@ -406,9 +415,9 @@ namespace GaldaNex
                                         ev.Performer.movieGain = item.Loudness.Gain;
                                         ev.Performer.movieVolume = item.Loudness.Volume;
                                     }
-                                // This break ends the track loop after the first performer track,
-                                // so later performer tracks in the same timeline are not updated.
-                                break;
+                                // Continues with the next track, so every performer track in the
+                                // same timeline is updated.
+                                continue;
                             }
                 }
         }
@@ -869,11 +878,11 @@ namespace GaldaNex
 
             elem = elemento.Attribute("movieStartTime");
             if (elem != null)
-                double.TryParse(elem.Value, out _event.Performer.movieStartTime);
+                double.TryParse(elem.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _event.Performer.movieStartTime);
 
             elem = elemento.Attribute("movieVolume");
             if (elem != null)
-                float.TryParse(elem.Value, out _event.Performer.movieVolume);
+                float.TryParse(elem.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _event.Performer.movieVolume);
 
             elem = elemento.Attribute("hideOnEnd");
             if (elem != null)
@@ -958,10 +967,10 @@ namespace GaldaNex
                     performer.moviePath = IVE_Main.IVE_Loader.GetPath(elem.Value);
                 elem = se.Attribute("startTime");
                 if (elem != null)
-                    double.TryParse(elem.Value, out performer.movieStartTime);
+                    double.TryParse(elem.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out performer.movieStartTime);
                 elem = se.Attribute("volume");
                 if (elem != null)
-                    float.TryParse(elem.Value, out performer.movieVolume);
+                    float.TryParse(elem.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out performer.movieVolume);
                 elem = se.Attribute("hideOnEnd");
                 if (elem != null)
                     performer.hideOnEnd = SettingManager.ConvertToBool(elem.Value);
@@ -1085,9 +1094,10 @@ namespace GaldaNex
                 return false;
             }
             ChromaKeys.RemoveAt(index);
-            // The selection moves to the previous key, even if the removed key was not the current
-            // one.
-            CurrentChroma--;
+            // The selection moves to the previous key when the removed key was the current one,
+            // otherwise it stays on the same key.
+            if (index <= CurrentChroma)
+                CurrentChroma--;
             // Overwrites the now-current key with itself only to write every key back to the file
             // and save.
             SaveChromaKey(GetChromaKey(), true, null);
