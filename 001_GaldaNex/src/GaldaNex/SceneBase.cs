@@ -57,6 +57,16 @@ namespace GaldaNex
             {
                 Go = new GameObject(name);
             }
+            else
+            {
+                Views = FindGroup("View");
+                Lights = FindGroup("Lights");
+                Object3D = FindGroup("Object3D");
+                Carousels = FindGroup("Carousels");
+                Chart = FindGroup("Chart");
+                Spline = FindGroup("Spline");
+                LoudnessGameObjects = FindGroup("LoudnessGameObjects");
+            }
             SetChildren();
             environment = new Environment(this);
         }
@@ -103,6 +113,12 @@ namespace GaldaNex
                 environmentElement.ReplaceWith(environment.GetElement());
             }
             IVE_Main.manager.Save();
+        }
+
+        private GameObject FindGroup(string groupName)
+        {
+            Transform t = Go.transform.Find(groupName);
+            return t != null ? t.gameObject : null;
         }
 
         private void InitItem(Item item)
@@ -250,9 +266,12 @@ namespace GaldaNex
 
         public void ViewCarousel(ViewType viewType)
         {
-            // Null when there are no carousels or no gesture target; the VIEW and CAROUSEL cases
-            // then read carousel fields.
+            // Null when there are no carousels or no gesture target; nothing is done then.
             var carousel = GetCurrentCarousel();
+            if (carousel == null)
+            {
+                return;
+            }
             switch (viewType)
             {
                 case ViewType.NONE:
