@@ -670,7 +670,7 @@ namespace GaldaNex
             SplineParent = parent;
             LookAtSpline = null;
 
-            if (spline)
+            if (spline && IsValid())
             {
                 Create(ref LookAtSpline, spline.name);
                 LookAtSpline.Initialize(spline.Count);
