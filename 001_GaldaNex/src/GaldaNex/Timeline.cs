@@ -443,7 +443,9 @@ namespace GaldaNex
             if (setXml)
             {
                 Tracks.RemoveAll((Track x) => { return x.Events.Count == 0; });
+                SetLenght();
                 OrderByTime();
+                firstChartSwitch = OrderedEvents.FindIndex((Event x) => { return x.Type == EventType.ChartSet || x.Type == EventType.ChartSwitch; });
                 XElement xScene = IVE_Main.manager.GetSceneElement(Parent.id);
                 XElement xTl = IVE_Main.manager.GetSceneTimelineElement(xScene, id);
                 SetElement(xTl);
