@@ -127,7 +127,7 @@ namespace GaldaNex
             Event evtBefore = new Event { EndTime = -1 };
             foreach (var evt in Events)
             {
-                if (evt.EndTime < time && evt.EndTime > evtBefore.StartTime)
+                if (evt.EndTime < time && evt.EndTime > evtBefore.EndTime)
                 {
                     evtBefore = evt;
                 }
@@ -156,21 +156,21 @@ namespace GaldaNex
         public Event EventBefore(Event current, EventType type)
         {
 
-            // Events must not be empty here. The search starts from the first event in the list,
-            // and null is returned when the result has the same EventIndex as current.
-            var ev = Events[0];
+            // Only events of the type that start before current are considered, and null is
+            // returned when none is found or the result has the same EventIndex as current.
+            Event ev = null;
             foreach (var evt in Events)
             {
                 if (evt.Type != type)
                     continue;
 
-                if (evt.StartTime > ev.StartTime && evt.StartTime < current.StartTime)
+                if ((ev == null || evt.StartTime > ev.StartTime) && evt.StartTime < current.StartTime)
                 {
                     ev = evt;
                 }
             }
 
-            if (ev.EventIndex == current.EventIndex)
+            if (ev == null || ev.EventIndex == current.EventIndex)
                 return null;
 
             return ev;
