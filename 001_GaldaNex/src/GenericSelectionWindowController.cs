@@ -103,6 +103,7 @@ public class GenericSelectionWindowController : UIBaseController<List<GameObject
         // Null counts as empty for IsNullOrEmpty, so string-item commits are turned off while
         // objects are listed.
         CurrentItem = null;
+        CurrentGameObject = null;
 
         SelectBtn.style.display = DisplayStyle.Flex;
         SelectBtn.text = "Select an object";
@@ -121,6 +122,8 @@ public class GenericSelectionWindowController : UIBaseController<List<GameObject
     public void Initialize(List<Element> list)
     {
         GettingRenderers = false;
+
+        CurrentGameObject = null;
 
         CurrentItem = null;
 
@@ -163,8 +166,10 @@ public class GenericSelectionWindowController : UIBaseController<List<GameObject
         GettingRenderers = false;
 
         CurrentGameObject = null;
+        CurrentItem = null;
 
         SelectBtn.style.display = DisplayStyle.Flex;
+        SelectBtn.SetEnabled(true);
         SelectBtn.text = "Select a row";
         InitFoldout();
 
