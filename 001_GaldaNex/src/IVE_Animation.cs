@@ -75,7 +75,7 @@ public class IVE_Animation : MonoBehaviour
         float heightAtViewpoint = 2.0f * Mathf.Tan(0.5f * Mathf.Deg2Rad * Camera.main.fieldOfView);
         float targetDist = dimInUseToSetForeground / heightAtViewpoint;
         if (foreSizeMod == ForeSizeMode.Width || (foreSizeMod == ForeSizeMode.Overall && colliderSize.x > colliderSize.y))
-            targetDist /= colliderSize.x / colliderSize.y;
+            targetDist /= Camera.main.aspect;
         float offset = 0.01f; // So its pivot point doesn't "breathe" in interogation.
         Vector3 targetPos = Camera.main.transform.position + (targetDist + offset) * Camera.main.transform.forward;
 
@@ -209,7 +209,7 @@ public class IVE_Animation : MonoBehaviour
             if (Time.time - startTime >= this.journeyTime)
             {
                 this.Set(1);
-                this.Playing = false;
+                this.Travelling = this.Playing = false;
                 this.OnEndPlay?.Invoke();
                 yield break;
             }
