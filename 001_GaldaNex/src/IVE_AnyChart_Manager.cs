@@ -489,7 +489,7 @@ public class IVE_AnyChart_Manager : MonoBehaviour
         }
 
         ShowLegend = cl.Show;
-        ChartLegend.gameObject.SetActive(ShowLegend);
+        EnableLegend(ShowLegend);
         UpdateLegendTitle();
 
         foreach(var lc in cluster.LegendCategories)
@@ -503,7 +503,7 @@ public class IVE_AnyChart_Manager : MonoBehaviour
                 v.Column.Category.Label = lc.Label;
                 // The legend text is taken from the last abscissa row.
                 int index = Abscissa.AbscissaCount() - 1;
-                ChartLegend.CategoryText( lc.Header, GetLegendCategoryText(v.Column, index, ChartLegend.ShowValue, ChartLegend.ShowPercentage));
+                LegendCategoryText(v.Column, index);
             }
         }
 
