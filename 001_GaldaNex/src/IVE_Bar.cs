@@ -266,9 +266,9 @@ public class IVE_Bar : IVE_AnyChart
 
     public Vector3 GetLocalCenter()
     {
-        // X holds half the height and Y half the width, so the axes are not in the X, Y, Z order
-        // of width, height and depth.
-        return new Vector3(GetHeight() / 2, GetWidth() / 2, 0f);
+        // X holds half the width, Y half the height and Z half the depth, in the same order as
+        // SetLocalPosition.
+        return new Vector3(GetWidth() / 2, GetHeight() / 2, GetDepth() / 2);
     }
 
     private void SetLocalPosition()
@@ -483,6 +483,11 @@ public class IVE_Bar : IVE_AnyChart
         try
         {
             BarChart.DataSource.RenameCategory(prevName, newName);
+            foreach (var key in new List<string>(CategoryHeader.Keys))
+            {
+                if (CategoryHeader[key] == prevName)
+                    CategoryHeader[key] = newName;
+            }
         }
         catch (System.Exception)
         {
