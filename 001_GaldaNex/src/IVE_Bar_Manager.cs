@@ -496,7 +496,8 @@ public class IVE_Bar_Manager : IVE_AnyChart_Manager
                 {
                     foreach (var value in Values)
                     {
-                        Bar.SetValue(value.Column.Category.Header, value.Group, value.Column.numeric[CurrentDateIndex]);
+                        if (value.Column.numeric.Count > CurrentDateIndex)
+                            Bar.SetValue(value.Column.Category.Header, value.Group, value.Column.numeric[CurrentDateIndex]);
                     }
                 }
                 break;
@@ -696,6 +697,8 @@ public class IVE_Bar_Manager : IVE_AnyChart_Manager
                     double min = Bar.GetMinValue();
                     foreach (var value in Values)
                     {
+                        if (value.Column.numeric.Count <= CurrentDateIndex)
+                            continue;
                         double cValue = value.Column.numeric[CurrentDateIndex] - min;
                         Bar.SetValue(value.Column.Category.Header, value.Group, (float)cValue * time);
                     }
