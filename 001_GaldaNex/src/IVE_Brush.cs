@@ -60,7 +60,8 @@ public class IVE_Brush : MonoBehaviour
 		if (CurrentIveItem.Item.type == GaldaNex.ItemType.DATABASE)
 			return;
 
-		OverlayTexture = BookUtils.GetOverlayTexture(ObjectToPaint) as Texture2D;
+		if (BookUtils.GetBook(ObjectToPaint) == null)
+			OverlayTexture = BookUtils.GetOverlayTexture(ObjectToPaint) as Texture2D;
 
 		// Books scale the brush by their world scale so stroke size follows the item; others use
 		// unit scale.
