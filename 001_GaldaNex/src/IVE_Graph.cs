@@ -136,6 +136,7 @@ public class IVE_Graph : IVE_AnyChart
 				GraphChart.DataSource.AddCategory3DGraph(name, null, Y.Category.material, setting.LineThickness, tiloingScale, null, Y.Category.material, setting.StretchFill, BOXED_DOT, Y.Category.material, setting.PointSize, (float)setting.Depth, setting.IsCurve, setting.SegmentsPerCurve);
                 break;
 			default:
+				GraphChart.DataSource.AddCategory3DGraph(name, null, Y.Category.material, setting.LineThickness, tiloingScale, null, Y.Category.material, setting.StretchFill, null, Y.Category.material, setting.PointSize, (float)setting.Depth, setting.IsCurve, setting.SegmentsPerCurve);
 				break;
 		}
 
