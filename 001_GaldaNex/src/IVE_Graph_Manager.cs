@@ -50,6 +50,7 @@ public class IVE_Graph_Manager : IVE_AnyChart_Manager
     {
         base.Clear();
         Graph.Clear();
+        moveCategoryIndex = 0;
     }
 
     public override void SetFromCluster(BelneTec.Cluster cluster, bool checkForEqual)
@@ -309,12 +310,12 @@ public class IVE_Graph_Manager : IVE_AnyChart_Manager
 
         foreach (ChartLabel ilc in IveLabelCategories)
         {
-            // Columns are matched by Header. A label whose header is missing from Columns makes
-            // column null and throws here.
+            // Columns are matched by Header. A label whose header is missing from Columns stays
+            // where it was.
             BelneTec.CsvColumn column = Columns.Find(x => x.Header == ilc.Header);
 
             // When a column is shorter than the abscissa, its label stays where it was.
-            if(index < column.numeric.Count)
+            if(column != null && index < column.numeric.Count)
             {
                 Vector3 p1 = GetPointWorldPos(column.Category.Label, index, column.numeric[index]);
                 Vector3 p2 = ilc.Point2Offset;
