@@ -203,7 +203,7 @@ public class IVE_Interaction
                         }
                     }
                 }
-                else
+                else if (fed.ped.delta.sqrMagnitude >= dragSensitivity)
                     fed.ped.dragging = false;
             }
         }
