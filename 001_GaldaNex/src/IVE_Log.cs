@@ -14,9 +14,10 @@ public class IVE_Log : MonoBehaviour
 		if (Instance != null
 		    && Instance != this)
 		{
-			// A second instance removes only this component and still runs the rest of Awake, so
-			// it also truncates the log file and subscribes to the log callback.
+			// A second instance removes only this component and returns, so it neither
+			// truncates the log file nor subscribes to the log callback.
 			Destroy(this);
+			return;
 		}
 		else
 		{
@@ -25,6 +26,11 @@ public class IVE_Log : MonoBehaviour
 
 		File.WriteAllText(ApplicationLog, string.Empty);
 		Application.logMessageReceived += Application_logMessageReceived;
+	}
+
+	private void OnDestroy()
+	{
+		Application.logMessageReceived -= Application_logMessageReceived;
 	}
 
 	public void Log(string message)
