@@ -227,6 +227,17 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
             }
         }
 
+        for (int i = 0; i < Values.Count; i++)
+        {
+            var v = Values[i];
+            if (v.Category == prevName)
+            {
+                v.Category = newName;
+                v.Column.Category.Label = newName;
+                Values[i] = v;
+            }
+        }
+
         ChartLegend.RenameCategory(prevName, newName);
         Pie.RenameCategory(prevName, newName);
     }
@@ -423,7 +434,11 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
         {
             StopCoroutine(animate);
             if (currentAnimation == AnimationMode.AngleSpan)
+            {
                 ResetIveLabels();
+                PieChart.OnRedraw.RemoveListener(Redraw);
+                PieChart.OnRedraw.AddListener(Redraw);
+            }
             animate = null;
         }
 
@@ -471,7 +486,11 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
         {
             StopCoroutine(animate);
             if (currentAnimation == AnimationMode.AngleSpan)
+            {
                 ResetIveLabels();
+                PieChart.OnRedraw.RemoveListener(Redraw);
+                PieChart.OnRedraw.AddListener(Redraw);
+            }
             animate = null;
         }
 
@@ -507,9 +526,9 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
         {
             SetDateIndex(i);
 
-            // Each date waits duration divided by MaxDateIndex seconds, so a single date (index 0)
-            // divides by zero.
-            yield return new WaitForSeconds(duration / MaxDateIndex);
+            // Each date waits duration divided by MaxDateIndex seconds; a single date (index 0)
+            // waits the whole duration.
+            yield return new WaitForSeconds(duration / Mathf.Max(1, MaxDateIndex));
         }
 
         animate = null;
