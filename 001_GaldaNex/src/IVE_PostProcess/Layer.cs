@@ -81,6 +81,12 @@ namespace IVE_PostProcess
             // Any folder already holding the new scene id is deleted with its contents first,
             // because Directory.Move throws when the destination exists.
             var p = Path.Combine(IVE_Main.IveConfigDirectory, sceneId);
+            // A new id that differs only in letter case can name the scene's own folder (paths
+            // that ignore case); that folder is kept as it is.
+            if (string.Equals(p, PostProcessSceneDir, System.StringComparison.OrdinalIgnoreCase) && Directory.Exists(p))
+            {
+                return;
+            }
             if (Directory.Exists(p))
             {
                 Directory.Delete(p, true);
