@@ -274,8 +274,8 @@ namespace IVE_PostProcess
             dest.gamma.value = source.gamma.value;
             dest.gain.value = source.gain.value;
 
-            // Curves are copied via .value, while Default(ColorGrading) replaces the whole
-            // SplineParameter objects; the two paths touch different levels.
+            // Curves are copied via .value, the same level at which Default(ColorGrading)
+            // replaces them with new Spline objects.
             dest.masterCurve.value = source.masterCurve.value;
             dest.redCurve.value = source.redCurve.value;
             dest.greenCurve.value = source.greenCurve.value;
@@ -421,21 +421,21 @@ namespace IVE_PostProcess
             effetc.gamma.value = new Vector4(1f, 1f, 1f, 0f);
             effetc.gain.value = new Vector4(1f, 1f, 1f, 0f);
 
-            // New SplineParameter objects replace any shared instances, so resetting one profile
+            // New Spline values replace any shared instances, so resetting one profile
             // never changes another that received the same curve by reference. Keyframes from
             // (0,0) to (1,1) with tangents of 1 form an identity curve.
-            effetc.masterCurve = new SplineParameter { value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f)) };
-            effetc.redCurve = new SplineParameter { value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f)) };
-            effetc.greenCurve = new SplineParameter { value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f)) };
-            effetc.blueCurve = new SplineParameter { value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f)) };
+            effetc.masterCurve.value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f));
+            effetc.redCurve.value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f));
+            effetc.greenCurve.value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f));
+            effetc.blueCurve.value = new Spline(new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)), 0f, false, new Vector2(0f, 1f));
 
             // An empty curve with zero value 0.5 means no change. The loop flag is true for the
             // two hue-based curves because hue wraps around.
-            effetc.hueVsHueCurve = new SplineParameter { value = new Spline(new AnimationCurve(), 0.5f, true, new Vector2(0f, 1f)) };
-            effetc.hueVsSatCurve = new SplineParameter { value = new Spline(new AnimationCurve(), 0.5f, true, new Vector2(0f, 1f)) };
+            effetc.hueVsHueCurve.value = new Spline(new AnimationCurve(), 0.5f, true, new Vector2(0f, 1f));
+            effetc.hueVsSatCurve.value = new Spline(new AnimationCurve(), 0.5f, true, new Vector2(0f, 1f));
             // Saturation and luminance axes do not wrap, so loop is false here.
-            effetc.satVsSatCurve = new SplineParameter { value = new Spline(new AnimationCurve(), 0.5f, false, new Vector2(0f, 1f)) };
-            effetc.lumVsSatCurve = new SplineParameter { value = new Spline(new AnimationCurve(), 0.5f, false, new Vector2(0f, 1f)) };
+            effetc.satVsSatCurve.value = new Spline(new AnimationCurve(), 0.5f, false, new Vector2(0f, 1f));
+            effetc.lumVsSatCurve.value = new Spline(new AnimationCurve(), 0.5f, false, new Vector2(0f, 1f));
         }
 
         public static void Default(this Bloom effetc)
