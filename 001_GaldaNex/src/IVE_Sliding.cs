@@ -301,10 +301,10 @@ public class IVE_Sliding : MonoBehaviour
                     break;
                 case Page.Next:
                     // Next and Previous stop at the ends instead of wrapping.
-                    CurrentFrame = (CurrentFrame < NumFrames - 1) ? CurrentFrame + 1 : CurrentFrame;
+                    CurrentFrame = (CurrentLayoutFrame < NumFrames - 1) ? CurrentLayoutFrame + 1 : CurrentLayoutFrame;
                     break;
                 case Page.Previous:
-                    CurrentFrame = (CurrentFrame > 0) ? CurrentFrame - 1 : CurrentFrame;
+                    CurrentFrame = (CurrentLayoutFrame > 0) ? CurrentLayoutFrame - 1 : CurrentLayoutFrame;
                     break;
             }
 
@@ -779,6 +779,9 @@ public class IVE_Sliding : MonoBehaviour
         }
         void GoTo(IVE_BookPro book)
         {
+            if (book == null)
+                return;
+
             if (PageToggle)
             {
                 switch (OrdinalPage)
