@@ -411,6 +411,7 @@ public class IVE_Timeline : MonoBehaviour
         // pose becomes the starting pose of every later ObjectMove on that item.
         if (evt.Type == GaldaNex.EventType.CarouselDetach)
         {
+            if (evt.carouselItem == null || !evt.carouselItem.go) return;
             IVE_Animation animation = evt.carouselItem.go.GetComponent<IVE_Animation>();
             animation.OnForeground(evt.carouselItem, evt.Duration);
             for (int i = index + 1; i < timeline.OrderedEvents.Count; i++)
@@ -1770,9 +1771,11 @@ public class IVE_Timeline : MonoBehaviour
                 if (evt.Carousel != null)
                 {
                     evt.Carousel.GetCurrentItem(out evt.carouselItem, out evt.carouselAnimation);
-                    // This assumes the carousel currently has an item with an animation. Without a
-                    // null check, a missing one throws here.
-                    evt.carouselAnimation.Stop();
+                    // The current item's animation, if there is one, is stopped before scrolling.
+                    if (evt.carouselAnimation)
+                    {
+                        evt.carouselAnimation.Stop();
+                    }
                     evt.Carousel.WheelCarousel.Scroll.Attach(true);
                     evt.Coroutine = CarouselScroll(evt, evt.CarouselStepByValue(), false);
                     StartCoroutine(evt.Coroutine);
@@ -1804,7 +1807,10 @@ public class IVE_Timeline : MonoBehaviour
                     evt.Carousel.WheelCarousel.Scroll.EndMoving();
                     // This uses the animation from an earlier GetCurrentItem call on this event.
                     // It is refreshed two lines below, before being played.
-                    evt.carouselAnimation.Stop();
+                    if (evt.carouselAnimation)
+                    {
+                        evt.carouselAnimation.Stop();
+                    }
                     evt.Carousel.WheelCarousel.Scroll.Attach(false);
                     evt.Carousel.GetCurrentItem(out evt.carouselItem, out evt.carouselAnimation);
                     evt.carouselAnimation.OnForeground(evt.carouselItem, evt.Duration);
