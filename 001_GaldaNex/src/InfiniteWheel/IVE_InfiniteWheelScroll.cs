@@ -262,6 +262,7 @@ namespace InfiniteWheel
         public bool SetObject( int index )
         {
             if( Detached == true ) return false;
+            if( index < 0 || index >= wheelController.items.Count ) return false;
             MoveImmediate( GetObjectOffset( index ) );
             return true;
         }
