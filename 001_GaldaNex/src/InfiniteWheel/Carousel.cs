@@ -116,8 +116,8 @@ namespace InfiniteWheel
             {
                 Go.transform.SetPositionAndRotation(current.place.pos, Quaternion.Euler(current.place.rot));
                 Go.transform.localScale = current.place.scale;
+                Scroll.SetConfig(current.index, current.amplitud);
             }
-            Scroll.SetConfig(current.index, current.amplitud);
         }
 
 
@@ -226,8 +226,13 @@ namespace InfiniteWheel
             if (insertIndex < 0)
                 Controller.items.Add(item.go.GetComponent<InfiniteWheelItem>());
             else
+            {
+                foreach (var it in settingCarousel.itemList)
+                    if (it.carouselControllerIndex >= insertIndex)
+                        it.carouselControllerIndex++;
                 Controller.items.Insert(insertIndex, item.go.GetComponent<InfiniteWheelItem>());
-            item.carouselControllerIndex = Controller.items.Count - 1;
+            }
+            item.carouselControllerIndex = insertIndex < 0 ? Controller.items.Count - 1 : insertIndex;
         }
     }
 }
