@@ -300,9 +300,9 @@ public class MenuBarController : MonoBehaviour
         // parent's row through AddNewVoicesToSubMenu when it is not found.
         for(int i = 0; i < voice.Count - 1; i++)
         {
-            //Return the whole list without the last element (voice to search).
+            //Return the list up to the current element (parent of the voice to search).
             List<string> localPath = new (voice);
-            localPath.RemoveAt(i + 1);                      //Remove last element from list
+            localPath.RemoveRange(i + 1, localPath.Count - (i + 1));   //Remove later elements from list
 
             subMenupath = string.Join(pathSeparator, localPath);
 
@@ -1534,8 +1534,8 @@ public class MenuBarController : MonoBehaviour
         //Prepare the function for a child row checkbox clicked
         subMenu.OnSubMenuRowCheckClicked += (bool isChecked, string id, string fatherName) =>
         {
-            // The check state is written into whichever dictionary holds the father key. The lists
-            // are not updated here, so the next UpdateVoices rebuilds from the list values.
+            // The check state is written into whichever dictionary holds the father key, and into
+            // the lists so the next UpdateVoices keeps it.
             if(SubElementsDict.TryGetValue(fatherName, out SubElementDictionary subElementDictionary))
             {
                 subElementDictionary.ChangeIsChecked(id, isChecked);
@@ -1545,6 +1545,8 @@ public class MenuBarController : MonoBehaviour
             {
                 subElementDictionaryBase.ChangeIsChecked(id, isChecked);
             }
+
+            SetStatusVoice(id, PropertyToChange.IS_CHECKED, isChecked);
 
             OnSubMenuRowCheckClicked?.Invoke(isChecked, id);
 
@@ -1660,8 +1662,19 @@ public class MenuBarController : MonoBehaviour
         document.rootVisualElement.style.visibility = Visibility.Hidden;
 
         //Keep the status label in sync with the current scene and view
-        ManagerBase.OnSceneChanged += _ => UpdateStatusLabel();
-        ManagerBase.OnSetView += _ => UpdateStatusLabel();
+        ManagerBase.OnSceneChanged += OnManagerChanged;
+        ManagerBase.OnSetView += OnManagerChanged;
+    }
+
+    private void OnDestroy()
+    {
+        ManagerBase.OnSceneChanged -= OnManagerChanged;
+        ManagerBase.OnSetView -= OnManagerChanged;
+    }
+
+    private void OnManagerChanged<T>(T _)
+    {
+        UpdateStatusLabel();
     }
     #endregion
 }
