@@ -261,7 +261,7 @@ public class OverlayController : MonoBehaviour
         // where Play moves it step by step.
         UpdateTextStyle(overlay);
 
-        normalizedTime = FadeSlot(overlay, normalizedTime, duration);
+        FadeSlot(overlay, normalizedTime, duration);
 
         if (overlay.Scroll)
         {
@@ -485,7 +485,7 @@ public class OverlayController : MonoBehaviour
         track.ZIndex = sibling.ZIndex - 1;
         foreach (GaldaNex.OverlayTrack t in list)
         {
-            if (t.ZIndex <= track.ZIndex)
+            if (t != track && t.ZIndex <= track.ZIndex)
             {
                 t.ZIndex--;
             }
@@ -502,7 +502,7 @@ public class OverlayController : MonoBehaviour
         track.ZIndex = sibling.ZIndex + 1;
         foreach (GaldaNex.OverlayTrack t in list)
         {
-            if (t.ZIndex >= track.ZIndex)
+            if (t != track && t.ZIndex >= track.ZIndex)
             {
                 t.ZIndex++;
             }
