@@ -145,7 +145,9 @@ namespace PelneRix {
 					XmlFile = newFile;
 			}
 			// rename the folder.
-			System.IO.Directory.Move(contentFolder, Path.Combine(Path.GetDirectoryName(contentFolder), newId));
+			string newFolder = Path.Combine(Path.GetDirectoryName(contentFolder), newId);
+			System.IO.Directory.Move(contentFolder, newFolder);
+			XmlFile = Path.Combine(newFolder, Path.GetFileName(XmlFile));
 		}
 
 		/// <summary>
