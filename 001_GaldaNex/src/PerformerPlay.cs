@@ -68,8 +68,8 @@ public class PerformerPlay : MonoBehaviour
         liveCameraRenderer = Performer.LIVECAMERA.GetComponentInChildren<MeshRenderer>();
         liveCameraCrop = liveCameraRenderer.material;
         deckardChromaKey = Performer.DCK.GetComponentInChildren<DeckardChromaKey>();
-        // Stays null when the chain has no pass with this name. SetChromaKey checks for that, but
-        // SetAlpha does not.
+        // Stays null when the chain has no pass with this name. SetChromaKey and SetAlpha check
+        // for that.
         deckardColorCorrection = deckardChromaKey.filterPasses.FirstOrDefault(x => x.name == "ColorCorrection");
 
         videoPlayer.isLooping = false;
@@ -177,10 +177,10 @@ public class PerformerPlay : MonoBehaviour
                 return Performer.IMAGE.localScale.x < 0;
             case PerformerType.MOVIE:
                 return Performer.MOVIE.localScale.x < 0;
-            case PerformerType.DCK_LIVECAMERA:
             case PerformerType.DCK_MOVIE:
                 return Performer.DCK.localScale.x < 0;
             case PerformerType.LIVECAMERA:
+            case PerformerType.DCK_LIVECAMERA:
                 return LiveCamera._flipX;
             default:
                 return false;
@@ -898,12 +898,12 @@ public class PerformerPlay : MonoBehaviour
         Performer.IMAGE.localScale = Performer.ScaleFromSize(imageRenderer.material.mainTexture.width,
                                                      imageRenderer.material.mainTexture.height);
 
+        SetPerformerType(PerformerType.IMAGE);
+
         if (flip != Flipped())
         {
             Flip(flip);
         }
-
-        SetPerformerType(PerformerType.IMAGE);
     }
 
     IEnumerator SetMovie(string url, bool flip, bool pause = false, bool enableVideo = true)
@@ -1040,6 +1040,9 @@ public class PerformerPlay : MonoBehaviour
     {
         if (LiveCamera.Device == null)
         {
+            webcamIndex = -1;
+            webcamMode = -1;
+            StartCoroutine(FinalizeLiveCamera(index, mode, flip, vc));
             yield break;
         }
         if (LiveCamera.Device.NumModes > 1)
@@ -1347,7 +1350,7 @@ public class PerformerPlay : MonoBehaviour
         {
             movieTypeRenderer.material.SetFloat("_Alpha", alpha);
         }
-        else if (performerType == PerformerType.DCK_MOVIE)
+        else if (performerType == PerformerType.DCK_MOVIE && deckardColorCorrection != null)
         {
             deckardColorCorrection.SetFloat("_Alpha", alpha);
         }
