@@ -85,8 +85,8 @@ public class PerformerTools : MonoBehaviour
             yield return StartCoroutine(InternalPreparePerformerMovie(performer, timelineId));
 
             performer.moviePrepared = true;
-            // When re-encoding finishes later through the callback, this still copies whatever
-            // length was stored last, which can be 0 or an earlier clip's length.
+            // When re-encoding finishes later through the callback, the callback stores the
+            // length of the re-encoded clip on the performer as well.
             performer.movieLenght = PreparedVideoLenght;
         }
     }    
@@ -105,14 +105,23 @@ public class PerformerTools : MonoBehaviour
         player.isLooping = false;
         player.skipOnDrop = true;
         player.url = p.moviePath;
+        bool failed = false;
+        player.errorReceived += (source, message) => failed = true;
         player.Prepare();
 
-        yield return new WaitUntil(() => player.isPrepared);
+        yield return new WaitUntil(() => player.isPrepared || failed);
+        if (failed)
+        {
+            PreparedVideoLenght = 0;
+            Destroy(g);
+            yield break;
+        }
 
         // Waits on the helper before validating, so Validate sees a player that has settled its
         // time.
         yield return StartCoroutine(MovieUtils.Instance.WaitForSetTime(player));
 
+        PreparedVideoLenght = player.length;
         if (!MovieUtils.Instance.Validate(player.url))
         {
             if (MovieUtils.Instance.CodifyMsg(player.url,"performer movie " + p.name) == DialogResult.Yes)
@@ -147,6 +156,7 @@ public class PerformerTools : MonoBehaviour
         player.Prepare();
         yield return new WaitUntil(() => player.isPrepared);
         PreparedVideoLenght = player.length;
+        p.movieLenght = player.length;
         Destroy(g);
     }
 
