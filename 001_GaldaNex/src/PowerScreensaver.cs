@@ -29,14 +29,19 @@ public class PowerScreensaver : MonoBehaviour
 
     private string originalMonitorTimeout;
     private string originalSleepTimeout;
+    private bool timeoutsSaved;
 
     /// <summary>
     /// The current AC timeouts are saved before being set to 0 (never), so On can restore them.
     /// </summary>
     public void Off()
     {
-        originalMonitorTimeout = GetPowerSetting("monitor-timeout-ac");
-        originalSleepTimeout = GetPowerSetting("standby-timeout-ac");
+        if (!timeoutsSaved)
+        {
+            originalMonitorTimeout = GetPowerSetting("monitor-timeout-ac");
+            originalSleepTimeout = GetPowerSetting("standby-timeout-ac");
+            timeoutsSaved = true;
+        }
 
         RunPowerCfg("monitor-timeout-ac", "0");
         RunPowerCfg("standby-timeout-ac", "0");
@@ -54,6 +59,7 @@ public class PowerScreensaver : MonoBehaviour
     {
         RunPowerCfg("monitor-timeout-ac", originalMonitorTimeout);
         RunPowerCfg("standby-timeout-ac", originalSleepTimeout);
+        timeoutsSaved = false;
 
         EnableScreensaver();
         CancelInvoke("PreventSleep");
@@ -73,7 +79,7 @@ public class PowerScreensaver : MonoBehaviour
     }
 
     /// <summary>
-    /// powercfg reports the value in hex seconds; this returns it as a decimal string, or "0" when
+    /// powercfg reports the value in hex seconds; this returns it in minutes as a decimal string, or "0" when
     /// the line is not found.
     /// </summary>
     private string GetPowerSetting(string setting)
@@ -81,7 +87,7 @@ public class PowerScreensaver : MonoBehaviour
         ProcessStartInfo startInfo = new ProcessStartInfo
         {
             FileName = "powercfg",
-            Arguments = "-query SCHEME_CURRENT SUB_VIDEO " + setting,
+            Arguments = "-query SCHEME_CURRENT " + (setting == "standby-timeout-ac" ? "SUB_SLEEP STANDBYIDLE" : "SUB_VIDEO VIDEOIDLE"),
             RedirectStandardOutput = true,
             UseShellExecute = false,
             CreateNoWindow = true
@@ -102,7 +108,7 @@ public class PowerScreensaver : MonoBehaviour
                     {
                         // Converte il numero esadecimale (es: 0x00000000) in decimale (es: 0)
                         int decimalValue = Convert.ToInt32(parts[1].Trim(), 16);
-                        return decimalValue.ToString();
+                        return (decimalValue / 60).ToString();
                     }
                 }
             }
