@@ -355,7 +355,7 @@ public class SplineAction : BaseAction
             return;
         }
 
-        if (edited.pathType == GaldaNex.SplinePath.Circle && eventIndex == edited.Points.Count)
+        if ((edited.pathType == GaldaNex.SplinePath.Circle || edited.closed) && eventIndex == edited.Points.Count)
         {
             eventIndex = 0;
         }
@@ -396,8 +396,10 @@ public class SplineAction : BaseAction
     private void OnEventSettings(GaldaNex.TrackType trackType, string item, GaldaNex.EventType eventType, int eventIndex)
     {
         dialogController.ShowCancelButton(true);
+        bool lastPoint = eventIndex == edited.Points.Count - 1;
         if (edited.pathType == GaldaNex.SplinePath.Circle || edited.closed)
         {
+            lastPoint = eventIndex == edited.Points.Count;
             // The closing event of a circular or closed path refers to the first point, so index
             // Points.Count is mapped back to 0.
             if (eventIndex == edited.Points.Count)
@@ -405,7 +407,7 @@ public class SplineAction : BaseAction
         }
         // The snapshot copies the point's place so that Cancel can restore it after live edits
         // through the dialog.
-        editedPoint = new Point(eventIndex, edited.Points[eventIndex], edited.pathType, edited.lookAtMode, edited.duration, eventIndex == edited.Points.Count - 1);
+        editedPoint = new Point(eventIndex, edited.Points[eventIndex], edited.pathType, edited.lookAtMode, edited.duration, lastPoint);
         dialogController.Initialize((GaldaNex.EventType.Spline, (object)editedPoint));
         UIManager.ShowWindow<TimelineDialogController>(false);
     }
@@ -1615,7 +1617,7 @@ public class SplineAction : BaseAction
         XElement st = IVE_Main.manager.GetCurrentSceneSplineElement(edited.id);
         if (st != null)
             st.Remove();
-        CurrentScene.Splines.Remove(edited);
+        CurrentScene.Splines.Remove(original);
         IVE_Main.manager.Save();
         Controller.Clear();
         Controller.EnableButtons(false);
