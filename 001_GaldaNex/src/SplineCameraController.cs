@@ -81,6 +81,7 @@ public class SplineCameraController : UIBaseController<Camera>
     {
         string[] value = resolution[resolutionIndex].Split('x');
         Vector2Int resolutionXY = new Vector2Int(int.Parse(value[0]), int.Parse(value[1]));
+        RenderTexture previous = texture;
         texture = new RenderTexture(resolutionXY.x, resolutionXY.y, 16, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm) {
             antiAliasing = 8,
             depthStencilFormat = UnityEngine.Experimental.Rendering.GraphicsFormat.D32_SFloat_S8_UInt
@@ -93,6 +94,10 @@ public class SplineCameraController : UIBaseController<Camera>
         WindowController.Size = resolutionXY + new Vector2Int(5, 60);
         view.image = texture;
         cameraSpline.targetTexture = texture;
+        if (previous != null) {
+            previous.Release();
+            UnityEngine.Object.Destroy(previous);
+        }
     }
 
     private void Update()

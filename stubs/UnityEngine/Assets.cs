@@ -159,6 +159,7 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         bool created;
         public bool Create() => created = true;
+        public void Release() => created = false;
     }
 
     public class Cubemap : Texture
