@@ -101,9 +101,8 @@ public class SplineController : TimelineController
         for (int i = 0; i < spline.Points.Count; i++) {
             EditTrackElement(TrackType.Spline, item, EventType.Spline, i, spline.PointTime(i), 0, null);
         }
-        // Only circular paths move the extra marker here; a closed non-circular path keeps it at
-        // its earlier time.
-        if (spline.pathType == SplinePath.Circle) {
+        // Circular or closed paths move the extra marker here to the current duration.
+        if (spline.pathType == SplinePath.Circle || spline.closed) {
             EditTrackElement(TrackType.Spline, item, EventType.Spline, spline.Points.Count, spline.duration, 0, null);
         }
 
