@@ -175,9 +175,8 @@ public class SplineOptionAction : MonoBehaviour
         if (currentOperation == Operation.NEW)
             return;
 
-        // Reads the widget value, which is only a world position while the circle centre widget is
-        // in global mode.
-        Vector3 vector = Controller.CircleCenterController.GetValue();
+        // Reads the circle centre as a world position, whatever mode the centre widget is in.
+        Vector3 vector = Action.edited.pathCenter;
         // In local mode the new point becomes the origin and the widget shows zero offset, so
         // OnFixedPointChanged resolves it back to the centre itself.
         if (!Controller.LookAtFixedPointController.GlobalCoordinate)
@@ -602,9 +601,15 @@ public class SplineOptionAction : MonoBehaviour
                 return;
             }
 
-            // Copies the list, not the Place objects, so the snapshot and the spline share the
-            // same Place instances after a reset.
-            spline.Points = new System.Collections.Generic.List<Place>(Points);
+            // Copies each Place, so the snapshot and the spline never share Place instances
+            // after a reset.
+            spline.Points = new System.Collections.Generic.List<Place>();
+            foreach (var item in Points)
+            {
+                var place = new Place();
+                place.CopyFrom(item);
+                spline.Points.Add(place);
+            }
             spline.pathCenter = Center;
             spline.pathRadius = Radius;
             spline.lookAtPoint = LookAtPoint;
