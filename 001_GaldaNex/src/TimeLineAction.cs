@@ -2566,10 +2566,14 @@ public class TimeLineAction : BaseAction
         }
         // Movie items are written first; if one cannot be found, nothing of the timeline is saved.
         if (!ApplyMovies())
+        {
+            SavingByControllerButton = false;
+            Saving = false;
             yield break;
+        }
         if (timelineNode == null) // timeline doesn't exist
         {
-            currentScene.Timelines.Add(edited);
+            currentScene.Timelines.Add(original);
 
             XElement timelineNodes = data.Element("Timelines");
             timelineNode = edited.GetElement();
