@@ -525,9 +525,9 @@ public class TimelineDialogController : UIBaseController<(GaldaNex.EventType typ
         ChartAnimationInfostandContainer = Document.rootVisualElement.Q<VisualElement>(name: "infostand-score-animation-container");
         ScoreContainer = ChartAnimationInfostandContainer.Q<VisualElement>(name: "score-container");
         PieModeDrop = Document.rootVisualElement.Q<DropdownField>(name: "pie-mode_drop");
-        PieModeDrop.RegisterValueChangedCallback(evt => ShowLabelTime(currentCluster));
+        PieModeDrop.RegisterValueChangedCallback(evt => ShowLabelTime(CurrentEvent?.GetCluster()));
         BarModeDrop = Document.rootVisualElement.Q<DropdownField>(name: "bar-mode_drop");
-        BarModeDrop.RegisterValueChangedCallback(evt => ShowLabelTime(currentCluster));
+        BarModeDrop.RegisterValueChangedCallback(evt => ShowLabelTime(CurrentEvent?.GetCluster()));
         LabelInTimeSlider = Document.rootVisualElement.Q<Slider>(name: "label-in-time_slider");
         LabelOutTimeSlider = Document.rootVisualElement.Q<Slider>(name: "label-out-time_slider");
         Infostand.Init(Document.rootVisualElement);
@@ -1558,7 +1558,12 @@ public class TimelineDialogController : UIBaseController<(GaldaNex.EventType typ
         }
 
         var vector9 = (float[])Engine.setting.getValFromString("Vector", value);
+        var storedLength = vector9.Length;
         if (vector9.Length < 9) { Array.Resize(ref vector9, 9); }
+        for (int i = Math.Max(storedLength, 6); i < 9; i++)
+        {
+            vector9[i] = TransformationDrop.value == "Relative" ? 0f : 1f;
+        }
 
         ObjectMovePositionController.SetValue(new Vector3(vector9[0], vector9[1], vector9[2]));
         ObjectMoveRotationController.SetValue(new Vector3(vector9[3], vector9[4], vector9[5]));
