@@ -190,7 +190,7 @@ public class TransformGizmos : MonoBehaviour
 
     /// <summary>
     /// This is a snapshot of the handle's visibility, modes and targets used by StoreData and
-    /// RestoreData. MemberwiseClone is shallow, so the bool arrays are shared between clones.
+    /// RestoreData. MemberwiseClone is shallow, so the bool arrays are copied separately.
     /// </summary>
     class Data
     {
@@ -209,7 +209,10 @@ public class TransformGizmos : MonoBehaviour
 
         public object Clone()
         {
-            return MemberwiseClone();
+            Data copy = (Data)MemberwiseClone();
+            copy.ShowPosition = (bool[])ShowPosition.Clone();
+            copy.ShowRotation = (bool[])ShowRotation.Clone();
+            return copy;
         }
     }
 
@@ -550,7 +553,11 @@ public class TransformGizmos : MonoBehaviour
                 // The first horizontal movement on a camera-aligned ring switches it to FREE.
                 // RotationState also clears isMouseDragging, so this drag stops after this frame.
                 if (rotation_1_state.currentState == global::RotationState.State.CAMERA && startMousePosition.x != Input.mousePosition.x)
+                {
                     RotationState(global::RotationState.State.FREE);
+                    OnEnd?.Invoke();
+                    target = null;
+                }
             }
             // yaw
             else if (target.name.StartsWith("Yaw"))
