@@ -72,6 +72,7 @@ public class TreeAction : MonoBehaviour
         switch (paths.Count)
         {
             case 1:
+                break;
             case 2:
                 SetScene(paths[1],true);
                 break;
