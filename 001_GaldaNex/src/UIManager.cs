@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UIController = IController;
@@ -939,9 +940,10 @@ public class UIManager : MonoBehaviour
         // reference resolution was just changed.
         float sizeY = topBoxHeight * screenRatio;
 
-        for (int i = 0; i < openControllers.Count; i++)
+        List<UIController> snapshot = openControllers.ToList();
+        for (int i = 0; i < snapshot.Count; i++)
         {
-            WindowController controller = openControllers[i].WindowController;
+            WindowController controller = snapshot[i].WindowController;
 
             if (!controller)
             {
@@ -961,7 +963,7 @@ public class UIManager : MonoBehaviour
 
             // Each window is brought forward in list order, which rebuilds the same stacking after
             // the change.
-            _ = BringWindowOnTop(openControllers[i]);
+            _ = BringWindowOnTop(snapshot[i]);
         }
         // The chosen size is saved so that it can be restored later.
         IVE_Main.MiscellaneousData.UI_Size = size;
@@ -984,9 +986,9 @@ public class UIManager : MonoBehaviour
             newString = newString.Substring(0, index);
         }
 
-        // float.TryParse uses the current culture, so with a comma decimal separator "1.5" may not
-        // be read as 1.5.
-        if (float.TryParse(newString, out float result))
+        // float.TryParse uses the invariant culture, so "1.5" is read as 1.5 whatever the system
+        // decimal separator is.
+        if (float.TryParse(newString, NumberStyles.Float, CultureInfo.InvariantCulture, out float result))
         {
             // The result is rounded to the given number of decimals. With accuracy 2, 3.14159
             // becomes 314.159, then 314, then 3.14. Text that cannot be parsed, including an empty
