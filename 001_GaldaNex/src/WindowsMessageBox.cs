@@ -168,7 +168,16 @@ public static class WindowsMessageBox
 		waitWindow.StartInfo.Arguments = args;
 		waitWindow.StartInfo.CreateNoWindow = true;
 		waitWindow.StartInfo.UseShellExecute = false;
-		waitWindow.Start();
+		try
+		{
+			waitWindow.Start();
+		}
+		catch
+		{
+			waitWindow = null;
+			WindowsMessageBox.Close();
+			throw;
+		}
 
 		// Waits at most one second for the process to be ready, so MainWindowHandle below may
 		// still be zero if it starts slowly.
