@@ -120,7 +120,7 @@ public class XmlManager {
                 }
                 else
                 {
-					includedFile = xmlDirName + "/" + includeEl.Attribute("href").Value;
+					includedFile = xmlDirName.Length == 0 ? includeEl.Attribute("href").Value : xmlDirName + "/" + includeEl.Attribute("href").Value;
                     try
                     {
                         includedXml = XElement.Load(includedFile,LoadOptions.PreserveWhitespace | LoadOptions.SetBaseUri);
