@@ -42,7 +42,13 @@ namespace PelneRix
         [MenuItem("LORLELOR_DB/CreatePrefab", false, 200)]
         public static void Open()
         {
+            bool wasOpen = HasOpenInstances<CreatePrefabWindow>();
             CreatePrefabWindow wnd = GetWindow<CreatePrefabWindow>();
+            if (wasOpen)
+            {
+                wnd.rootVisualElement.Clear();
+                wnd.CreateGUI();
+            }
             wnd.titleContent = new GUIContent("Create Prefab");
             wnd.minSize = new Vector2(340, 120);
             // Closes the window right away when every selected object was rejected, leaving no

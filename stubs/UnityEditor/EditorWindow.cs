@@ -36,6 +36,8 @@ namespace UnityEditor
             }
         }
 
+        public static bool HasOpenInstances<T>() where T : EditorWindow => Open.OfType<T>().Any();
+
         /// <summary>The open window of that type, or a new one, shown.</summary>
         public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(null);
 
