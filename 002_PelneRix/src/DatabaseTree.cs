@@ -178,8 +178,15 @@ namespace PelneRix
                     Name.UnregisterCallback<ClickEvent>(NameCallback);
                     Name.RegisterCallback<ClickEvent>(NameCallback);
                 }
+                else
+                {
+                    Name.tooltip = null;
+                    Name.userData = null;
+                    Name.UnregisterCallback<ClickEvent>(NameCallback);
+                }
 
                 Name.text = item.Name;
+                TreeView.schedule.Execute(ApplyFilter);
             };
 
             TreeView.columns["selected"].bindCell = (element, index) =>
@@ -318,7 +325,7 @@ namespace PelneRix
                 BundleGroupSetup.Open();
             }, DropdownMenuAction.AlwaysEnabled);
             DatabaseMenu.menu.AppendAction("Save", a => {
-                Settings.Save();
+                Save();
             }, DropdownMenuAction.AlwaysEnabled);
             DatabaseMenu.menu.AppendAction("Reset", a => {
                 Reset();
@@ -539,6 +546,15 @@ namespace PelneRix
                         }
                     }
                 }
+                else
+                {
+                    var element = TreeView.GetRootElementForIndex(i);
+
+                    if (element != null)
+                    {
+                        element.style.display = DisplayStyle.Flex;
+                    }
+                }
             }
         }
 
@@ -550,7 +566,7 @@ namespace PelneRix
             {
                 if (EditorUtility.DisplayDialog("Warning!", "Do you want to save the changes made to" + Environment.NewLine + Settings.CurrentDbPath + "?", "YES", "NO"))
                 {
-                    Settings.Save();
+                    Save();
                 }
             }
         }

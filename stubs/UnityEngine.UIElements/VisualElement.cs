@@ -165,6 +165,8 @@ namespace UnityEngine.UIElements
 
         // ---- panel, focus and events ----
 
+        public IVisualElementScheduler schedule => FrameScheduler.Instance;
+
         public IPanel panel
         {
             get
@@ -293,5 +295,23 @@ namespace UnityEngine.UIElements
         }
 
         public override string ToString() => $"{GetType().Name} {name}";
+    }
+
+    public interface IVisualElementScheduler
+    {
+        void Execute(Action timerUpdateEvent);
+    }
+
+    /// <summary>Runs each scheduled action once, after the current frame.</summary>
+    sealed class FrameScheduler : IVisualElementScheduler
+    {
+        internal static readonly FrameScheduler Instance = new FrameScheduler();
+
+        public void Execute(Action timerUpdateEvent)
+        {
+            Action once = null;
+            once = () => { StandIn.Host.AfterFrame -= once; timerUpdateEvent(); };
+            StandIn.Host.AfterFrame += once;
+        }
     }
 }
