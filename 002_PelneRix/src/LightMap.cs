@@ -190,10 +190,8 @@ namespace PelneRix
                             {
                                 Texture2D lightmapDirTex =
                                     LightmapSettings.lightmaps[meshRenderer.lightmapIndex].lightmapDir;
-                                rendererInfo.lightmapIndex = lightmapsDir.IndexOf(lightmapDirTex);
-                                if (rendererInfo.lightmapIndex == -1)
+                                if (!lightmapsDir.Contains(lightmapDirTex))
                                 {
-                                    rendererInfo.lightmapIndex = lightmapsDir.Count;
                                     lightmapsDir.Add(lightmapDirTex);
                                 }
                             }
@@ -202,10 +200,8 @@ namespace PelneRix
                             {
                                 Texture2D lightMapShadow =
                                     LightmapSettings.lightmaps[meshRenderer.lightmapIndex].shadowMask;
-                                rendererInfo.lightmapIndex = lightmapsShadow.IndexOf(lightMapShadow);
-                                if (rendererInfo.lightmapIndex == -1)
+                                if (!lightmapsShadow.Contains(lightMapShadow))
                                 {
-                                    rendererInfo.lightmapIndex = lightmapsShadow.Count;
                                     lightmapsShadow.Add(lightMapShadow);
                                 }
                             }
