@@ -85,17 +85,17 @@ namespace PelneRix
                         {
                             var destPath = Path.Combine(DestinationPath, item.Name);
                             var move = true;
+                            string backupPath = null;
                             if (Directory.Exists(destPath))
                             {
                                 var dlg = EditorUtility.DisplayDialog("Warning!", "There already exists a bundle named " + item.Name +
                                     " in the destination group " + DestinationBundleGroup.Name + ". Do you want to replace it?", "YES", "NO");
                                 if (dlg)
                                 {
-                                    // Replacing drops the existing entry and its folder before the
-                                    // move, so the destination never holds two bundles with one
-                                    // name.
-                                    DestinationBundleGroup.Bundles.Remove(DestinationBundleGroup.GetBundle(item.Name));
-                                    Directory.Delete(destPath, true);
+                                    // Replacing sets the existing folder aside and drops its entry
+                                    // once the move succeeds, so the destination never holds two
+                                    // bundles with one name.
+                                    backupPath = destPath + "~" + Guid.NewGuid().ToString("N");
                                 }
                                 else
                                 {
@@ -104,10 +104,28 @@ namespace PelneRix
                             }
                             if (move)
                             {
-                                names.Add(BundleGroup.Name + '\\' + item.Name);
                                 // The folder moves before the lists change; if Directory.Move
                                 // throws, the in-memory lists stay as they were.
-                                Directory.Move(Settings.Config.CurrentDatabase.BundleDirectory(BundleGroup.Name, item.Name), destPath);
+                                try
+                                {
+                                    if (backupPath != null)
+                                        Directory.Move(destPath, backupPath);
+                                    Directory.Move(Settings.Config.CurrentDatabase.BundleDirectory(BundleGroup.Name, item.Name), destPath);
+                                }
+                                catch (Exception e)
+                                {
+                                    if (backupPath != null && Directory.Exists(backupPath) && !Directory.Exists(destPath))
+                                        Directory.Move(backupPath, destPath);
+                                    EditorUtility.DisplayDialog("Warning!", "Can't move the bundle " + item.Name +
+                                        Environment.NewLine + e.Message, "OK");
+                                    continue;
+                                }
+                                names.Add(BundleGroup.Name + '\\' + item.Name);
+                                if (backupPath != null)
+                                {
+                                    DestinationBundleGroup.Bundles.Remove(DestinationBundleGroup.GetBundle(item.Name));
+                                    Directory.Delete(backupPath, true);
+                                }
                                 DestinationBundleGroup.Bundles.Add(item);
                                 BundleGroup.Bundles.Remove(item);
                             }
