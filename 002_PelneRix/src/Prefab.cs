@@ -51,14 +51,17 @@ namespace PelneRix
             UnityEngine.Object.DestroyImmediate(go.GetComponent<BoxCollider>());
             Bounds B = CalculateBoundingBox(go, true);
             BoxCollider BC = go.AddComponent<BoxCollider>();
-            BC.center = B.center;
-            BC.size = B.size;
+            Vector3 s = go.transform.lossyScale;
+            BC.center = new Vector3(B.center.x / s.x, B.center.y / s.y, B.center.z / s.z);
+            BC.size = new Vector3(Mathf.Abs(B.size.x / s.x), Mathf.Abs(B.size.y / s.y), Mathf.Abs(B.size.z / s.z));
         }
 
         public static void AddSphereCollider(GameObject go)
         {
             UnityEngine.Object.DestroyImmediate(go.GetComponent<SphereCollider>());
             Bounds B = CalculateBoundingBox(go, true);
+            Vector3 s = go.transform.lossyScale;
+            B = new Bounds(new Vector3(B.center.x / s.x, B.center.y / s.y, B.center.z / s.z), new Vector3(Mathf.Abs(B.size.x / s.x), Mathf.Abs(B.size.y / s.y), Mathf.Abs(B.size.z / s.z)));
             SphereCollider SC = go.AddComponent<SphereCollider>();
             SC.center = B.center;
             // Half the box diagonal, so the sphere encloses every corner. A 2×2×1 box gives radius
@@ -70,6 +73,8 @@ namespace PelneRix
         {
             UnityEngine.Object.DestroyImmediate(go.GetComponent<CapsuleCollider>());
             Bounds B = CalculateBoundingBox(go, true);
+            Vector3 s = go.transform.lossyScale;
+            B = new Bounds(new Vector3(B.center.x / s.x, B.center.y / s.y, B.center.z / s.z), new Vector3(Mathf.Abs(B.size.x / s.x), Mathf.Abs(B.size.y / s.y), Mathf.Abs(B.size.z / s.z)));
             CapsuleCollider CC = go.AddComponent<CapsuleCollider>();
             CC.center = B.center;
             // The longest axis sets direction, with 0=x, 1=y, 2=z. Ties fall through to z.
@@ -137,7 +142,7 @@ namespace PelneRix
             for (var i = 0; i < meshFilters.Length; i++)
             {
                 combine[i].mesh = meshFilters[i].sharedMesh;
-                combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
+                combine[i].transform = go.transform.worldToLocalMatrix * meshFilters[i].transform.localToWorldMatrix;
                 // Throws if a filter has no shared mesh.
                 num_v += combine[i].mesh.vertexCount;
             }
@@ -145,7 +150,7 @@ namespace PelneRix
             for (var i = 0; i < smeshFilters.Length; i++)
             {
                 combine[a + i].mesh = smeshFilters[i].sharedMesh;
-                combine[a + i].transform = smeshFilters[i].transform.localToWorldMatrix;
+                combine[a + i].transform = go.transform.worldToLocalMatrix * smeshFilters[i].transform.localToWorldMatrix;
                 num_v += combine[a + i].mesh.vertexCount;
             }
 
@@ -160,8 +165,8 @@ namespace PelneRix
             bool mf_ok = false;
             MeshFilter mf = go.transform.GetComponent<MeshFilter>();
             // A temporary filter is added only to carry the combined mesh, and it is removed at
-            // the end. An existing filter's shared mesh is overwritten in place, and that can
-            // change other objects that use the same mesh.
+            // the end. An existing filter keeps its shared mesh, and the combined mesh is built
+            // in a new Mesh instead.
             if (mf == null)
             {
                 mf = go.AddComponent<MeshFilter>();
@@ -171,12 +176,12 @@ namespace PelneRix
             {
                 mf_ok = true;
             }
-            // The matrices are world-space, so the result is only right while go sits at the
-            // origin with no rotation or scale.
-            mf.sharedMesh.CombineMeshes(combine);
+            // The matrices are relative to go, so the result is in go's local space.
+            Mesh combined = mf_ok ? new Mesh() : mf.sharedMesh;
+            combined.CombineMeshes(combine);
 
             // aggiunge il componente collider
-            go.AddComponent<MeshCollider>();
+            go.AddComponent<MeshCollider>().sharedMesh = combined;
 
             // salva la mesh in un file
             string Root = "LORLELOR_MeshCollider";
@@ -187,7 +192,7 @@ namespace PelneRix
             // The name comes from go.name, so the asset path clashes when two objects share a
             // name.
             string Path = "Assets/" + Root + "/" + go.name + ".asset";
-            AssetDatabase.CreateAsset(mf.sharedMesh, Path);
+            AssetDatabase.CreateAsset(combined, Path);
             AssetDatabase.SaveAssets();
             AssetDatabase.Refresh();
 
