@@ -249,7 +249,7 @@ namespace PelneRix
                             // Transform.Find returns null when the child path no longer exists.
                             t = t.Find(path);
                         }
-                        Light l = t.GetComponent<Light>();
+                        Light l = t ? t.GetComponent<Light>() : null;
                         if (l)
                         {
                             RenderSettings.sun = sun = l;
