@@ -42,6 +42,7 @@ namespace BelneTec
             Scale = other.Scale;
             Rotation = other.Rotation;
             DataLink = other.DataLink;
+            HyperLink = other.HyperLink;
             RowStep = other.RowStep;
         }
 
