@@ -396,13 +396,13 @@ public class FitoutCarouselEditAction : BaseAction
                     // Normalise separators first, so paths stored with either separator match the
                     // prefixes.
                     var trackPath = track.Item.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                    if (trackPath.StartsWith(o)) {
-                        track.Item = trackPath.Replace(o, n);
+                    if (trackPath == o || trackPath.StartsWith(o + Path.AltDirectorySeparatorChar)) {
+                        track.Item = n + trackPath.Substring(o.Length);
                         timelines.Add(timeline);
                     }
-                    if (trackPath.StartsWith(cho))
+                    if (trackPath == cho || trackPath.StartsWith(cho + Path.AltDirectorySeparatorChar))
                     {
-                        track.Item = trackPath.Replace(cho, chn);
+                        track.Item = chn + trackPath.Substring(cho.Length);
                         timelines.Add(timeline);
                     }
                 }
