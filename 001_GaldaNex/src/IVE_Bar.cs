@@ -286,6 +286,7 @@ public class IVE_Bar : IVE_AnyChart
             BarChart.DataSource.ClearGroups();
         }
         CategoryHeader.Clear();
+        moveCategoryIndex = moveGroupIndex = 0;
     }
 
     public void AddGroup(string group)
