@@ -178,6 +178,32 @@ namespace IVE.Tests
             Assert.Equal("15/02/2024", Rows("VENDITE")["LegendCategories[0].filterValue"]);
         }
 
+        // J28: every date of the column is read as day/month/year, as the first one is, so a day past 12 is kept.
+        [Fact]
+        public void LaterDatesAreReadDayFirst()
+        {
+            var output = Start(BarChartCategories("date.csv", "Data;Vendite\n01/01/2024;10\n13/02/2024;20\n20/03/2024;30\n").Concat(new[] {
+                "set data-column_drop Data", "set column-abscissa_check true", "frames 30",
+                "set data-column_drop Vendite", "set column-show_check true", "frames 30", "dump date-value_field" }).ToArray());
+
+            Assert.Equal(new[] { "20/3/2024" }, Values(output, "TextField #date-value_field"));
+        }
+
+        // J28: a date range filter with equality keeps both bound days and no day past the upper one, in either order.
+        [Fact]
+        public void DateRangeFilterKeepsItsBoundDays()
+        {
+            var output = Start(BarChartCategories("date.csv", "Data;Vendite\n01/01/2024;10\n02/01/2024;20\n03/01/2024;30\n").Concat(new[] {
+                "set data-column_drop Data", "set column-abscissa_check true", "frames 30",
+                "set data-column_drop Vendite", "set column-show_check true", "frames 30",
+                "set data-column_drop Data", "set filter_drop BETWEEN__EQUAL", "set filter_field 01/01/2024&&02/01/2024", "click apply-filter_btn", "frames 60",
+                "dump date-value_field", "set date-index_slider 0", "dump date-value_field",
+                "set filter_field 03/01/2024&&02/01/2024", "click apply-filter_btn", "frames 60",
+                "set date-index_slider 0", "dump date-value_field" }).ToArray());
+
+            Assert.Equal(new[] { "2/1/2024", "1/1/2024", "2/1/2024" }, Values(output, "TextField #date-value_field"));
+        }
+
         // J28: closing Categories Edit with a change asks to save it: "no" gives the chart back as it was, "yes" keeps it.
         [Fact]
         public void ClosingCategoriesAsksToSave()
