@@ -574,7 +574,7 @@ namespace GaldaNex
             // skipped.
             if (!IsVirtual)
             {
-                e.Add(new XAttribute("time", duration.ToString("0.0")));
+                e.Add(new XAttribute("time", duration.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture)));
                 e.Add(new XAttribute("mode", splineMode.ToString()));
                 e.Add(new XAttribute("speed", speed.ToString()));
                 e.Add(new XAttribute("loop", closed));
@@ -611,7 +611,7 @@ namespace GaldaNex
             if (pathType == SplinePath.Circle)
             {
                 path.Add(new XAttribute("center", pathCenter.ToString("F3")));
-                path.Add(new XAttribute("radius", pathRadius.ToString("F3")));
+                path.Add(new XAttribute("radius", pathRadius.ToString("F3", System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             // Point positions are saved only for non-virtual free paths; circle points can be
