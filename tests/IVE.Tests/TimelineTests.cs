@@ -82,6 +82,19 @@ namespace IVE.Tests
             Assert.Equal("2.00", (string)evt.Attribute("end_time"));
         }
 
+        // J33: under an Italian culture (decimal comma) the event's times are saved with a point, as the environment
+        // file is read back.
+        [Fact]
+        public void EventTimesAreSavedWithAPointUnderAnItalianCulture()
+        {
+            var file = Environment();
+
+            PlayerRun.Start(folder, OverlayEvent + "click save-btn\nframes 10\n", 120, ("LANG", "it_IT.UTF-8"));
+
+            var evt = XElement.Load(file).Descendants("event").Single();
+            Assert.Equal("1.00-2.00", $"{evt.Attribute("start_time").Value}-{evt.Attribute("end_time").Value}");
+        }
+
         // J33: two performer events; from the first one's dialog the event shift moves the later events of the
         // track by 1.5 s; the second one's start cannot be set over the first (it stops at its end); saved.
         [Fact]
@@ -348,6 +361,18 @@ namespace IVE.Tests
             Assert.Equal(2, spline.Descendants("point").Count());
         }
 
+        // J38: under an Italian culture (decimal comma) a new spline's length is saved with a point, as the environment
+        // file is read back.
+        [Fact]
+        public void SplineLengthIsSavedWithAPointUnderAnItalianCulture()
+        {
+            var file = Environment();
+
+            PlayerRun.Start(folder, NewSpline + "click apply-change-btn\nframes 5\nset timeline-name Volo\nclick save-btn\nframes 5\n", 120, ("LANG", "it_IT.UTF-8"));
+
+            Assert.Equal("10.0", (string)XElement.Load(file).Descendants("spline").Single().Attribute("time"));
+        }
+
         const string NewSpline = "frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n";
 
         // J38: points added on the track: at its end (asked, taken from the current view) and between the first two,
@@ -389,6 +414,19 @@ namespace IVE.Tests
 
             var spline = XElement.Load(file).Descendants("spline").Single();
             Assert.Equal("LOOP 20.0", $"{spline.Attribute("mode").Value} {spline.Attribute("time").Value}");
+        }
+
+        // J38: a new spline, one of its points moved to the view and not saved, then deleted: it leaves the open list.
+        [Fact]
+        public void SplineDeletedWithUnsavedEditsLeavesTheOpenList()
+        {
+            var file = Environment();
+
+            var output = Start(NewSpline + "click apply-change-btn\nframes 5\nclick Spline-Camera_Free-1\nframes 5\nclick point-view_btn\n"
+                + "click set-point-current-view_btn\nclick apply_btn\nframes 5\nanswer yes\nclick clear-btn\nframes 30\ndump open-drop\n");
+
+            Assert.Contains("DropdownField #open-drop \"Open:\" =  []", output);
+            Assert.Empty(XElement.Load(file).Descendants("spline"));
         }
 
         // J38: a circle spline has its points on the circle: adding one is refused.
