@@ -46,7 +46,7 @@ public class FitoutCarouselItemAction : BaseAction
 		controller.OnOffsetScaleChanged += OnOffsetScale;
 		controller.OnArcPathChanged += (Vector3 value) => { if (EditedItem != null) EditedItem.foreground.arc = value; };
 
-		controller.OnEditVideoInputDropChanged += (string value) => { VideoSelection(controller.EditVideoInputDrop.index); };
+		controller.OnEditVideoInputDropChanged += (string value) => { VideoSelection(controller.AddItem.VideoDeviceIndex(controller.EditVideoInputDrop.index)); };
 		controller.OnEditNdiInputDropChanged += NdiSelection;
 
 		// Edit Item Button

@@ -77,7 +77,7 @@ public class FitoutSceneItemAction : BaseAction
         };
         controller.OnEditVideoInputDropChanged += (value) =>
         {
-            VideoSelection(controller.EditVideoInputDrop.index);
+            VideoSelection(controller.AddItem.VideoDeviceIndex(controller.EditVideoInputDrop.index));
         };
         controller.OnEditNdiInputDropChanged += NdiSelection;
         controller.OnMoviePathSelected += (_) => OnMoviePathSelected();

@@ -233,6 +233,11 @@ public class ItemFileBrowser_UI : BaseFileBrowser_UI
         }
     }
 
+    /// <summary>
+    /// Device index of the entry at this position of VideoInputDrop (or of a list copied from it).
+    /// </summary>
+    public int VideoDeviceIndex(int index) => index >= 0 && index < videoDeviceIndex.Count ? videoDeviceIndex[index] : index;
+
     public void InitVideoList()
     {
         SetChoices(VideoInputDrop, VideoDevices());
