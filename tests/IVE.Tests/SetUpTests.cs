@@ -166,6 +166,34 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void RenamingAnItemLeavesTheSplineOfAnItemWhoseIdStartsWithItsId()
+        {
+            var env = XElement.Load(file);
+            env.Descendants("item").Single(x => (string)x.Attribute("id") == "Clip").SetAttributeValue("id", "Logo2");
+            XElement Point(string x) => new XElement("point", new XAttribute("position", $"({x}, 1.000, 3.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"));
+            env.Descendants("Splines").Single().Add(new XElement("spline", new XAttribute("id", "Volo"), new XAttribute("item", "Object3D/Logo2"), new XAttribute("time", "5.0"),
+                new XAttribute("mode", "ONCE"), new XAttribute("speed", "TIME"), new XAttribute("loop", "false"), new XAttribute("laps", "1"),
+                new XElement("lookAt", new XAttribute("mode", "None")), new XElement("path", new XAttribute("type", "Free"), Point("-2.000"), Point("2.000"))));
+            env.Save(file);
+            var output = Start("click CloseButton; frames 1; mouse 960 571 left; frames 1; mouse 960 571 left; frames 3; set change-id_field Marchio; click apply_btn; frames 2");
+
+            Assert.Contains("Aggiornati i dati dell'item Marchio", output);
+            Assert.Equal("Object3D/Logo2", (string)Scene("Studio").Element("Splines").Element("spline").Attribute("item"));
+        }
+
+        [Fact]
+        public void AnExistingPerformerAddedToAnotherViewStaysOneAndTheTreeRootOpensNothing()
+        {
+            var output = Start("click setup-performer-btn; frames 3; click add-new-performer-btn; frames 3; set performer-name-field Conduttore; click apply_btn; frames 3; "
+                + "click setup-view-btn; frames 2; click next-view_btn; frames 2; click setup-performer-btn; frames 3; click add-existing-performer-btn; frames 3; "
+                + "dump select-performer-drop; click Tools; click Environment Tree; frames 2; dblclick Scenes; frames 2", "Cam A");
+
+            Assert.Contains("Aggiunto il Performer alla Vista Laterale", output);
+            Assert.Contains("[Conduttore]", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+
+        [Fact]
         public void ViewEditAddsRenamesReframesMakesFirstAndRemovesViews()
         {
             var output = Start("click setup-view-btn; frames 2; set view-name_field Laterale; click apply_btn; frames 2; "
