@@ -193,5 +193,47 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Performer\" = False" },
                 Listed(Start(Closed + Click(490) + Click(490) + Objects)));
         }
+
+        // J59: the button held down on the item brought forward sends it back to the wheel once; it does not come
+        // forward again while the button is still down.
+        [Fact]
+        public void HoldingTheButtonSendsTheItemBackOnce()
+        {
+            var file = Environment();
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -y -f lavfi -i color=c=red:s=64x36 -frames:v 1 foto.png") { WorkingDirectory = folder, UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            var scene = XElement.Load(file);
+            scene.Element("scene").Element("Carousels").Add(new XElement("carousel", new XAttribute("id", "Giostra"), new XAttribute("currentConfig", "0"),
+                new XElement("item", new XAttribute("id", "Foto"), new XAttribute("type", "IMAGE"), new XAttribute("path", "foto.png")),
+                new XElement("config", new XAttribute("index", "0"), new XAttribute("startingItem", "0"), new XAttribute("amplitud", "(3.000, 1.000, 3.000)"),
+                    new XAttribute("position", "(0.000, 1.000, 5.000)"), new XAttribute("rotation", "(0.000, 0.000, 0.000)"), new XAttribute("scale", "(1.000, 1.000, 1.000)"))));
+            scene.Element("scene").Element("Views").Element("view").Add(new XElement("carousel", new XAttribute("id", "Giostra")));
+            scene.Save(file);
+            const string Hold = "keydown Tab\nmouse 960 490\nframes 3\nkeydown Mouse0\nframes 10\nkeyup Mouse0\nframes 60\nkeyup Tab\nframes 5\n";
+
+            var output = Start("frames 60\nclick CloseButton\nframes 1\n" + Hold + Hold
+                + "click tools-timeline-btn\nframes 5\nclick new-btn\nframes 5\nset add-track-drop Object\nframes 5\ndump Middle_Container\n");
+
+            Assert.Equal(new[] { "Foldout \"Giostra\" = False", "Foldout \"Performer\" = False" },
+                output.Split('\n').Where(l => l.Contains("Foldout")).Select(l => l.Trim()));
+        }
+
+        // A point light's position and rotation are read with their z, so applying the environment options saves
+        // them as they were.
+        [Fact]
+        public void EnvironmentOptionsKeepTheLightPositionAndRotation()
+        {
+            var file = Environment();
+            var scene = XElement.Load(file);
+            scene.Element("scene").Add(new XElement("environment", new XElement("Lights", new XElement("light", new XAttribute("name", "Luce"),
+                new XAttribute("active", "True"), new XAttribute("type", "Point"), new XAttribute("position", "(1.00, 2.00, 3.00)"),
+                new XAttribute("rotation", "(10.00, 20.00, 30.00)"), new XAttribute("range", "10")))));
+            scene.Save(file);
+
+            Start("frames 30\nclick opt-environment-btn\nframes 3\nclick lights_tab\nframes 1\nset light-intensity_slider 2\nclick apply-changes-button\nframes 3\n");
+
+            var light = XElement.Load(file).Descendants("light").Single();
+            Assert.Equal("(1.00, 2.00, 3.00) (10.00, 20.00, 30.00) 2.00", $"{light.Attribute("position").Value} {light.Attribute("rotation").Value} {light.Attribute("intensity").Value}");
+        }
     }
 }
