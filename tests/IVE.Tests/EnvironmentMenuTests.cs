@@ -259,5 +259,16 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Scene_1" }, SceneIds(assente));
             Assert.Contains(Editing(assente), output);
         }
+
+        // J39: an advanced chroma key preset is saved in the environment file with its thresholds as set, not rounded.
+        [Fact]
+        public void ChromaKeyThresholdsAreSavedAsSet()
+        {
+            Start("click Tools", "frames 1", "click \"Chroma Key\"", "frames 5", "set chromakey-type-drop ADVANCED", "frames 2",
+                "set Min 0.123457", "frames 2", "answer yes", "click apply_btn", "frames 5");
+
+            var threshold = (string)XElement.Load(studio).Descendants("Main").Single().Attribute("Threshold");
+            Assert.Equal(new[] { 0.123457f, 0.25341684f }, threshold.Trim('(', ')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));
+        }
     }
 }
