@@ -270,5 +270,23 @@ namespace IVE.Tests
             var threshold = (string)XElement.Load(studio).Descendants("Main").Single().Attribute("Threshold");
             Assert.Equal(new[] { 0.123457f, 0.25341684f }, threshold.Trim('(', ')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));
         }
+
+        // J39: a chroma key preset renamed, changed and overwritten takes the performers that used it along to its new name.
+        [Fact]
+        public void ChromaKeyRenamedPresetKeepsItsPerformers()
+        {
+            var environment = XElement.Load(studio);
+            environment.Add(new XElement("ChromaKey", new XAttribute("Type", "BASE"), new XAttribute("Name", "Verde"), new XElement("Base", new XAttribute("dChroma", "0.6"))));
+            environment.Element("scene").Add(new XElement("performer", new XAttribute("index", "0"), new XAttribute("name", "Attore"), new XAttribute("type", "MOVIE"),
+                new XElement("movie", new XAttribute("path", "Media/clip.mp4")), new XElement("ChromaKey", new XAttribute("Type", "BASE"), new XAttribute("Name", "Verde"))));
+            environment.Save(studio);
+
+            Start("click Tools", "frames 1", "click \"Chroma Key\"", "frames 5", "set chromakey-name-drop Verde", "frames 2", "set chromakey-rename Smeraldo", "set d-chroma_slider 0.7", "frames 2",
+                "answer yes", "answer yes", "click apply_btn", "frames 5");
+
+            environment = XElement.Load(studio);
+            Assert.Equal("Smeraldo", (string)environment.Element("ChromaKey").Attribute("Name"));
+            Assert.Equal("Smeraldo", (string)environment.Element("scene").Element("performer").Element("ChromaKey").Attribute("Name"));
+        }
     }
 }
