@@ -122,6 +122,13 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void K03_SaveOfTheDatabaseMenuWritesTheDescriptions()
+        {
+            Run(Setup + "set search_filter chair\nset description Oak chair\nset search_filter\nclick database_menu\nclick Save\n");
+            Assert.Contains("Oak chair", File.ReadAllText(Path.Combine(db, "Object", "Chair", "Chair.xml")));
+        }
+
+        [Fact]
         public void K04_LoadSelectedBundlesIntoTheScene()
         {
             File.WriteAllText(Path.Combine(db, "Props", "Lamp", "Lamp"), "not a bundle");
@@ -240,6 +247,15 @@ namespace IVE.Tests
             Assert.Contains("position=\"-1,-1.5,0\"", hall);
             Assert.Contains("<field name=\"size\">2,3,0</field>", hall);
             Assert.True(File.Exists(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Lamp.prefab")));
+        }
+
+        [Fact]
+        public void K10_CreatePrefabOpenedAgainTakesTheNewSelection()
+        {
+            var output = Run(Setup + Tick("Hall", "Lamp") + "click bundles_menu\nclick Load Selected\nmenu LORLELOR_DB/Refresh all Bundles\n"
+                + "select Hall\nmenu LORLELOR_DB/CreatePrefab\nselect Lamp\nmenu LORLELOR_DB/CreatePrefab\nclick Confirm\n");
+            Assert.Contains("  Created Assets/LORLELOR_Prefab/Lamp.prefab", output);
+            Assert.False(File.Exists(Path.Combine(root, "002_PelneRix", "Assets", "LORLELOR_Prefab", "Hall.prefab")));
         }
 
         [Fact]

@@ -88,6 +88,18 @@ namespace IVE.Tests
             Assert.DoesNotContain("Exception", text);
         }
 
+        // J54: while recording, the display and sleep timeouts are off (0); afterwards the user's own come back, in
+        // the minutes that powercfg -change takes (it reports seconds: display 600, sleep 1800).
+        [Fact]
+        public void RecordingPutsBackThePowerTimeoutsInMinutes()
+        {
+            var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset captureMode ScreenCapture\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n");
+
+            Assert.Contains("powercfg -change -monitor-timeout-ac 0", text);
+            Assert.Contains("powercfg -change -monitor-timeout-ac 10\n", text);
+            Assert.Contains("powercfg -change -standby-timeout-ac 30\n", text);
+        }
+
         // J54, error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
         // recording with a message box and opens the recording log.
         [Fact]
