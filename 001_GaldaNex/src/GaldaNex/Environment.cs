@@ -225,7 +225,7 @@ namespace GaldaNex
 				// Colours use three decimals, clip planes two and zero; for example a near of
 				// 0.005 is saved as "0.01", so a reload may differ slightly from the live values.
 				camera.Add(new XAttribute("color", this.backgroundColor.ToString("F3")));
-				camera.Add(new XAttribute("near", this.near.ToString("F2")));
+				camera.Add(new XAttribute("near", this.near.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
 				camera.Add(new XAttribute("far", this.far.ToString("F0")));
 				camera.Add(new XAttribute("renderingPath", this.renderingPath));
 			}
@@ -251,13 +251,13 @@ namespace GaldaNex
 					if (Rendering.skybox.HasProperty("_Tint"))
 						render.Add(new XAttribute("skyboxTintColor", Rendering.skyboxTintColor.ToString("F3")));
 					if (Rendering.skybox.HasProperty("_Exposure"))
-						render.Add(new XAttribute("skyboxExposure", Rendering.skyboxExposure.ToString("F3")));
+						render.Add(new XAttribute("skyboxExposure", Rendering.skyboxExposure.ToString("F3", System.Globalization.CultureInfo.InvariantCulture)));
 					render.Add(new XAttribute("skyboxRotation", Rendering.skyboxRotation.ToString()));
 					render.Add(new XAttribute("skyboxDynamicRotation", skyboxDynamicRotation.ToString()));
 					// Speed is saved only while rotation is dynamic; on load a missing speed keeps
 					// the current value.
 					if (skyboxDynamicRotation)
-						render.Add(new XAttribute("skyboxSpeedRotation", skyboxSpeedRotation.ToString("F3")));
+						render.Add(new XAttribute("skyboxSpeedRotation", skyboxSpeedRotation.ToString("F3", System.Globalization.CultureInfo.InvariantCulture)));
 				}
 				else
 				{
@@ -279,13 +279,13 @@ namespace GaldaNex
 						render.Add(new XAttribute("envLightEquatorColor", Rendering.ambientEquatorColor.ToString("F3")));
 						render.Add(new XAttribute("envLightGroundColor", Rendering.ambientGroundColor.ToString("F3")));
 
-						render.Add(new XAttribute("ambientSkyColorIntensity", ambientSkyColorIntensity.ToString("F2")));
-						render.Add(new XAttribute("gradientEquatorColorIntensity", gradientEquatorColorIntensity.ToString("F2")));
-						render.Add(new XAttribute("gradientGroundColorIntensity", gradientGroundColorIntensity.ToString("F2")));
+						render.Add(new XAttribute("ambientSkyColorIntensity", ambientSkyColorIntensity.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
+						render.Add(new XAttribute("gradientEquatorColorIntensity", gradientEquatorColorIntensity.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
+						render.Add(new XAttribute("gradientGroundColorIntensity", gradientGroundColorIntensity.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
 						break;
 					case AmbientMode.Flat:
 						render.Add(new XAttribute("envLightColor", Rendering.ambientSkyColor.ToString("F3")));
-						render.Add(new XAttribute("ambientSkyColorIntensity", ambientSkyColorIntensity.ToString("F2")));
+						render.Add(new XAttribute("ambientSkyColorIntensity", ambientSkyColorIntensity.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
 						break;
 					case AmbientMode.Skybox:
 						render.Add(new XAttribute("envLightIntensity", Rendering.ambientIntensity));
@@ -311,9 +311,9 @@ namespace GaldaNex
 				render.Add(new XAttribute("fog", Rendering.fog.ToString()));
 				render.Add(new XAttribute("fogMode", Rendering.fogMode.ToString()));
 				render.Add(new XAttribute("fogColor", Rendering.fogColor.ToString("F3")));
-				render.Add(new XAttribute("fogDensity", Rendering.fogDensity.ToString()));
-				render.Add(new XAttribute("fogStart", Rendering.fogStartDistance.ToString()));
-				render.Add(new XAttribute("fogEnd", Rendering.fogEndDistance.ToString()));
+				render.Add(new XAttribute("fogDensity", Rendering.fogDensity.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+				render.Add(new XAttribute("fogStart", Rendering.fogStartDistance.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+				render.Add(new XAttribute("fogEnd", Rendering.fogEndDistance.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
 			}
 
