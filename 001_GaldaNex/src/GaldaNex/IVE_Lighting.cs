@@ -205,9 +205,9 @@ namespace GaldaNex
             // 1.23.
             element.Add(new XAttribute("color", color.ToString("F3")));
             element.Add(new XAttribute("rotation", rotation.ToString("F2")));
-            element.Add(new XAttribute("intensity", intensity.ToString("F2")));
+            element.Add(new XAttribute("intensity", intensity.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
             element.Add(new XAttribute("shadowType", shadowType.ToString()));
-            element.Add(new XAttribute("shadowStrength", shadowStrength.ToString("F2")));
+            element.Add(new XAttribute("shadowStrength", shadowStrength.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)));
             element.Add(new XAttribute("cullingMask", cullingMask));
 
             // Spot and Point are separate blocks so that each type writes position and range
