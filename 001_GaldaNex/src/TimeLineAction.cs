@@ -1403,7 +1403,7 @@ public class TimeLineAction : BaseAction
                             currentEvent.Component = dialogController.PieModeDrop.value;
                         else
                             currentEvent.Component = "";
-                        currentEvent.Field = $"({dialogController.LabelInTimeSlider.value},{dialogController.LabelOutTimeSlider.value})";
+                        currentEvent.Field = FormattableString.Invariant($"({dialogController.LabelInTimeSlider.value},{dialogController.LabelOutTimeSlider.value})");
                     }
                 }
 
@@ -1422,7 +1422,7 @@ public class TimeLineAction : BaseAction
 
             case GaldaNex.EventType.ChartSwitch:
                 currentEvent.Component = "(" + dialogController.EffectInDrop.value + "," + dialogController.EffectOutDrop.value + ")";
-                currentEvent.Field = $"({dialogController.FadeInTimeSlider.value},{dialogController.FadeOutTimeSlider.value})";
+                currentEvent.Field = FormattableString.Invariant($"({dialogController.FadeInTimeSlider.value},{dialogController.FadeOutTimeSlider.value})");
                 currentEvent.Value = new Vector2(dialogController.EffectInSlidingSlider.value, dialogController.EffectOutSlidingSlider.value).ToString("0.000");
                 currentEvent.EndTime = currentEvent.StartTime + dialogController.FadeInTimeSlider.value + dialogController.FadeOutTimeSlider.value;
                 break;
@@ -1479,7 +1479,7 @@ public class TimeLineAction : BaseAction
 
                 // Nine comma-separated numbers in one bracket: position, then Euler rotation, then
                 // scale. Readers of Value depend on this order.
-                currentEvent.Value = $"({pos.x},{pos.y},{pos.z},{rot.x},{rot.y},{rot.z},{scale.x},{scale.y},{scale.z})";
+                currentEvent.Value = FormattableString.Invariant($"({pos.x},{pos.y},{pos.z},{rot.x},{rot.y},{rot.z},{scale.x},{scale.y},{scale.z})");
                 break;
         }
 
