@@ -154,6 +154,22 @@ namespace IVE.Tests
             Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep", "ImageApply " + logo }, events);
         }
 
+        // J33: under an Italian culture (decimal comma) an object's absolute move is saved with points, as the
+        // timeline reads it back.
+        [Fact]
+        public void ObjectMoveIsSavedWithPointsUnderAnItalianCulture()
+        {
+            var item = Schermo();
+            item.SetAttributeValue("position", "(0.500, 2.000, 4.000)");
+            var file = Environment(item);
+
+            PlayerRun.Start(folder, "frames 30\nclick Tools\nframes 1\nclick Timeline\nframes 5\nclick new-btn\nframes 10\nset add-track-drop Object\nframes 2\n"
+                + "click Schermo\nclick select-btn\nframes 5\ndblclick Object-Object3D/Schermo\nframes 5\nclick ObjectMove\nclick select-btn\nframes 5\n"
+                + "set operation-drop Absolute\nclick apply_btn\nframes 5\nclick save-btn\nframes 10\n", 120, ("LANG", "it_IT.UTF-8"));
+
+            Assert.StartsWith("(0.5,2,4,0,0,0,", (string)XElement.Load(file).Descendants("event").Single().Attribute("value"));
+        }
+
         // J33: a SlideSet of two images on the movie object takes the material of its quad (the one every Unity
         // renderer holds), is applied, saved with its images and played.
         [Fact]
