@@ -80,7 +80,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K01_SettingsLoadedAtStartDropMissingDatabases()
+        public void SettingsLoadedAtStartDropMissingDatabases()
         {
             Directory.CreateDirectory(Path.Combine(root, "persistent"));
             File.WriteAllText(Path.Combine(root, "persistent", "Settings.json"),
@@ -93,7 +93,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K02_DatabaseSetupAddsConvertsAndRemoves()
+        public void DatabaseSetupAddsConvertsAndRemoves()
         {
             var output = Run(Setup + "click add_button\nclick " + db + "\nanswer yes\nclick remove_button\n");
             Assert.Contains("  is an old version.", output);
@@ -105,7 +105,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K03_TreeViewFiltersRenamesDescribesSavesAndResets()
+        public void TreeViewFiltersRenamesDescribesSavesAndResets()
         {
             var output = Run(Setup + Tick("Chair") + "set search_filter chair\nset description Oak chair\nset search_filter\n"
                 + "dblclick Lamp\nset Lamp Lantern\nkey Return\nframes 1\nclick save_button\n"
@@ -122,14 +122,14 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K03_SaveOfTheDatabaseMenuWritesTheDescriptions()
+        public void SaveOfTheDatabaseMenuWritesTheDescriptions()
         {
             Run(Setup + "set search_filter chair\nset description Oak chair\nset search_filter\nclick database_menu\nclick Save\n");
             Assert.Contains("Oak chair", File.ReadAllText(Path.Combine(db, "Object", "Chair", "Chair.xml")));
         }
 
         [Fact]
-        public void K04_LoadSelectedBundlesIntoTheScene()
+        public void LoadSelectedBundlesIntoTheScene()
         {
             File.WriteAllText(Path.Combine(db, "Props", "Lamp", "Lamp"), "not a bundle");
             var output = Run(Setup + Tick("Hall", "Lamp", "Chair") + "click bundles_menu\nclick Load Selected\nselect Hall Chair\n");
@@ -138,7 +138,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K05_DeleteSelectedBundles()
+        public void DeleteSelectedBundles()
         {
             var output = Run(Setup + "click bundles_menu\nclick Delete Selected\n" + Tick("Hall", "Chair")
                 + "answer yes\nclick bundles_menu\nclick Delete Selected\n");
@@ -150,7 +150,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K06_MoveSelectedBundlesToAnotherGroup()
+        public void MoveSelectedBundlesToAnotherGroup()
         {
             var output = Run(Setup + "click bundles_menu\nclick Move Selected to Group\n" + Tick("Chair", "Lamp")
                 + "click bundles_menu\nclick Move Selected to Group\nclick Apply\nclick Scene\nclick Apply\n");
@@ -163,7 +163,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K07_ManageBundleGroups()
+        public void ManageBundleGroups()
         {
             var output = Run(Setup + "click group_button\nset add_text Lights\nclick add_button\nset add_text scene\nclick add_button\n"
                 + "click Props\nanswer yes\nclick remove_button\ndump tree\n");
@@ -175,7 +175,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K08_CreateSceneAndObjectBundles()
+        public void CreateSceneAndObjectBundles()
         {
             var assets = Path.Combine(root, "002_PelneRix", "Assets", "Props");
             Directory.CreateDirectory(assets);
@@ -225,7 +225,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K09_RefreshAllBundlesForgetsLoadedObjects()
+        public void RefreshAllBundlesForgetsLoadedObjects()
         {
             var output = Run(Setup + Tick("Hall") + "click bundles_menu\nclick Load Selected\nselect Hall\nmenu LORLELOR_DB/CreatePrefab\n"
                 + "menu LORLELOR_DB/Refresh all Bundles\nmenu LORLELOR_DB/CreatePrefab\nclick Confirm\n");
@@ -235,7 +235,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K10_CreatePrefabsWithPivotAndCollider()
+        public void CreatePrefabsWithPivotAndCollider()
         {
             var output = Run("menu LORLELOR_DB/CreatePrefab\n" + Setup + Tick("Hall", "Lamp") + "click bundles_menu\nclick Load Selected\n"
                 + "menu LORLELOR_DB/Refresh all Bundles\nselect Hall Floor Lamp\nmenu LORLELOR_DB/CreatePrefab\nset Pivot true\nset Collider Box\nclick Confirm\n");
@@ -250,7 +250,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void K10_CreatePrefabOpenedAgainTakesTheNewSelection()
+        public void CreatePrefabOpenedAgainTakesTheNewSelection()
         {
             var output = Run(Setup + Tick("Hall", "Lamp") + "click bundles_menu\nclick Load Selected\nmenu LORLELOR_DB/Refresh all Bundles\n"
                 + "select Hall\nmenu LORLELOR_DB/CreatePrefab\nselect Lamp\nmenu LORLELOR_DB/CreatePrefab\nclick Confirm\n");
