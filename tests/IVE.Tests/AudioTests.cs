@@ -7,8 +7,8 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The audio jobs from the player start, as the README runs it: the audio meter (J40) and an audio track
-    // added from a file (J41), on sounds and a movie made with ffmpeg.
+    // The audio jobs from the player start, as the README runs it: the audio meter and an audio track
+    // added from a file, on sounds and a movie made with ffmpeg.
     public class AudioTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "ive-audio-" + Guid.NewGuid().ToString("N"));
@@ -52,7 +52,7 @@ namespace IVE.Tests
 
         const string OpenMeter = "frames 30\nclick Settings\nframes 1\nclick \"Audio Meter\"\nframes 5\n";
 
-        // J40: Settings/Audio Meter lists the timeline's sounds and the movie; the analysis hides the silent one,
+        // Settings/Audio Meter lists the timeline's sounds and the movie; the analysis hides the silent one,
         // Normalize brings each to the mean level, Apply saves the gains; Clear drops the analysis (not saved
         // when the window closes unsaved); the timeline's Audio button asks to close the timeline first.
         [Fact]
@@ -91,7 +91,7 @@ namespace IVE.Tests
             Assert.Equal(-25 - mean, (float)loudness.Attribute("overallGain"), 2);
         }
 
-        // J40, error path: a file that ffmpeg cannot read measures nothing: the analysis takes it for silent
+        // Error path: a file that ffmpeg cannot read measures nothing: the analysis takes it for silent
         // and, with no other sound, Normalize has nothing to do.
         [Fact]
         public void FileFfmpegCannotReadIsTakenForSilentAndNotNormalized()
@@ -105,7 +105,7 @@ namespace IVE.Tests
             Assert.Contains("La normalizzazione non può essere eseguita perché non ci sono audio analizzati o tutte le tracce audio sono mute.", output);
         }
 
-        // J41: in the timeline window, Add track Audio takes a file: the track is named by its path relative
+        // In the timeline window, Add track Audio takes a file: the track is named by its path relative
         // to the environment file, with one AudioPlay event as long as the sound (an mp3: 2 s and the encoder's
         // padding); the same file again is refused; saved with the timeline and in the scene's loudness list.
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The book jobs (J19-J24) through the player start: Start.exe player under mono in a working folder with
+    // The book jobs through the player start: Start.exe player under mono in a working folder with
     // the settings file and an environment file, driven by the Book menu, the book window and the pickers.
     public class BookTests : IDisposable
     {
@@ -39,7 +39,7 @@ namespace IVE.Tests
             .Concat(new[] { "file " + Book("img/due.png"), "click add-image-p3_btn", "frames 2" })
             .Concat(new[] { "file " + Book(file) }).Concat(Menu("Save as")).ToArray();
 
-        // J19 + J21: the new book's papers and pages are saved, image paths relative to the book file.
+        // The new book's papers and pages are saved, image paths relative to the book file.
         [Fact]
         public void NewBookWithTwoPapersAndImagesIsSavedAs()
         {
@@ -52,7 +52,7 @@ namespace IVE.Tests
             Assert.Contains("CurrentPaper: 2 of 3", output);
         }
 
-        // J20: a book file without id is refused with its message; a saved book opens on its first paper.
+        // A book file without id is refused with its message; a saved book opens on its first paper.
         [Fact]
         public void OpenRefusesABookWithoutIdAndOpensASavedOne()
         {
@@ -68,7 +68,7 @@ namespace IVE.Tests
             Assert.Contains("CurrentPaper: 1 of 3", output);
         }
 
-        // J22: Export copies the page images and the book file into a folder named after the book.
+        // Export copies the page images and the book file into a folder named after the book.
         [Fact]
         public void ExportWritesTheImagesAndTheBookIntoAFolder()
         {
@@ -87,7 +87,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "", "uno.png", "due.png", "" }, book.Descendants("page").Select(p => p.Value).ToArray());
         }
 
-        // J23: a saved book added to a scene and to a carousel (Carousel Item never opened) from the book window's dropdowns lands in the environment file.
+        // A saved book added to a scene and to a carousel (Carousel Item never opened) from the book window's dropdowns lands in the environment file.
         [Fact]
         public void SavedBookIsAddedToTheScene()
         {
@@ -107,7 +107,7 @@ namespace IVE.Tests
             Assert.Equal("Album", (string)XElement.Load(Book("Studio.xml")).Descendants("carousel").Single().Element("item").Attribute("id"));
         }
 
-        // J24: closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it into its own file.
+        // Closing a changed book asks whether to save it; "no" closes the window and leaves the file, "yes" saves it into its own file.
         [Fact]
         public void CloseAsksToSaveAChangedBook()
         {

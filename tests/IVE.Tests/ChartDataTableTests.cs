@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The chart data table (J25, J27, J29): an .xlsx workbook beside the environment, one sheet per chart,
+    // The chart data table: an .xlsx workbook beside the environment, one sheet per chart,
     // written by Chart Add, Chart Edit and Chart Points as the player start runs them.
     public class ChartDataTableTests : IDisposable
     {
@@ -94,7 +94,7 @@ namespace IVE.Tests
             Assert.False(rows.ContainsKey("Point[2].Title"));
         }
 
-        // J30: Settings/Chart Option: the slots, the 3D text and the fade-in effect applied are saved in the scene's
+        // Settings/Chart Option: the slots, the 3D text and the fade-in effect applied are saved in the scene's
         // chart options and shown again at the next start.
         [Fact]
         public void ChartOptionsAreSavedInTheSceneAndReadBack()
@@ -113,7 +113,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "SLIDE_UP [SCALE|SLIDE_UP|SLIDE_DOWN|SLIDE_LEFT|SLIDE_RIGHT]" }, Values(output, "DropdownField #effect-in_drop"));
         }
 
-        // J31: Chart/Show lists the charts of the scene; the one shown is the one Chart Edit then edits.
+        // Chart/Show lists the charts of the scene; the one shown is the one Chart Edit then edits.
         [Fact]
         public void ChartShowBringsTheChosenChartForward()
         {
@@ -126,7 +126,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "VENDITE", "COSTI" }, Values(output, "TextField #name_field"));
         }
 
-        // J33/J63: a chart track of the timeline, with its event on the chart, is kept at the next start (in the window and
+        // A chart track of the timeline, with its event on the chart, is kept at the next start (in the window and
         // in the file), and the player window's chart tab lists the chart.
         [Fact]
         public void ChartTrackAndPlayerChartTabHaveTheChartAtTheNextStart()
@@ -145,7 +145,7 @@ namespace IVE.Tests
             Assert.Contains("[VENDITE|None]", Values(output, "DropdownField #object-to-display-drop \"Mostra:\"").Single());
         }
 
-        // J28: Categories Edit of a bar chart over a CSV link: the two month columns are shown, the text column is
+        // Categories Edit of a bar chart over a CSV link: the two month columns are shown, the text column is
         // refused; a new start (the chart shown again) finds the choice kept in the table.
         [Fact]
         public void CategoriesShownAreKeptAndATextColumnIsRefused()
@@ -162,7 +162,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "False", "True", "True" }, Values(output, "Toggle #column-show_check"));
         }
 
-        // J28: a date filter applied in Categories Edit ends the dates the chart steps through at the last one
+        // A date filter applied in Categories Edit ends the dates the chart steps through at the last one
         // that passes (the date field shows it); Apply keeps the filter in the chart's sheet.
         [Fact]
         public void DateFilterEndsTheChartDatesAndIsKept()
@@ -178,7 +178,7 @@ namespace IVE.Tests
             Assert.Equal("15/02/2024", Rows("VENDITE")["LegendCategories[0].filterValue"]);
         }
 
-        // J28: every date of the column is read as day/month/year, as the first one is, so a day past 12 is kept.
+        // Every date of the column is read as day/month/year, as the first one is, so a day past 12 is kept.
         [Fact]
         public void LaterDatesAreReadDayFirst()
         {
@@ -189,7 +189,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "20/3/2024" }, Values(output, "TextField #date-value_field"));
         }
 
-        // J28: a date range filter with equality keeps both bound days and no day past the upper one, in either order.
+        // A date range filter with equality keeps both bound days and no day past the upper one, in either order.
         [Fact]
         public void DateRangeFilterKeepsItsBoundDays()
         {
@@ -204,7 +204,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "2/1/2024", "1/1/2024", "2/1/2024" }, Values(output, "TextField #date-value_field"));
         }
 
-        // J28: closing Categories Edit with a change asks to save it: "no" gives the chart back as it was, "yes" keeps it.
+        // Closing Categories Edit with a change asks to save it: "no" gives the chart back as it was, "yes" keeps it.
         [Fact]
         public void ClosingCategoriesAsksToSave()
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The Environment menu and toolbar jobs J02-J09 through the player start as the README runs it (Start.exe
+    // The Environment menu and toolbar jobs through the player start as the README runs it (Start.exe
     // player under mono, one run a test), from Studio.xml (an image and a movie) with Esterno.xml beside it.
     public class EnvironmentMenuTests : IDisposable
     {
@@ -244,7 +244,7 @@ namespace IVE.Tests
             Assert.DoesNotContain("Editing Environment", output);
         }
 
-        // J03: a file that cannot be read is reported and left as it is; a missing one is written as a starting environment.
+        // A file that cannot be read is reported and left as it is; a missing one is written as a starting environment.
         [Fact]
         public void OpenReportsAMalformedFileAndStartsAMissingOne()
         {
@@ -260,7 +260,7 @@ namespace IVE.Tests
             Assert.Contains(Editing(assente), output);
         }
 
-        // J39: an advanced chroma key preset is saved in the environment file with its thresholds as set, not rounded.
+        // An advanced chroma key preset is saved in the environment file with its thresholds as set, not rounded.
         [Fact]
         public void ChromaKeyThresholdsAreSavedAsSet()
         {
@@ -271,7 +271,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { 0.123457f, 0.25341684f }, threshold.Trim('(', ')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));
         }
 
-        // J39: a chroma key preset renamed, changed and overwritten takes the performers that used it along to its new name.
+        // A chroma key preset renamed, changed and overwritten takes the performers that used it along to its new name.
         [Fact]
         public void ChromaKeyRenamedPresetKeepsItsPerformers()
         {

@@ -6,7 +6,7 @@ using Xunit;
 namespace IVE.Tests
 {
     /// <summary>
-    /// The LMP licence admin screen (J51) through the start's licence-admin mode, as the README runs it: the
+    /// The LMP licence admin screen through the start's licence-admin mode, as the README runs it: the
     /// user and product lists from an LMP_DATA file, a product and a user chosen, the random-licence request
     /// refused by the licence server (the default LMP_SERVER_URL on 127.0.0.1), so no licence comes and the
     /// save button is never offered.

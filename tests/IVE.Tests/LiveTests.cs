@@ -41,7 +41,7 @@ namespace IVE.Tests
             .Where(l => l.StartsWith($"Label \"Editing Environment -> {file}"))
             .Select(l => l.Substring(l.IndexOf(file) + file.Length)).ToArray();
 
-        // J58: the keys the settings map: V the next view, S the next scene, M hides the menu bar and the toolbar.
+        // The keys the settings map: V the next view, S the next scene, M hides the menu bar and the toolbar.
         [Fact]
         public void SettingsKeysChangeViewSceneAndHideTheMenu()
         {
@@ -54,7 +54,7 @@ namespace IVE.Tests
             Assert.Contains("UIDocument Toolbar [hidden]", output);
         }
 
-        // J61: the scene's Italian grammar, made from ComandiVocali.xml, hears a third scene that does not exist
+        // The scene's Italian grammar, made from ComandiVocali.xml, hears a third scene that does not exist
         // (nothing changes), the second view, then the next scene.
         [Fact]
         public void VoiceCommandsChangeViewAndScene()
@@ -72,8 +72,8 @@ namespace IVE.Tests
             Assert.True(File.Exists(Path.Combine(folder, "VoiceCommand", "Esterno.xml")));
         }
 
-        // J62: Tools/Voice Command shows the microphone, the grammar file of the scene and its phrases by rule; a view
-        // added in Set Up is among them, and heard (J61), without a restart.
+        // Tools/Voice Command shows the microphone, the grammar file of the scene and its phrases by rule; a view
+        // added in Set Up is among them, and heard, without a restart.
         [Fact]
         public void VoiceCommandWindowListsTheMicrophoneTheFileAndThePhrases()
         {
@@ -90,7 +90,7 @@ namespace IVE.Tests
                 Assert.Contains($"Label \"{text}\"", output);
         }
 
-        // J60: the wheel off the picture, or over the open view window, does nothing; on the picture it zooms; a right
+        // The wheel off the picture, or over the open view window, does nothing; on the picture it zooms; a right
         // drag turns the camera; D with the wheel moves it sideways. "Camera from here" of the view window shows where
         // the camera got to.
         [Fact]
@@ -110,7 +110,7 @@ namespace IVE.Tests
                 output.Split('\n').Where(l => l.Contains("#camera_label")).Select(l => l.Substring(l.IndexOf("pos ") + 4, l.IndexOf(" fov") - l.IndexOf("pos ") - 4)));
         }
 
-        // J63: the player window: the scene dropdown changes the scene; a view button chooses the next view, Go
+        // The player window: the scene dropdown changes the scene; a view button chooses the next view, Go
         // moves there in the transition time (only Stop works meanwhile); the timeline tab plays a timeline (its
         // overlay is shown), stops it (hidden) and the slider seeks it.
         [Fact]
@@ -136,7 +136,7 @@ namespace IVE.Tests
                 output.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Label #Text") || l.StartsWith("Slider #play_slider")));
         }
 
-        // J64: the player window's Camera button opens the live camera settings: the silhouettes, then the two
+        // The player window's Camera button opens the live camera settings: the silhouettes, then the two
         // devices; the second device in its second mode is what the performer then runs (the Set Up performer
         // window reads it off the device).
         [Fact]
@@ -160,7 +160,7 @@ namespace IVE.Tests
             Assert.DoesNotContain("Exception", output);
         }
 
-        // J59: a carousel of an image and a movie. Holding Tab, a click beside the items brings nothing forward;
+        // A carousel of an image and a movie. Holding Tab, a click beside the items brings nothing forward;
         // a click on the centred item brings it forward (detached from the wheel, it is listed on its own when a
         // timeline track picks its object); the left arrow first turns the movie to the centre. A second Tab-click
         // on the item brought forward sends it back to the wheel.
@@ -194,7 +194,7 @@ namespace IVE.Tests
                 Listed(Start(Closed + Click(490) + Click(490) + Objects)));
         }
 
-        // J59: the button held down on the item brought forward sends it back to the wheel once; it does not come
+        // The button held down on the item brought forward sends it back to the wheel once; it does not come
         // forward again while the button is still down.
         [Fact]
         public void HoldingTheButtonSendsTheItemBackOnce()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The player start (J01) as the README runs it: Start.exe player under mono, in a working folder that
+    // The player start as the README runs it: Start.exe player under mono, in a working folder that
     // holds the settings file IVE_PLAYER.xml naming the environment file, with the commands on its input.
     public class PlayerStartTests : IDisposable
     {

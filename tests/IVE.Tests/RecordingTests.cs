@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // Recording and media jobs: J52, J53, J54, J55 and J56 through the player start, one run each.
+    // Recording and media jobs through the player start, one run each.
     public class RecordingTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "ive-recording-" + Guid.NewGuid().ToString("N"));
@@ -28,7 +28,7 @@ namespace IVE.Tests
 
         const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
 
-        // J52: Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
+        // Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
         // TRACKS_FRAMES is a save mode of ScreenCapture only. With no microphone, Ctrl+R records without audio.
         [Fact]
         public void RecordingSettingsOfferTheModesAndTheEncodersOfFfmpeg()
@@ -43,7 +43,7 @@ namespace IVE.Tests
             Assert.Equal("video", Streams(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
         }
 
-        // J53: the timeline's Rec seeks it to 0, counts down and records it as it plays; the recording ends
+        // The timeline's Rec seeks it to 0, counts down and records it as it plays; the recording ends
         // with it, and its frames are encoded into VSLRecordings/movie_1/movie_1.mp4.
         [Fact]
         public void RecOfATimelineCountsDownAndRecordsItToItsEnd()
@@ -68,9 +68,9 @@ namespace IVE.Tests
             Assert.Contains("Registrazione salvata: " + movie, text);
         }
 
-        // J54: LeftCtrl+R starts the ScreenCapture recording and stops it; the frames and the microphone are
+        // LeftCtrl+R starts the ScreenCapture recording and stops it; the frames and the microphone are
         // encoded into VSLRecordings/movie_N/movie_N.mp4, N after the highest movie folder there; again after
-        // the recorder style has been set and reset (J55: F1, F2), and again in the same run.
+        // the recorder style has been set and reset (F1, F2), and again in the same run.
         [Fact]
         public void CtrlRRecordsTheScreenCaptureIntoTheNextMovieFolder()
         {
@@ -88,7 +88,7 @@ namespace IVE.Tests
             Assert.DoesNotContain("Exception", text);
         }
 
-        // J54: while recording, the display and sleep timeouts are off (0); afterwards the user's own come back, in
+        // While recording, the display and sleep timeouts are off (0); afterwards the user's own come back, in
         // the minutes that powercfg -change takes (it reports seconds: display 600, sleep 1800).
         [Fact]
         public void RecordingPutsBackThePowerTimeoutsInMinutes()
@@ -100,7 +100,7 @@ namespace IVE.Tests
             Assert.Contains("powercfg -change -standby-timeout-ac 30\n", text);
         }
 
-        // J54, error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
+        // Error path: the FfmpegCapture mode needs Windows' gdigrab; ffmpeg's error fails the
         // recording with a message box and opens the recording log.
         [Fact]
         public void FfmpegCaptureFailsAsFfmpegReportsIt()
@@ -112,7 +112,7 @@ namespace IVE.Tests
             Assert.False(File.Exists(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
         }
 
-        // J55: F3 shows the window size in a wait box, Esc in an information box.
+        // F3 shows the window size in a wait box, Esc in an information box.
         [Fact]
         public void F3AndEscShowTheWindowSize()
         {
@@ -122,7 +122,7 @@ namespace IVE.Tests
             Assert.Contains("MessageBox: Informazione\n1920x1080", text);
         }
 
-        // J56: a movie item that Unity cannot play fails validation while the start loads it; on yes it is re-encoded
+        // A movie item that Unity cannot play fails validation while the start loads it; on yes it is re-encoded
         // beside it into _recodedForUnity.mp4 and, on yes again, the item is given the new movie in the environment file.
         [Fact]
         public void AMovieItemThatFailsValidationIsReencodedAndReplaced()

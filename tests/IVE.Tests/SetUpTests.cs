@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The Set Up jobs J10-J18 through the player start as the README runs it (Start.exe player under mono, one
+    // The Set Up jobs through the player start as the README runs it (Start.exe player under mono, one
     // run a test), on an environment with two views, two scene items (an image and a movie) and a carousel.
     public class SetUpTests : IDisposable
     {

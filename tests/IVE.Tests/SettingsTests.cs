@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IVE.Tests
 {
-    // The settings windows and rows of the Settings menu (J42-J48) and the user manual (J49) through the player start, as BookTests runs it.
+    // The settings windows and rows of the Settings menu and the user manual through the player start, as BookTests runs it.
     public class SettingsTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "ive-settings-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +25,7 @@ namespace IVE.Tests
 
         static string[] Settings(string voice) => new[] { "click Settings", "frames 1", "click " + voice, "frames 3" };
 
-        // J42: the camera's far plane and a new light with its intensity, made a spot light with its range (the
+        // The camera's far plane and a new light with its intensity, made a spot light with its range (the
         // range field is enabled by the type), are applied and saved in the scene; the skybox that the scene
         // names is chosen among the skybox materials and kept.
         [Fact]
@@ -51,7 +51,7 @@ namespace IVE.Tests
             Assert.Equal("Spot 25", $"{light.Attribute("type").Value} {light.Attribute("range").Value}");
         }
 
-        // J43: the effect panels opened from the environment options edit the scene's profile, also after an Apply; it is read back at the next start.
+        // The effect panels opened from the environment options edit the scene's profile, also after an Apply; it is read back at the next start.
         [Fact]
         public void EffectPanelsAreSavedAndReadBack()
         {
@@ -67,7 +67,7 @@ namespace IVE.Tests
             Assert.Contains("SliderInt #maximumIterationCount = 16", output);
         }
 
-        // J40: the audio meter shows the scene's saved overall gain, a cut (below 0 dB) too.
+        // The audio meter shows the scene's saved overall gain, a cut (below 0 dB) too.
         [Fact]
         public void AudioMeterShowsTheSavedOverallCut()
         {
@@ -81,7 +81,7 @@ namespace IVE.Tests
             Assert.Contains("Slider #OverallVolume = -6.5", output);
         }
 
-        // J44, J45: the chosen frame rate and interface size are ticked again at the next start.
+        // The chosen frame rate and interface size are ticked again at the next start.
         [Fact]
         public void FrameRateAndInterfaceSizeAreKeptForTheNextStart()
         {
@@ -98,7 +98,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Settings/Frame Rate/HD: 60", "Settings/User Interface/Size/5" }, ticked);
         }
 
-        // J49: the user manual is shown in the browser at its address.
+        // The user manual is shown in the browser at its address.
         [Fact]
         public void UserManualOpensItsAddress()
         {
@@ -107,7 +107,7 @@ namespace IVE.Tests
             Assert.Contains("Browser: https://manuals.example/user-manual.pdf", output);
         }
 
-        // J46: the chosen resolution is applied to the window and shown as the current one.
+        // The chosen resolution is applied to the window and shown as the current one.
         [Fact]
         public void ResolutionWindowAppliesTheChosenSize()
         {
@@ -116,7 +116,7 @@ namespace IVE.Tests
             Assert.Contains("Risoluzione attuale 1280x720", output);
         }
 
-        // J47: the shortcuts window lists the keys, those of the settings file included (next scene moved to N).
+        // The shortcuts window lists the keys, those of the settings file included (next scene moved to N).
         [Fact]
         public void ShortcutsWindowListsTheKeys()
         {
@@ -134,7 +134,7 @@ namespace IVE.Tests
             Assert.Contains("\"Avvia/ferma la registrazione\"", output);
         }
 
-        // J52: the free frame rate and size of the recording start at 30 fps and 1920x1080 and go up to 120 fps.
+        // The free frame rate and size of the recording start at 30 fps and 1920x1080 and go up to 120 fps.
         [Fact]
         public void RecordingFreeRateAndSizeShowTheirValues()
         {
@@ -145,7 +145,7 @@ namespace IVE.Tests
             Assert.Equal("SliderInt #framerate = 120", sliders.Last());
         }
 
-        // J48: applied options (a logo's size among them) are kept for the next start of the program and shown again there.
+        // Applied options (a logo's size among them) are kept for the next start of the program and shown again there.
         [Fact]
         public void MiscellaneousOptionsAreKeptForTheNextStart()
         {

@@ -35,7 +35,7 @@ namespace IVE.Tests
 
         string Start(string commands) => PlayerRun.Start(folder, commands);
 
-        // J32: Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
+        // Tools/Timeline, a new timeline named, a performer and a slide track added (the performer twice: the
         // second time the window says the track is there; a chart track is refused, the scene has no chart), saved:
         // the environment file holds the timeline.
         [Fact]
@@ -63,7 +63,7 @@ namespace IVE.Tests
             + "set timeline-name Notizie\nset add-track-drop Overlay\nframes 2\nset time-tracker 1\ndblclick Overlay-1\nframes 5\n"
             + "click Overlay\nclick select-btn\nframes 5\nset overlay-text Buonasera\nclick apply_btn\nframes 5\n";
 
-        // J33: an event added on a track at the tracker, its type chosen and its dialog applied; a second one where
+        // An event added on a track at the tracker, its type chosen and its dialog applied; a second one where
         // it would cover the first is refused; saved with the timeline.
         [Fact]
         public void EventAddedAtTheTrackerIsSavedAndAnOverlapIsRefused()
@@ -82,7 +82,7 @@ namespace IVE.Tests
             Assert.Equal("2.00", (string)evt.Attribute("end_time"));
         }
 
-        // J33: under an Italian culture (decimal comma) the event's times are saved with a point, as the environment
+        // Under an Italian culture (decimal comma) the event's times are saved with a point, as the environment
         // file is read back.
         [Fact]
         public void EventTimesAreSavedWithAPointUnderAnItalianCulture()
@@ -95,7 +95,7 @@ namespace IVE.Tests
             Assert.Equal("1.00-2.00", $"{evt.Attribute("start_time").Value}-{evt.Attribute("end_time").Value}");
         }
 
-        // J33: two performer events; from the first one's dialog the event shift moves the later events of the
+        // Two performer events; from the first one's dialog the event shift moves the later events of the
         // track by 1.5 s; the second one's start cannot be set over the first (it stops at its end); saved.
         [Fact]
         public void EventShiftMovesLaterEventsAndTheStartStopsAtThePreviousEvent()
@@ -131,7 +131,7 @@ namespace IVE.Tests
         const string SlideSetOnSchermo = "set add-track-drop Slide\nframes 2\ndblclick Slide-1\nframes 5\nclick SlideSet\nclick select-btn\nframes 5\n"
             + "click image-on_btn\nframes 5\nclick Object3D\nclick Schermo\nclick select-btn\nframes 5\n";
 
-        // J33: an object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
+        // An object track's ObjectMove, absolute, a camera track's move to a view, smoothed, and an image track's
         // event showing its image file are saved; a slide track's first event is a SlideSet on an object of the
         // scene, chosen in the object picker; with one image only it is refused.
         [Fact]
@@ -154,7 +154,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "ObjectMove Absolute", "CameraMove Smoothstep", "ImageApply " + logo }, events);
         }
 
-        // J33: under an Italian culture (decimal comma) an object's absolute move is saved with points, as the
+        // Under an Italian culture (decimal comma) an object's absolute move is saved with points, as the
         // timeline reads it back.
         [Fact]
         public void ObjectMoveIsSavedWithPointsUnderAnItalianCulture()
@@ -170,7 +170,7 @@ namespace IVE.Tests
             Assert.StartsWith("(0.5,2,4,0,0,0,", (string)XElement.Load(file).Descendants("event").Single().Attribute("value"));
         }
 
-        // J33: a SlideSet of two images on the movie object takes the material of its quad (the one every Unity
+        // A SlideSet of two images on the movie object takes the material of its quad (the one every Unity
         // renderer holds), is applied, saved with its images and played.
         [Fact]
         public void SlideSetOfTwoImagesOnAMovieObjectIsSavedAndPlayed()
@@ -187,7 +187,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "Media/logo.png", "Media/logo.png" }, evt.Elements("image").Select(i => i.Value));
         }
 
-        // J33: a CustomFX event on the movie object's renderer takes a dissolve effect of the list, is saved with it
+        // A CustomFX event on the movie object's renderer takes a dissolve effect of the list, is saved with it
         // and played (its dissolve materials made from the object's).
         [Fact]
         public void CustomFxDissolveOnAMovieObjectIsSavedAndPlayed()
@@ -203,7 +203,7 @@ namespace IVE.Tests
             Assert.Equal("MeshRenderer Material ReverseDissolveUnlit", $"{evt.Attribute("component").Value} {evt.Attribute("field").Value} {evt.Attribute("value").Value}");
         }
 
-        // J37: the overlay's text, in the font of the font list, and its background's width are saved and the text shown in the overlay while the
+        // The overlay's text, in the font of the font list, and its background's width are saved and the text shown in the overlay while the
         // timeline plays; the saved timeline, opened and played again, shows it in the player output's overlay.
         [Fact]
         public void OverlayTextIsShownWhilePlayingAndSaved()
@@ -225,7 +225,7 @@ namespace IVE.Tests
             Assert.Contains("Label #Text \"Buonasera\"", playerOverlay);
         }
 
-        // J37: an RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
+        // An RSS overlay reads the feed file of its URL (its count can go up to the feed's items once the
         // event is opened again); the font editor's font, size and alignment are applied; while playing the overlay
         // shows the first two items with their times; all saved.
         [Fact]
@@ -253,7 +253,7 @@ namespace IVE.Tests
                 new XElement("event", new XAttribute("type", "Performer"), new XAttribute("start_time", "1.00"), new XAttribute("end_time", "2.00"),
                     new XAttribute("performerType", "IMAGE"), new XAttribute("flip", "false"), new XAttribute("imageIndex", "0"))));
 
-        // J34: an empty timeline refuses to play and leaves the window as it was; a timeline opened from the list then
+        // An empty timeline refuses to play and leaves the window as it was; a timeline opened from the list then
         // plays: while it plays only pause and stop work and the tracker follows it; at its end the toolbar is back and
         // the tracker stands at the end; rewind puts it at 0.
         [Fact]
@@ -278,7 +278,7 @@ namespace IVE.Tests
             Assert.Equal("Label #time-label \"0.00 s\"", labels.Last());
         }
 
-        // J32/J33: a timeline saved with a camera move and a performer movie event, as the window writes them: a new
+        // A timeline saved with a camera move and a performer movie event, as the window writes them: a new
         // start loads the environment with its scene, and the timeline window opens it with both events.
         [Fact]
         public void TimelineWithACameraMoveAndAPerformerMovieOpensAtTheNextStart()
@@ -297,7 +297,7 @@ namespace IVE.Tests
             Assert.Contains("Label #Performer-Track-0-label \"Performer MOVIE\"", output);
         }
 
-        // J35: RightCtrl+Return in the timeline window plays it from the tracker (0.5 s of a timeline ending at 2 s)
+        // RightCtrl+Return in the timeline window plays it from the tracker (0.5 s of a timeline ending at 2 s)
         // with the UI on the second display; at its end the UI is back on the first.
         [Fact]
         public void FullScreenPlayMovesTheUiToTheSecondDisplayUntilTheEnd()
@@ -311,7 +311,7 @@ namespace IVE.Tests
             Assert.Equal(new[] { "UIDocument Timeline [display 1]", "UIDocument Timeline" }, timeline);
         }
 
-        // J36: Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
+        // Tools/Format opens the timeline window as a format: only the tracks a format edits can be added; an
         // overlay track added and saved.
         [Fact]
         public void FormatOffersItsTracksAndSaves()
@@ -329,7 +329,7 @@ namespace IVE.Tests
             Assert.Equal("Overlay", (string)track.Attribute("type"));
         }
 
-        // J39: Tools/Chroma Key: applying the Default values untouched is no change; changed values, applied on the
+        // Tools/Chroma Key: applying the Default values untouched is no change; changed values, applied on the
         // Default preset that cannot be overwritten, are added as a new preset in the environment file; renaming a
         // preset (Blu) onto an existing name (Verde) is refused; closing on a preset left untouched asks nothing.
         [Fact]
@@ -358,7 +358,7 @@ namespace IVE.Tests
             Assert.Contains($"DropdownField #chromakey-name-drop = Default [Default|Verde|Blu|{name}]", output);
         }
 
-        // J38: Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
+        // Tools/Spline, a new spline of the camera with its options applied, named and saved: the window
         // shows its two points on the track and the environment file holds the spline with them.
         [Fact]
         public void SplineEditorSavesANewSplineWithItsPoints()
@@ -377,7 +377,7 @@ namespace IVE.Tests
             Assert.Equal(2, spline.Descendants("point").Count());
         }
 
-        // J38: under an Italian culture (decimal comma) a new spline's length is saved with a point, as the environment
+        // Under an Italian culture (decimal comma) a new spline's length is saved with a point, as the environment
         // file is read back.
         [Fact]
         public void SplineLengthIsSavedWithAPointUnderAnItalianCulture()
@@ -391,7 +391,7 @@ namespace IVE.Tests
 
         const string NewSpline = "frames 30\nclick Tools\nframes 1\nclick Spline\nframes 5\nclick new-btn\nframes 5\n";
 
-        // J38: points added on the track: at its end (asked, taken from the current view) and between the first two,
+        // Points added on the track: at its end (asked, taken from the current view) and between the first two,
         // the new one viewed and set to the view from its dialog; edited as a ping-pong looking at a new look-at
         // spline; path options; played (the preview camera follows); stopped, renamed and saved.
         [Fact]
@@ -416,7 +416,7 @@ namespace IVE.Tests
                 spline.Descendants("point").Select(p => p.Attribute("position").Value));
         }
 
-        // J38: a 20 s spline opened, its options edited (the mode) and applied, saved: it keeps its length.
+        // A 20 s spline opened, its options edited (the mode) and applied, saved: it keeps its length.
         [Fact]
         public void SplineOptionsKeepALongSplineLength()
         {
@@ -432,7 +432,7 @@ namespace IVE.Tests
             Assert.Equal("LOOP 20.0", $"{spline.Attribute("mode").Value} {spline.Attribute("time").Value}");
         }
 
-        // J38: a new spline, one of its points moved to the view and not saved, then deleted: it leaves the open list.
+        // A new spline, one of its points moved to the view and not saved, then deleted: it leaves the open list.
         [Fact]
         public void SplineDeletedWithUnsavedEditsLeavesTheOpenList()
         {
@@ -445,7 +445,7 @@ namespace IVE.Tests
             Assert.Empty(XElement.Load(file).Descendants("spline"));
         }
 
-        // J38: a circle spline has its points on the circle: adding one is refused.
+        // A circle spline has its points on the circle: adding one is refused.
         [Fact]
         public void CircleSplineRefusesANewPoint()
         {
