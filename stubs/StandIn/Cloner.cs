@@ -60,7 +60,7 @@ namespace StandIn
             if (position != null) t.position = position.Value;
             if (rotation != null) t.rotation = rotation.Value;
             if (copy.inScene) Player.Adopt(copy);
-            return original is GameObject ? (Object)copy : (Object)map[original];
+            return original is GameObject ? copy : (Object)map[original];
         }
 
         static GameObject Build(GameObject source, Dictionary<object, object> map)
