@@ -392,8 +392,7 @@ public class PlayerController : UIBaseController<List<GaldaNex.Scene>>
             var spline = currentScene.Splines.Find(x => x.id == SelectSplineDrop.value);
             duration = timeline != null ? timeline.Duration : spline != null ? spline.duration : 0f;
         }
-        bool any = chosen.value != "None";
-        ToolbarController.SetEnabled(any);
+        ToolbarController.SetEnabled(chosen.value != "None");
         ToolbarController.InitializeSlider(0f, duration, 0f);
     }
 

@@ -76,10 +76,7 @@ namespace StandIn
             foreach (var type in typeof(Host).Assembly.GetTypes())
                 foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     foreach (var attribute in method.GetCustomAttributes<CommandAttribute>())
-                    {
-                        var m = method;
-                        commands[attribute.Verb] = args => m.Invoke(null, new object[] { args });
-                    }
+                        commands[attribute.Verb] = args => method.Invoke(null, new object[] { args });
         }
 
         [Command("answer")]
