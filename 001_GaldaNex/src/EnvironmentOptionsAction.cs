@@ -581,7 +581,7 @@ public class EnvironmentOptionsAction : BaseAction
             EditedEnvironment.PostProcess.Layer.fogEnabled = Engine.postProcessLayer.fog.enabled = value;
         };
 
-        controller.OnPpFoxExcludeSkyboxChanged += value =>
+        controller.OnPpFogExcludeSkyboxChanged += value =>
         {
             EditedEnvironment.PostProcess.Layer.excludeSkybox = Engine.postProcessLayer.fog.excludeSkybox = value;
         };

@@ -101,7 +101,7 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
     public Action<float> OnPpStationaryBlendingChanged;
     public Action<float> OnPpSharpnessChanged;
     public Action<bool> OnPpFogEnabledChanged;
-    public Action<bool> OnPpFoxExcludeSkyboxChanged;
+    public Action<bool> OnPpFogExcludeSkyboxChanged;
     public Action<bool> OnPpStopNaNPropagationChanged;
     public Action<bool> OnPpFinalBlitToCameraTargetChanged;
     public Action OnResetPp;
@@ -484,7 +484,7 @@ public class EnvironmentOptionsController : UIBaseController<GaldaNex.Environmen
         Slider("pp-stationary-blending_slider", value => OnPpStationaryBlendingChanged?.Invoke(value));
         Slider("pp-sharpness_slider", value => OnPpSharpnessChanged?.Invoke(value));
         Toggle("pp-fog_toggle", value => OnPpFogEnabledChanged?.Invoke(value));
-        Toggle("pp-fog-exclude-skybox_toggle", value => OnPpFoxExcludeSkyboxChanged?.Invoke(value));
+        Toggle("pp-fog-exclude-skybox_toggle", value => OnPpFogExcludeSkyboxChanged?.Invoke(value));
         Toggle("pp-stop-nan_toggle", value => OnPpStopNaNPropagationChanged?.Invoke(value));
         Toggle("pp-final-blit_toggle", value => OnPpFinalBlitToCameraTargetChanged?.Invoke(value));
         Button("reset-pp_btn", () => OnResetPp?.Invoke());
