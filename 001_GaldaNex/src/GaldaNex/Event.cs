@@ -656,44 +656,35 @@ namespace GaldaNex
             {
                 for (var j = 0; j < rends[i].materials.Length; j++)
                 {
-                    if (OriginalMaterials[materialItemIndex].material == null)
-                    {
-                        OriginalMaterials[materialItemIndex].material = rends[i].materials[j];
-                        DissolveMaterials[materialItemIndex].material =
-                            SetFxDissolve(OriginalMaterials[materialItemIndex].material);
-                    }
-
-                    // Instance ids and material slots are rewritten in place so later lookups by
-                    // id and slot find these entries, even when the child components were
-                    // replaced.
-                    OriginalMaterials[materialItemIndex].instanceId =
-                        DissolveMaterials[materialItemIndex].instanceId =
-                            CurrentMaterials[materialItemIndex].instanceId = rends[i].GetInstanceID();
-                    OriginalMaterials[materialItemIndex].materialIndex =
-                        DissolveMaterials[materialItemIndex].materialIndex =
-                            CurrentMaterials[materialItemIndex].materialIndex = j;
-                    // The current list is reset to the originals, so after a refresh it no longer
-                    // tracks any dissolve state.
-                    CurrentMaterials[materialItemIndex].material = OriginalMaterials[materialItemIndex].material;
-                    materialItemIndex++;
+                    RefreshSlot(rends[i].GetInstanceID(), rends[i].materials[j], j);
                 }
             }
 
             for (var i = 0; i < raws.Length; i++)
             {
+                RefreshSlot(raws[i].GetInstanceID(), raws[i].material, 0);
+            }
+
+            void RefreshSlot(int instanceId, Material material, int slot)
+            {
                 if (OriginalMaterials[materialItemIndex].material == null)
                 {
-                    OriginalMaterials[materialItemIndex].material = raws[i].material;
+                    OriginalMaterials[materialItemIndex].material = material;
                     DissolveMaterials[materialItemIndex].material =
                         SetFxDissolve(OriginalMaterials[materialItemIndex].material);
                 }
 
+                // Instance ids and material slots are rewritten in place so later lookups by
+                // id and slot find these entries, even when the child components were
+                // replaced.
                 OriginalMaterials[materialItemIndex].instanceId =
                     DissolveMaterials[materialItemIndex].instanceId =
-                        CurrentMaterials[materialItemIndex].instanceId = raws[i].GetInstanceID();
+                        CurrentMaterials[materialItemIndex].instanceId = instanceId;
                 OriginalMaterials[materialItemIndex].materialIndex =
                     DissolveMaterials[materialItemIndex].materialIndex =
-                        CurrentMaterials[materialItemIndex].materialIndex = 0;
+                        CurrentMaterials[materialItemIndex].materialIndex = slot;
+                // The current list is reset to the originals, so after a refresh it no longer
+                // tracks any dissolve state.
                 CurrentMaterials[materialItemIndex].material = OriginalMaterials[materialItemIndex].material;
                 materialItemIndex++;
             }
