@@ -455,16 +455,19 @@ public class EnvironmentAction : MonoBehaviour
                 {
                     if (chartData.Option.DataTable.Length > 0)
                     {
-                        el = new XElement("_" + Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_'), "");
+                        el = new XElement(System.Xml.XmlConvert.EncodeLocalName("_" + Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), "");
                         var destCharts = Path.Combine(configDir, Path.GetFileName(chartData.Option.DataTable));
                         CopyIfNotExists(chartData.Option.DataTable, destCharts);
                         for (int z = 0; z < chartData.Cluster.Count; z++)
                         {
                             var cluster = chartData.Cluster[z];
+                            // The open scene's links, put back once the package's table is written.
+                            var links = (cluster.DataLink, cluster.HyperLink);
+                            var pointLinks = cluster.Point.Select(point => (point.ImageLink, point.HyperLink)).ToList();
                             var src = cluster.FromLink();
                             if (File.Exists(src))
                             {
-                                el = new XElement(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_'), src);
+                                el = new XElement(System.Xml.XmlConvert.EncodeLocalName(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), src);
                                 CopyIfNotExists(src, Path.Combine(chartDirInfo.FullName, Path.GetFileName(src)));
                                 // The link is cleared and replaced by a HyperLink inside the
                                 // package, so the exported chart no longer refers to the original
@@ -477,7 +480,7 @@ public class EnvironmentAction : MonoBehaviour
                                 src = point.FromLink();
                                 if (File.Exists(src))
                                 {
-                                    el = new XElement(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_'), src);
+                                    el = new XElement(System.Xml.XmlConvert.EncodeLocalName(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), src);
                                     CopyIfNotExists(src, Path.Combine(chartDirInfo.FullName, Path.GetFileName(src)));
                                     point.ImageLink = null;
                                     point.HyperLink = Path.Combine(chartDirToManager, Path.GetFileName(src));
@@ -486,6 +489,9 @@ public class EnvironmentAction : MonoBehaviour
                             // Each cluster is written back into the chart table copied into
                             // configDir, not into the source table.
                             BelneTec.Utils.SaveCluster(destCharts, z, cluster, false);
+                            (cluster.DataLink, cluster.HyperLink) = links;
+                            for (int p = 0; p < cluster.Point.Count; p++)
+                                (cluster.Point[p].ImageLink, cluster.Point[p].HyperLink) = pointLinks[p];
                         }
                     }
                 }

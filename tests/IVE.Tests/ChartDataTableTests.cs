@@ -215,5 +215,19 @@ namespace IVE.Tests
             Assert.Contains("Vuoi salvare le modifiche del grafico VENDITE?", output);
             Assert.Equal(new[] { "", "Titolo" }, Values(output, "TextField #legend-title_field"));
         }
+
+        // Environment/Export of a scene whose table is named with a leading digit, its chart over a CSV link:
+        // the package is written, and the open chart keeps its own link.
+        [Fact]
+        public void ExportTakesATableNamedWithADigitAndLeavesTheOpenChartsLink()
+        {
+            var studio = Path.Combine(folder, "Studio.xml");
+            File.WriteAllText(studio, File.ReadAllText(studio).Replace("id=\"Studio\"", "id=\"2026\""));
+            var output = Start(BarChartCategories("vendite.csv", "Regione;Gennaio\nNord;10\n").Concat(new[] { "click CloseButton", "frames 5",
+                $"file {folder}", "click Environment", "click Export", "frames 20", "click chart-edit-btn", "frames 5", "dump data-link_field" }).ToArray());
+
+            Assert.Contains($"Esportato il Data Package: \n{Path.Combine(folder, "Studio.ivepackage")}", output);
+            Assert.Equal(new[] { Path.Combine(folder, "vendite.csv") }, Values(output, "TextField #data-link_field"));
+        }
     }
 }
