@@ -578,17 +578,16 @@ public class ChartDataManager : MonoBehaviour
         Content content = Cd.CurrentContent;
         if (content.Label == "None")
         {
-            // The ordering used here is carousels first, then contents, then "None". This differs
-            // from the order Content() returns.
+            // The ordering is the one Content() returns: contents, then carousels, then "None".
             return Cd.Content.Count + Cd.Option.Carousels.Count;
         }
         int i;
         i = Cd.Option.Carousels.FindIndex(x => x == content.Label);
         if (i >= 0)
-            return i;
+            return i + Cd.Content.Count;
         i = Cd.Content.FindIndex(x => x == content);
         if (i >= 0)
-            return i + Cd.Option.Carousels.Count;
+            return i;
         return -1;
     }
 

@@ -229,5 +229,21 @@ namespace IVE.Tests
             Assert.Contains($"Esportato il Data Package: \n{Path.Combine(folder, "Studio.ivepackage")}", output);
             Assert.Equal(new[] { Path.Combine(folder, "vendite.csv") }, Values(output, "TextField #data-link_field"));
         }
+
+        // Chart Option's switch try goes from a chart to the next one in Chart/Show's order (charts, then carousels).
+        [Fact]
+        public void SwitchTryShowsTheNextChartBeforeTheCarousels()
+        {
+            var studio = XElement.Load(Path.Combine(folder, "Studio.xml"));
+            studio.Descendants("Carousels").Single().Add(new XElement("carousel", new XAttribute("id", "Giostra"), new XElement("config", new XAttribute("index", "0"))));
+            studio.Save(Path.Combine(folder, "Studio.xml"));
+            var output = Start("frames 40", "click chart-add-btn", "frames 2", "set chart-name_field vendite", "click add-chart_btn", "frames 40",
+                "set chart-name_field costi", "click add-chart_btn", "frames 40", "set chart-type_drop Carousel", "set select-carousel_drop Giostra", "click add-chart_btn", "frames 40",
+                "click CloseButton", "click Chart", "frames 1", "click Show", "frames 1", "click VENDITE", "frames 60",
+                "click opt-chart-btn", "frames 5", "click try-animation-switch_btn", "frames 60", "click CloseButton", "frames 5",
+                "click chart-edit-btn", "frames 5", "dump name_field");
+
+            Assert.Equal(new[] { "COSTI" }, Values(output, "TextField #name_field"));
+        }
     }
 }
