@@ -1461,7 +1461,8 @@ public class ChartDataManager : MonoBehaviour
                 // check if carousel is saved
                 GaldaNex.Carousel carousel = IVE_Main.manager.GetCarouselById(Gd.Scene.id, clusterName);
                 // fade In Carousel
-                FadeInImmediate(carousel.go.transform, carousel.GetCurrentConfig().place);
+                if (carousel != null)
+                    FadeInImmediate(carousel.go.transform, carousel.GetCurrentConfig().place);
             }
             else // chart
             {
