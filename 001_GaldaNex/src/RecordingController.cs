@@ -214,6 +214,7 @@ public class RecordingController : UIBaseController<bool>
             {
                 saveMode.SetEnabled(true);
                 saveMode.choices.Remove(RecordingManager.SaveMode.TRACKS_FRAMES.ToString());
+                if (saveMode.value == RecordingManager.SaveMode.TRACKS_FRAMES.ToString()) saveMode.value = RecordingManager.SaveMode.MERGED.ToString();
 
                 showAdvanced.SetEnabled(true);
                 audioDelay.SetEnabled(true);

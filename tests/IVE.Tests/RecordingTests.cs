@@ -29,17 +29,20 @@ namespace IVE.Tests
         const string CtrlR = "keydown LeftControl\nkey R\nkeyup LeftControl\n";
 
         // Settings/Recording offers the capture modes and the encoders that ffmpeg has and can use;
-        // TRACKS_FRAMES is a save mode of ScreenCapture only. With no microphone, Ctrl+R records without audio.
+        // TRACKS_FRAMES is a save mode of ScreenCapture only, left when FfmpegCapture is chosen again.
+        // With no microphone, Ctrl+R records without audio.
         [Fact]
         public void RecordingSettingsOfferTheModesAndTheEncodersOfFfmpeg()
         {
             var text = Start("frames 30\nclick Settings\nclick Recording\nframes 2\nset showAdvanced true\nframes 1\n" +
-                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n", "");
+                "dump captureMode\ndump encoder\ndump saveMode\nset captureMode ScreenCapture\ndump saveMode\n" + CtrlR + "frames 10\n" + CtrlR + "frames 80\n" +
+                "set saveMode TRACKS_FRAMES\nset captureMode FfmpegCapture\ndump saveMode\n", "");
 
             Assert.Contains("#captureMode = FfmpegCapture [FfmpegCapture|ScreenCapture|WindowsGameBar]", text);
             Assert.Matches(@"#encoder = libx26\d \[libx265\|libx264\]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS]", text);
             Assert.Contains("#saveMode = MERGED [MERGED|TRACKS|TRACKS_FRAMES]", text);
+            Assert.EndsWith("#saveMode = MERGED [MERGED|TRACKS]", text.Split('\n').Last(l => l.Contains("#saveMode =")).Trim());
             Assert.Equal("video", Streams(Path.Combine(folder, "VSLRecordings", "movie_1", "movie_1.mp4")));
         }
 
