@@ -270,12 +270,14 @@ public class FitoutEditItemController : UIBaseController<bool>
         {
             MovieFileBrowser.Initialize(item.path);
             // Sets the start time without raising OnMovieStartTime, so loading an item does not
-            // report it as a user edit.
-            MovieStartTime.SetValueWithoutNotify((float)item.movie.movieStartTime);
+            // report it as a user edit: 0 before the range, so the range change raises no event,
+            // and the start time after it, so the previous movie's length does not clamp it.
+            MovieStartTime.SetValueWithoutNotify(0);
             // A movie item is expected to carry an IVE_Movie component on its object; the slider's
             // upper bound is taken from that movie's length.
             var m = item.go.GetComponent<IVE_Movie>();
             MovieStartTime.highValue = (float)m.Length;
+            MovieStartTime.SetValueWithoutNotify((float)item.movie.movieStartTime);
             bool showFreezeToggle = item.type == GaldaNex.ItemType.MOVIE && item.movie.applyOnObject;
             ShowFreezeToggle(showFreezeToggle);
         }

@@ -278,10 +278,12 @@ public class PerformerWindow
         {
             MovieFileBrowser.Initialize(data.moviePath);
 
-            MovieStartTime.SetValueWithoutNotify((float)data.movieStartTime);
-            // The slider's range is limited to the movie's length. The value is set before
-            // highValue, so a start time past the length is clamped by the slider.
+            // The slider's range is limited to the movie's length. The value is set to 0 before
+            // highValue, so the range change raises no event, and the start time after it, so the
+            // previous movie's length does not clamp it.
+            MovieStartTime.SetValueWithoutNotify(0);
             MovieStartTime.highValue = (float)data.movieLenght;
+            MovieStartTime.SetValueWithoutNotify((float)data.movieStartTime);
 
             MovieVolume.SetValueWithoutNotify(data.movieVolume);
             HideOnEnd.SetValueWithoutNotify(data.hideOnEnd);

@@ -165,6 +165,25 @@ namespace IVE.Tests
             Assert.Equal("(1.500, 2.000, 4.000)", (string)items[0].Attribute("position"));
         }
 
+        // Edit Item shows a movie item's saved start time also when a shorter movie was shown before it.
+        [Fact]
+        public void AMovieItemShowsItsStartTimeAfterAShorterMovie()
+        {
+            Ffmpeg("-f lavfi -i testsrc=s=64x36:d=4:r=10 -pix_fmt yuv420p Media/lungo.mp4");
+            var env = XElement.Load(file);
+            var lungo = new XElement(env.Descendants("item").Single(x => (string)x.Attribute("id") == "Clip"));
+            lungo.SetAttributeValue("id", "Lungo");
+            lungo.SetAttributeValue("path", "Media/lungo.mp4");
+            lungo.Add(new XElement("movie", new XAttribute("movieStartTime", "3")));
+            env.Descendants("object3d").Single().Add(lungo);
+            env.Save(file);
+
+            var output = Start("click setup-scene-item-btn; frames 2; click edit-item_tab; frames 2; set select-item_drop Clip; frames 30; "
+                + "set select-item_drop Lungo; frames 30; dump movie-start-time");
+
+            Assert.Equal("Slider #movie-start-time = 3", output.Split('\n').Last(l => l.Contains("#movie-start-time")).Trim());
+        }
+
         [Fact]
         public void RenamingAnItemLeavesTheSplineOfAnItemWhoseIdStartsWithItsId()
         {
