@@ -240,7 +240,7 @@ public class IveSelectionWindowController : GenericSelectionWindowController
         }
 
         string path = GetGameObjectPath(go.transform);
-        // Only the first detached carousel is looked at, because the loop breaks after one check.
+        // The loop stops at the first detached carousel that resolves the path.
         foreach (var c in currentScene.carouselList)
         {
             if (!c.WheelCarousel.Scroll.Detached) { continue; }
@@ -252,8 +252,8 @@ public class IveSelectionWindowController : GenericSelectionWindowController
             if (cgo != null)
             {
                 path = "Carousels/" + c.id + "/" + path;
+                break;
             }
-            break;
         }
         var scenePath = GetGameObjectPath(currentScene.Go.transform);
         path = path.Replace(scenePath + "/", "");
