@@ -296,6 +296,7 @@ private bool ValidateGrammar(string path, out string error)
 			// error pipe first.
 			string errorOutput = process.StandardError.ReadToEnd();
 			process.WaitForExit();
+			exitCode = process.ExitCode;
 			// Opzionale: Log degli errori del cmd
 			if (!string.IsNullOrEmpty(errorOutput)) UnityEngine.Debug.LogError("Errore dal BAT: " + errorOutput);
 		}
@@ -304,8 +305,7 @@ private bool ValidateGrammar(string path, out string error)
  			return;
         } 
         finally {
-			// Runs on every exit path; if Start threw, reading ExitCode throws inside finally.
-			exitCode = process.ExitCode;
+			// Runs on every exit path, also when Start threw.
 	        process.Dispose();
 	    }
    		if(exitCode!=0) {
