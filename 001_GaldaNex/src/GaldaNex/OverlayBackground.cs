@@ -76,6 +76,8 @@ namespace GaldaNex
             Image = new Texture2D(tmpImage.width, tmpImage.height, TextureFormat.ARGB32, false);
             Image.SetPixels32(tmpImage.GetPixels32());
             Image.Apply();
+            // The loaded texture is only the source of the two copies.
+            Object.Destroy(tmpImage);
 
             // Only the size follows the new image. ImageDimension.x and .y keep their offset.
             ImageDimension.width = Image.width;
