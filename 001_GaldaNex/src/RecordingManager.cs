@@ -3,6 +3,7 @@ using LinearMixer;
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Linq.Dynamic;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -78,7 +79,7 @@ public class RecordingManager : MonoBehaviour
 
     public AudioMixerGroup MasterGroup => GetGroup("Master");
     public AudioMixerGroup RecordingGroup => GetGroup("RecordingGroup");
-    public AudioMixerGroup GetGroup(string name) => MainMixer.FindMatchingGroups(name)[0];
+    public AudioMixerGroup GetGroup(string name) => MainMixer.FindMatchingGroups(name).FirstOrDefault();
     /// <summary>
     /// Splits a gain in the range -20..20 dB into a mixer group named by band index plus a residual
     /// linear volume.
