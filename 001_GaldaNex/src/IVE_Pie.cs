@@ -242,9 +242,9 @@ public class IVE_Pie : IVE_AnyChart
     /// </summary>
     PieInfo GetInfo(string category)
     {
-        // The child references are looked up lazily on first use.
-        if (!FixPositionPie)
-            GetChildren();
+        // The child references are looked up on each use, so slices added or removed since the
+        // last lookup are found.
+        GetChildren();
 
         return Info.Find(x => x.Category == category);
     }
