@@ -546,7 +546,7 @@ public class FitoutCarouselEditAction : BaseAction
         }
         else if (EditedConfig.index != config.index)
         {
-            EditedConfig = config;
+            EditedConfig = config.Clone();
         }
         // Keep the placeholder pylon on the carousel while it is shown.
         if (currentCarousel != null && Pylon_Carousel && Pylon_Carousel.activeSelf)
