@@ -189,8 +189,8 @@ public class AudioMeterController : UIBaseController<bool>
     }
 
     /// <summary>
-    /// Rebuilds every row from the given list; the rows hold those containers directly, so edits
-    /// change the list passed in.
+    /// Rebuilds every row from the given list; each row holds its own copy of a container, so
+    /// edits leave the list passed in unchanged.
     /// </summary>
     private void Init(List<GaldaNex.LoudnessContainer> container)
     {
