@@ -456,6 +456,8 @@ public class EnvironmentAction : MonoBehaviour
                     if (chartData.Option.DataTable.Length > 0)
                     {
                         el = new XElement(System.Xml.XmlConvert.EncodeLocalName("_" + Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), "");
+                        // The table's name as an XML name, for the elements of the linked files below.
+                        var tableName = System.Xml.XmlConvert.EncodeLocalName(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_'));
                         var destCharts = Path.Combine(configDir, Path.GetFileName(chartData.Option.DataTable));
                         CopyIfNotExists(chartData.Option.DataTable, destCharts);
                         for (int z = 0; z < chartData.Cluster.Count; z++)
@@ -467,7 +469,7 @@ public class EnvironmentAction : MonoBehaviour
                             var src = cluster.FromLink();
                             if (File.Exists(src))
                             {
-                                el = new XElement(System.Xml.XmlConvert.EncodeLocalName(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), src);
+                                el = new XElement(tableName, src);
                                 CopyIfNotExists(src, Path.Combine(chartDirInfo.FullName, Path.GetFileName(src)));
                                 // The link is cleared and replaced by a HyperLink inside the
                                 // package, so the exported chart no longer refers to the original
@@ -480,7 +482,7 @@ public class EnvironmentAction : MonoBehaviour
                                 src = point.FromLink();
                                 if (File.Exists(src))
                                 {
-                                    el = new XElement(System.Xml.XmlConvert.EncodeLocalName(Path.GetFileName(chartData.Option.DataTable).Replace(' ', '_')), src);
+                                    el = new XElement(tableName, src);
                                     CopyIfNotExists(src, Path.Combine(chartDirInfo.FullName, Path.GetFileName(src)));
                                     point.ImageLink = null;
                                     point.HyperLink = Path.Combine(chartDirToManager, Path.GetFileName(src));
